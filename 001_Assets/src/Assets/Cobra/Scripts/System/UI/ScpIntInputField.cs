@@ -1,0 +1,69 @@
+using UnityEngine.UIElements;
+
+public class ScpIntInputField : ScpInputField
+{
+    public delegate int GetIntValueDelegate();
+    private GetIntValueDelegate getIntValue;
+    
+    public delegate void SetIntValueDelegate(int value);
+    private SetIntValueDelegate setIntValue;
+
+    public delegate bool ValidateIntValueDelegate(int value);
+    private ValidateIntValueDelegate validateIntValue;
+
+    private string suffix;
+
+    public ScpIntInputField(VisualElement rootElement, GetIntValueDelegate getIntValue, SetIntValueDelegate setIntValue, ValidateIntValueDelegate validateIntValue, EInputSubmissionType submissionType = EInputSubmissionType.OnEndEdit, string suffix = "") : base(rootElement, submissionType)
+    {
+        this.getIntValue = getIntValue;
+        this.setIntValue = setIntValue;
+        this.validateIntValue = validateIntValue;
+
+        this.suffix = suffix;
+    }
+
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    protected override void FindUIReferences()
+    {
+        base.FindUIReferences();
+    }
+
+    protected override void BindInteractions()
+    {
+        base.BindInteractions();
+    }
+
+    protected override void UnbindInteractions()
+    {
+        base.UnbindInteractions();
+    }
+
+    public override void Delete()
+    {
+        base.Delete();
+    }
+
+    public override void RefreshUI()
+    {
+        base.RefreshUI();
+
+        textField.value = getIntValue().ToString() + suffix;
+    }
+
+    protected override void OnInputSubmitted(string value)
+    {
+        if(int.TryParse(value, out int newValue))
+        {
+            if (validateIntValue == null || validateIntValue(newValue))
+            {
+                setIntValue(newValue);
+            }
+        }
+
+        RefreshUI();
+    }
+}

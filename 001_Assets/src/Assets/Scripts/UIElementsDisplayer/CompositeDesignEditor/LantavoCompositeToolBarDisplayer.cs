@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine.UIElements;
+
+public class LantavoCompositeToolBarDisplayer : LantavoUIElement
+{
+	#region UI References
+
+	private VisualElement? toolBtnsContainer;
+
+	private const string TOOL_BTN_CONTAINER = "CompositeDesignToolBar_Container";
+
+	private const string TOOL_BUTTON_ACTIVE_CLASS = "IconButton_Actif";
+	private const string TOOL_BUTTON_INACTIVE_CLASS = "IconButton";
+
+	#endregion
+
+	private List<LantavoToolButton>? toolBtns;
+	
+	#region Prefabs
+
+	private VisualTreeAsset? _toolBtnAsset;
+
+	#endregion
+
+	private Dictionary<EToolName, string>? toolNameClasses;
+
+	public Action? onRefreshUI;
+
+	public LantavoCompositeToolBarDisplayer(VisualElement rootElement, VisualTreeAsset toolBtnPrefab) : base(rootElement)
+	{
+		toolBtns = new List<LantavoToolButton>();
+		toolNameClasses = new Dictionary<EToolName, string>() {
+			{ EToolName.PRECISION_WALL, "Icon_Wall" },
+			{ EToolName.PRECISION_COLUMN, "Icon_Column" },
+			{ EToolName.PRECISION_ROOF, "Icon_Roof" },
+			{ EToolName.SOLO_OBJECT, "Icon_Object" },
+			{ EToolName.PRECISION_FLOOR, "Icon_Floor" }
+		};
+		_toolBtnAsset = toolBtnPrefab;
+	}
+
+	public override void Initialize()
+	{
+		base.Initialize();
+		SetupToolButtons();
+	}
+
+	protected override void FindUIReferences()
+	{
+		base.FindUIReferences();
+		toolBtnsContainer = rootElement.Q<VisualElement>(TOOL_BTN_CONTAINER);
+	}
+
+	#region Bind UI
+
+	protected override void BindInteractions()
+	{
+		base.BindInteractions();
+	}
+
+	protected override void UnbindInteractions()
+	{
+		base.UnbindInteractions();
+	}
+	#endregion
+
+	private void SetupToolButtons()
+	{
+		foreach (var item in toolNameClasses)
+		{
+			CreateToolButton(item.Key, item.Value);
+		}
+	}
+
+	private void CreateToolButton(EToolName toolName, string toolIconName)
+	{
+		VisualElement toolButtonElement = _toolBtnAsset.CloneTree();
+		Button toolButton = toolButtonElement.Q<Button>();
+		toolButton.AddToClassList(TOOL_BUTTON_INACTIVE_CLASS);
+		toolButton.AddToClassList(toolIconName);
+		toolBtns.Add(new LantavoToolButton(toolButtonElement, true, toolName, toolIconName, toolButton));
+		toolBtnsContainer.Add(toolButtonElement);
+		toolButton.clicked += () => OnToolButtonClicked(toolName);
+	}
+
+	#region RefreshUI
+	public override void RefreshUI()
+	{
+		base.RefreshUI();
+		RefreshToolButtons();
+	}
+
+	private void RefreshToolButtons()
+	{
+
+		foreach (LantavoToolButton toolBtn in toolBtns)
+		{
+			LantavoTool? toolRef = LantavoToolManager.GetRef().GetToolOfType(toolBtn.toolName);
+
+			if (toolRef == null)
+			{
+				continue;
+			}
+
+			if (toolRef.GetToolState() == EToolState.ACTIVE)
+			{
+				if(toolBtn.isActive)
+				{
+					continue;
+				}
+				toolBtn.button.AddToClassList(TOOL_BUTTON_ACTIVE_CLASS);
+				toolBtn.button.RemoveFromClassList(TOOL_BUTTON_INACTIVE_CLASS);
+				toolBtn.isActive = true;
+			}
+			else
+			{
+				if (!toolBtn.isActive)
+				{
+					continue;
+				}
+				toolBtn.button.AddToClassList(TOOL_BUTTON_INACTIVE_CLASS);
+				toolBtn.button.RemoveFromClassList(TOOL_BUTTON_ACTIVE_CLASS);
+				toolBtn.isActive = false;
+			}
+		}
+	}
+	#endregion
+
+	private void OnToolButtonClicked(EToolName toolName)
+	{
+		LantavoToolManager toolManager = LantavoToolManager.GetRef();
+		LantavoTool? toolBtn = toolManager.GetToolOfType(toolName);
+
+		if (toolBtn == null)
+		{
+			return;
+		}
+		toolManager.ChangeToolStateFromType(toolName, EToolState.ACTIVE, EToolState.BEING_DISABLED);
+		toolBtn.StartCreatingEntity();
+
+		onRefreshUI?.Invoke();
+	}
+}

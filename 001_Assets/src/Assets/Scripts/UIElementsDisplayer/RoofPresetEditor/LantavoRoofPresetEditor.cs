@@ -1,0 +1,215 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class LantavoRoofPresetEditor : LantavoUIDisplayer
+{
+	private LantavoRoofPreset? selectedRoofPreset = null;
+
+	#region Prefabs
+	[SerializeField]
+	private VisualTreeAsset? roofPresetUIElementTemplate = null;
+	#endregion
+
+	private LantavoRoof? roofPreview = null;
+	[SerializeField]
+	private LantavoScreenShotter? roofScreenshotter = null;
+
+	#region UI References
+	private Button? saveButton;
+	private VisualElement? rootElement;
+
+	private LantavoRoofPresetLibraryUIDisplayer? roofLibraryUIDisplayer = null;
+	private LantavoRoofPresetInspector? roofPresetInspector = null;
+
+	private const string ROOT_ELEMENT_NAME = "RoofPresetEditor";
+	private const string SAVE_BUTTON_NAME = "SaveRoofPresetLib_Button";
+
+	private const string STAIR_LIBRARY_UI_DISPLAYER_NAME = "RoofPresetLibrary";
+	private const string STAIR_PRESET_INSPECTOR_NAME = "RoofPresetInspector";
+	#endregion
+
+	#region UI
+
+	public override VisualElement[] GetVisualElementsToHide()
+	{
+		return new VisualElement[] { rootElement };
+	}
+	#endregion
+
+	public void OnValidate()
+	{
+		SetDisplayerType(EUIDisplayerType.ROOF_PRESET_EDITOR);
+	}
+
+	public override void Initialize()
+	{
+		base.Initialize();
+	}
+
+	public override void FindUIReferences()
+	{
+		base.FindUIReferences();
+		saveButton = FindVisualElement<Button>(SAVE_BUTTON_NAME);
+		rootElement = FindVisualElement(ROOT_ELEMENT_NAME);
+
+		roofLibraryUIDisplayer = new LantavoRoofPresetLibraryUIDisplayer(FindVisualElement(STAIR_LIBRARY_UI_DISPLAYER_NAME), roofPresetUIElementTemplate);
+		roofLibraryUIDisplayer.onRoofPresetSelected += OnRoofPresetSelected;
+		roofLibraryUIDisplayer.Initialize();
+
+		roofPresetInspector = new LantavoRoofPresetInspector(FindVisualElement(STAIR_PRESET_INSPECTOR_NAME));
+		roofPresetInspector.onRefreshUI += RefreshUI;
+		roofPresetInspector.onRetakeScreenshotButtonPressed += TakeScreenshot;
+		roofPresetInspector.Initialize();
+	}
+
+
+	#region Bind UI
+
+	protected override void BindInteractions()
+	{
+		base.BindInteractions();
+		saveButton.clicked += SaveButtonClicked;
+	}
+
+	protected override void UnbindInteractions()
+	{
+		base.UnbindInteractions();
+		saveButton.clicked -= SaveButtonClicked;
+	}
+	#endregion
+
+	#region Close
+	public override void Close()
+	{
+		DeleteRoofPreview();
+		base.Close();
+	}
+	#endregion
+
+	#region RefreshUI
+
+	public override void RefreshUI()
+	{
+		base.RefreshUI();
+		roofLibraryUIDisplayer.RefreshUI();
+		roofPresetInspector.RefreshUI();
+		CreateRoofFromPreset(selectedRoofPreset);
+	}
+
+	public void OnRoofPresetSelected(LantavoRoofPreset roofPreset)
+	{
+		this.selectedRoofPreset = roofPreset;
+		roofLibraryUIDisplayer.SetSelectedRoofPreset(roofPreset);
+		roofPresetInspector.SetSelectedRoofPreset(roofPreset);
+		RefreshUI();
+	}
+
+	#endregion
+
+	#region RoofPreview
+	private void DeleteRoofPreview()
+	{
+		if (roofPreview != null)
+		{
+			roofPreview.Delete();
+			roofPreview = null;
+		}
+	}
+
+	private void CreateRoofFromPreset(LantavoRoofPreset? preset)
+	{
+		if (roofPreview != null)
+		{
+			DeleteRoofPreview();
+		}
+		if (preset == null)
+		{
+			return;
+		}
+		TileMeshBuilder.GetRef().SetShouldReverseTriangles(true);
+		LantavoRoofCreationParams roofParams = GetRoofCreationParams(preset);
+		roofPreview = LantavoRoof.Create(null, null, roofParams);
+	}
+
+	private LantavoRoofCreationParams GetRoofCreationParams(LantavoRoofPreset roofPreset)
+	{
+		List<Lantavo3DSegment> surfaceSegs = CreateRoofBottomSegments();
+		List<Lantavo3DSegment>? topSegs = CreateRoofTopSegments();
+
+		List<float> penteValues = new List<float>();
+		foreach (Lantavo3DSegment surfaceSeg in surfaceSegs)
+		{
+			penteValues.Add(0);
+		}
+
+		LantavoRoofCreationParams roofParams = new LantavoRoofCreationParams(-1, surfaceSegs, topSegs, roofPreset, penteValues);
+		return roofParams;
+	}
+
+	private List<Lantavo3DSegment> CreateRoofBottomSegments()
+	{
+		Vector3[] tilesPositions = {
+			new(0, 0, 0),
+			new(4, 0, 0),
+			new(4, 0, 4),
+			new(0, 0, 4)
+		};
+
+		List<LantavoWorldPoint> worldPoints = new List<LantavoWorldPoint>();
+		foreach (Vector3 tilesPosition in tilesPositions)
+		{
+			LantavoWorldPoint worldPoint = LantavoWorldPoint.CreateWorld(null, tilesPosition);
+			worldPoints.Add(worldPoint);
+		}
+
+		List<Lantavo3DSegment> segments = new List<Lantavo3DSegment>();
+		for (int i = 0; i < worldPoints.Count; i++)
+		{
+			LantavoWorldPoint worldPoint = worldPoints[i];
+			LantavoWorldPoint nextWorldPoint = worldPoints[(i + 1) % worldPoints.Count];
+			Lantavo3DSegment segment = Lantavo3DSegment.Create(null, worldPoint, nextWorldPoint);
+			segments.Add(segment);
+		}
+		return segments;
+	}
+
+	private List<Lantavo3DSegment> CreateRoofTopSegments()
+	{
+		LantavoWorldPoint worldPoint0 = LantavoWorldPoint.CreateWorld(null, new Vector3(1, 2, 2));
+		LantavoWorldPoint worldPoint1 = LantavoWorldPoint.CreateWorld(null, new Vector3(3, 2, 2));
+		Lantavo3DSegment s = Lantavo3DSegment.Create(null, worldPoint0, worldPoint1);
+		List<Lantavo3DSegment> segments = new List<Lantavo3DSegment>();
+		segments.Add(s);
+
+		return segments;
+	}
+
+	#endregion
+
+	#region Button events
+
+	private void SaveButtonClicked()
+	{
+		LantavoLibManager.GetLibOfType<LantavoRoofPresetLib>().SaveLib();
+	}
+
+	private void TakeScreenshot()
+	{
+		if (roofPreview == null)
+		{
+			return;
+		}
+
+		if (roofScreenshotter == null)
+		{
+			throw new System.Exception("Roof screenshotter is null");
+		}
+		string fullRelativeResourcesPathWithExtension = selectedRoofPreset.GetPreviewTexturePathFromResources() + ".png";
+		string correspondingAssetsPath = "Assets/Resources/" + fullRelativeResourcesPathWithExtension;
+		roofScreenshotter.CaptureScreenshot(correspondingAssetsPath, "Default", Vector2Int.one, new Vector2Int(400, 400), true, false);
+		RefreshUI();
+	}
+
+	#endregion
+}

@@ -1,0 +1,206 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static UnityExtensions;
+
+/// <summary>
+/// Defines the gizmo that represents the linked column by wrapping the column gizmos and a link segment
+/// in the scene to help the user visualize the entity and modify it with handles, or to select it with the selection tool.
+/// </summary>
+public class LantavoLinkedColumnGizmo : LantavoGizmo
+{
+    protected LantavoSimpleColumnGizmo columnAGizmo, columnBGizmo;
+    protected Lantavo3DSegmentGizmo segmentLinkGizmo;
+    protected LantavoLinkedColumn linkedColumn;
+    protected Lantavo3DSegment segmentLink;
+    protected LantavoLinkedColumnVisualParams visualParams;
+    protected List<LantavoPositionConstraint> _handlePositionConstraints = new List<LantavoPositionConstraint>();
+    protected LantavoSnappingSettings _handleSnappingSettings;
+
+    /// <summary>
+    /// Gets the linked column entity whose managing by this gizmo.
+    /// </summary>
+    /// <returns></returns>
+    public LantavoLinkedColumn GetLinkedColumn()
+    {
+        return this.linkedColumn;
+    }
+
+    /// <summary>
+    /// Gets the associated entity (See the EntityRepresentantUtil).
+    /// </summary>
+    /// <returns></returns>
+    public override ILantavoEntity GetAssociatedEntity()
+    {
+        return GetLinkedColumn();
+    }
+
+    /// <summary>
+    /// Gets the children gizmos
+    /// </summary>
+    /// <returns></returns>
+    public override List<LantavoGizmo> GetSubGizmos()
+    {
+        List<LantavoGizmo> gizmos = new List<LantavoGizmo>();
+
+        gizmos.Add(columnAGizmo);
+        gizmos.Add(columnBGizmo);
+        gizmos.Add(segmentLinkGizmo);
+
+        return gizmos;
+    }
+
+    /// <summary>
+    /// Creates a linked column gizmo with the specified properties
+    /// </summary>
+    /// <param name="existingGizmo">The existing gizmo (If none, the script will instantiate an empty gameobject as a support)</param>
+    /// <param name="tool">The tool controlling the gizmo</param>
+    /// <param name="parentTransform">The parent transform</param>
+    /// <param name="linkedColumn">The linked column that is managed by this gizmo</param>
+    /// <param name="gizmoMode">The mode of the gizmo (active or passive)</param>
+    /// <param name="linkedColumnVisualParams">The visual parameters of the gizmo</param> 
+    /// <returns></returns>
+    public static LantavoLinkedColumnGizmo CreateLinked(LantavoLinkedColumnGizmo existingGizmo, LantavoTool tool, Transform parentTransform, LantavoLinkedColumn linkedColumn, EGizmoMode gizmoMode, LantavoLinkedColumnVisualParams linkedColumnVisualParams, List<LantavoPositionConstraint> handlePositionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    {
+        //Create the gizmo object and setup the right fields
+        if (existingGizmo == null)
+        {
+            GameObject gizmoObj = new GameObject("LinkedColumnGizmo");
+
+            //Attach gizmo to parent
+            if (parentTransform != null) gizmoObj.transform.parent = parentTransform;
+
+            existingGizmo = gizmoObj.AddComponent<LantavoLinkedColumnGizmo>();
+        }
+
+        existingGizmo.SetProperties(linkedColumn, gizmoMode, linkedColumnVisualParams, handlePositionConstraints, handleSnappingSettings);
+        existingGizmo.PreInitialize(tool, true);
+
+        existingGizmo.Initialize();
+
+        return existingGizmo;
+    }
+
+    public override List<LantavoGizmoHandle> GetAllGizmosHandles()
+    {
+        List<LantavoGizmoHandle> handles = new List<LantavoGizmoHandle>();
+
+        if (columnAGizmo != null)
+        {
+            handles.AddRange(columnAGizmo.GetAllGizmosHandles());
+        }
+        if (columnBGizmo != null)
+        {
+            handles.AddRange(columnBGizmo.GetAllGizmosHandles());
+        }
+
+        return handles;
+    }
+
+    /// <summary>
+    /// Sets the properties of this gizmo
+    /// </summary>
+    /// <param name="linkedColumn">The linked column that is managed by this gizmo</param>
+    public void SetProperties(LantavoLinkedColumn linkedColumn, EGizmoMode gizmoMode, LantavoLinkedColumnVisualParams linkedColumnVisualParams, List<LantavoPositionConstraint> handlePositionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    {
+        this.linkedColumn = linkedColumn;
+        this.visualParams = linkedColumnVisualParams;
+        this.gizmoMode = gizmoMode;
+        this._handlePositionConstraints = handlePositionConstraints;
+        this._handleSnappingSettings = handleSnappingSettings;
+    }
+
+    /// <summary>
+    /// Initializes the gizmo inner components
+    /// </summary>
+    public override void Initialize()
+    {
+        SetupSegmentLink();
+        SetupSegmentLinkGizmo();
+
+        SetupColumnsGizmos();
+
+        base.Initialize();
+    }
+
+    /// <summary>
+    /// Binds the listeners of the gizmo
+    /// </summary>
+    public override void BindListeners()
+    {
+        base.BindListeners();
+    }
+
+    /// <summary>
+    /// Unbinds the listeners of the gizmo
+    /// </summary>
+    public override void UnbindListeners()
+    {
+        base.UnbindListeners();
+    }
+
+    /// <summary>
+    /// Releases the gizmo's children from memory.
+    /// </summary>
+    public override void Delete()
+    {
+        columnAGizmo?.Delete();
+        columnBGizmo?.Delete();
+        segmentLink?.Delete();
+
+        base.Delete();
+    }
+
+    protected override EGizmoMode GetSubGizmoMode(LantavoGizmo subGizmo)
+    {
+        if (subGizmo == columnAGizmo || subGizmo == columnBGizmo)
+        {
+            return gizmoMode;
+        }
+
+        if (subGizmo == segmentLinkGizmo)
+        {
+            if (gizmoMode != EGizmoMode.STATIC)
+            {
+                return EGizmoMode.PASSIVE;
+            }
+            else
+            {
+                return gizmoMode;
+            }
+        }
+
+        return gizmoMode;
+    }
+
+    /// <summary>
+    /// Updates the sub gizmos
+    /// </summary>
+    public override void UpdateGizmos()
+    {
+        base.UpdateGizmos();
+    }
+
+    protected void SetupColumnsGizmos()
+    {
+        columnAGizmo = linkedColumn.GetColumnA().InitializeGizmo(GetToolOwner(), visualParams.columnVisualParams, gizmoMode, _handlePositionConstraints, _handleSnappingSettings);
+        columnAGizmo.SetParentEntity(this);
+        columnAGizmo.transform.SetParent(this.transform);
+
+        columnBGizmo = linkedColumn.GetColumnB().InitializeGizmo(GetToolOwner(), visualParams.columnVisualParams, gizmoMode, _handlePositionConstraints, _handleSnappingSettings);
+        columnBGizmo.SetParentEntity(this);
+        columnBGizmo.transform.SetParent(this.transform);
+    }
+
+    protected void SetupSegmentLink()
+    {
+        //Segment Link
+        segmentLink = Lantavo3DSegment.Create(segmentLink, linkedColumn.GetColumns()[0].GetMainSegment().GetPointA(), linkedColumn.GetColumns()[1].GetMainSegment().GetPointA(), this, false, -1, false);
+    }
+
+    protected void SetupSegmentLinkGizmo()
+    {
+        //Segment Link gizmo
+        List<LantavoPositionConstraint> constraints = new List<LantavoPositionConstraint>();
+        segmentLinkGizmo = segmentLink.InitializeGizmo(this.transform, GetToolOwner(), EGizmoMode.PASSIVE, false, visualParams.linkVisualParams, constraints, null, "");
+    }
+}

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ScpCompositeDesignEditorToolManager : ScpToolManager
+{
+    #region Attributes
+
+    [SerializeField] private ScpCompositeDesignToolParams compositeDesignToolParams;
+	[SerializeField] private ScpCompositeSegmentToolParams compositeSegmentToolParams;
+	[SerializeField] private ScpDesignSpawnerToolParams designSpawnerToolParams;
+	[SerializeField] private ScpDesignItemSpawnerToolParams _designItemSpawnerToolParams;
+	[SerializeField] private ScpCompositeDesignSpawnerToolParams _compositeDesignSpawnerToolParams;
+    [SerializeField] private ScpSimpleColumnToolParams simpleColumnToolParams;
+    [SerializeField] private ScpCompositeColumnToolParams compositeDesignColumnToolParams;
+    [SerializeField] private ScpLinkedColumnToolParams linkedColumnToolParams;
+    [SerializeField] private ScpChainedColumnToolParams chainedColumnToolParams;
+	[SerializeField] private ScpSurfaceObjectToolParams surfaceObjectToolParams;
+	
+
+	#endregion
+	
+    public override List<ScpToolParams> GetDefaultToolParams()
+    {
+	    List<ScpToolParams> toolParams = new();
+	    
+	    toolParams.Add(compositeDesignToolParams);
+	    toolParams.Add(compositeSegmentToolParams);
+	    toolParams.Add(_designItemSpawnerToolParams);
+	    toolParams.Add(_compositeDesignSpawnerToolParams);
+	    toolParams.Add(compositeDesignColumnToolParams);
+	    toolParams.Add(linkedColumnToolParams);
+	    toolParams.Add(chainedColumnToolParams);
+	    toolParams.Add(surfaceObjectToolParams);
+	    
+	    return toolParams;
+    }
+}

@@ -1,0 +1,7 @@
+public class ScpDesignItemLibDisplayer : ScpLibDisplayer
+{
+    protected override ScpLib GetLib()
+    {
+        return ScpLibManager.GetLibOfType<ScpDesignItemLib>();
+    }
+}

@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class ScpDesignItemSpawnerInspectorDescriptor : ScpInspectorDescriptor
+{
+    private ScpInspectorComponent anchorPlacementComponent;
+
+    public ScpDesignItemSpawnerInspectorDescriptor(ScpDesignItemSpawner designItemSpawner)
+        : base(designItemSpawner)
+    {}
+
+    public override void BindRefreshUIOnTarget()
+    {
+        ScpDesignSpawner designSpawner = targetEntity as ScpDesignSpawner;
+
+        designSpawner.onEndModification += RefreshUI;
+        designSpawner.onUpdateModification += RefreshUI;
+        designSpawner.onSpawnerTypeChanged += RefreshUI;
+    }
+
+    public override void UnbindRefreshUIOnTarget()
+    {
+        ScpDesignSpawner designSpawner = targetEntity as ScpDesignSpawner;
+
+        designSpawner.onEndModification -= RefreshUI;
+        designSpawner.onUpdateModification -= RefreshUI;
+        designSpawner.onSpawnerTypeChanged -= RefreshUI;
+    }
+
+    public override void CreateInspectorComponents(VisualElement parentVisualElement)
+    {
+        IScpEntity scpEntity = targetEntity;
+        ScpDesignItemSpawner designItemSpawner = scpEntity as ScpDesignItemSpawner;
+
+        if (designItemSpawner is null || parentVisualElement is null)
+        {
+            return;
+        }
+
+        VisualElement parentElement = parentVisualElement;
+
+        CreateInspectorComponent
+        (
+            parentElement,
+            new ScpInspectorGroup
+            (
+                () => "Design Item Spawner",
+
+                new List<ScpInspectorComponent>()
+                {
+                    new ScpInspectorRow
+                    (
+                        () => "Generation seed",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpIntField(designItemSpawner.SetGenerationSeed, designItemSpawner.GetGenerationSeed, new List<ScpInspectorComponent>() )
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Spawner Type",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpEnumDropdownField<EDesignSpawnerType>(designItemSpawner.GetSpawnerType, designItemSpawner.SetSpawnerType, new List<ScpInspectorComponent>() )
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Design Item",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpLibElementDropdownField<ScpDesignItem, ScpDesignItemLib>(designItemSpawner.GetDesignItem, designItemSpawner.SetDesignItem, new List<ScpInspectorComponent>() )
+                        }
+                    ),
+                }
+            )
+        );
+
+        anchorPlacementComponent = CreateInspectorComponent
+        (
+            parentVisualElement,
+            new ScpInspectorGroup
+            (
+                () => "Anchor Placement properties",
+
+                new List<ScpInspectorComponent>()
+                {
+                    new ScpInspectorRow
+                    (
+                        () => "Desired size X",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                desiredSize.x = value;
+                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                            },
+                            () => designItemSpawner.GetDesiredLocalSize().x,
+                            new List<ScpInspectorComponent>(), "", 2)
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Desired size Y",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                desiredSize.y = value;
+                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                            },
+                            () => designItemSpawner.GetDesiredLocalSize().y,
+                            new List<ScpInspectorComponent>(), "", 2)
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Desired size Z",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                desiredSize.z = value;
+                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                            },
+                            () => designItemSpawner.GetDesiredLocalSize().z,
+                            new List<ScpInspectorComponent>(), "", 2)
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Desired rotation X",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
+                                desiredRotationEulerAngles.x = value;
+
+                                desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
+
+                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                            },
+                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.x,
+                            new List<ScpInspectorComponent>(), "", 2, "°")
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Desired rotation Y",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
+                                desiredRotationEulerAngles.y = value;
+
+                                desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
+
+                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                            },
+                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.y,
+                            new List<ScpInspectorComponent>(), "", 2, "°")
+                        }
+                    ),
+
+                    new ScpInspectorRow
+                    (
+                        () => "Desired rotation Z",
+
+                        new List<ScpInspectorComponent>()
+                        {
+                            new ScpFloatField((value) =>
+                            {
+                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
+                                desiredRotationEulerAngles.z = value;
+
+                                desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
+
+                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                            },
+                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.z,
+                            new List<ScpInspectorComponent>(), "", 2, "°")
+                        }
+                    ),
+                }
+            )
+        );
+    }
+
+    public override void RefreshUI()
+    {
+        ScpDesignSpawner designSpawner = targetEntity as ScpDesignSpawner;
+
+        anchorPlacementComponent.SetVisibility(designSpawner.GetSpawnerType() == EDesignSpawnerType.ORIGIN_ANCHOR);
+
+        base.RefreshUI();
+    }
+}

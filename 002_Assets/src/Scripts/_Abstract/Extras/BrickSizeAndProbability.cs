@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public struct BrickSizeAndProbability
+{
+    public SurfaceFillingBrick brick;
+    public Vector2 size;
+    public float probability;
+}

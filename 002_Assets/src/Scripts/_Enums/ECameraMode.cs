@@ -1,0 +1,5 @@
+public enum ECameraMode 
+{
+    ORTHOGRAPHIC,
+    PERSPECTIVE
+}

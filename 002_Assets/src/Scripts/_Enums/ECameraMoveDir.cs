@@ -1,0 +1,6 @@
+public enum ECameraMoveDir 
+{
+    FORWARD,
+    SIDE,
+    UP
+}

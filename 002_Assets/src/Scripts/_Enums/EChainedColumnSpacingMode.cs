@@ -1,0 +1,5 @@
+public enum EChainedColumnSpacingMode 
+{
+    SPACE_AROUND,
+    SPACE_BETWEEN
+}

@@ -1,0 +1,6 @@
+public enum EChainedColumnSpreadingMode 
+{
+    FIXED_NB,
+    FIXED_SPACE,
+    FILL_BY_WIDTH
+}

@@ -1,0 +1,5 @@
+public enum EColumnAlignementMode 
+{
+    CENTER,
+    SIDE
+}

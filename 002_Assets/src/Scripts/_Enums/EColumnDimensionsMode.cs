@@ -1,0 +1,6 @@
+public enum EColumnDimensionsMode
+{
+    FREE,
+    FIXED,
+    MIN_MAX
+}

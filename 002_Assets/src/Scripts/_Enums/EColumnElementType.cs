@@ -1,0 +1,6 @@
+public enum EColumnElementType
+{
+    HYBRID,
+    MIDDLE,
+    END
+}

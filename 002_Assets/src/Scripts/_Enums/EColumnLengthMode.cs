@@ -1,0 +1,5 @@
+public enum EColumnLengthMode
+{
+    MIDDLE,
+    FULL_LENGTH
+}

@@ -1,0 +1,5 @@
+public enum EColumnPlacementMode
+{
+    FREE_COMPOSITE_DESIGN,
+    VERTICAL_WALL
+}

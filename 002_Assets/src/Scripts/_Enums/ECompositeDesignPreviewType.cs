@@ -1,0 +1,7 @@
+public enum ECompositeDesignPreviewType
+{
+    NONE,
+    NORMAL,
+    WINDOW,
+    DOOR
+}

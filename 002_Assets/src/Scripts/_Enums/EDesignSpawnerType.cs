@@ -1,0 +1,5 @@
+public enum EDesignSpawnerType 
+{
+    MAIN_SEGMENT,
+    ORIGIN_ANCHOR
+}

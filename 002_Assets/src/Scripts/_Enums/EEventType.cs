@@ -1,0 +1,8 @@
+public enum EEventType
+{
+	UPDATE,
+	FIXED_UPDATE,
+	LATE_UPDATE,
+	AWAKE,
+	START
+}

@@ -1,0 +1,9 @@
+public enum EFaceDirection 
+{
+    TOP,
+    BOTTOM,
+    LEFT,
+    RIGHT,
+    FORWARD,
+    BACKWARD
+}

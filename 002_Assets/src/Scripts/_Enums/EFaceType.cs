@@ -1,0 +1,6 @@
+public enum EFaceType 
+{
+    ERectangle,
+    ETriangle,
+    EPolygon
+}

@@ -1,0 +1,9 @@
+public enum EGameState
+{
+    NONE,
+    PLAYING,
+    PAUSED,
+    CLOSING,
+    LOGIN,
+    FILE_MANAGER
+}

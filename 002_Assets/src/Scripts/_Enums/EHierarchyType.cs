@@ -1,0 +1,6 @@
+public enum EHierarchyType
+{
+    ALL,
+    LEVEL,
+    COMPOSITE_EDITOR
+}

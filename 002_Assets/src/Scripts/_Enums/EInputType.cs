@@ -1,0 +1,6 @@
+public enum EInputType 
+{
+    TemplateEditor,
+    DesignEditor,
+    TransformTool
+}

@@ -1,0 +1,15 @@
+public enum ELibraryAssetType 
+{
+    NONE = 0,
+    WALL_FILLING_PARAM = 1,
+    FLOOR_FILLING_PARAM = 2,
+    STAIR_PRESET = 3,
+    TEXTURE_ITEM = 4,
+    MATERIAL_ELEMENT = 5,
+    COLUMN_PRESET = 6,
+    WINDOW_COMPOSITE_DESIGN = 7,
+    DOOR_COMPOSITE_DESIGN = 8,
+    ROOF_PRESET = 9,
+    DESIGN_ITEM = 10,
+    FOLDER = 11
+}

@@ -1,0 +1,6 @@
+public enum ELinkedColumnPointState
+{
+    FREE,
+    LINKED,
+    GRABBED
+}

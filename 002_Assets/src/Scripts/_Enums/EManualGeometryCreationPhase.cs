@@ -1,0 +1,6 @@
+public enum EManualGeometryCreationPhase
+{
+    NONE,
+    POINT_PLACING,
+    POLYGONS_CREATION
+}

@@ -1,0 +1,7 @@
+public enum EMeasurementMode
+{
+    NORMAL,
+    SUM,
+    AVERAGE,
+    COUNT
+}

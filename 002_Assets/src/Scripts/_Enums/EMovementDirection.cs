@@ -1,0 +1,11 @@
+public enum EMovementDirection 
+{
+    X,
+    Y,
+    Z,
+    XY,
+    XZ,
+    YZ,
+    All,
+    None
+}

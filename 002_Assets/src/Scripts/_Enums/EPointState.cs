@@ -1,0 +1,7 @@
+public enum EPointState 
+{
+    INSIDE,
+    OUTSIDE,
+    INTERSECTION,
+    BORDERPOINT
+}

@@ -1,0 +1,6 @@
+public enum ERotationMode 
+{
+    RANDOM,
+    FIXED,
+    SEQUENTIAL
+}

@@ -1,0 +1,6 @@
+public enum EScpDesignStyle 
+{
+    NONE,
+    LOWPOLY,
+    REALISTIC
+}

@@ -1,0 +1,5 @@
+public enum ESegmentLinkMode 
+{
+    PERCENTAGE,
+    DISTANCE_TO
+}

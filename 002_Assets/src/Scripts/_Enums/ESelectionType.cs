@@ -1,0 +1,5 @@
+public enum ESelectionType 
+{
+    ALL,
+    NORMAL
+}

@@ -1,0 +1,6 @@
+public enum ESnappingPriorityMode 
+{
+    FIRST,
+    CLOSEST,
+    FURTHEST
+}

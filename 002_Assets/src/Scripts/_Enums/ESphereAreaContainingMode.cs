@@ -1,0 +1,5 @@
+public enum ESphereAreaContainingMode 
+{
+    CONTAINS_SHAPE,
+    CONTAINED_IN_SHAPE
+}

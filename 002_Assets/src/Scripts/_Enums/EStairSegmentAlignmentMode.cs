@@ -1,0 +1,6 @@
+public enum EStairSegmentAlignmentMode 
+{
+    CENTER,
+    LEFT,
+    RIGHT
+}

@@ -1,0 +1,5 @@
+public enum ESurfaceCuttingMode 
+{
+    TRUNCATE,
+    INTERSECTION
+}

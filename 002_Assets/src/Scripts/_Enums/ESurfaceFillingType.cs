@@ -1,0 +1,8 @@
+public enum ESurfaceFillingType 
+{
+    STANDARD_BRICK,
+    DRY_STONE,
+    UNIFIED,
+    ROW_BRICK,
+    RAW
+}

@@ -1,0 +1,8 @@
+public enum ETextureType 
+{
+    EMainTexture,
+    ENormalMap,
+    EMetallicGlossMap,
+    EOcclusionMap,
+    EHeightMap
+}

@@ -1,0 +1,5 @@
+public enum EToolManagerMode 
+{
+    MAIN_LEVEL,
+    COMPOSITE_EDITOR
+}

@@ -1,0 +1,6 @@
+public enum ETransformToolType 
+{
+    Movement,
+    Rotation,
+    Scale
+}

@@ -1,0 +1,6 @@
+public enum ETransformVector 
+{
+    FORWARD,
+    RIGHT,
+    UP
+}

@@ -1,0 +1,6 @@
+using Cobra.Logging;
+
+public interface ILogCategory 
+{
+	public string Value { get; }
+}
