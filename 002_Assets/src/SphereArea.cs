@@ -33,7 +33,7 @@ public class SphereArea
         }
         center /= borderPoints.Count;
 
-        if (containingMode == ESphereAreaContainingMode.CONTAINING_SHAPE)
+        if (containingMode == ESphereAreaContainingMode.CONTAINS_SHAPE)
         {
             radius = 0;
             foreach (var borderPoint in borderPoints)

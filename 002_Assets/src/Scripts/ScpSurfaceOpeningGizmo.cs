@@ -493,7 +493,7 @@ public class ScpSurfaceOpeningGizmo : ScpGizmo
         Vector3 wallNormal = opening.GetParentWall().GetWallWorldNormal();
         float cosAngle = Vector3.Dot(cameraToBorderDirection, wallNormal);
 
-        EFaceDirection re = cosAngle < 0 ? EFaceDirection.NEGATIVE_Z : EFaceDirection.POSITIVE_Z;
+        EFaceDirection re = cosAngle < 0 ? EFaceDirection.BACKWARD : EFaceDirection.FORWARD;
         borderSizeBox.GetSizeBoxGizmo().SetFaceVisibility(re, true, true);
     }
     protected void UpdateBorderSizeBox()

@@ -40,7 +40,7 @@ public class ScpDesignItemEditor : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.DesignItemEditor);
+        SetDisplayerType(EUIDisplayerType.DESIGN_ITEM_EDITOR);
     }
     public override void Initialize()
     {
@@ -189,7 +189,7 @@ public class ScpDesignItemEditor : ScpUIDisplayer
     private ScpDesignItem CreateDesignItemFromPrefabName(string designItemPrefabName)
     {
         return ScpDesignItem.Create(ScpLibManager.GetLibOfType<ScpDesignItemLib>().GetMaxID() + 1,
-            designItemPrefabName, "", designItemPrefabName, new List<int>(), EScpDesignStyle.NotDefined, Vector3.zero,
+            designItemPrefabName, "", designItemPrefabName, new List<int>(), EScpDesignStyle.NONE, Vector3.zero,
             Vector3.one);
     }
 

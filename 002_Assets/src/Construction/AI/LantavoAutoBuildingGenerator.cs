@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using ByteCobra.Logging;
 using UnityEngine;
 
-public static class LantavoAutoBuildingGenerator
+public static class ScpAutoBuildingGenerator
 {
-    public static LantavoAutoBuildingInfos GenerateAutoBuildingInfos(int desiredRoomCount, int roomCountMargin, (int, int) roomSizesRange, int floorCount, float floorHeight, string buildingStyle)
+    public static ScpAutoBuildingInfos GenerateAutoBuildingInfos(int desiredRoomCount, int roomCountMargin, (int, int) roomSizesRange, int floorCount, float floorHeight, string buildingStyle)
     {
         for(int i=0;i <1000;i++)
         {
             try
             {
-                LantavoAutoBuildingInfos infos = _GenerateAutoBuildingInfos(desiredRoomCount, roomCountMargin, roomSizesRange, floorCount, floorHeight, buildingStyle);
+                ScpAutoBuildingInfos infos = _GenerateAutoBuildingInfos(desiredRoomCount, roomCountMargin, roomSizesRange, floorCount, floorHeight, buildingStyle);
                 if (infos != null) return infos;
             }
             catch (Exception e)
@@ -23,36 +23,36 @@ public static class LantavoAutoBuildingGenerator
         return null;
     }
 
-    private static LantavoAutoBuildingInfos _GenerateAutoBuildingInfos(int desiredRoomCount, int roomCountMargin, (int, int) roomSizesRange, int floorCount, float floorHeight, string buildingStyle)
+    private static ScpAutoBuildingInfos _GenerateAutoBuildingInfos(int desiredRoomCount, int roomCountMargin, (int, int) roomSizesRange, int floorCount, float floorHeight, string buildingStyle)
     {
         int averageRoomSize = (roomSizesRange.Item1 + roomSizesRange.Item2) / 2;
-        LantavoAutoRoomNodeGrid roomNodesGrid = ComputeRoomNodes(desiredRoomCount * averageRoomSize, roomCountMargin);
+        ScpAutoRoomNodeGrid roomNodesGrid = ComputeRoomNodes(desiredRoomCount * averageRoomSize, roomCountMargin);
 
-        List<LantavoAutoStairRoom> stairRooms = new();
+        List<ScpAutoStairRoom> stairRooms = new();
 
         // Compute floor 0
         int roomCount = 0;
-        List<LantavoAutoRoom> rooms = CreateRoomsFromNodes(roomNodesGrid, roomSizesRange, null, out LantavoAutoStairRoom stairRoom);
+        List<ScpAutoRoom> rooms = CreateRoomsFromNodes(roomNodesGrid, roomSizesRange, null, out ScpAutoStairRoom stairRoom);
         roomCount += rooms.Count;
         if(stairRoom != null) stairRooms.Add(stairRoom);
-        List<LantavoAutoRoomDoorLink> doorLinks = CreateDoorLinks(rooms);
-        List<LantavoAutoRoomWindowLink> windowLinks = CreateWindowLinks(rooms);
-        LantavoAutoBuildingFloorInfos floor0Infos = GenerateBuildingFloorInfos(rooms, doorLinks, windowLinks, stairRooms, 0f, buildingStyle);
+        List<ScpAutoRoomDoorLink> doorLinks = CreateDoorLinks(rooms);
+        List<ScpAutoRoomWindowLink> windowLinks = CreateWindowLinks(rooms);
+        ScpAutoBuildingFloorInfos floor0Infos = GenerateBuildingFloorInfos(rooms, doorLinks, windowLinks, stairRooms, 0f, buildingStyle);
         stairRooms.Clear();
 
-        List<LantavoAutoBuildingFloorInfos> floors = new() { floor0Infos };
+        List<ScpAutoBuildingFloorInfos> floors = new() { floor0Infos };
 
         for (int i = 1; i < floorCount; i++)
         {
             float height = i * floorHeight;
-            LantavoAutoRoomNodeGrid nodesGrid = roomNodesGrid.Clone();
-            LantavoAutoStairRoom prevStairRoom = stairRoom;
-            List<LantavoAutoRoom> floorRooms = CreateRoomsFromNodes(nodesGrid, roomSizesRange, prevStairRoom, out stairRoom);
+            ScpAutoRoomNodeGrid nodesGrid = roomNodesGrid.Clone();
+            ScpAutoStairRoom prevStairRoom = stairRoom;
+            List<ScpAutoRoom> floorRooms = CreateRoomsFromNodes(nodesGrid, roomSizesRange, prevStairRoom, out stairRoom);
             if(stairRoom != null) stairRooms.Add(stairRoom);
             roomCount += floorRooms.Count;
-            List<LantavoAutoRoomDoorLink> floorDoorLinks = CreateDoorLinks(floorRooms);
-            List<LantavoAutoRoomWindowLink> floorWindowLinks = CreateWindowLinks(floorRooms);
-            LantavoAutoBuildingFloorInfos floorInfos = GenerateBuildingFloorInfos(floorRooms, floorDoorLinks, floorWindowLinks, stairRooms, height, buildingStyle);
+            List<ScpAutoRoomDoorLink> floorDoorLinks = CreateDoorLinks(floorRooms);
+            List<ScpAutoRoomWindowLink> floorWindowLinks = CreateWindowLinks(floorRooms);
+            ScpAutoBuildingFloorInfos floorInfos = GenerateBuildingFloorInfos(floorRooms, floorDoorLinks, floorWindowLinks, stairRooms, height, buildingStyle);
             stairRooms.Clear();
             floors.Add(floorInfos);
         }
@@ -68,12 +68,12 @@ public static class LantavoAutoBuildingGenerator
             "the floor " + i;
         }
 
-        return new LantavoAutoBuildingInfos(floors, generalPrompt, perFloorPrompt);
+        return new ScpAutoBuildingInfos(floors, generalPrompt, perFloorPrompt);
     }
-    public static LantavoAutoRoomNodeGrid ComputeRoomNodes(int desiredRoomCount, int margin)
+    public static ScpAutoRoomNodeGrid ComputeRoomNodes(int desiredRoomCount, int margin)
     {
-        LantavoAutoRoomNodeGrid roomNodesGrid = new();
-        LantavoAutoRoomNode startNode = new(Vector2Int.zero, roomNodesGrid);
+        ScpAutoRoomNodeGrid roomNodesGrid = new();
+        ScpAutoRoomNode startNode = new(Vector2Int.zero, roomNodesGrid);
         roomNodesGrid.AddNode(startNode);
 
         ComputeRoomNodes(startNode, Vector2Int.zero, desiredRoomCount - 1, roomNodesGrid);
@@ -96,7 +96,7 @@ public static class LantavoAutoBuildingGenerator
         return roomNodesGrid;
     }
 
-    private static int ComputeRoomNodes(LantavoAutoRoomNode currentNode, Vector2Int previousDir, int remainingRoomCount, LantavoAutoRoomNodeGrid grid)
+    private static int ComputeRoomNodes(ScpAutoRoomNode currentNode, Vector2Int previousDir, int remainingRoomCount, ScpAutoRoomNodeGrid grid)
     {
         if(remainingRoomCount == 0) return 0;
 
@@ -112,7 +112,7 @@ public static class LantavoAutoBuildingGenerator
         for (int i = 0; i < nextNodesCount; i++)
         {
             Vector2Int nextPosition = possiblePositions[i];
-            LantavoAutoRoomNode nextNode = new(nextPosition, grid);
+            ScpAutoRoomNode nextNode = new(nextPosition, grid);
             currentNode.nextNodes.Add(nextNode);
             grid.AddNode(nextNode);
 
@@ -128,7 +128,7 @@ public static class LantavoAutoBuildingGenerator
         return remainingRoomCount;
     }
 
-    private static List<Vector2Int> GetNextPossiblePositions(Vector2Int currentPosition, Vector2Int previousDir, LantavoAutoRoomNodeGrid grid)
+    private static List<Vector2Int> GetNextPossiblePositions(Vector2Int currentPosition, Vector2Int previousDir, ScpAutoRoomNodeGrid grid)
     {
         List<Vector2Int> possiblePositions = new() { currentPosition + Vector2Int.left, currentPosition + Vector2Int.up, currentPosition + Vector2Int.right, currentPosition + Vector2Int.down };
 
@@ -153,31 +153,31 @@ public static class LantavoAutoBuildingGenerator
 
         return availablePositions;
     }
-    public static List<LantavoAutoRoom> CreateRoomsFromNodes(LantavoAutoRoomNodeGrid nodeGrid, (int, int) roomSizesRange, LantavoAutoStairRoom belowStairRoom, out LantavoAutoStairRoom stairRoom)
+    public static List<ScpAutoRoom> CreateRoomsFromNodes(ScpAutoRoomNodeGrid nodeGrid, (int, int) roomSizesRange, ScpAutoStairRoom belowStairRoom, out ScpAutoStairRoom stairRoom)
     {
-        List<LantavoAutoRoom> rooms = new();
+        List<ScpAutoRoom> rooms = new();
 
         // Create stair arrival room if needed
-        LantavoAutoStairArrivalRoom stairArrivalRoom = CreateStairArrivalRoom(nodeGrid, belowStairRoom);
+        ScpAutoStairArrivalRoom stairArrivalRoom = CreateStairArrivalRoom(nodeGrid, belowStairRoom);
         if (stairArrivalRoom != null) rooms.Add(stairArrivalRoom);
 
         // Create stair room
         stairRoom = CreateStairRoom(nodeGrid);
         if (stairRoom != null) rooms.Add(stairRoom);
 
-        foreach (LantavoAutoRoomNode node in nodeGrid.GetNodes())
+        foreach (ScpAutoRoomNode node in nodeGrid.GetNodes())
         {
-            LantavoAutoRoom newRoom = TryCreatingRoomFromNode(node, roomSizesRange);
+            ScpAutoRoom newRoom = TryCreatingRoomFromNode(node, roomSizesRange);
             if (newRoom != null) rooms.Add(newRoom);
         }
 
         // Merge rooms that are too small (not stair room)
         for (int i = 0; i < rooms.Count; i++)
         {
-            LantavoAutoRoom roomA = rooms[i];
-            if (roomA is not LantavoAutoStairRoom && roomA is not LantavoAutoStairArrivalRoom && roomA.GetNodes().Count < roomSizesRange.Item1)
+            ScpAutoRoom roomA = rooms[i];
+            if (roomA is not ScpAutoStairRoom && roomA is not ScpAutoStairArrivalRoom && roomA.GetNodes().Count < roomSizesRange.Item1)
             {
-                LantavoAutoRoom smallestNeighbouringRoom = FindSmallestNeighbouringRoom(roomA);
+                ScpAutoRoom smallestNeighbouringRoom = FindSmallestNeighbouringRoom(roomA);
                 if (smallestNeighbouringRoom != null)
                 {
                     rooms.Remove(roomA);
@@ -190,50 +190,50 @@ public static class LantavoAutoBuildingGenerator
         return rooms;
     }
 
-    private static LantavoAutoRoom TryCreatingRoomFromNode(LantavoAutoRoomNode node, (int, int) roomSizesRange)
+    private static ScpAutoRoom TryCreatingRoomFromNode(ScpAutoRoomNode node, (int, int) roomSizesRange)
     {
         if (node.room != null) return null;
 
         int desiredRoomSize = UnityEngine.Random.Range(roomSizesRange.Item1, roomSizesRange.Item2 + 1);
 
         // Find all nodes that are not already part of a room
-        List<LantavoAutoRoomNode> roomNodes = new() { node };
+        List<ScpAutoRoomNode> roomNodes = new() { node };
         FindRoomNodes(node, desiredRoomSize, ref roomNodes);
 
         // Create a new room from this node
-        LantavoAutoRoom room = new();
+        ScpAutoRoom room = new();
         room.SetRoomNodes(roomNodes);
         return room;
     }
 
     // Recursive
-    private static List<LantavoAutoRoomNode> FindRoomNodes(LantavoAutoRoomNode node, int roomSize, ref List<LantavoAutoRoomNode> roomNodes)
+    private static List<ScpAutoRoomNode> FindRoomNodes(ScpAutoRoomNode node, int roomSize, ref List<ScpAutoRoomNode> roomNodes)
     {
         if (roomNodes.Count == roomSize) return roomNodes;
 
-        foreach (LantavoAutoRoomNode nextNode in node.nextNodes)
+        foreach (ScpAutoRoomNode nextNode in node.nextNodes)
         {
             if (nextNode.room != null) continue;
 
             roomNodes.Add(nextNode);
             if (roomNodes.Count >= roomSize) return roomNodes;
 
-            List<LantavoAutoRoomNode> result = FindRoomNodes(nextNode, roomSize, ref roomNodes);
+            List<ScpAutoRoomNode> result = FindRoomNodes(nextNode, roomSize, ref roomNodes);
             if (result != null) return result;
         }
 
         return null;
     }
 
-    private static LantavoAutoRoom FindSmallestNeighbouringRoom(LantavoAutoRoom roomFrom)
+    private static ScpAutoRoom FindSmallestNeighbouringRoom(ScpAutoRoom roomFrom)
     {
-        List<LantavoAutoRoom> neighbours = roomFrom.GetNeighbours();
-        LantavoAutoRoom smallestRoom = null;
+        List<ScpAutoRoom> neighbours = roomFrom.GetNeighbours();
+        ScpAutoRoom smallestRoom = null;
         int smallestRoomSize = int.MaxValue;
 
-        foreach (LantavoAutoRoom neighbour in neighbours)
+        foreach (ScpAutoRoom neighbour in neighbours)
         {
-            if (neighbour is LantavoAutoStairArrivalRoom || neighbour is LantavoAutoStairRoom) continue;
+            if (neighbour is ScpAutoStairArrivalRoom || neighbour is ScpAutoStairRoom) continue;
             int neighbourSize = neighbour.GetNodes().Count;
             if (neighbourSize < smallestRoomSize)
             {
@@ -244,33 +244,33 @@ public static class LantavoAutoBuildingGenerator
         return smallestRoom;
     }
 
-    private static LantavoAutoStairArrivalRoom CreateStairArrivalRoom(LantavoAutoRoomNodeGrid grid, LantavoAutoStairRoom bellowStairRoom)
+    private static ScpAutoStairArrivalRoom CreateStairArrivalRoom(ScpAutoRoomNodeGrid grid, ScpAutoStairRoom bellowStairRoom)
     {
         if (bellowStairRoom == null) return null;
 
-        LantavoAutoStairArrivalRoom stairRoom = new(bellowStairRoom.stairPosition, bellowStairRoom.stairDirection);
+        ScpAutoStairArrivalRoom stairRoom = new(bellowStairRoom.stairPosition, bellowStairRoom.stairDirection);
 
         Vector2Int stairArrivalPosition = stairRoom.bellowStairPosition;
         Vector2Int stairArrivalDirection = stairRoom.bellowStairDirection;
 
         Vector2Int stairNextPosition = stairArrivalPosition + stairArrivalDirection;
 
-        LantavoAutoRoomNode stairArrivalNode = grid.FindNode(stairArrivalPosition);
-        LantavoAutoRoomNode stairNextNode = grid.FindNode(stairNextPosition);
-        stairRoom.SetRoomNodes(new List<LantavoAutoRoomNode> { stairArrivalNode, stairNextNode });
+        ScpAutoRoomNode stairArrivalNode = grid.FindNode(stairArrivalPosition);
+        ScpAutoRoomNode stairNextNode = grid.FindNode(stairNextPosition);
+        stairRoom.SetRoomNodes(new List<ScpAutoRoomNode> { stairArrivalNode, stairNextNode });
 
         return stairRoom;
     }
 
-    private static LantavoAutoStairRoom CreateStairRoom(LantavoAutoRoomNodeGrid grid)
+    private static ScpAutoStairRoom CreateStairRoom(ScpAutoRoomNodeGrid grid)
     {
-        List<LantavoAutoRoomNode> stairRoomNodes = FindRoomNodes(grid);
+        List<ScpAutoRoomNode> stairRoomNodes = FindRoomNodes(grid);
         if (stairRoomNodes == null) return null;
 
         Vector2Int stairPosition = stairRoomNodes[1].gridPosition;
         Vector2Int stairDirection = stairPosition - stairRoomNodes[0].gridPosition;
 
-        LantavoAutoStairRoom stairRoom = new(stairPosition, stairDirection);
+        ScpAutoStairRoom stairRoom = new(stairPosition, stairDirection);
 
         // Remove last node for the next stair room room
         stairRoomNodes.RemoveAt(stairRoomNodes.Count - 1);
@@ -280,23 +280,23 @@ public static class LantavoAutoBuildingGenerator
         return stairRoom;
     }
 
-    private static List<LantavoAutoRoomNode> FindRoomNodes(LantavoAutoRoomNodeGrid grid)
+    private static List<ScpAutoRoomNode> FindRoomNodes(ScpAutoRoomNodeGrid grid)
     {
-        List<LantavoAutoRoomNode> allNodes = grid.GetNodes();
+        List<ScpAutoRoomNode> allNodes = grid.GetNodes();
 
         // Loop on all nodes starting at random index
         int index = UnityEngine.Random.Range(0, allNodes.Count);
         for (int i = 0; i < allNodes.Count; i++)
         {
-            LantavoAutoRoomNode node = allNodes[(index + i) % allNodes.Count];
+            ScpAutoRoomNode node = allNodes[(index + i) % allNodes.Count];
 
-            List<LantavoAutoRoomNode> list = FindThreeNodesInLineFromNode(node, grid);
+            List<ScpAutoRoomNode> list = FindThreeNodesInLineFromNode(node, grid);
             if(list != null) return list;
         }
 
         return null;
     }
-    private static List<LantavoAutoRoomNode> FindThreeNodesInLineFromNode(LantavoAutoRoomNode node, LantavoAutoRoomNodeGrid grid)
+    private static List<ScpAutoRoomNode> FindThreeNodesInLineFromNode(ScpAutoRoomNode node, ScpAutoRoomNodeGrid grid)
     {
         Vector2Int[] directions = { Vector2Int.left, Vector2Int.up, Vector2Int.right, Vector2Int.down };
         
@@ -304,7 +304,7 @@ public static class LantavoAutoBuildingGenerator
         for (int i = 0; i < directions.Length; i++)
         {
             Vector2Int dir = directions[(index + i) % directions.Length];
-            List<LantavoAutoRoomNode> list = FindNodesInLineFromNode(node, dir, grid);
+            List<ScpAutoRoomNode> list = FindNodesInLineFromNode(node, dir, grid);
             if(list != null && list.Count >= 3)
             {
                 return list;
@@ -313,32 +313,32 @@ public static class LantavoAutoBuildingGenerator
         return null;
     }
 
-    private static List<LantavoAutoRoomNode> FindNodesInLineFromNode(LantavoAutoRoomNode node, Vector2Int direction, LantavoAutoRoomNodeGrid grid)
+    private static List<ScpAutoRoomNode> FindNodesInLineFromNode(ScpAutoRoomNode node, Vector2Int direction, ScpAutoRoomNodeGrid grid)
     {
         if(node == null) return null;
 
-        LantavoAutoRoomNode startNode = node;
+        ScpAutoRoomNode startNode = node;
 
-        LantavoAutoRoomNode secondNode = grid.FindNode(startNode.gridPosition + direction);
-        LantavoAutoRoomNode thirdNode = grid.FindNode(startNode.gridPosition + direction * 2);
+        ScpAutoRoomNode secondNode = grid.FindNode(startNode.gridPosition + direction);
+        ScpAutoRoomNode thirdNode = grid.FindNode(startNode.gridPosition + direction * 2);
         if(secondNode == null || thirdNode == null) return null;
         if (startNode.room != null || secondNode.room != null || thirdNode.room != null) return null;
 
         return new() { startNode, secondNode, thirdNode };
     }
-    public static List<LantavoAutoRoomDoorLink> CreateDoorLinks(List<LantavoAutoRoom> rooms)
+    public static List<ScpAutoRoomDoorLink> CreateDoorLinks(List<ScpAutoRoom> rooms)
     {
-        List<LantavoAutoRoomDoorLink> doorLinks = new();
+        List<ScpAutoRoomDoorLink> doorLinks = new();
 
         // Create doors between rooms
         for(int i=0;i < rooms.Count-1;i++)
         {
-            LantavoAutoRoom roomA = rooms[i];
+            ScpAutoRoom roomA = rooms[i];
             int roomALinks = 0;
 
             for(int j = i + 1; j < rooms.Count;j++) 
             { 
-                LantavoAutoRoom roomB = rooms[j];
+                ScpAutoRoom roomB = rooms[j];
                 roomALinks += TryCreatingRoomLink(roomA, roomB, ref doorLinks);
             }
 
@@ -351,7 +351,7 @@ public static class LantavoAutoBuildingGenerator
 
         return doorLinks;
     }
-    private static int TryCreatingRoomLink(LantavoAutoRoom roomA, LantavoAutoRoom roomB, ref List<LantavoAutoRoomDoorLink> doorLinks)
+    private static int TryCreatingRoomLink(ScpAutoRoom roomA, ScpAutoRoom roomB, ref List<ScpAutoRoomDoorLink> doorLinks)
     {
         // Test if the door already exists
         foreach(var doorLink in doorLinks)
@@ -370,14 +370,14 @@ public static class LantavoAutoBuildingGenerator
         Vector2 direction = (edge.Item2 - edge.Item1).normalized;
         Vector2 position = (edge.Item1 + edge.Item2) / 2;
 
-        LantavoAutoRoomDoorLink doorLink = new(roomA, roomB, position, direction);
+        ScpAutoRoomDoorLink doorLink = new(roomA, roomB, position, direction);
         doorLinks.Add(doorLink);
 
         return 1;
     }
 
 
-    private static List<(Vector2, Vector2)> FindCommonEdgesBetweenRooms(LantavoAutoRoom roomA, LantavoAutoRoom roomB)
+    private static List<(Vector2, Vector2)> FindCommonEdgesBetweenRooms(ScpAutoRoom roomA, ScpAutoRoom roomB)
     {
         List<(Vector2, Vector2)> commonEdges = new();
 
@@ -410,9 +410,9 @@ public static class LantavoAutoBuildingGenerator
         return commonEdges;
     }
 
-    public static List<LantavoAutoRoomWindowLink> CreateWindowLinks(List<LantavoAutoRoom> rooms)
+    public static List<ScpAutoRoomWindowLink> CreateWindowLinks(List<ScpAutoRoom> rooms)
     {
-        List<LantavoAutoRoomWindowLink> windowLinks = new();
+        List<ScpAutoRoomWindowLink> windowLinks = new();
 
         foreach(var room in rooms)
         {
@@ -421,11 +421,11 @@ public static class LantavoAutoBuildingGenerator
 
         return windowLinks;
     }
-    private static void TryCreatingWindowsInRoom(LantavoAutoRoom room, ref List<LantavoAutoRoomWindowLink> windowLinks)
+    private static void TryCreatingWindowsInRoom(ScpAutoRoom room, ref List<ScpAutoRoomWindowLink> windowLinks)
     {
         // Find all edges that are not linked to another room
-        List<LantavoAutoRoomEdge> roomEdges = room.GetRoomEdges();
-        List<LantavoAutoRoomEdge> freeRoomEdges = new();
+        List<ScpAutoRoomEdge> roomEdges = room.GetRoomEdges();
+        List<ScpAutoRoomEdge> freeRoomEdges = new();
         foreach(var edge in roomEdges)
         {
             if(!room.CanCreateOpeningOnWall(edge.pointA, edge.pointB)) continue;
@@ -437,30 +437,30 @@ public static class LantavoAutoBuildingGenerator
 
         for(int i = 0; i < windowCount; i++)
         {
-            LantavoAutoRoomEdge randomEdge = freeRoomEdges[UnityEngine.Random.Range(0, freeRoomEdges.Count)];
+            ScpAutoRoomEdge randomEdge = freeRoomEdges[UnityEngine.Random.Range(0, freeRoomEdges.Count)];
             Vector2 position = (randomEdge.pointA + randomEdge.pointB) / 2;
             Vector2 direction = (randomEdge.pointB - randomEdge.pointA).normalized;
             freeRoomEdges.Remove(randomEdge);
 
-            LantavoAutoRoomWindowLink windowLink = new(room, position, direction);
+            ScpAutoRoomWindowLink windowLink = new(room, position, direction);
             windowLinks.Add(windowLink);
         }
     }
 
-    public static LantavoAutoBuildingFloorInfos GenerateBuildingFloorInfos(List<LantavoAutoRoom> rooms, List<LantavoAutoRoomDoorLink> doorLinks, List<LantavoAutoRoomWindowLink> windowLinks, List<LantavoAutoStairRoom> stairRooms, float floorHeight, string buildingStyle)
+    public static ScpAutoBuildingFloorInfos GenerateBuildingFloorInfos(List<ScpAutoRoom> rooms, List<ScpAutoRoomDoorLink> doorLinks, List<ScpAutoRoomWindowLink> windowLinks, List<ScpAutoStairRoom> stairRooms, float floorHeight, string buildingStyle)
     {
         int roomCount = rooms.Count;
-        List<LantavoAutoFloorInfos> floors = GenerateFloorInfos(rooms, buildingStyle);
-        List<LantavoAutoWallInfos> walls = GenerateWallInfos(rooms, buildingStyle);
-        List<LantavoAutoDoorInfos> doors = GenerateDoorInfos(doorLinks, buildingStyle);
-        List<LantavoAutoWindowInfos> windows = GenerateWindowInfos(windowLinks, buildingStyle);
-        List<LantavoAutoStairInfos> stairs = GenerateStairInfos(stairRooms, floorHeight, buildingStyle);
+        List<ScpAutoFloorInfos> floors = GenerateFloorInfos(rooms, buildingStyle);
+        List<ScpAutoWallInfos> walls = GenerateWallInfos(rooms, buildingStyle);
+        List<ScpAutoDoorInfos> doors = GenerateDoorInfos(doorLinks, buildingStyle);
+        List<ScpAutoWindowInfos> windows = GenerateWindowInfos(windowLinks, buildingStyle);
+        List<ScpAutoStairInfos> stairs = GenerateStairInfos(stairRooms, floorHeight, buildingStyle);
 
-        return new LantavoAutoBuildingFloorInfos(floorHeight, walls, doors, windows, floors, stairs, roomCount);
+        return new ScpAutoBuildingFloorInfos(floorHeight, walls, doors, windows, floors, stairs, roomCount);
     }
-    private static List<LantavoAutoWallInfos> GenerateWallInfos(List<LantavoAutoRoom> rooms, string wallStyle)
+    private static List<ScpAutoWallInfos> GenerateWallInfos(List<ScpAutoRoom> rooms, string wallStyle)
     {
-        List<LantavoAutoWallInfos> wallInfos = new();
+        List<ScpAutoWallInfos> wallInfos = new();
         foreach(var room in rooms)
         {
             var roomWalls = GenerateRoomWallInfos(room, wallStyle);
@@ -484,9 +484,9 @@ public static class LantavoAutoBuildingGenerator
 
         return wallInfos;
     }
-    private static List<LantavoAutoWallInfos> GenerateRoomWallInfos(LantavoAutoRoom room, string wallStyle)
+    private static List<ScpAutoWallInfos> GenerateRoomWallInfos(ScpAutoRoom room, string wallStyle)
     {
-        List<LantavoAutoWallInfos> wallInfos = new();
+        List<ScpAutoWallInfos> wallInfos = new();
 
         var roomBorderPoints = room.GetRoomBorderPoints();
         for(int i=0;i < roomBorderPoints.Count;i++)
@@ -494,15 +494,15 @@ public static class LantavoAutoBuildingGenerator
             Vector2 p1 = roomBorderPoints[i];
             Vector2 p2 = roomBorderPoints[(i + 1) % roomBorderPoints.Count];
 
-            LantavoAutoWallInfos wallInfo = new(p1, p2, .3f, 2.5f, wallStyle);
+            ScpAutoWallInfos wallInfo = new(p1, p2, .3f, 2.5f, wallStyle);
             wallInfos.Add(wallInfo);
         }
 
         return wallInfos;
     }
-    private static List<LantavoAutoFloorInfos> GenerateFloorInfos(List<LantavoAutoRoom> rooms, string floorStyle)
+    private static List<ScpAutoFloorInfos> GenerateFloorInfos(List<ScpAutoRoom> rooms, string floorStyle)
     {
-        List<LantavoAutoFloorInfos> floorInfos = new();
+        List<ScpAutoFloorInfos> floorInfos = new();
         foreach(var room in rooms)
         {
             var roomFloorInfo = GenerateRoomFloorInfos(room.GetRoomBorderPoints(true), floorStyle);
@@ -512,45 +512,45 @@ public static class LantavoAutoBuildingGenerator
         return floorInfos;
     }
 
-    private static LantavoAutoFloorInfos GenerateRoomFloorInfos(List<Vector2> roomBorderPoints, string floorStyle)
+    private static ScpAutoFloorInfos GenerateRoomFloorInfos(List<Vector2> roomBorderPoints, string floorStyle)
     {
-        return new LantavoAutoFloorInfos(roomBorderPoints, .11f, floorStyle);
+        return new ScpAutoFloorInfos(roomBorderPoints, .11f, floorStyle);
     }
 
-    private static List<LantavoAutoDoorInfos> GenerateDoorInfos(List<LantavoAutoRoomDoorLink> doorLinks, string doorStyle)
+    private static List<ScpAutoDoorInfos> GenerateDoorInfos(List<ScpAutoRoomDoorLink> doorLinks, string doorStyle)
     {
-        List<LantavoAutoDoorInfos> doorInfos = new ();
+        List<ScpAutoDoorInfos> doorInfos = new ();
         foreach(var link in doorLinks)
         {
-            LantavoAutoDoorInfos doorInfo = new(link.doorPosition, link.doorDirection, 1.0f, 1.9f, doorStyle);
+            ScpAutoDoorInfos doorInfo = new(link.doorPosition, link.doorDirection, 1.0f, 1.9f, doorStyle);
             doorInfos.Add(doorInfo);
         }
 
         return doorInfos;
     }
 
-    private static List<LantavoAutoWindowInfos> GenerateWindowInfos(List<LantavoAutoRoomWindowLink> windowLinks, string windowStyle)
+    private static List<ScpAutoWindowInfos> GenerateWindowInfos(List<ScpAutoRoomWindowLink> windowLinks, string windowStyle)
     {
-        List<LantavoAutoWindowInfos> windowInfos = new();
+        List<ScpAutoWindowInfos> windowInfos = new();
 
         foreach(var link in windowLinks)
         {
-            LantavoAutoWindowInfos windowInfo = new(link.windowPosition, link.windowDirection, 1.0f, 1.5f, .4f, windowStyle);
+            ScpAutoWindowInfos windowInfo = new(link.windowPosition, link.windowDirection, 1.0f, 1.5f, .4f, windowStyle);
             windowInfos.Add(windowInfo);
         }
 
         return windowInfos;
     }
 
-    private static List<LantavoAutoStairInfos> GenerateStairInfos(List<LantavoAutoStairRoom> stairRooms, float floorHeight, string stairStyle)
+    private static List<ScpAutoStairInfos> GenerateStairInfos(List<ScpAutoStairRoom> stairRooms, float floorHeight, string stairStyle)
     {
-        List<LantavoAutoStairInfos> stairInfos = new();
+        List<ScpAutoStairInfos> stairInfos = new();
 
         foreach(var stairRoom in stairRooms)
         {
             Vector2 from = stairRoom.stairPosition - (Vector2)stairRoom.stairDirection / 2;
             Vector2 to = (Vector2)stairRoom.stairPosition + (Vector2)stairRoom.stairDirection / 2;
-            LantavoAutoStairInfos stairInfo = new(from, to, 2f, stairStyle);
+            ScpAutoStairInfos stairInfo = new(from, to, 2f, stairStyle);
             stairInfos.Add(stairInfo);
         }
 

@@ -5,16 +5,16 @@ using UnityEngine;
 
 
 [Serializable]
-public class LantavoAutoBuildingInfos
+public class ScpAutoBuildingInfos
 {
     // Prompts for training
     public string generalPrompt;
     public string perFloorPrompt;
 
     // Building Informations
-    public List<LantavoAutoBuildingFloorInfos> floors = new();
+    public List<ScpAutoBuildingFloorInfos> floors = new();
 
-    public LantavoAutoBuildingInfos(List<LantavoAutoBuildingFloorInfos> floors, string generalPrompt, string perFloorPrompt)
+    public ScpAutoBuildingInfos(List<ScpAutoBuildingFloorInfos> floors, string generalPrompt, string perFloorPrompt)
     {
         this.floors = floors;
         this.generalPrompt = generalPrompt;
@@ -23,43 +23,43 @@ public class LantavoAutoBuildingInfos
 }
 
 [Serializable]
-public class LantavoAutoSimpleBuildingInfosWrapper
+public class ScpAutoSimpleBuildingInfosWrapper
 {
     public string instruction;
-    public LantavoAutoSimpleBuildingInfos output;
+    public ScpAutoSimpleBuildingInfos output;
 
-    public LantavoAutoSimpleBuildingInfosWrapper(LantavoAutoBuildingInfos buildingInfos)
+    public ScpAutoSimpleBuildingInfosWrapper(ScpAutoBuildingInfos buildingInfos)
     {
         instruction = buildingInfos.generalPrompt;
-        output = new LantavoAutoSimpleBuildingInfos(buildingInfos);
+        output = new ScpAutoSimpleBuildingInfos(buildingInfos);
     }
 }
 
 [Serializable]
-public class LantavoAutoSimpleBuildingInfos
+public class ScpAutoSimpleBuildingInfos
 {
     // Building Informations
-    public List<LantavoAutoSimpleWallInfos> walls = new();
+    public List<ScpAutoSimpleWallInfos> walls = new();
 
-    public LantavoAutoSimpleBuildingInfos(LantavoAutoBuildingInfos buildingInfos)
+    public ScpAutoSimpleBuildingInfos(ScpAutoBuildingInfos buildingInfos)
     {
-        foreach (LantavoAutoBuildingFloorInfos floor in buildingInfos.floors)
+        foreach (ScpAutoBuildingFloorInfos floor in buildingInfos.floors)
         {
-            foreach (LantavoAutoWallInfos wall in floor.walls)
+            foreach (ScpAutoWallInfos wall in floor.walls)
             {
-                walls.Add(new LantavoAutoSimpleWallInfos(wall));
+                walls.Add(new ScpAutoSimpleWallInfos(wall));
             }
         }
     }
 }
 
 [Serializable]
-public class LantavoAutoSimpleWallInfos
+public class ScpAutoSimpleWallInfos
 {
     public int[] from = new int[2];
     public int[] to = new int[2];
 
-    public LantavoAutoSimpleWallInfos(LantavoAutoWallInfos wallInfos)
+    public ScpAutoSimpleWallInfos(ScpAutoWallInfos wallInfos)
     {
         int positionFromX = Mathf.FloorToInt(wallInfos.positionFrom.x * 10);
         int positionFromY = Mathf.FloorToInt(wallInfos.positionFrom.y * 10);
@@ -80,17 +80,17 @@ public class LantavoAutoSimpleWallInfos
 }
 
 [Serializable]
-public class LantavoAutoBuildingFloorInfos
+public class ScpAutoBuildingFloorInfos
 {
     public float floorHeight;
     public int roomCount;
-    public List<LantavoAutoWallInfos> walls = new();
-    public List<LantavoAutoDoorInfos> doors = new();
-    public List<LantavoAutoWindowInfos> windows = new();
-    public List<LantavoAutoFloorInfos> floors = new();
-    public List<LantavoAutoStairInfos> stairs = new();
+    public List<ScpAutoWallInfos> walls = new();
+    public List<ScpAutoDoorInfos> doors = new();
+    public List<ScpAutoWindowInfos> windows = new();
+    public List<ScpAutoFloorInfos> floors = new();
+    public List<ScpAutoStairInfos> stairs = new();
 
-    public LantavoAutoBuildingFloorInfos(float floorHeight, List<LantavoAutoWallInfos> walls, List<LantavoAutoDoorInfos> doors, List<LantavoAutoWindowInfos> windows, List<LantavoAutoFloorInfos> floors, List<LantavoAutoStairInfos> stairs, int roomCount)
+    public ScpAutoBuildingFloorInfos(float floorHeight, List<ScpAutoWallInfos> walls, List<ScpAutoDoorInfos> doors, List<ScpAutoWindowInfos> windows, List<ScpAutoFloorInfos> floors, List<ScpAutoStairInfos> stairs, int roomCount)
     {
         this.floorHeight = floorHeight;
         this.walls = walls;
@@ -103,7 +103,7 @@ public class LantavoAutoBuildingFloorInfos
 }
 
 [Serializable]
-public class LantavoAutoWallInfos
+public class ScpAutoWallInfos
 {
     public Vector2 positionFrom;
     public Vector2 positionTo;
@@ -111,7 +111,7 @@ public class LantavoAutoWallInfos
     public float height;
     public string styleName;
 
-    public bool IsSameAs(LantavoAutoWallInfos otherWallInfos)
+    public bool IsSameAs(ScpAutoWallInfos otherWallInfos)
     {
         return (positionFrom.AlmostEqual(otherWallInfos.positionFrom, 0.0001f) &&
             positionTo.AlmostEqual(otherWallInfos.positionTo, 0.0001f)) ||
@@ -119,7 +119,7 @@ public class LantavoAutoWallInfos
             positionTo.AlmostEqual(otherWallInfos.positionFrom, 0.0001f));
     }
 
-    public LantavoAutoWallInfos(Vector2 positionFrom, Vector2 positionTo, float thickness, float height, string styleName)
+    public ScpAutoWallInfos(Vector2 positionFrom, Vector2 positionTo, float thickness, float height, string styleName)
     {
         this.positionFrom = positionFrom;
         this.positionTo = positionTo;
@@ -129,7 +129,7 @@ public class LantavoAutoWallInfos
     }
 }
 [Serializable]
-public class LantavoAutoDoorInfos
+public class ScpAutoDoorInfos
 {
     public Vector2 position;
     public Vector2 direction;
@@ -137,7 +137,7 @@ public class LantavoAutoDoorInfos
     public float height;
     public string styleName;
 
-    public LantavoAutoDoorInfos(Vector2 position, Vector2 direction, float width, float height, string styleName)
+    public ScpAutoDoorInfos(Vector2 position, Vector2 direction, float width, float height, string styleName)
     {
         this.position = position;
         this.direction = direction;

@@ -36,7 +36,7 @@ public class ScpColumnPresetEditor : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.ColumnPresetEditor);
+        SetDisplayerType(EUIDisplayerType.COLUMN_PRESET_EDITOR);
     }
     public override void Initialize()
     {
@@ -161,7 +161,7 @@ private IEnumerator TakeAllMissingScreenshots()
         TileMeshBuilder.GetRef().SetShouldReverseTriangles(true);
 
         _columnPreview = ScpSimpleColumn.Create(null, null, columnPreset, Scp3DSegment.CreateEmpty(null, null, Vector3.zero, Vector3.one),
-            new ScpSimpleColumnInstanceParams(-1, EColumnAlignementMode.Centered, EColumnLengthMode.PresetOnly, 0f,
+            new ScpSimpleColumnInstanceParams(-1, EColumnAlignementMode.CENTER, EColumnLengthMode.PresetOnly, 0f,
                 EColumnPlacementMode.OnFloor), -1, true);
     }
 

@@ -475,17 +475,17 @@ public class HierarchyDisplayer : ScpUIDisplayer
         
         if (associatedEntity.IsSelected())
         {
-            ScpEntitySelector.RemoveFromSelection(associatedEntity, ESelectionType.Hierarchy, true);
+            ScpEntitySelector.RemoveFromSelection(associatedEntity, ESelectionType.NORMAL, true);
         }
         else
         {
             if (isPressingShiftKey)
             {
-                ScpEntitySelector.AddToSelection(associatedEntity, ESelectionType.Hierarchy, true);
+                ScpEntitySelector.AddToSelection(associatedEntity, ESelectionType.NORMAL, true);
             }
             else
             {
-                ScpEntitySelector.SetSelection(associatedEntity, ESelectionType.Hierarchy, true);
+                ScpEntitySelector.SetSelection(associatedEntity, ESelectionType.NORMAL, true);
             }
         }
     }

@@ -13,7 +13,7 @@ public class ScpSaveLevelDisplayer : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.SaveLevel);
+        SetDisplayerType(EUIDisplayerType.SAVE_LEVEL);
     }
 
     public override void Initialize()

@@ -55,27 +55,27 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
 
     private Dictionary<EToolName, string> mainToolIconsClasses = new Dictionary<EToolName, string>()
     {
-        { EToolName.Wall, "Icon_Wall" },
-        { EToolName.Opening, "Icon_Opening" },
-        { EToolName.Floor, "Icon_Floor" },
-        { EToolName.Stair, "Icon_Stair" },
-        { EToolName.Props, "Icon_Object" }
+        { EToolName.WALL, "Icon_Wall" },
+        { EToolName.OPENING, "Icon_Opening" },
+        { EToolName.FLOOR, "Icon_Floor" },
+        { EToolName.STAIR, "Icon_Stair" },
+        { EToolName.PROPS, "Icon_Object" }
     };
 
     private Dictionary<EToolName, List<ScpSubTool>> secondaryToolIconsClasses = new Dictionary<EToolName, List<ScpSubTool>>()
     {
-        {EToolName.Wall, new List<ScpSubTool>() { new ScpSubTool("Icon_Wall_Tool", OnWallSubToolClicked) } },
-        {EToolName.Opening, new List<ScpSubTool>() { new ScpSubTool("Icon_Door_Tool", OnDoorSubToolClicked), new ScpSubTool("Icon_Window_Tool", OnWindowSubToolClicked) } },
-        {EToolName.Floor, new List<ScpSubTool>() { new ScpSubTool("Icon_Floor_Tool", OnFloorSubToolClicked) } },
-        {EToolName.Column, new List<ScpSubTool>() { new ScpSubTool("Icon_Beam", OnColumnSubToolClicked) } },
-        {EToolName.Stair, new List<ScpSubTool>() { new ScpSubTool("Icon_Stair_Tool", OnStairSubToolClicked) } },
-        { EToolName.Roof, new List<ScpSubTool>() { new ScpSubTool("Icon_Roof_Tool", OnRoofNormalCreationButtonClicked), new ScpSubTool("Icon_Window_Tool", OnRoofAutoCreationButtonClicked) } },
-        {EToolName.Props, new List<ScpSubTool>() { new ScpSubTool("Icon_Move", OnPropsCreationButtonClicked) } }
+        {EToolName.WALL, new List<ScpSubTool>() { new ScpSubTool("Icon_Wall_Tool", OnWallSubToolClicked) } },
+        {EToolName.OPENING, new List<ScpSubTool>() { new ScpSubTool("Icon_Door_Tool", OnDoorSubToolClicked), new ScpSubTool("Icon_Window_Tool", OnWindowSubToolClicked) } },
+        {EToolName.FLOOR, new List<ScpSubTool>() { new ScpSubTool("Icon_Floor_Tool", OnFloorSubToolClicked) } },
+        {EToolName.FREE_COLUMN, new List<ScpSubTool>() { new ScpSubTool("Icon_Beam", OnColumnSubToolClicked) } },
+        {EToolName.STAIR, new List<ScpSubTool>() { new ScpSubTool("Icon_Stair_Tool", OnStairSubToolClicked) } },
+        { EToolName.ROOF, new List<ScpSubTool>() { new ScpSubTool("Icon_Roof_Tool", OnRoofNormalCreationButtonClicked), new ScpSubTool("Icon_Window_Tool", OnRoofAutoCreationButtonClicked) } },
+        {EToolName.PROPS, new List<ScpSubTool>() { new ScpSubTool("Icon_Move", OnPropsCreationButtonClicked) } }
     };
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.ToolBar);
+        SetDisplayerType(EUIDisplayerType.TOOL_BAR);
     }
     public override void Initialize()
     {
@@ -170,7 +170,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
         {
             if (ScpToolManager.GetRef()?.GetToolOfType(button.toolName) is ScpTool tool)
             {
-                if (tool.GetToolState() == EToolState.Active)
+                if (tool.GetToolState() == EToolState.ACTIVE)
                 {
                     if (button.isActive == false)
                     {
@@ -192,7 +192,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
         {
             if (ScpToolManager.GetRef()?.GetToolOfType(button.toolName) is ScpTool tool)
             {
-                if (tool.GetToolState() == EToolState.Active)
+                if (tool.GetToolState() == EToolState.ACTIVE)
                 {
                     button.visualElement.style.display = DisplayStyle.Flex;
                 }
@@ -212,20 +212,20 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
             return;
         }
 
-        if (tool.GetToolState() == EToolState.Active)
+        if (tool.GetToolState() == EToolState.ACTIVE)
         {
-            toolManager.ChangeAllToolsStates(EToolState.Passive, EToolName.NoToolSelected);
+            toolManager.ChangeAllToolsStates(EToolState.INACTIVE, EToolName.NONE);
         }
         else
         {
-            toolManager.ChangeToolStateFromType(toolName, EToolState.Active, EToolState.Passive);
+            toolManager.ChangeToolStateFromType(toolName, EToolState.ACTIVE, EToolState.INACTIVE);
         }
     }
 
     private static void OnWallSubToolClicked()
     {
         // Do something when wall icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Wall) is not ScpTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.WALL) is not ScpTool tool)
         {
             return;
         }
@@ -235,7 +235,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnDoorSubToolClicked()
     {
         // Do something when Door icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Opening) is not ScpSurfaceOpeningTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.OPENING) is not ScpSurfaceOpeningTool tool)
         {
             return;
         }
@@ -245,7 +245,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnWindowSubToolClicked()
     {
         // Do something when Window icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Opening) is not ScpSurfaceOpeningTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.OPENING) is not ScpSurfaceOpeningTool tool)
         {
             return;
         }
@@ -255,7 +255,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnFloorSubToolClicked()
     {
         // Do something when Floor icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Floor) is not ScpTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.FLOOR) is not ScpTool tool)
         {
             return;
         }
@@ -265,7 +265,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnColumnSubToolClicked()
     {
         // Do something when Column icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Column) is not ScpTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.FREE_COLUMN) is not ScpTool tool)
         {
             return;
         }
@@ -275,7 +275,7 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnStairSubToolClicked()
     {
         // Do something when Stair icon is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Stair) is not ScpTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.STAIR) is not ScpTool tool)
         {
             return;
         }
@@ -285,29 +285,29 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
     private static void OnRoofNormalCreationButtonClicked()
     {
         // Do something when roof normal creation button is clicked
-        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.Roof) is not ScpRoofTool tool)
+        if (ScpToolManager.GetRef()?.GetToolOfType(EToolName.ROOF) is not ScpRoofTool tool)
         {
             return;
         }
-        tool.SetRoofCreationMode(ScpRoofTool.ERoofCreationMode.General);
+        tool.SetRoofCreationMode(ScpRoofTool.ERoofCreationMode.MANUAL);
         tool.StartCreatingEntity();
     }
 
     private static void OnRoofAutoCreationButtonClicked()
     {
         // Do something when roof auto creation button is clicked
-        if (ScpToolManager.GetRef().GetToolOfType(EToolName.Roof) is not ScpRoofTool tool)
+        if (ScpToolManager.GetRef().GetToolOfType(EToolName.ROOF) is not ScpRoofTool tool)
         {
             return;
         }
-        tool.SetRoofCreationMode(ScpRoofTool.ERoofCreationMode.Straight);
+        tool.SetRoofCreationMode(ScpRoofTool.ERoofCreationMode.AUTO);
         tool.StartCreatingEntity();
     }
 
     private static void OnPropsCreationButtonClicked()
     {
         // Do something when props creation button is clicked
-        if (ScpToolManager.GetRef().GetToolOfType(EToolName.Props) is not ScpTool tool)
+        if (ScpToolManager.GetRef().GetToolOfType(EToolName.PROPS) is not ScpTool tool)
         {
             return;
         }

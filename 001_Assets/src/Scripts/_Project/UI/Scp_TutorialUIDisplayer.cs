@@ -87,7 +87,7 @@ public class ScpTutorialUIDisplayer : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.Tutorial);
+        SetDisplayerType(EUIDisplayerType.TUTORIAL);
     }
 
     public override void Initialize()

@@ -10,7 +10,7 @@ public class ScpUndoRedoDisplayer : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.UndoRedo);
+        SetDisplayerType(EUIDisplayerType.UNDO_REDO);
     }
 
     public override void Initialize()
@@ -33,10 +33,10 @@ public class ScpUndoRedoDisplayer : ScpUIDisplayer
     protected override void BindInteractions()
     {
         SubscribeToInput(
-            EInputAction.Tool_Undo, EInputPressStep.Pressed, 2
+            EInputAction.UNDO, EInputPressStep.PRESS_START, 2
             , Undo, true, true, false);
         SubscribeToInput(
-            EInputAction.Tool_Redo, EInputPressStep.Pressed, 2
+            EInputAction.REDO, EInputPressStep.PRESS_START, 2
             , Redo, true, true, false);
     }
 

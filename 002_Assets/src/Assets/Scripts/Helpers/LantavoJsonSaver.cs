@@ -1,19 +1,29 @@
 using ByteCobra.Logging;
 using System.IO;
 
-public static class LantavoJsonSaver
+public static class ScpJsonSaver
 {
     public static void SaveObjToJsonInResources(object obj, string path)
     {
+        // same path forms as GetSavedJsonFromResources: with or without "Assets/Resources/" and ".json"
+        path = path.Replace("Assets/Resources/", "");
+        path = path.Replace(".json", "");
+
+        string fullFilePath = Path.Combine(UnityEngine.Application.dataPath, "Resources", path + ".json");
+
+        ScpLog.Debug("Saving obj to json in resources at path: " + fullFilePath, LogCategories.LIBS);
+
+        Directory.CreateDirectory(Path.GetDirectoryName(fullFilePath));
+        File.WriteAllText(fullFilePath, UnityEngine.JsonUtility.ToJson(obj));
     }
 
     public static void SaveObjToJsonInFile(object obj, string fullFilePath)
     {
-        LantavoLog.Debug("Saving obj to json file at path: " + fullFilePath, LogCategories.LIBS);
+        ScpLog.Debug("Saving obj to json file at path: " + fullFilePath, LogCategories.LIBS);
 
         string json = UnityEngine.JsonUtility.ToJson(obj);
 
-        LantavoLog.Debug("JSON: " + json);
+        ScpLog.Debug("JSON: " + json);
 
         File.WriteAllText(fullFilePath, json);
     }
@@ -22,7 +32,7 @@ public static class LantavoJsonSaver
     {
         if (!File.Exists(fullFilePath))
         {
-            LantavoLog.Debug("No json found at " + fullFilePath, LogCategories.LIBS);
+            ScpLog.Debug("No json found at " + fullFilePath, LogCategories.LIBS);
             return null;
         }
 
@@ -31,7 +41,7 @@ public static class LantavoJsonSaver
 
     public static string GetSavedJsonFromResources(string path)
     {
-        LantavoLog.Debug("Trying to load json from " + path, LogCategories.LIBS);
+        ScpLog.Debug("Trying to load json from " + path, LogCategories.LIBS);
 
         path = path.Replace("Assets/Resources/", "");
         path = path.Replace(".json", "");
@@ -40,7 +50,7 @@ public static class LantavoJsonSaver
 
         if (textAsset == null)
         {
-            LantavoLog.Warning("No json found at " + path, LogCategories.LIBS);
+            ScpLog.Warning("No json found at " + path, LogCategories.LIBS);
             return null;
         }
 
@@ -48,7 +58,7 @@ public static class LantavoJsonSaver
 
         if (json.Length > 250) json = json.Substring(0, 250);
 
-        LantavoLog.Debug("Loaded json from " + path + " : " + json, LogCategories.LIBS);
+        ScpLog.Debug("Loaded json from " + path + " : " + json, LogCategories.LIBS);
 
         return textAsset.text;
     }

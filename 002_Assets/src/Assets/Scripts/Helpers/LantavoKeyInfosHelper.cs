@@ -35,15 +35,15 @@ public class EntityIDRedirectors
 }
 
 
-public static class LantavoKeyInfosHelper
+public static class ScpKeyInfosHelper
 {
-    public static void OptimizeEntityIDs(LantavoEntityKeyInfos entityKeyInfos, out int maxID, int minID = 0)
+    public static void OptimizeEntityIDs(ScpEntityKeyInfos entityKeyInfos, out int maxID, int minID = 0)
     {
-        List<LantavoEntityKeyInfos> entityKeyInfosList = new();
+        List<ScpEntityKeyInfos> entityKeyInfosList = new();
         entityKeyInfosList.Add(entityKeyInfos);
         OptimizeEntityIDs(entityKeyInfosList, out maxID, minID);
     }
-    public static void OptimizeEntityIDs(List<LantavoEntityKeyInfos> entityKeyInfosList, out int maxID, int minID = 0)
+    public static void OptimizeEntityIDs(List<ScpEntityKeyInfos> entityKeyInfosList, out int maxID, int minID = 0)
     {
         List<int> allIDs = new();
         foreach (var entityKeyInfos in entityKeyInfosList)

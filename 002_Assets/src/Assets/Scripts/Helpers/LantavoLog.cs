@@ -2,7 +2,7 @@ using ByteCobra.Logging;
 using ByteCobra.Logging.Settings;
 using System.Runtime.CompilerServices;
 
-public class LantavoLog
+public class ScpLog
 {
     public const string LOG_SIGNATURE = "%*__";
     public const string STACK_TRACE = "<<StackTrace>>";

@@ -158,7 +158,7 @@ public static class RayCastingHelper
 
     public static void SetIsMouseOverUI(bool value)
     {
-        LantavoLog.Debug("new value over ui: " + value, LogCategories.UI);
+        ScpLog.Debug("new value over ui: " + value, LogCategories.UI);
         isMouseOverUI = value;
     }
     public static bool IsMouseOverUI()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class MegaTextureExplorer : LantavoOpenable
+public class MegaTextureExplorer : ScpOpenable
 {
     //Required variables
     private TextureImporter textureImporter;

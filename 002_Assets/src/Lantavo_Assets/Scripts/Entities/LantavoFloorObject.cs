@@ -6,7 +6,7 @@ using Cobra.Logging;
 using UnityEngine;
 using Log = Cobra.Logging.Log;
 
-public class LantavoFloorObject : LantavoMultiSurfaceMesh
+public class ScpFloorObject : ScpMultiSurfaceMesh
 {
     public const float MIN_FLOOR_THICKNESS = 0.0f;
     public const float MAX_FLOOR_THICKNESS = 5.0f;
@@ -24,17 +24,17 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
     
     private float negativeThickness = DEFAULT_FLOOR_NEGATIVE_THICKNESS;
     private float positiveThickness;
-    private LantavoSurfaceFillingParam topSurfaceFillingParam;
-    private LantavoSurfaceFillingParam bottomSurfaceFillingParam;
-    private LantavoSurfaceFillingParam sideSurfaceFillingParam;
+    private ScpSurfaceFillingParam topSurfaceFillingParam;
+    private ScpSurfaceFillingParam bottomSurfaceFillingParam;
+    private ScpSurfaceFillingParam sideSurfaceFillingParam;
 
-    private LantavoSurfaceObject topSurfaceObject;
-    private LantavoSurfaceObject bottomSurfaceObject;
-    private List<LantavoSurfaceObject> sideSurfaceObjects;
+    private ScpSurfaceObject topSurfaceObject;
+    private ScpSurfaceObject bottomSurfaceObject;
+    private List<ScpSurfaceObject> sideSurfaceObjects;
 
-    private List<LantavoWorldPoint> borderPoints;
+    private List<ScpWorldPoint> borderPoints;
 
-    private List<Lantavo3DSegment> borderSegments;
+    private List<Scp3DSegment> borderSegments;
 
     private float topTextureScaleModifier = 1.0f;
     private float bottomTextureScaleModifier = 1.0f;
@@ -54,9 +54,9 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         base.EntityEdited();
     }
 
-    public override List<LantavoSurfaceObject> GetSurfaceObjects()
+    public override List<ScpSurfaceObject> GetSurfaceObjects()
     {
-        List<LantavoSurfaceObject> allSurfaceObjects = new List<LantavoSurfaceObject>();
+        List<ScpSurfaceObject> allSurfaceObjects = new List<ScpSurfaceObject>();
         if (topSurfaceObject != null)
             allSurfaceObjects.Add(topSurfaceObject);
         if (bottomSurfaceObject != null)
@@ -67,26 +67,26 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return allSurfaceObjects;
     }
 
-    public LantavoSurfaceObject GetTopSurfaceObject()
+    public ScpSurfaceObject GetTopSurfaceObject()
     {
         return topSurfaceObject;
     }
     
-    public LantavoSurfaceObject GetBottomSurfaceObject()
+    public ScpSurfaceObject GetBottomSurfaceObject()
     {
         return bottomSurfaceObject;
     }
 
-    public List<LantavoWorldPoint> GetBorderPoints()
+    public List<ScpWorldPoint> GetBorderPoints()
     {
         return borderPoints;
     }
 
-    public void SetBorderPoints(List<LantavoWorldPoint> newBorderPoints)
+    public void SetBorderPoints(List<ScpWorldPoint> newBorderPoints)
     {
         DeleteEntityLinkPorts();
         
-        borderPoints = newBorderPoints ?? new List<LantavoWorldPoint>();
+        borderPoints = newBorderPoints ?? new List<ScpWorldPoint>();
         if (!HasBeenInitialized())
             return;
         SetupBorderPoints();
@@ -100,14 +100,14 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             ClearMesh();
         }
 
-        CreateEntityLinkPorts(LantavoLevelManager.GetCurrentBuildingFloor());
+        CreateEntityLinkPorts(ScpLevelManager.GetCurrentBuildingFloor());
         
-        LantavoFloorObjectGizmo floorObjectGizmo = GetGizmo() as LantavoFloorObjectGizmo;
+        ScpFloorObjectGizmo floorObjectGizmo = GetGizmo() as ScpFloorObjectGizmo;
         if (floorObjectGizmo != null)
             floorObjectGizmo.Initialize();
     }
 
-    public void AddBorderPoint(LantavoWorldPoint newBorderPoint)
+    public void AddBorderPoint(ScpWorldPoint newBorderPoint)
     {
         // If the new border point is already considered a border, no need to re-add it
         if (borderPoints.Contains(newBorderPoint))
@@ -119,7 +119,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
 
         InitializeBorderSegments();
         
-        LantavoBuildingFloor currentBuildingFloor = LantavoLevelManager.GetCurrentBuildingFloor();
+        ScpBuildingFloor currentBuildingFloor = ScpLevelManager.GetCurrentBuildingFloor();
         if (currentBuildingFloor != null)
         {
             CreateBorderPointEntityLinkPort(borderPoints.Count - 1, currentBuildingFloor);
@@ -133,7 +133,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         onBorderPointInserted?.Invoke(borderPoints.Count - 1);
     }
 
-    public void InsertBorderPointAt(LantavoWorldPoint newBorderPoint, int index)
+    public void InsertBorderPointAt(ScpWorldPoint newBorderPoint, int index)
     {
         // If the new border point is already considered a border, no need to re-add it
         if (borderPoints.Contains(newBorderPoint))
@@ -153,7 +153,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         onBorderPointInserted?.Invoke(index);
     }
 
-    public void RemoveBorderPoint(LantavoWorldPoint borderPoint)
+    public void RemoveBorderPoint(ScpWorldPoint borderPoint)
     {
         // If the border point is not part of the border, there is nothing to remove
         if (!borderPoints.Contains(borderPoint))
@@ -185,7 +185,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
 
         Vector3 averageBorderPointsWorldPosition = Vector3.zero;
 
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             averageBorderPointsWorldPosition += borderPoint.GetWorldPosition();
         }
@@ -199,7 +199,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
     {
         List<Vector3> borderPointsWorldPositions = new List<Vector3>();
 
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPointsWorldPositions.Add(borderPoint.GetWorldPosition());
         }
@@ -207,7 +207,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return borderPointsWorldPositions;
     }
     
-    public List<Lantavo3DSegment> GetBorderSegments()
+    public List<Scp3DSegment> GetBorderSegments()
     {
         return borderSegments;
     }
@@ -257,12 +257,12 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             onThicknessChanged?.Invoke();
     }
 
-    public LantavoSurfaceFillingParam GetTopSurfaceFillingParam()
+    public ScpSurfaceFillingParam GetTopSurfaceFillingParam()
     {
         return topSurfaceFillingParam;
     }
     
-    public void SetTopSurfaceFillingParam(LantavoSurfaceFillingParam newSurfaceFillingParam)
+    public void SetTopSurfaceFillingParam(ScpSurfaceFillingParam newSurfaceFillingParam)
     {
         topSurfaceFillingParam = newSurfaceFillingParam;
         if (!HasBeenInitialized()) return;
@@ -275,12 +275,12 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         PlanMeshGeneration();
     }
     
-    public LantavoSurfaceFillingParam GetBottomSurfaceFillingParam()
+    public ScpSurfaceFillingParam GetBottomSurfaceFillingParam()
     {
         return bottomSurfaceFillingParam;
     }
     
-    public void SetBottomSurfaceFillingParam(LantavoSurfaceFillingParam newSurfaceFillingParam)
+    public void SetBottomSurfaceFillingParam(ScpSurfaceFillingParam newSurfaceFillingParam)
     {
         bottomSurfaceFillingParam = newSurfaceFillingParam;
         if (!HasBeenInitialized()) return;
@@ -293,17 +293,17 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         PlanMeshGeneration();
     }
     
-    public LantavoSurfaceFillingParam GetSideSurfaceFillingParam()
+    public ScpSurfaceFillingParam GetSideSurfaceFillingParam()
     {
         return sideSurfaceFillingParam;
     }
     
-    public void SetSideSurfaceFillingParam(LantavoSurfaceFillingParam newSurfaceFillingParam)
+    public void SetSideSurfaceFillingParam(ScpSurfaceFillingParam newSurfaceFillingParam)
     {
         sideSurfaceFillingParam = newSurfaceFillingParam;
         if (!HasBeenInitialized()) return;
         
-        foreach (LantavoSurfaceObject sideSurfaceObject in sideSurfaceObjects)
+        foreach (ScpSurfaceObject sideSurfaceObject in sideSurfaceObjects)
         {
             sideSurfaceObject.SetSurfaceFillingParam(newSurfaceFillingParam);
         }
@@ -341,7 +341,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             bottomSurfaceObject.SetTextureScaleModifier(newBottomTextureScaleModifier);
     }
     
-    public override LantavoInspectorDescriptor GetInspectorDescriptor() => new LantavoFloorInspectorDescriptor(this);
+    public override ScpInspectorDescriptor GetInspectorDescriptor() => new ScpFloorInspectorDescriptor(this);
     public override EToolName GetToolName() => EToolName.FLOOR;
     private const string FLOOR_ICON_CLASS = "Icon_Floor";
 
@@ -350,40 +350,40 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return FLOOR_ICON_CLASS;
     }
 
-    public static LantavoFloorObject CreateEmpty(ILantavoEntity parentEntity)
+    public static ScpFloorObject CreateEmpty(IScpEntity parentEntity)
     {
-        return Create(null, parentEntity, new LantavoFloorObjectParams(), -1, true);
+        return Create(null, parentEntity, new ScpFloorObjectParams(), -1, true);
     }
 
-    public static LantavoFloorObject CreateEmpty(ILantavoEntity parentEntity, params Vector3[] borderPointsPositions)
+    public static ScpFloorObject CreateEmpty(IScpEntity parentEntity, params Vector3[] borderPointsPositions)
     {
-        List<LantavoWorldPoint> borderPoints = new List<LantavoWorldPoint>();
+        List<ScpWorldPoint> borderPoints = new List<ScpWorldPoint>();
         foreach (Vector3 borderPointPosition in borderPointsPositions)
         {
-            LantavoWorldPoint borderPoint = LantavoWorldPoint.CreateWorld(null, borderPointPosition, parentEntity: null);
+            ScpWorldPoint borderPoint = ScpWorldPoint.CreateWorld(null, borderPointPosition, parentEntity: null);
             borderPoints.Add(borderPoint);
         }
         
-        LantavoFloorObjectParams floorObjectParams = new LantavoFloorObjectParams();
+        ScpFloorObjectParams floorObjectParams = new ScpFloorObjectParams();
         floorObjectParams.borderPoints = borderPoints;
         
         return Create(null, parentEntity, floorObjectParams, -1, true);
     }
 
-    public static LantavoFloorObject Create(LantavoFloorObject existingFloorObject, ILantavoEntity parentEntity, LantavoFloorObjectParams floorObjectParams, int entityID = -1, bool shouldRegisterEntity = true)
+    public static ScpFloorObject Create(ScpFloorObject existingFloorObject, IScpEntity parentEntity, ScpFloorObjectParams floorObjectParams, int entityID = -1, bool shouldRegisterEntity = true)
     {
-        return new LantavoFloorObjectFactory(new LantavoFloorObjectFactoryParams
+        return new ScpFloorObjectFactory(new ScpFloorObjectFactoryParams
         {
             existingEntity = existingFloorObject,
             entityID = entityID,
             shouldRegisterEntity = shouldRegisterEntity,
             shouldCreateEntityLinkPorts = true,
             
-            buildingFloor = parentEntity as LantavoBuildingFloor,
+            buildingFloor = parentEntity as ScpBuildingFloor,
             parentEntity = parentEntity,
             
             generationSeed = floorObjectParams.generationSeed,
-            floorPoints = floorObjectParams.borderPoints.ConvertAll(p => new LantavoOptionalWorldPoint(p)),
+            floorPoints = floorObjectParams.borderPoints.ConvertAll(p => new ScpOptionalWorldPoint(p)),
             positiveThickness = floorObjectParams.positiveThickness,
             negativeThickness = floorObjectParams.negativeThickness,
             topFillingParam = floorObjectParams.topSurfaceFillingParam,
@@ -392,10 +392,10 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         }).CreateEntity();
     }
 
-    protected void SetProperties(LantavoFloorObjectParams floorObjectParams, ILantavoEntity parentEntity, string newEntityName = "")
+    protected void SetProperties(ScpFloorObjectParams floorObjectParams, IScpEntity parentEntity, string newEntityName = "")
     {
         if (sideSurfaceObjects == null)
-            sideSurfaceObjects = new List<LantavoSurfaceObject>();
+            sideSurfaceObjects = new List<ScpSurfaceObject>();
         
         SetBorderPoints(floorObjectParams.borderPoints);
         topSurfaceFillingParam = floorObjectParams.topSurfaceFillingParam;
@@ -422,7 +422,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         base.BindListeners();
         
         // Listening to border points changes
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPoint.onPositionChanged += EntityEdited;
         }
@@ -433,7 +433,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         base.UnbindListeners();
         
         // Stop listening to border points changes
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPoint.onPositionChanged -= EntityEdited;
         }
@@ -442,11 +442,11 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
     public override void Delete()
     {
         // Removing this floor object from the level
-        LantavoBuildingFloor currentBuildingFloor = LantavoLevelManager.GetCurrentBuildingFloor();
+        ScpBuildingFloor currentBuildingFloor = ScpLevelManager.GetCurrentBuildingFloor();
         currentBuildingFloor?.UnregisterFloorObject(this);
 
         // Delete border points
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPoint?.Delete();
         }
@@ -464,7 +464,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             bottomSurfaceObject.Delete();
         if (sideSurfaceObjects != null)
         {
-            foreach (LantavoSurfaceObject sideSurfaceObject in sideSurfaceObjects)
+            foreach (ScpSurfaceObject sideSurfaceObject in sideSurfaceObjects)
             {
                 sideSurfaceObject.Delete();
             }
@@ -484,7 +484,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             borderPoints.Reverse();
         }
 
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPoint.SetParentEntity(this);
         }
@@ -492,11 +492,11 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         InitializeBorderSegments();
     }
 
-    protected LantavoSurfaceObject CreateSurfaceObject(LantavoSurfaceFillingParam surfaceFillingParam, bool shouldIntersect = true)
+    protected ScpSurfaceObject CreateSurfaceObject(ScpSurfaceFillingParam surfaceFillingParam, bool shouldIntersect = true)
     {
-        LantavoSurfaceObjectParams surfaceObjectParams = new LantavoSurfaceObjectParams(new List<LantavoWorldPoint>(), GetGenerationSeed(), false, 0,
+        ScpSurfaceObjectParams surfaceObjectParams = new ScpSurfaceObjectParams(new List<ScpWorldPoint>(), GetGenerationSeed(), false, 0,
             surfaceFillingParam, false);
-        LantavoSurfaceObject surfaceObject = LantavoSurfaceObject.Create(null, this, surfaceObjectParams, shouldRegisterEntity: true, -1, shouldCreateEntityLinkPorts: false);
+        ScpSurfaceObject surfaceObject = ScpSurfaceObject.Create(null, this, surfaceObjectParams, shouldRegisterEntity: true, -1, shouldCreateEntityLinkPorts: false);
         surfaceObject.SetEntityName(GetEntityName() + "_surfaceObject");
 
         surfaceObject.shouldIntersectOuterSurface = shouldIntersect;
@@ -512,7 +512,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
 
     public void UpdateAllSurfaces()
     {
-        if (LantavoStateManager.GetGameState() != EGameState.PLAYING)
+        if (ScpStateManager.GetGameState() != EGameState.PLAYING)
             return;
         UpdateTopSurface();
         UpdateBottomSurface();
@@ -550,7 +550,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         Vector3 lastPointWorldPosition = borderPoints.Last().GetWorldPosition();
 
         List<Vector3> surfacePointsWorldPositions = new List<Vector3>();
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             Vector3 borderPointWorldPosition = borderPoint.GetWorldPosition();
             if (!borderPointWorldPosition.AlmostEqual(lastPointWorldPosition))
@@ -571,7 +571,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
     private void UpdateSideSurfaces()
     {
         if (sideSurfaceObjects == null)
-            sideSurfaceObjects = new List<LantavoSurfaceObject>();
+            sideSurfaceObjects = new List<ScpSurfaceObject>();
         
         List<(Vector3, Vector3)> borderPointsWorldEdges = GetBorderPointsWorldEdges();
         int sideSurfacesCount = borderPointsWorldEdges.Count;
@@ -625,7 +625,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         {
             for (int i = sideSurfaceObjectsCount; i < desiredCount; i++)
             {
-                LantavoSurfaceObject sideSurfaceObject = CreateSurfaceObject(sideSurfaceFillingParam, shouldIntersect: false);
+                ScpSurfaceObject sideSurfaceObject = CreateSurfaceObject(sideSurfaceFillingParam, shouldIntersect: false);
                 this.sideSurfaceObjects.Add(sideSurfaceObject);
             }
             
@@ -635,7 +635,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         // Remove useless side surface objects
         for (int i = sideSurfaceObjectsCount - 1; i >= desiredCount; i--)
         {
-            LantavoSurfaceObject sideSurfaceObject = this.sideSurfaceObjects[i];
+            ScpSurfaceObject sideSurfaceObject = this.sideSurfaceObjects[i];
             
             this.sideSurfaceObjects.Remove(sideSurfaceObject);
             
@@ -651,7 +651,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
             return;
         
         if (borderSegments == null)
-            borderSegments = new List<Lantavo3DSegment>();
+            borderSegments = new List<Scp3DSegment>();
         
         UpdateBorderSegments();
     }
@@ -677,7 +677,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         {
             for (int i = borderSegmentsCount; i < desiredCount; i++)
             {
-                Lantavo3DSegment newBorderSegment = CreateBorderSegment(i);
+                Scp3DSegment newBorderSegment = CreateBorderSegment(i);
                 
                 borderSegments.Add(newBorderSegment);
             }
@@ -688,7 +688,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         // Remove useless border segments
         for (int i = borderSegmentsCount - 1; i >= desiredCount; i--)
         {
-            Lantavo3DSegment existingBorderSegment = borderSegments[i];
+            Scp3DSegment existingBorderSegment = borderSegments[i];
             
             borderSegments.Remove(existingBorderSegment);
             
@@ -696,18 +696,18 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         }
     }
 
-    private Lantavo3DSegment CreateBorderSegment(int borderSegmentIndex)
+    private Scp3DSegment CreateBorderSegment(int borderSegmentIndex)
     {
-        LantavoWorldPoint borderPointA = borderPoints[borderSegmentIndex];
-        LantavoWorldPoint borderPointB = borderPoints[(borderSegmentIndex + 1) % borderPoints.Count];
+        ScpWorldPoint borderPointA = borderPoints[borderSegmentIndex];
+        ScpWorldPoint borderPointB = borderPoints[(borderSegmentIndex + 1) % borderPoints.Count];
 
-        return new Lantavo3DSegmentFactory(new Lantavo3DSegmentFactoryParams
+        return new Scp3DSegmentFactory(new Scp3DSegmentFactoryParams
         {
             parentEntity = this,
             entityName = GetEntityName() + "_border_segment_" + borderSegmentIndex,
             hasControlOverPoints = false,
-            pointA = new LantavoOptionalWorldPoint(borderPointA),
-            pointB = new LantavoOptionalWorldPoint(borderPointB),
+            pointA = new ScpOptionalWorldPoint(borderPointA),
+            pointB = new ScpOptionalWorldPoint(borderPointB),
         }).CreateEntity();
     }
 
@@ -727,12 +727,12 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         if (borderSegments == null || borderSegments.Count <= borderSegmentIndex)
             return;
         
-        Lantavo3DSegment borderSegment = borderSegments[borderSegmentIndex];
+        Scp3DSegment borderSegment = borderSegments[borderSegmentIndex];
         if (borderSegment == null) 
             return;
 
-        LantavoWorldPoint borderPointA = borderPoints[borderSegmentIndex];
-        LantavoWorldPoint borderPointB = borderPoints[(borderSegmentIndex + 1) % borderPoints.Count];
+        ScpWorldPoint borderPointA = borderPoints[borderSegmentIndex];
+        ScpWorldPoint borderPointB = borderPoints[(borderSegmentIndex + 1) % borderPoints.Count];
 
         borderSegment.SetPointA(borderPointA, shouldUpdateReal: false);
         borderSegment.SetPointB(borderPointB, shouldUpdateReal: false);
@@ -743,7 +743,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         if (borderSegments == null)
             return;
         
-        foreach (Lantavo3DSegment borderSegment in borderSegments)
+        foreach (Scp3DSegment borderSegment in borderSegments)
         {
             borderSegment.Delete();
         }
@@ -751,9 +751,9 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         borderSegments.Clear();
     }
 
-    public LantavoFloorObjectGizmo InitializeGizmo(LantavoFloorObjectTool floorObjectTool, EGizmoMode gizmoMode, LantavoFloorObjectVisualParams visualParams, List<LantavoPositionConstraint> positionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    public ScpFloorObjectGizmo InitializeGizmo(ScpFloorObjectTool floorObjectTool, EGizmoMode gizmoMode, ScpFloorObjectVisualParams visualParams, List<ScpPositionConstraint> positionConstraints, ScpSnappingSettings handleSnappingSettings)
     {
-        LantavoFloorObjectGizmo tempGizmo = LantavoFloorObjectGizmo.Create(GetGizmo() as LantavoFloorObjectGizmo, floorObjectTool, transform, this, gizmoMode, visualParams, positionConstraints, handleSnappingSettings);
+        ScpFloorObjectGizmo tempGizmo = ScpFloorObjectGizmo.Create(GetGizmo() as ScpFloorObjectGizmo, floorObjectTool, transform, this, gizmoMode, visualParams, positionConstraints, handleSnappingSettings);
         
         SetGizmo(tempGizmo);
 
@@ -770,27 +770,27 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         base.OnUnselected();
     }
 
-    private LantavoWorldPointKeyInfos[] GetBorderPointsKeyInfos()
+    private ScpWorldPointKeyInfos[] GetBorderPointsKeyInfos()
     {
-        LantavoWorldPointKeyInfos[] borderPointsKeyInfos = new LantavoWorldPointKeyInfos[borderPoints.Count];
+        ScpWorldPointKeyInfos[] borderPointsKeyInfos = new ScpWorldPointKeyInfos[borderPoints.Count];
         
         for (int i = 0; i < borderPoints.Count; i++)
         {
-            borderPointsKeyInfos[i] = borderPoints[i].GetKeyInfos() as LantavoWorldPointKeyInfos;
+            borderPointsKeyInfos[i] = borderPoints[i].GetKeyInfos() as ScpWorldPointKeyInfos;
         }
 
         return borderPointsKeyInfos;
     }
 
-    public override LantavoEntityKeyInfos GetKeyInfos()
+    public override ScpEntityKeyInfos GetKeyInfos()
     {
         int parentEntityID = GetParentEntityID();
-        LantavoWorldPointKeyInfos[] borderPointsKeyInfos = GetBorderPointsKeyInfos();
+        ScpWorldPointKeyInfos[] borderPointsKeyInfos = GetBorderPointsKeyInfos();
         int topFillingParamID = topSurfaceFillingParam != null ? topSurfaceFillingParam.GetElementID() : -1;
         int bottomFillingParamID = bottomSurfaceFillingParam != null ? bottomSurfaceFillingParam.GetElementID() : -1;
         int sideFillingParamID = sideSurfaceFillingParam != null ? sideSurfaceFillingParam.GetElementID() : -1;
 
-        return new LantavoFloorObjectKeyInfos(GetEntityID(), parentEntityID, borderPointsKeyInfos, topFillingParamID,
+        return new ScpFloorObjectKeyInfos(GetEntityID(), parentEntityID, borderPointsKeyInfos, topFillingParamID,
             bottomFillingParamID, sideFillingParamID, GetPositiveThickness(), GetNegativeThickness(), GetGenerationSeed());
     }
 
@@ -799,7 +799,7 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return "Floor Object" + GetEntityID();
     }
 
-    public override void CreateEntityLinkPorts(LantavoBuildingFloor buildingFloor)
+    public override void CreateEntityLinkPorts(ScpBuildingFloor buildingFloor)
     {
         if (buildingFloor == null || borderPoints == null)
             return;
@@ -822,40 +822,40 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         base.CreateEntityLinkPorts(buildingFloor);
     }
     
-    private void CreateBorderPointEntityLinkPort(int borderPointIndex, LantavoBuildingFloor buildingFloor)
+    private void CreateBorderPointEntityLinkPort(int borderPointIndex, ScpBuildingFloor buildingFloor)
     {
         if (entityLinksPorts == null)
-            entityLinksPorts = new List<LantavoEntityLinkPort>();
+            entityLinksPorts = new List<ScpEntityLinkPort>();
 
-        LantavoEntityLinkPort borderPointPort = new LantavoPositionLinkPort(BORDER_POINT_PORT + "_" + borderPointIndex, this, () => GetBorderPoints()[borderPointIndex],
-            new LantavoWorldPointSnapHandler(() => GetBorderPoints()[borderPointIndex]), buildingFloor, GROUP_BORDER_POINTS);
+        ScpEntityLinkPort borderPointPort = new ScpPositionLinkPort(BORDER_POINT_PORT + "_" + borderPointIndex, this, () => GetBorderPoints()[borderPointIndex],
+            new ScpWorldPointSnapHandler(() => GetBorderPoints()[borderPointIndex]), buildingFloor, GROUP_BORDER_POINTS);
         borderPointPort.Initialize();
 
         entityLinksPorts.Add(borderPointPort);
     }
     
-    private void CreateBorderSegmentEntityLinkPort(int borderSegmentIndex, LantavoBuildingFloor buildingFloor)
+    private void CreateBorderSegmentEntityLinkPort(int borderSegmentIndex, ScpBuildingFloor buildingFloor)
     {
         if (borderSegments == null || borderSegments.Count <= borderSegmentIndex)
             return;
         
         if (entityLinksPorts == null)
-            entityLinksPorts = new List<LantavoEntityLinkPort>();
+            entityLinksPorts = new List<ScpEntityLinkPort>();
 
-        LantavoEntityLinkPort borderPointPort = new LantavoPositionLinkPort(BORDER_SEGMENT_PORT + "_" + borderSegmentIndex, this, () => GetBorderSegments()[borderSegmentIndex],
-            new LantavoSegmentSnapHandler(() => GetBorderSegments()[borderSegmentIndex]), buildingFloor, GROUP_BORDER_SEGMENTS);
+        ScpEntityLinkPort borderPointPort = new ScpPositionLinkPort(BORDER_SEGMENT_PORT + "_" + borderSegmentIndex, this, () => GetBorderSegments()[borderSegmentIndex],
+            new ScpSegmentSnapHandler(() => GetBorderSegments()[borderSegmentIndex]), buildingFloor, GROUP_BORDER_SEGMENTS);
         borderPointPort.Initialize();
 
         entityLinksPorts.Add(borderPointPort);
     }
     
-    private void CreateSurfaceEntityLinkPort(LantavoSurfaceObjectSnapHandler.GetSurfaceObjectDelegate getSurfaceObjectDelegate, string borderSurfacePortName, LantavoBuildingFloor buildingFloor)
+    private void CreateSurfaceEntityLinkPort(ScpSurfaceObjectSnapHandler.GetSurfaceObjectDelegate getSurfaceObjectDelegate, string borderSurfacePortName, ScpBuildingFloor buildingFloor)
     {
         if (entityLinksPorts == null)
-            entityLinksPorts = new List<LantavoEntityLinkPort>();
+            entityLinksPorts = new List<ScpEntityLinkPort>();
 
-        LantavoEntityLinkPort surfacePort = new LantavoPositionLinkPort(borderSurfacePortName, this, () => getSurfaceObjectDelegate(),
-            new LantavoSurfaceObjectSnapHandler(getSurfaceObjectDelegate), buildingFloor, GROUP_SURFACES_PORTS);
+        ScpEntityLinkPort surfacePort = new ScpPositionLinkPort(borderSurfacePortName, this, () => getSurfaceObjectDelegate(),
+            new ScpSurfaceObjectSnapHandler(getSurfaceObjectDelegate), buildingFloor, GROUP_SURFACES_PORTS);
         surfacePort.Initialize();
 
         entityLinksPorts.Add(surfacePort);
@@ -866,9 +866,9 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return 2;
     }
 
-    public override List<ILantavoEntity> GetChildrenEntitiesFromWhichThisDepends()
+    public override List<IScpEntity> GetChildrenEntitiesFromWhichThisDepends()
     {
-        List<ILantavoEntity> childrenEntities = base.GetChildrenEntitiesFromWhichThisDepends();
+        List<IScpEntity> childrenEntities = base.GetChildrenEntitiesFromWhichThisDepends();
         
         // Add border points
         childrenEntities.AddRange(GetBorderPoints());
@@ -876,9 +876,9 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return childrenEntities;
     }
 
-    public override List<ILantavoEntity> GetModificationDependantEntities()
+    public override List<IScpEntity> GetModificationDependantEntities()
     {
-        List<ILantavoEntity> subSurfaceObjects = base.GetModificationDependantEntities();
+        List<IScpEntity> subSurfaceObjects = base.GetModificationDependantEntities();
         
         // Add sub surfaces
         if (GetSurfaceObjects() != null)
@@ -891,21 +891,21 @@ public class LantavoFloorObject : LantavoMultiSurfaceMesh
         return subSurfaceObjects;
     }
     
-    public override void OnUpdateModification(ILantavoEntity sourceEntity)
+    public override void OnUpdateModification(IScpEntity sourceEntity)
     {
         UpdateAllSurfaces();
         
         base.OnUpdateModification(sourceEntity);
     }
     
-    public override void OnInstantModification(ILantavoEntity sourceEntity)
+    public override void OnInstantModification(IScpEntity sourceEntity)
     {
         UpdateAllSurfaces();
         
         base.OnInstantModification(sourceEntity);
     }
 
-    public override void OnEndModification(ILantavoEntity sourceEntity)
+    public override void OnEndModification(IScpEntity sourceEntity)
     {
         base.OnEndModification(sourceEntity);
 

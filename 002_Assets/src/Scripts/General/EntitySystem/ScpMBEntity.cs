@@ -739,7 +739,7 @@ public class ScpMBEntity : ScpInputReceiverMB, IScpEntity
 
         if (gizmo != null)
         {
-            EGizmoMode gizmoMode = (GetToolOwner() == null || GetToolOwner().IsToolActive()) ? EGizmoMode.INACTIVE : EGizmoMode.OFF;
+            EGizmoMode gizmoMode = (GetToolOwner() == null || GetToolOwner().IsToolActive()) ? EGizmoMode.PASSIVE : EGizmoMode.DISABLED;
             gizmo.SetGizmoMode(gizmoMode);
         }
     } 
@@ -842,7 +842,7 @@ public class ScpMBEntity : ScpInputReceiverMB, IScpEntity
             dependantEntities.Add(link);
         }
 
-        if (gizmo != null && gizmo.GetGizmoMode() != EGizmoMode.OFF)
+        if (gizmo != null && gizmo.GetGizmoMode() != EGizmoMode.DISABLED)
         {
             dependantEntities.Add(gizmo);
         }

@@ -4,28 +4,28 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
+public class ScpSurfaceFillingEditor : ScpUIDisplayer
 {
     [SerializeField] private VisualTreeAsset surfaceFillingParamUIPrefab = null;
     [SerializeField] private VisualTreeAsset possibleBrickUIPrefab = null;
     [SerializeField] private VisualTreeAsset possibleRowBrickUIPrefab = null;
     [SerializeField] private VisualTreeAsset elementPreviewPrefab = null;
 
-    private List<LantavoSurfaceFillingParamUIElement> surfaceFillingParamUIElements = new List<LantavoSurfaceFillingParamUIElement>();
-    private List<LantavoPossibleBrickInfosDisplayer> possibleBrickInfosDisplayers = new List<LantavoPossibleBrickInfosDisplayer>();
-    private List<LantavoPossibleRowBrickInfosDisplayer> possibleRowBrickInfosDisplayers = new List<LantavoPossibleRowBrickInfosDisplayer>();
+    private List<ScpSurfaceFillingParamUIElement> surfaceFillingParamUIElements = new List<ScpSurfaceFillingParamUIElement>();
+    private List<ScpPossibleBrickInfosDisplayer> possibleBrickInfosDisplayers = new List<ScpPossibleBrickInfosDisplayer>();
+    private List<ScpPossibleRowBrickInfosDisplayer> possibleRowBrickInfosDisplayers = new List<ScpPossibleRowBrickInfosDisplayer>();
     private List<TextureItemPreviewUIElement> textureItemPreviewUIElements = new List<TextureItemPreviewUIElement>();
     private List<FillingParamPreviewUIElement> fillingParamPreviewUIElements = new List<FillingParamPreviewUIElement>();
 
-    private LantavoSurfaceFillingParam currentSurfaceFillingParam = null;
-    private LantavoWall exampleWall = null;
-    private LantavoFloorObject exampleFloor = null;
+    private ScpSurfaceFillingParam currentSurfaceFillingParam = null;
+    private ScpWall exampleWall = null;
+    private ScpFloorObject exampleFloor = null;
     private Vector2 exampleSize = new Vector2(2.0f, 2.0f);
     private float screenshotTextureScaleValue = 0.2f;
     private const int DEFAULT_FILLING_PARAM_ID = 21;
 
-    [SerializeField] private LantavoScreenShotter wallScreenShotter = null;
-    [SerializeField] private LantavoScreenShotter floorScreenShotter = null;
+    [SerializeField] private ScpScreenShotter wallScreenShotter = null;
+    [SerializeField] private ScpScreenShotter floorScreenShotter = null;
     
     private const string ROOT_NAME = "SurfaceFillingEditor";
     private const string SCENE_WINDOW_NAME = "EditWindow_HoverTrigger";
@@ -268,7 +268,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         
         saveButton.clickable.clicked += () =>
         {
-            LantavoLibManager.GetSurfaceFillingParamLib().SaveLib();
+            ScpLibManager.GetSurfaceFillingParamLib().SaveLib();
         };
 
         exampleSizeXInputField.RegisterCallback<FocusOutEvent>(_ =>
@@ -389,7 +389,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void RefreshSurfaceFillingParamUI()
     {
-        foreach (LantavoSurfaceFillingParamUIElement elem in surfaceFillingParamUIElements)
+        foreach (ScpSurfaceFillingParamUIElement elem in surfaceFillingParamUIElements)
         {
             if (elem.surfaceFillingParam == currentSurfaceFillingParam)
             {
@@ -426,14 +426,14 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void RefreshTileFillingParamInspectorUI()
     {
-        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is LantavoTileSurfaceFillingParam))
+        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is ScpTileSurfaceFillingParam))
         {
             tileFillingParamVisualElement.style.display = DisplayStyle.None;
             return;
         }
         tileFillingParamVisualElement.style.display = DisplayStyle.Flex;
 
-        LantavoTileSurfaceFillingParam lantavoTileSurfaceFillingParam = currentSurfaceFillingParam as LantavoTileSurfaceFillingParam;
+        ScpTileSurfaceFillingParam lantavoTileSurfaceFillingParam = currentSurfaceFillingParam as ScpTileSurfaceFillingParam;
 
         Vector2 tileBaseSize = lantavoTileSurfaceFillingParam.GetTileBaseSize();
         tileBaseSizeXTextField.value = tileBaseSize.x.ToString();
@@ -443,8 +443,8 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         tileMinSizeFactorTextField.value = lantavoTileSurfaceFillingParam.GetTileMinSizeFactor().ToString();
 
         int jointFillingParamID = lantavoTileSurfaceFillingParam.GetJointFillingParamID();
-        LantavoSurfaceFillingParamLib libRef = LantavoLibManager.GetSurfaceFillingParamLib();
-        LantavoSurfaceFillingParam jointFillingParam = null;
+        ScpSurfaceFillingParamLib libRef = ScpLibManager.GetSurfaceFillingParamLib();
+        ScpSurfaceFillingParam jointFillingParam = null;
         if (jointFillingParamID != -1)
         {
             jointFillingParam = libRef.GetSurfaceFillingParamByID(jointFillingParamID);
@@ -471,7 +471,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void RefreshRowFillingParamProperties()
     {
-        LantavoRowBrickFillingParam lantavoRowBrickFillingParam = currentSurfaceFillingParam as LantavoRowBrickFillingParam;
+        ScpRowBrickFillingParam lantavoRowBrickFillingParam = currentSurfaceFillingParam as ScpRowBrickFillingParam;
         if (lantavoRowBrickFillingParam == null)
         {
             rowFillingParamVisualElement.style.display = DisplayStyle.None;
@@ -492,7 +492,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void RefreshPossibleBrickDisplayers()
     {
-        foreach (LantavoPossibleBrickInfosDisplayer possibleBrickInfoDisplayer in possibleBrickInfosDisplayers)
+        foreach (ScpPossibleBrickInfosDisplayer possibleBrickInfoDisplayer in possibleBrickInfosDisplayers)
         {
             possibleBrickInfoDisplayer.RefreshUI();
         }
@@ -549,7 +549,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         RefreshUI();
     }
 
-    private void OnSurfaceFillingParamSelected(LantavoSurfaceFillingParam surfaceFillingParam)
+    private void OnSurfaceFillingParamSelected(ScpSurfaceFillingParam surfaceFillingParam)
     {
         currentSurfaceFillingParam = surfaceFillingParam;
         RefreshPossibleBricksList();
@@ -599,7 +599,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     {
         string fieldValue = fillingParamTypeDropdownField.value;
         ESurfaceFillingType surfaceFillingType = (ESurfaceFillingType)Enum.Parse(typeof(ESurfaceFillingType), fieldValue);
-        LantavoSurfaceFillingParam newSurfaceFillingParam = null;
+        ScpSurfaceFillingParam newSurfaceFillingParam = null;
 
         if (surfaceFillingType == ESurfaceFillingType.STANDARD_BRICK)
         {
@@ -611,14 +611,14 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         }
         else if (surfaceFillingType == ESurfaceFillingType.CUSTOM)
         {
-            newSurfaceFillingParam = new LantavoUnifiedSurfaceFillingParam();
+            newSurfaceFillingParam = new ScpUnifiedSurfaceFillingParam();
         }
         else if (surfaceFillingType == ESurfaceFillingType.ROW_BRICK)
         {
-            newSurfaceFillingParam = new LantavoRowBrickFillingParam();
+            newSurfaceFillingParam = new ScpRowBrickFillingParam();
         }
 
-        LantavoLibManager.GetSurfaceFillingParamLib().AddSurfaceFillingParam(newSurfaceFillingParam);
+        ScpLibManager.GetSurfaceFillingParamLib().AddSurfaceFillingParam(newSurfaceFillingParam);
         currentSurfaceFillingParam = newSurfaceFillingParam;
         RefreshSurfaceFillingParamsLibraryList();
         RefreshUI();
@@ -674,7 +674,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void OnTileBaseSizeXChanged(string newValue)
     {
-        LantavoTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as LantavoTileSurfaceFillingParam;
+        ScpTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as ScpTileSurfaceFillingParam;
         if (tileSurfaceFillingParam == null)
         {
             return;
@@ -692,7 +692,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void OnTileBaseSizeYChanged(string newValue)
     {
-        LantavoTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as LantavoTileSurfaceFillingParam;
+        ScpTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as ScpTileSurfaceFillingParam;
         if (tileSurfaceFillingParam == null)
         {
             return;
@@ -710,7 +710,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void OnTileMaxSizeFactorChanged(string newValue)
     {
-        LantavoTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as LantavoTileSurfaceFillingParam;
+        ScpTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as ScpTileSurfaceFillingParam;
         if (tileSurfaceFillingParam == null)
         {
             return;
@@ -726,7 +726,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void OnTileMinSizeFactorChanged(string newValue)
     {
-        LantavoTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as LantavoTileSurfaceFillingParam;
+        ScpTileSurfaceFillingParam tileSurfaceFillingParam = currentSurfaceFillingParam as ScpTileSurfaceFillingParam;
         if (tileSurfaceFillingParam == null)
         {
             return;
@@ -742,7 +742,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void OnRowHeightMinChanged(string newValue)
     {
-        LantavoRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as LantavoRowBrickFillingParam;
+        ScpRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as ScpRowBrickFillingParam;
         if (rowBrickFillingParam == null)
         {
             return;
@@ -758,7 +758,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void OnRowHeightMaxChanged(string newValue)
     {
-        LantavoRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as LantavoRowBrickFillingParam;
+        ScpRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as ScpRowBrickFillingParam;
         if (rowBrickFillingParam == null)
         {
             return;
@@ -774,7 +774,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void OnRowAlternatePatternChanged(string newValue)
     {
-        LantavoRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as LantavoRowBrickFillingParam;
+        ScpRowBrickFillingParam rowBrickFillingParam = currentSurfaceFillingParam as ScpRowBrickFillingParam;
         if (rowBrickFillingParam == null)
         {
             return;
@@ -798,14 +798,14 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     {
         ClearSurfaceFillingParamsLibrary();
 
-        List<LantavoSurfaceFillingParam> surfaceFillingParams = LantavoLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParams();
-        foreach (LantavoSurfaceFillingParam surfaceFillingParam in surfaceFillingParams)
+        List<ScpSurfaceFillingParam> surfaceFillingParams = ScpLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParams();
+        foreach (ScpSurfaceFillingParam surfaceFillingParam in surfaceFillingParams)
         {
             CreateSurfaceFillingParamUIElement(surfaceFillingParam);
         }
     }
 
-    private void CreateSurfaceFillingParamUIElement(LantavoSurfaceFillingParam surfaceFillingParam)
+    private void CreateSurfaceFillingParamUIElement(ScpSurfaceFillingParam surfaceFillingParam)
     {
         VisualElement newElem = surfaceFillingParamUIPrefab.CloneTree();
         Label label = newElem.Q<Label>(SURFACE_FILLING_PARAM_NAME_LABLE_NAME);
@@ -835,7 +835,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         surfaceFillingParamsScrollView.Add(newElem);
 
         surfaceFillingParamUIElements.Add(
-            new LantavoSurfaceFillingParamUIElement(newElem, button, label, surfaceFillingParam));
+            new ScpSurfaceFillingParamUIElement(newElem, button, label, surfaceFillingParam));
     }
 
     private void CreateExampleObjects()
@@ -846,49 +846,49 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void CreateExampleWall()
     {
-        LantavoWorldPoint pointA = LantavoWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, 0.0f), null, null);
-        LantavoWorldPoint pointB = LantavoWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, 0.0f), null, null);
-        Lantavo3DSegment wallSegment = Lantavo3DSegment.Create(null, pointA, pointB, null);
-        LantavoSurfaceFillingParamLib libRef = LantavoLibManager.GetSurfaceFillingParamLib();
-        LantavoSurfaceFillingParam fillingParam = currentSurfaceFillingParam;
+        ScpWorldPoint pointA = ScpWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, 0.0f), null, null);
+        ScpWorldPoint pointB = ScpWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, 0.0f), null, null);
+        Scp3DSegment wallSegment = Scp3DSegment.Create(null, pointA, pointB, null);
+        ScpSurfaceFillingParamLib libRef = ScpLibManager.GetSurfaceFillingParamLib();
+        ScpSurfaceFillingParam fillingParam = currentSurfaceFillingParam;
         if (fillingParam == null)
         {
             fillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
         }
         
-        LantavoSurfaceFillingParam backFillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
+        ScpSurfaceFillingParam backFillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
         if (currentSurfaceFillingParam != null)
         {
             backFillingParam = currentSurfaceFillingParam;
         }
         
-        LantavoWallParams wallParams = new LantavoWallParams(
+        ScpWallParams wallParams = new ScpWallParams(
             0, wallSegment, 0.15f, 0.01f, exampleSize.y, fillingParam, fillingParam, backFillingParam);
-        exampleWall = LantavoWall.Create(null, null, wallParams, -1, true);
+        exampleWall = ScpWall.Create(null, null, wallParams, -1, true);
     }
 
     private void CreateExampleFloor()
     {
-        var borderPoints = new List<LantavoWorldPoint>();
-        borderPoints.Add(LantavoWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, 0.0f), null, null));
-        borderPoints.Add(LantavoWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, 0.0f), null, null));
-        borderPoints.Add(LantavoWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, -exampleSize.y), null, null));
-        borderPoints.Add(LantavoWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, -exampleSize.y), null, null));
-        LantavoSurfaceFillingParamLib libRef = LantavoLibManager.GetSurfaceFillingParamLib();
-        LantavoSurfaceFillingParam topFillingParam = currentSurfaceFillingParam;
+        var borderPoints = new List<ScpWorldPoint>();
+        borderPoints.Add(ScpWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, 0.0f), null, null));
+        borderPoints.Add(ScpWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, 0.0f), null, null));
+        borderPoints.Add(ScpWorldPoint.CreateWorld(new Vector3(exampleSize.x, 0.0f, -exampleSize.y), null, null));
+        borderPoints.Add(ScpWorldPoint.CreateWorld(new Vector3(0.0f, 0.0f, -exampleSize.y), null, null));
+        ScpSurfaceFillingParamLib libRef = ScpLibManager.GetSurfaceFillingParamLib();
+        ScpSurfaceFillingParam topFillingParam = currentSurfaceFillingParam;
         if (topFillingParam == null)
         {
             topFillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
         }
         
-        LantavoSurfaceFillingParam bottomFillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
+        ScpSurfaceFillingParam bottomFillingParam = libRef.GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
         if (currentSurfaceFillingParam != null)
         {
             bottomFillingParam = currentSurfaceFillingParam;
         }
-        LantavoFloorObjectParams floorObjectParams =
-            new LantavoFloorObjectParams(0, borderPoints, topFillingParam, topFillingParam, bottomFillingParam, 0.0f, 0.1f);
-        exampleFloor = LantavoFloorObject.Create(null, null, floorObjectParams, -1, true);
+        ScpFloorObjectParams floorObjectParams =
+            new ScpFloorObjectParams(0, borderPoints, topFillingParam, topFillingParam, bottomFillingParam, 0.0f, 0.1f);
+        exampleFloor = ScpFloorObject.Create(null, null, floorObjectParams, -1, true);
     }
 
     private void UpdateWallDimensions()
@@ -926,7 +926,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
             return;
         }
 
-        LantavoSurfaceFillingParam surfaceFillingParam = currentSurfaceFillingParam;
+        ScpSurfaceFillingParam surfaceFillingParam = currentSurfaceFillingParam;
         if (isUsedOnWalls)
         {
             UpdateWallDimensions();
@@ -945,7 +945,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     
     private void ClearPossibleBrickDisplayers()
     {
-        foreach (LantavoPossibleBrickInfosDisplayer brickInfoDisplayer in possibleBrickInfosDisplayers)
+        foreach (ScpPossibleBrickInfosDisplayer brickInfoDisplayer in possibleBrickInfosDisplayers)
         {
             brickInfoDisplayer.Delete();
         }
@@ -955,13 +955,13 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     private void RefreshPossibleBricksList()
     {
         ClearPossibleBrickDisplayers();
-        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is LantavoTileSurfaceFillingParam))
+        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is ScpTileSurfaceFillingParam))
         {
             return;
         }
         
         List<SurfaceFillingBrick> surfaceFillingBricks =
-            (currentSurfaceFillingParam as LantavoTileSurfaceFillingParam).GetPossibleBricks();
+            (currentSurfaceFillingParam as ScpTileSurfaceFillingParam).GetPossibleBricks();
         foreach (SurfaceFillingBrick surfaceFillingBrick in surfaceFillingBricks)
         {
             CreatePossibleBrickDisplayer(surfaceFillingBrick);
@@ -972,27 +972,27 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     {
         VisualElement newElem = possibleBrickUIPrefab.CloneTree();
         possibleBricksListVisualElement.Add(newElem);
-        LantavoPossibleBrickInfosDisplayer newDisplayer =
-            new LantavoPossibleBrickInfosDisplayer(newElem, possibleBrick, () => { DeletePossibleBrick(possibleBrick); });
+        ScpPossibleBrickInfosDisplayer newDisplayer =
+            new ScpPossibleBrickInfosDisplayer(newElem, possibleBrick, () => { DeletePossibleBrick(possibleBrick); });
         possibleBrickInfosDisplayers.Add(newDisplayer);
         newDisplayer.onFieldChanged += Update3D;
     }
 
     private void DeletePossibleBrick(SurfaceFillingBrick brickToDelete)
     {
-        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is LantavoTileSurfaceFillingParam))
+        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is ScpTileSurfaceFillingParam))
         {
             return;
         }
 
-        (currentSurfaceFillingParam as LantavoTileSurfaceFillingParam).RemovePossibleBrick(brickToDelete);
+        (currentSurfaceFillingParam as ScpTileSurfaceFillingParam).RemovePossibleBrick(brickToDelete);
         RefreshPossibleBricksList();
         RefreshUI();
     }
     
     private void ClearPossibleRowBrickDisplayers()
     {
-        foreach (LantavoPossibleRowBrickInfosDisplayer brickInfoDisplayer in possibleRowBrickInfosDisplayers)
+        foreach (ScpPossibleRowBrickInfosDisplayer brickInfoDisplayer in possibleRowBrickInfosDisplayers)
         {
             brickInfoDisplayer.Delete();
         }
@@ -1002,32 +1002,32 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
     private void RefreshPossibleRowBricksList()
     {
         ClearPossibleRowBrickDisplayers();
-        if (!(currentSurfaceFillingParam is LantavoRowBrickFillingParam))
+        if (!(currentSurfaceFillingParam is ScpRowBrickFillingParam))
         {
             return;
         }
         
-        List<LantavoRowSurfaceFillingBrick> surfaceFillingBricks =
-            ((LantavoRowBrickFillingParam)currentSurfaceFillingParam).GetPossibleBricks();
-        foreach (LantavoRowSurfaceFillingBrick surfaceFillingBrick in surfaceFillingBricks)
+        List<ScpRowSurfaceFillingBrick> surfaceFillingBricks =
+            ((ScpRowBrickFillingParam)currentSurfaceFillingParam).GetPossibleBricks();
+        foreach (ScpRowSurfaceFillingBrick surfaceFillingBrick in surfaceFillingBricks)
         {
             CreatePossibleRowBrickDisplayer(surfaceFillingBrick);
         }
     }
 
-    private void CreatePossibleRowBrickDisplayer(LantavoRowSurfaceFillingBrick possibleBrick)
+    private void CreatePossibleRowBrickDisplayer(ScpRowSurfaceFillingBrick possibleBrick)
     {
         VisualElement newElem = possibleRowBrickUIPrefab.CloneTree();
         possibleRowBricksListVisualElement.Add(newElem);
-        LantavoPossibleRowBrickInfosDisplayer newDisplayer =
-            new LantavoPossibleRowBrickInfosDisplayer(newElem, possibleBrick, () => { DeletePossibleRowBrick(possibleBrick); });
+        ScpPossibleRowBrickInfosDisplayer newDisplayer =
+            new ScpPossibleRowBrickInfosDisplayer(newElem, possibleBrick, () => { DeletePossibleRowBrick(possibleBrick); });
         possibleRowBrickInfosDisplayers.Add(newDisplayer);
         newDisplayer.onFieldChanged += Update3D;
     }
 
-    private void DeletePossibleRowBrick(LantavoRowSurfaceFillingBrick brickToDelete)
+    private void DeletePossibleRowBrick(ScpRowSurfaceFillingBrick brickToDelete)
     {
-        LantavoRowBrickFillingParam rowBrickFillingParam = (currentSurfaceFillingParam as LantavoRowBrickFillingParam);
+        ScpRowBrickFillingParam rowBrickFillingParam = (currentSurfaceFillingParam as ScpRowBrickFillingParam);
         if (rowBrickFillingParam == null)
         {
             return;
@@ -1061,15 +1061,15 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         }
         ClearAssetPreviews();
         
-        List<LantavoTextureItem> possibleTextureItems = LantavoLibManager.GetTextureLib().GetTextureItems();
-        LantavoMaterialLib materialLib = LantavoLibManager.GetLibOfType<LantavoMaterialLib>();
+        List<ScpTextureItem> possibleTextureItems = ScpLibManager.GetTextureLib().GetTextureItems();
+        ScpMaterialLib materialLib = ScpLibManager.GetLibOfType<ScpMaterialLib>();
         int materialID = currentSurfaceFillingParam.GetMaterialID();
-        LantavoMaterialLibElement libElement = (materialLib.GetLibElementByID(materialID) as LantavoMaterialLibElement);
+        ScpMaterialLibElement libElement = (materialLib.GetLibElementByID(materialID) as ScpMaterialLibElement);
         string materialName = libElement.GetMaterialName();
         int tessellationMaterialID = libElement.GetTessellationCorrespondanceMaterialID();
         string tessellationMaterialName =
-            (materialLib.GetLibElementByID(tessellationMaterialID) as LantavoMaterialLibElement).GetMaterialName();
-        foreach (LantavoTextureItem textureItem in possibleTextureItems)
+            (materialLib.GetLibElementByID(tessellationMaterialID) as ScpMaterialLibElement).GetMaterialName();
+        foreach (ScpTextureItem textureItem in possibleTextureItems)
         {
             if (textureItem.GetMaterialName() != materialName && textureItem.GetMaterialName() != tessellationMaterialName)
             {
@@ -1088,9 +1088,9 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         }
         ClearAssetPreviews();
 
-        List<LantavoSurfaceFillingParam> fillingParams =
-            LantavoLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParams();
-        foreach (LantavoSurfaceFillingParam fillingParam in fillingParams)
+        List<ScpSurfaceFillingParam> fillingParams =
+            ScpLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParams();
+        foreach (ScpSurfaceFillingParam fillingParam in fillingParams)
         {
             CreateFillingParamPreviewUIElement(fillingParam);
         }
@@ -1101,7 +1101,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         assetPreviewsVisualElement.style.display = DisplayStyle.None;
     }
 
-    private void CreateTextureItemPreviewUIElement(LantavoTextureItem textureItem)
+    private void CreateTextureItemPreviewUIElement(ScpTextureItem textureItem)
     {
         VisualElement newElem = elementPreviewPrefab.CloneTree();
         assetPreviewsContainer.Add(newElem);
@@ -1109,7 +1109,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         textureItemPreviewUIElements.Add(newPreviewUIElement);
     }
     
-    private void CreateFillingParamPreviewUIElement(LantavoSurfaceFillingParam fillingParam)
+    private void CreateFillingParamPreviewUIElement(ScpSurfaceFillingParam fillingParam)
     {
         VisualElement newElem = elementPreviewPrefab.CloneTree();
         assetPreviewsContainer.Add(newElem);
@@ -1117,34 +1117,34 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
         fillingParamPreviewUIElements.Add(newPreviewUIElement);
     }
 
-    private void OnTextureItemPreviewClicked(LantavoTextureItem textureItem)
+    private void OnTextureItemPreviewClicked(ScpTextureItem textureItem)
     {
-        if (currentSurfaceFillingParam is LantavoTileSurfaceFillingParam)
+        if (currentSurfaceFillingParam is ScpTileSurfaceFillingParam)
         {
             SurfaceFillingBrick possibleBrick =
                 new SurfaceFillingBrick(textureItem.GetID(), Vector2.one, Vector2.one, Vector2.one, true, false);
-            (currentSurfaceFillingParam as LantavoTileSurfaceFillingParam).AddPossibleBrick(possibleBrick);
+            (currentSurfaceFillingParam as ScpTileSurfaceFillingParam).AddPossibleBrick(possibleBrick);
             RefreshPossibleBricksList();
         }
-        if (currentSurfaceFillingParam is LantavoRowBrickFillingParam)
+        if (currentSurfaceFillingParam is ScpRowBrickFillingParam)
         {
-            LantavoRowSurfaceFillingBrick possibleBrick =
-                new LantavoRowSurfaceFillingBrick(textureItem.GetID(), 1.0f, 1.0f, true, true, 10.0f);
-            (currentSurfaceFillingParam as LantavoRowBrickFillingParam).AddPossibleBrick(possibleBrick);
+            ScpRowSurfaceFillingBrick possibleBrick =
+                new ScpRowSurfaceFillingBrick(textureItem.GetID(), 1.0f, 1.0f, true, true, 10.0f);
+            (currentSurfaceFillingParam as ScpRowBrickFillingParam).AddPossibleBrick(possibleBrick);
             RefreshPossibleRowBricksList();
         }
         CloseAssetPreviews();
         RefreshUI();
     }
 
-    private void OnFillingParamPreviewClicked(LantavoSurfaceFillingParam fillingParam)
+    private void OnFillingParamPreviewClicked(ScpSurfaceFillingParam fillingParam)
     {
-        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is LantavoTileSurfaceFillingParam))
+        if (currentSurfaceFillingParam == null || !(currentSurfaceFillingParam is ScpTileSurfaceFillingParam))
         {
             return;
         }
 
-        (currentSurfaceFillingParam as LantavoTileSurfaceFillingParam).SetJointFillingParamID(fillingParam.GetElementID());
+        (currentSurfaceFillingParam as ScpTileSurfaceFillingParam).SetJointFillingParamID(fillingParam.GetElementID());
         CloseAssetPreviews();
         RefreshUI();
     }
@@ -1194,7 +1194,7 @@ public class LantavoSurfaceFillingEditor : LantavoUIDisplayer
 
     private void TakeScreenshot(bool onWall, bool onFloor)
     {
-        LantavoScreenShotter screenShotter = onWall ? wallScreenShotter : floorScreenShotter;
+        ScpScreenShotter screenShotter = onWall ? wallScreenShotter : floorScreenShotter;
         var texPath = currentSurfaceFillingParam.GetPreviewTexturePathFromResourcesWithoutFileExtension(
             onWall, onFloor) + ".png";
         var screenShotPath = "Assets/Resources/" + texPath;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UIElements;
 
-public class LantavoCompositeDesignLibraryUIDisplayer : LantavoUIElement
+public class ScpCompositeDesignLibraryUIDisplayer : ScpUIElement
 {
 	#region UI References
 
@@ -15,17 +15,17 @@ public class LantavoCompositeDesignLibraryUIDisplayer : LantavoUIElement
 	#endregion
 
 	private VisualTreeAsset compositeDesignPresetUIElementTemplate;
-	private LantavoCompositeDesignKeyInfos? selectedCompositeDesign = null;
-	public Action<LantavoCompositeDesignKeyInfos>? onCompositeDesignSelected = null;
+	private ScpCompositeDesignKeyInfos? selectedCompositeDesign = null;
+	public Action<ScpCompositeDesignKeyInfos>? onCompositeDesignSelected = null;
 
-	public void SetSelectedCompositeDesign(LantavoCompositeDesignKeyInfos compositeDesignPreset)
+	public void SetSelectedCompositeDesign(ScpCompositeDesignKeyInfos compositeDesignPreset)
 	{
 		selectedCompositeDesign = compositeDesignPreset;
 	}
 
-	private List<LantavoCompositeDesignUIElement> compositeDesignPresetUIElements = new List<LantavoCompositeDesignUIElement>();
+	private List<ScpCompositeDesignUIElement> compositeDesignPresetUIElements = new List<ScpCompositeDesignUIElement>();
 
-	public LantavoCompositeDesignLibraryUIDisplayer(VisualElement rootElement, VisualTreeAsset compositeDesignPresetUIElementTemplate) : base(rootElement)
+	public ScpCompositeDesignLibraryUIDisplayer(VisualElement rootElement, VisualTreeAsset compositeDesignPresetUIElementTemplate) : base(rootElement)
 	{
 		this.compositeDesignPresetUIElementTemplate = compositeDesignPresetUIElementTemplate;
 	}
@@ -68,7 +68,7 @@ public class LantavoCompositeDesignLibraryUIDisplayer : LantavoUIElement
 
 	private void ClearCompositeDesignUIElements()
 	{
-		foreach (LantavoCompositeDesignUIElement compositeDesignPresetUIElement in compositeDesignPresetUIElements)
+		foreach (ScpCompositeDesignUIElement compositeDesignPresetUIElement in compositeDesignPresetUIElements)
 		{
 			compositeDesignPresetUIElement.Delete();
 		}
@@ -84,20 +84,20 @@ public class LantavoCompositeDesignLibraryUIDisplayer : LantavoUIElement
 		}
 		ClearCompositeDesignUIElements();
 
-		foreach (LantavoCompositeDesignKeyInfos compositeDesignPreset in LantavoLibManager.GetCompositeDesignLib().GetCompositeDesigns())
+		foreach (ScpCompositeDesignKeyInfos compositeDesignPreset in ScpLibManager.GetCompositeDesignLib().GetCompositeDesigns())
 		{
 			CreateCompositeDesignUIElement(compositeDesignPreset);
 		}
 	}
 
-	private void CreateCompositeDesignUIElement(LantavoCompositeDesignKeyInfos compositeDesignPreset)
+	private void CreateCompositeDesignUIElement(ScpCompositeDesignKeyInfos compositeDesignPreset)
 	{
 		VisualElement compositeDesignPresetUIElement = compositeDesignPresetUIElementTemplate.CloneTree();
 		presetListScrollView.Add(compositeDesignPresetUIElement);
 
 		bool isSelected = compositeDesignPreset == selectedCompositeDesign;
 
-		LantavoCompositeDesignUIElement compositeDesignPresetUIElementBehaviour = new LantavoCompositeDesignUIElement(compositeDesignPresetUIElement, compositeDesignPreset, isSelected);
+		ScpCompositeDesignUIElement compositeDesignPresetUIElementBehaviour = new ScpCompositeDesignUIElement(compositeDesignPresetUIElement, compositeDesignPreset, isSelected);
 		compositeDesignPresetUIElementBehaviour.Initialize();
 		compositeDesignPresetUIElements.Add(compositeDesignPresetUIElementBehaviour);
 		compositeDesignPresetUIElementBehaviour.onCompositeDesignSelected += onCompositeDesignSelected;
@@ -110,8 +110,8 @@ public class LantavoCompositeDesignLibraryUIDisplayer : LantavoUIElement
 
 	private void OnCreateNewPresetButtonClick()
 	{
-		LantavoCompositeDesignLib compositeDesignLib = LantavoLibManager.GetCompositeDesignLib();
-		LantavoCompositeDesignKeyInfos compositeDesignPreset = LantavoCompositeDesignKeyInfos.CreateEmpty();
+		ScpCompositeDesignLib compositeDesignLib = ScpLibManager.GetCompositeDesignLib();
+		ScpCompositeDesignKeyInfos compositeDesignPreset = ScpCompositeDesignKeyInfos.CreateEmpty();
 		compositeDesignLib.AddCompositeDesign(compositeDesignPreset);
 		onCompositeDesignSelected?.Invoke(compositeDesignPreset);
 	}

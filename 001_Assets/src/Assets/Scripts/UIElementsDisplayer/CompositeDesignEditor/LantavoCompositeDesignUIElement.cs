@@ -1,7 +1,7 @@
 using System;
 using UnityEngine.UIElements;
 
-public class LantavoCompositeDesignUIElement : LantavoUIElement
+public class ScpCompositeDesignUIElement : ScpUIElement
 {
 	#region UI References
 
@@ -14,7 +14,7 @@ public class LantavoCompositeDesignUIElement : LantavoUIElement
 
 	#endregion
 
-	private LantavoCompositeDesignKeyInfos? compositeDesignPreset;
+	private ScpCompositeDesignKeyInfos? compositeDesignPreset;
 
 	private bool isSelected;
 
@@ -28,9 +28,9 @@ public class LantavoCompositeDesignUIElement : LantavoUIElement
 
 	#endregion
 
-	public Action<LantavoCompositeDesignKeyInfos>? onCompositeDesignSelected;
+	public Action<ScpCompositeDesignKeyInfos>? onCompositeDesignSelected;
 
-	public LantavoCompositeDesignUIElement(VisualElement rootVisualElement, LantavoCompositeDesignKeyInfos compositeDesignPreset, bool isSelected) :
+	public ScpCompositeDesignUIElement(VisualElement rootVisualElement, ScpCompositeDesignKeyInfos compositeDesignPreset, bool isSelected) :
 		base(rootVisualElement)
 	{
 		this.compositeDesignPreset = compositeDesignPreset;

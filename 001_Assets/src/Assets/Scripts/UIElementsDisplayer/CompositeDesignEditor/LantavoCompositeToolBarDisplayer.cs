@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UIElements;
 
-public class LantavoCompositeToolBarDisplayer : LantavoUIElement
+public class ScpCompositeToolBarDisplayer : ScpUIElement
 {
 	#region UI References
 
@@ -15,7 +15,7 @@ public class LantavoCompositeToolBarDisplayer : LantavoUIElement
 
 	#endregion
 
-	private List<LantavoToolButton>? toolBtns;
+	private List<ScpToolButton>? toolBtns;
 	
 	#region Prefabs
 
@@ -27,9 +27,9 @@ public class LantavoCompositeToolBarDisplayer : LantavoUIElement
 
 	public Action? onRefreshUI;
 
-	public LantavoCompositeToolBarDisplayer(VisualElement rootElement, VisualTreeAsset toolBtnPrefab) : base(rootElement)
+	public ScpCompositeToolBarDisplayer(VisualElement rootElement, VisualTreeAsset toolBtnPrefab) : base(rootElement)
 	{
-		toolBtns = new List<LantavoToolButton>();
+		toolBtns = new List<ScpToolButton>();
 		toolNameClasses = new Dictionary<EToolName, string>() {
 			{ EToolName.PRECISION_WALL, "Icon_Wall" },
 			{ EToolName.PRECISION_COLUMN, "Icon_Column" },
@@ -79,7 +79,7 @@ public class LantavoCompositeToolBarDisplayer : LantavoUIElement
 		Button toolButton = toolButtonElement.Q<Button>();
 		toolButton.AddToClassList(TOOL_BUTTON_INACTIVE_CLASS);
 		toolButton.AddToClassList(toolIconName);
-		toolBtns.Add(new LantavoToolButton(toolButtonElement, true, toolName, toolIconName, toolButton));
+		toolBtns.Add(new ScpToolButton(toolButtonElement, true, toolName, toolIconName, toolButton));
 		toolBtnsContainer.Add(toolButtonElement);
 		toolButton.clicked += () => OnToolButtonClicked(toolName);
 	}
@@ -94,9 +94,9 @@ public class LantavoCompositeToolBarDisplayer : LantavoUIElement
 	private void RefreshToolButtons()
 	{
 
-		foreach (LantavoToolButton toolBtn in toolBtns)
+		foreach (ScpToolButton toolBtn in toolBtns)
 		{
-			LantavoTool? toolRef = LantavoToolManager.GetRef().GetToolOfType(toolBtn.toolName);
+			ScpTool? toolRef = ScpToolManager.GetRef().GetToolOfType(toolBtn.toolName);
 
 			if (toolRef == null)
 			{
@@ -129,8 +129,8 @@ public class LantavoCompositeToolBarDisplayer : LantavoUIElement
 
 	private void OnToolButtonClicked(EToolName toolName)
 	{
-		LantavoToolManager toolManager = LantavoToolManager.GetRef();
-		LantavoTool? toolBtn = toolManager.GetToolOfType(toolName);
+		ScpToolManager toolManager = ScpToolManager.GetRef();
+		ScpTool? toolBtn = toolManager.GetToolOfType(toolName);
 
 		if (toolBtn == null)
 		{

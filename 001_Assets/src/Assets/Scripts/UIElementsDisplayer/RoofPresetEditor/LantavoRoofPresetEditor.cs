@@ -2,25 +2,25 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-public class LantavoRoofPresetEditor : LantavoUIDisplayer
+public class ScpRoofPresetEditor : ScpUIDisplayer
 {
-	private LantavoRoofPreset? selectedRoofPreset = null;
+	private ScpRoofPreset? selectedRoofPreset = null;
 
 	#region Prefabs
 	[SerializeField]
 	private VisualTreeAsset? roofPresetUIElementTemplate = null;
 	#endregion
 
-	private LantavoRoof? roofPreview = null;
+	private ScpRoof? roofPreview = null;
 	[SerializeField]
-	private LantavoScreenShotter? roofScreenshotter = null;
+	private ScpScreenShotter? roofScreenshotter = null;
 
 	#region UI References
 	private Button? saveButton;
 	private VisualElement? rootElement;
 
-	private LantavoRoofPresetLibraryUIDisplayer? roofLibraryUIDisplayer = null;
-	private LantavoRoofPresetInspector? roofPresetInspector = null;
+	private ScpRoofPresetLibraryUIDisplayer? roofLibraryUIDisplayer = null;
+	private ScpRoofPresetInspector? roofPresetInspector = null;
 
 	private const string ROOT_ELEMENT_NAME = "RoofPresetEditor";
 	private const string SAVE_BUTTON_NAME = "SaveRoofPresetLib_Button";
@@ -39,7 +39,7 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 
 	public void OnValidate()
 	{
-		SetDisplayerType(EUIDisplayerType.ROOF_PRESET_EDITOR);
+		SetDisplayerType(EUIDisplayerType.ROOF_EDITOR);
 	}
 
 	public override void Initialize()
@@ -53,11 +53,11 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 		saveButton = FindVisualElement<Button>(SAVE_BUTTON_NAME);
 		rootElement = FindVisualElement(ROOT_ELEMENT_NAME);
 
-		roofLibraryUIDisplayer = new LantavoRoofPresetLibraryUIDisplayer(FindVisualElement(STAIR_LIBRARY_UI_DISPLAYER_NAME), roofPresetUIElementTemplate);
+		roofLibraryUIDisplayer = new ScpRoofPresetLibraryUIDisplayer(FindVisualElement(STAIR_LIBRARY_UI_DISPLAYER_NAME), roofPresetUIElementTemplate);
 		roofLibraryUIDisplayer.onRoofPresetSelected += OnRoofPresetSelected;
 		roofLibraryUIDisplayer.Initialize();
 
-		roofPresetInspector = new LantavoRoofPresetInspector(FindVisualElement(STAIR_PRESET_INSPECTOR_NAME));
+		roofPresetInspector = new ScpRoofPresetInspector(FindVisualElement(STAIR_PRESET_INSPECTOR_NAME));
 		roofPresetInspector.onRefreshUI += RefreshUI;
 		roofPresetInspector.onRetakeScreenshotButtonPressed += TakeScreenshot;
 		roofPresetInspector.Initialize();
@@ -97,7 +97,7 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 		CreateRoofFromPreset(selectedRoofPreset);
 	}
 
-	public void OnRoofPresetSelected(LantavoRoofPreset roofPreset)
+	public void OnRoofPresetSelected(ScpRoofPreset roofPreset)
 	{
 		this.selectedRoofPreset = roofPreset;
 		roofLibraryUIDisplayer.SetSelectedRoofPreset(roofPreset);
@@ -117,7 +117,7 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 		}
 	}
 
-	private void CreateRoofFromPreset(LantavoRoofPreset? preset)
+	private void CreateRoofFromPreset(ScpRoofPreset? preset)
 	{
 		if (roofPreview != null)
 		{
@@ -128,26 +128,26 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 			return;
 		}
 		TileMeshBuilder.GetRef().SetShouldReverseTriangles(true);
-		LantavoRoofCreationParams roofParams = GetRoofCreationParams(preset);
-		roofPreview = LantavoRoof.Create(null, null, roofParams);
+		ScpRoofCreationParams roofParams = GetRoofCreationParams(preset);
+		roofPreview = ScpRoof.Create(null, null, roofParams);
 	}
 
-	private LantavoRoofCreationParams GetRoofCreationParams(LantavoRoofPreset roofPreset)
+	private ScpRoofCreationParams GetRoofCreationParams(ScpRoofPreset roofPreset)
 	{
-		List<Lantavo3DSegment> surfaceSegs = CreateRoofBottomSegments();
-		List<Lantavo3DSegment>? topSegs = CreateRoofTopSegments();
+		List<Scp3DSegment> surfaceSegs = CreateRoofBottomSegments();
+		List<Scp3DSegment>? topSegs = CreateRoofTopSegments();
 
 		List<float> penteValues = new List<float>();
-		foreach (Lantavo3DSegment surfaceSeg in surfaceSegs)
+		foreach (Scp3DSegment surfaceSeg in surfaceSegs)
 		{
 			penteValues.Add(0);
 		}
 
-		LantavoRoofCreationParams roofParams = new LantavoRoofCreationParams(-1, surfaceSegs, topSegs, roofPreset, penteValues);
+		ScpRoofCreationParams roofParams = new ScpRoofCreationParams(-1, surfaceSegs, topSegs, roofPreset, penteValues);
 		return roofParams;
 	}
 
-	private List<Lantavo3DSegment> CreateRoofBottomSegments()
+	private List<Scp3DSegment> CreateRoofBottomSegments()
 	{
 		Vector3[] tilesPositions = {
 			new(0, 0, 0),
@@ -156,30 +156,30 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 			new(0, 0, 4)
 		};
 
-		List<LantavoWorldPoint> worldPoints = new List<LantavoWorldPoint>();
+		List<ScpWorldPoint> worldPoints = new List<ScpWorldPoint>();
 		foreach (Vector3 tilesPosition in tilesPositions)
 		{
-			LantavoWorldPoint worldPoint = LantavoWorldPoint.CreateWorld(null, tilesPosition);
+			ScpWorldPoint worldPoint = ScpWorldPoint.CreateWorld(null, tilesPosition);
 			worldPoints.Add(worldPoint);
 		}
 
-		List<Lantavo3DSegment> segments = new List<Lantavo3DSegment>();
+		List<Scp3DSegment> segments = new List<Scp3DSegment>();
 		for (int i = 0; i < worldPoints.Count; i++)
 		{
-			LantavoWorldPoint worldPoint = worldPoints[i];
-			LantavoWorldPoint nextWorldPoint = worldPoints[(i + 1) % worldPoints.Count];
-			Lantavo3DSegment segment = Lantavo3DSegment.Create(null, worldPoint, nextWorldPoint);
+			ScpWorldPoint worldPoint = worldPoints[i];
+			ScpWorldPoint nextWorldPoint = worldPoints[(i + 1) % worldPoints.Count];
+			Scp3DSegment segment = Scp3DSegment.Create(null, worldPoint, nextWorldPoint);
 			segments.Add(segment);
 		}
 		return segments;
 	}
 
-	private List<Lantavo3DSegment> CreateRoofTopSegments()
+	private List<Scp3DSegment> CreateRoofTopSegments()
 	{
-		LantavoWorldPoint worldPoint0 = LantavoWorldPoint.CreateWorld(null, new Vector3(1, 2, 2));
-		LantavoWorldPoint worldPoint1 = LantavoWorldPoint.CreateWorld(null, new Vector3(3, 2, 2));
-		Lantavo3DSegment s = Lantavo3DSegment.Create(null, worldPoint0, worldPoint1);
-		List<Lantavo3DSegment> segments = new List<Lantavo3DSegment>();
+		ScpWorldPoint worldPoint0 = ScpWorldPoint.CreateWorld(null, new Vector3(1, 2, 2));
+		ScpWorldPoint worldPoint1 = ScpWorldPoint.CreateWorld(null, new Vector3(3, 2, 2));
+		Scp3DSegment s = Scp3DSegment.Create(null, worldPoint0, worldPoint1);
+		List<Scp3DSegment> segments = new List<Scp3DSegment>();
 		segments.Add(s);
 
 		return segments;
@@ -191,7 +191,7 @@ public class LantavoRoofPresetEditor : LantavoUIDisplayer
 
 	private void SaveButtonClicked()
 	{
-		LantavoLibManager.GetLibOfType<LantavoRoofPresetLib>().SaveLib();
+		ScpLibManager.GetLibOfType<ScpRoofPresetLib>().SaveLib();
 	}
 
 	private void TakeScreenshot()

@@ -1,28 +1,28 @@
 using System;
 using UnityEngine.UIElements;
 
-public class LantavoRoofPresetInspector : LantavoUIElement
+public class ScpRoofPresetInspector : ScpUIElement
 {
-    private LantavoRoofPreset? selectedRoofPreset = null;
+    private ScpRoofPreset? selectedRoofPreset = null;
 
     #region UI References
 
     private Label? title;
     private VisualElement? previewImage;
 
-    private LantavoStringInputField? nameInputField;
+    private ScpStringInputField? nameInputField;
 
     private Label? idLabel;
 
     private Button? retakeScreenshotButton;
 
-    private LantavoFloatInputField? roofThicknessFloatField;
+    private ScpFloatInputField? roofThicknessFloatField;
 
-    private LantavoIntInputField? borderColumnPresetIDInputField;
-    private LantavoIntInputField? linkingColumnPresetIDInputField;
+    private ScpIntInputField? borderColumnPresetIDInputField;
+    private ScpIntInputField? linkingColumnPresetIDInputField;
 
-    private LantavoIntInputField? roofSurfaceFillingParamIDInputField;
-    private LantavoIntInputField? roofSurfaceTextureRotationInputField;
+    private ScpIntInputField? roofSurfaceFillingParamIDInputField;
+    private ScpIntInputField? roofSurfaceTextureRotationInputField;
 
     private VisualElement? roofSurfaceFillingParamImage;
 
@@ -41,12 +41,12 @@ public class LantavoRoofPresetInspector : LantavoUIElement
     #endregion
 
 
-    public LantavoRoofPreset GetSelectedRoofPreset()
+    public ScpRoofPreset GetSelectedRoofPreset()
     {
         return selectedRoofPreset;
     }
 
-    public void SetSelectedRoofPreset(LantavoRoofPreset selectedRoofPreset)
+    public void SetSelectedRoofPreset(ScpRoofPreset selectedRoofPreset)
     {
         this.selectedRoofPreset = selectedRoofPreset;
     }
@@ -66,7 +66,7 @@ public class LantavoRoofPresetInspector : LantavoUIElement
     public Action? onRefreshUI = null;
     public Action? onRetakeScreenshotButtonPressed = null;
 
-    public LantavoRoofPresetInspector(VisualElement rootElement) : base(rootElement){ }
+    public ScpRoofPresetInspector(VisualElement rootElement) : base(rootElement){ }
 
     public override void Initialize()
     {
@@ -89,7 +89,7 @@ public class LantavoRoofPresetInspector : LantavoUIElement
         title = FindVisualElement<Label>(TITLE_NAME);
         previewImage = FindVisualElement<VisualElement>(STAIR_PREVIEW_IMAGE_NAME);
         VisualElement inputParent = FindVisualElement(NAME_INPUT_FIELD_NAME);
-        nameInputField = new LantavoStringInputField(inputParent, GetSelectedRoofPresetName, SetSelectedRoofPresetName);
+        nameInputField = new ScpStringInputField(inputParent, GetSelectedRoofPresetName, SetSelectedRoofPresetName);
         nameInputField.Initialize();
         idLabel = FindVisualElement<Label>(ID_LABEL_NAME);
         retakeScreenshotButton = FindVisualElement<Button>(RETAKE_SCREENSHOT_BUTTON_NAME);
@@ -98,29 +98,29 @@ public class LantavoRoofPresetInspector : LantavoUIElement
     private void FindGeneralUIRefs()
     {
         VisualElement inputParent = FindVisualElement(ROOF_THICKNESS_FLOAT_FIELD_NAME);
-        roofThicknessFloatField = new LantavoFloatInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofThickness() : -1; }, OnRoofThicknessValueChanged, (float value) => { return value >= 0; }, EInputSubmissionType.OnEndEdit, "F2");
+        roofThicknessFloatField = new ScpFloatInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofThickness() : -1; }, OnRoofThicknessValueChanged, (float value) => { return value >= 0; }, EInputSubmissionType.OnEndEdit, "F2");
         roofThicknessFloatField.Initialize();
     }
 
     private void FindColumnsUIRefs()
     {
         VisualElement inputParent = FindVisualElement(BORDER_COLUMN_PRESET_ID_INPUT_FIELD_NAME);
-        borderColumnPresetIDInputField = new LantavoIntInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetBorderColumnPresetID() : -1; }, OnBorderColumnPresetIDValueChanged, (int value) => { return value >= -1; });
+        borderColumnPresetIDInputField = new ScpIntInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetBorderColumnPresetID() : -1; }, OnBorderColumnPresetIDValueChanged, (int value) => { return value >= -1; });
         borderColumnPresetIDInputField.Initialize();
 
         VisualElement inputParent_2 = FindVisualElement(LINKING_COLUMN_PRESET_ID_INPUT_FIELD_NAME);
-        linkingColumnPresetIDInputField = new LantavoIntInputField(inputParent_2, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetInSurfaceEdgeColumnPresetID() : -1; }, OnLinkingColumnPresetIDValueChanged, (int value) => { return value >= -1; });
+        linkingColumnPresetIDInputField = new ScpIntInputField(inputParent_2, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetInSurfaceEdgeColumnPresetID() : -1; }, OnLinkingColumnPresetIDValueChanged, (int value) => { return value >= -1; });
         linkingColumnPresetIDInputField.Initialize();
     }
 
     private void FindSurfacesUIRefs()
     {
         VisualElement inputParent = FindVisualElement(ROOF_SURFACE_FILLING_PARAM_ID_INPUT_FIELD_NAME);
-        roofSurfaceFillingParamIDInputField = new LantavoIntInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofSurfaceFillingParamID() : -1; }, OnRoofSurfaceFillingParamIDValueChanged, (int value) => { return value >= -1; });
+        roofSurfaceFillingParamIDInputField = new ScpIntInputField(inputParent, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofSurfaceFillingParamID() : -1; }, OnRoofSurfaceFillingParamIDValueChanged, (int value) => { return value >= -1; });
         roofSurfaceFillingParamIDInputField.Initialize();
 
         VisualElement inputParent_2 = FindVisualElement(ROOF_SURFACE_TEXTURE_ROTATION_INPUT_FIELD_NAME);
-        roofSurfaceTextureRotationInputField = new LantavoIntInputField(inputParent_2, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofSurfaceTextureRotation() : -1; }, OnRoofSurfaceTextureRotationValueChanged, (int value) => { return value >= 0; });
+        roofSurfaceTextureRotationInputField = new ScpIntInputField(inputParent_2, () => { return selectedRoofPreset != null ? selectedRoofPreset.GetRoofSurfaceTextureRotation() : -1; }, OnRoofSurfaceTextureRotationValueChanged, (int value) => { return value >= 0; });
         roofSurfaceTextureRotationInputField.Initialize();
 
         roofSurfaceFillingParamImage = FindVisualElement(ROOF_SURFACE_FILLING_PARAM_IMAGE_NAME);
@@ -194,7 +194,7 @@ public class LantavoRoofPresetInspector : LantavoUIElement
 
     private void RefreshFillingParamImage(VisualElement imageToRefresh, int correspondingFillingParamID)
     {
-        LantavoSurfaceFillingParam? surfaceFillingParam = LantavoLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParamByID(correspondingFillingParamID);
+        ScpSurfaceFillingParam? surfaceFillingParam = ScpLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParamByID(correspondingFillingParamID);
         if (surfaceFillingParam == null)
         {
             return;

@@ -26,8 +26,8 @@ public class ScpLevelMapDisplayer : ScpUIDisplayer
 
     private void BindInputs()
     {
-        SubscribeToInput(EInputAction.DecreaseValueA, EInputPressStep.Started, (int)EGameInputContext.Gameplay, MoveUpBuildingFloor);
-        SubscribeToInput(EInputAction.DecreaseValueB, EInputPressStep.Started, (int)EGameInputContext.Gameplay, MoveDownBuildingFloor);
+        SubscribeToInput(EInputAction.MoveUpFloor, EInputPressStep.PRESS_START, (int)EGameInputContext.Gameplay, MoveUpBuildingFloor);
+        SubscribeToInput(EInputAction.MoveDownFloor, EInputPressStep.PRESS_START, (int)EGameInputContext.Gameplay, MoveDownBuildingFloor);
     }
 
     private void SetupButtons()

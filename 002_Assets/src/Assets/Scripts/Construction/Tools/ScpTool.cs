@@ -16,6 +16,11 @@ public class ScpToolParams
     public ScpToolParams()
     {
     }
+
+    public virtual EToolName GetToolName()
+    {
+        return EToolName.NONE;
+    }
 }
 
 public partial class ScpTool : ScpInputReceiver

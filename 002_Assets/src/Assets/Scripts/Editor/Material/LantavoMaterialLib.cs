@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [System.Serializable]
-public class LantavoMaterialLib : LantavoLib
+public class ScpMaterialLib : ScpLib
 {
     //Constants
     public const string STANDARD_MATERIAL_SHADER = "Universal Render Pipeline/Lit";
@@ -14,25 +14,25 @@ public class LantavoMaterialLib : LantavoLib
     public const int MODIF_PREVIEW_FILLING_PARAM_ID = 24;
 
     //Fields
-    [SerializeField] List<LantavoMaterialLibElement> materialLibElements = new List<LantavoMaterialLibElement>();
+    [SerializeField] List<ScpMaterialLibElement> materialLibElements = new List<ScpMaterialLibElement>();
 
-    //Overrides from LantavoLib
+    //Overrides from ScpLib
     public override string GetLibPath()
     {
         return "Assets/Resources/Save/MaterialLib.json";
     }
-    public override bool CanAddElement(LantavoLibElement element)
+    public override bool CanAddElement(ScpLibElement element)
     {
-        return element is LantavoMaterialLibElement;
+        return element is ScpMaterialLibElement;
     }
-    public override List<LantavoLibElement> GetLibElements()
+    public override List<ScpLibElement> GetLibElements()
     {
-        return materialLibElements.ConvertAll<LantavoLibElement>(x => x);
+        return materialLibElements.ConvertAll<ScpLibElement>(x => x);
     }
     //Specific
-    public LantavoMaterialLibElement GetMaterialLibElementByName(string materialName)
+    public ScpMaterialLibElement GetMaterialLibElementByName(string materialName)
     {
-        foreach (LantavoMaterialLibElement materialLibElement in materialLibElements)
+        foreach (ScpMaterialLibElement materialLibElement in materialLibElements)
         {
             if (materialLibElement.GetMaterialName() == materialName)
             {
@@ -42,11 +42,11 @@ public class LantavoMaterialLib : LantavoLib
         return null;
     }
 
-    public override void SetLibElements(List<LantavoLibElement> elements)
+    public override void SetLibElements(List<ScpLibElement> elements)
     {
-        materialLibElements = elements.ConvertAll<LantavoMaterialLibElement>(x => (LantavoMaterialLibElement)x);
+        materialLibElements = elements.ConvertAll<ScpMaterialLibElement>(x => (ScpMaterialLibElement)x);
     }
-    public override void AddLibElement(LantavoLibElement libElementItem)
+    public override void AddLibElement(ScpLibElement libElementItem)
     {
         if (!CanAddElement(libElementItem))
         {
@@ -65,15 +65,15 @@ public class LantavoMaterialLib : LantavoLib
             maxID = elementindex;
         }
 
-        materialLibElements.Add(libElementItem as LantavoMaterialLibElement);
+        materialLibElements.Add(libElementItem as ScpMaterialLibElement);
     }
-    public override void RemoveLibElement(LantavoLibElement libElementItem)
+    public override void RemoveLibElement(ScpLibElement libElementItem)
     {
         if (!CanAddElement(libElementItem))
         {
             return;
         }
-        LantavoMaterialLibElement materialLibElement = libElementItem as LantavoMaterialLibElement;
+        ScpMaterialLibElement materialLibElement = libElementItem as ScpMaterialLibElement;
         if (materialLibElement != null)
         {
             if(materialLibElements.Contains(materialLibElement))
@@ -81,9 +81,9 @@ public class LantavoMaterialLib : LantavoLib
         }
     }
     //saves and load
-    protected override LantavoLib GetSavedLib()
+    protected override ScpLib GetSavedLib()
     {
-        return LantavoJsonSaver.LoadSavedJsonObjectFromResources<LantavoMaterialLib>(GetLibPath());
+        return ScpJsonSaver.LoadSavedJsonObjectFromResources<ScpMaterialLib>(GetLibPath());
     }           
     //lib operations
     public void UpdateMaterialLib()
@@ -94,7 +94,7 @@ public class LantavoMaterialLib : LantavoLib
             if (loadedMaterial != null)
             {
                 bool bFOund = false;
-                foreach (LantavoMaterialLibElement existingElement in materialLibElements)
+                foreach (ScpMaterialLibElement existingElement in materialLibElements)
                 {
                     if (existingElement.GetMaterialName() == loadedMaterial.name)
                     {
@@ -106,7 +106,7 @@ public class LantavoMaterialLib : LantavoLib
                             //Create and save 2nd version of the material, with or without tessellation
                             Material tessellationCounterPart = CreateAndSaveMaterialCounterPart(loadedMaterial);
                             //Creates a material lib element from it
-                            LantavoMaterialLibElement tessellationCounterPartLibElement = CreateMaterialLibElement(tessellationCounterPart);
+                            ScpMaterialLibElement tessellationCounterPartLibElement = CreateMaterialLibElement(tessellationCounterPart);
                             //Makes sure that the 2 material lib elements are the "Tessellation counter part" of one another
                             existingElement.SetTessellationCorrespondanceMaterialID(tessellationCounterPartLibElement.GetElementID());
                             tessellationCounterPartLibElement.SetTessellationCorrespondanceMaterialID(existingElement.GetElementID());
@@ -126,7 +126,7 @@ public class LantavoMaterialLib : LantavoLib
             }
         }
     }
-    public void MakeSureMaterialNameFitsStandard(LantavoMaterialLibElement materialLibElement)
+    public void MakeSureMaterialNameFitsStandard(ScpMaterialLibElement materialLibElement)
     {
         string currentName = materialLibElement.GetMaterialName();
         string standardName = GetMaterialCopyName(materialLibElement.GetMaterial(), materialLibElement.GetHasTessellation());
@@ -171,10 +171,10 @@ public class LantavoMaterialLib : LantavoLib
         }
         return textures;
     }
-    public LantavoMaterialLibElement GetMaterialLibElementFromMaterial(Material material)
+    public ScpMaterialLibElement GetMaterialLibElementFromMaterial(Material material)
     {
         string name = material.name.Replace(" (Instance)", "");
-        foreach (LantavoMaterialLibElement element in materialLibElements)
+        foreach (ScpMaterialLibElement element in materialLibElements)
         {
             if (element.GetMaterialName() == name)
             {
@@ -183,7 +183,7 @@ public class LantavoMaterialLib : LantavoLib
         }
         return null;
     }
-    public LantavoMaterialLibElement GetMaterialElementTessellationCounterPart(LantavoMaterialLibElement materialLibElement)
+    public ScpMaterialLibElement GetMaterialElementTessellationCounterPart(ScpMaterialLibElement materialLibElement)
     {
         if(materialLibElement == null)
         {
@@ -192,13 +192,13 @@ public class LantavoMaterialLib : LantavoLib
         int correspondenceMaterialID = materialLibElement.GetTessellationCorrespondanceMaterialID();
         if(correspondenceMaterialID != -1)
         {
-            return GetLibElementByID(correspondenceMaterialID) as LantavoMaterialLibElement;
+            return GetLibElementByID(correspondenceMaterialID) as ScpMaterialLibElement;
         }
         return null;
     }
     public Material GetOrCreateMaterialTessellationCounterPart(Material material)
     {
-        LantavoMaterialLibElement materialLibElement = GetMaterialLibElementFromMaterial(material);
+        ScpMaterialLibElement materialLibElement = GetMaterialLibElementFromMaterial(material);
         if(materialLibElement == null)
         {
             return null;
@@ -206,19 +206,19 @@ public class LantavoMaterialLib : LantavoLib
         int existingCorrespondenceMaterialID = materialLibElement.GetTessellationCorrespondanceMaterialID();
         if (existingCorrespondenceMaterialID != -1)
         {
-            LantavoMaterialLibElement existingCorrespondenceMaterial = GetLibElementByID(existingCorrespondenceMaterialID) as LantavoMaterialLibElement;
+            ScpMaterialLibElement existingCorrespondenceMaterial = GetLibElementByID(existingCorrespondenceMaterialID) as ScpMaterialLibElement;
             return existingCorrespondenceMaterial?.GetMaterial();
         }
         Material correspondenceMaterial = CreateMaterialTessellationCounterPart(material);
-        LantavoMaterialLibElement correspondenceMaterialLibElement = new LantavoMaterialLibElement(-1, correspondenceMaterial, correspondenceMaterial.name, IsTessellationMaterial(correspondenceMaterial), materialLibElement.GetElementID(), "", new List<int>());
+        ScpMaterialLibElement correspondenceMaterialLibElement = new ScpMaterialLibElement(-1, correspondenceMaterial, correspondenceMaterial.name, IsTessellationMaterial(correspondenceMaterial), materialLibElement.GetElementID(), "", new List<int>());
         AddLibElement(correspondenceMaterialLibElement);
         materialLibElement.SetTessellationCorrespondanceMaterialID(correspondenceMaterialLibElement.GetElementID());
         return correspondenceMaterial;
     }
-    public LantavoMaterialLibElement CreateMaterialLibElement(Material material)
+    public ScpMaterialLibElement CreateMaterialLibElement(Material material)
     {
         //Creates an Element for the material
-        LantavoMaterialLibElement newLantavoMaterialLibElement = new LantavoMaterialLibElement( -1, material, material.name, IsTessellationMaterial(material), -1,"",new List<int>());
+        ScpMaterialLibElement newLantavoMaterialLibElement = new ScpMaterialLibElement( -1, material, material.name, IsTessellationMaterial(material), -1,"",new List<int>());
         AddLibElement(newLantavoMaterialLibElement);
         MakeSureMaterialNameFitsStandard(newLantavoMaterialLibElement);
         return newLantavoMaterialLibElement;
@@ -226,10 +226,10 @@ public class LantavoMaterialLib : LantavoLib
     public void CreateBothMaterialLibElementsTessellationCounterParts(Material material1, Material material2)
     {
         //Creates tessellation counter-part MaterialLibElements
-        LantavoMaterialLibElement materialLibElement = new LantavoMaterialLibElement(-1, material1, material1.name, IsTessellationMaterial(material1), -1, "", new List<int>());
+        ScpMaterialLibElement materialLibElement = new ScpMaterialLibElement(-1, material1, material1.name, IsTessellationMaterial(material1), -1, "", new List<int>());
         AddLibElement(materialLibElement);
         MakeSureMaterialNameFitsStandard(materialLibElement);
-        LantavoMaterialLibElement materialLibElement2 = new LantavoMaterialLibElement(-1, material2, material2.name, IsTessellationMaterial(material2), materialLibElement.GetElementID(), "", new List<int>());
+        ScpMaterialLibElement materialLibElement2 = new ScpMaterialLibElement(-1, material2, material2.name, IsTessellationMaterial(material2), materialLibElement.GetElementID(), "", new List<int>());
         AddLibElement(materialLibElement2);
         MakeSureMaterialNameFitsStandard(materialLibElement2);
         materialLibElement.SetTessellationCorrespondanceMaterialID(materialLibElement2.GetElementID());
@@ -243,12 +243,12 @@ public class LantavoMaterialLib : LantavoLib
     public void SaveMaterial(Material materialToSave)
     {
     }
-    public (LantavoMaterialLibElement, LantavoMaterialLibElement) CreateMaterialLibElementsFromTextures(string materialName, Texture2D[] textures)
+    public (ScpMaterialLibElement, ScpMaterialLibElement) CreateMaterialLibElementsFromTextures(string materialName, Texture2D[] textures)
     {
         string standardMaterialName = materialName + "_Standard";
         string tessellatedMaterialName = materialName + "_Tessellated";
-        LantavoMaterialLibElement standardMaterialLibElement = GetMaterialLibElementByName(standardMaterialName);
-        LantavoMaterialLibElement tessellatedMaterialLibElement = GetMaterialLibElementByName(tessellatedMaterialName);
+        ScpMaterialLibElement standardMaterialLibElement = GetMaterialLibElementByName(standardMaterialName);
+        ScpMaterialLibElement tessellatedMaterialLibElement = GetMaterialLibElementByName(tessellatedMaterialName);
         if (standardMaterialLibElement != null && tessellatedMaterialLibElement != null)
         {
             SetMaterialTextures(standardMaterialLibElement.GetMaterial(), textures);

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class LantavoMaterialLibElement : LantavoLibElement
+public class ScpMaterialLibElement : ScpLibElement
 {
     public const string MATERIAL_PATH = "MegaTextures/Materials";
     //Material associated at runtime when loaded
@@ -53,7 +53,7 @@ public class LantavoMaterialLibElement : LantavoLibElement
     {
         this.tessellationCorrespondanceMaterialID = tessellationCorrespondanceMaterialID;
     }
-    public LantavoMaterialLibElement(int elementID, Material material, string materialName, bool hasTessellation, int tessellationCorrespondanceMaterialID, string description, System.Collections.Generic.List<int> categoryIDs) :base(elementID, materialName, description, categoryIDs)
+    public ScpMaterialLibElement(int elementID, Material material, string materialName, bool hasTessellation, int tessellationCorrespondanceMaterialID, string description, System.Collections.Generic.List<int> categoryIDs) :base(elementID, materialName, description, categoryIDs)
     {
         this.material = material;
         this.materialName = materialName;

@@ -257,7 +257,7 @@ public static class ScpSurfaceCuttingHelper1
     {
         if (pointSurfaceOrigin == SCH_ESurfaceOrigin.TARGET) 
         {
-            if (cuttingMode == ESurfaceCuttingMode.SUBTRACTION)
+            if (cuttingMode == ESurfaceCuttingMode.TRUNCATE)
             {
                 // When subtracting, only keep target surface points that are not inside the cutting surface
                 if (pointRelationToOtherSurface == SCH_ERelationToOtherSurface.INSIDE)
@@ -329,7 +329,7 @@ public static class ScpSurfaceCuttingHelper1
 
     private static void FilterTrianglesEdgesOnCuttingMode(ESurfaceCuttingMode cuttingMode, List<SCH_SurfaceEdge> trianglesEdges, SCH_SurfaceCuttingData cuttingData) 
     {
-        if (cuttingMode == ESurfaceCuttingMode.SUBTRACTION)
+        if (cuttingMode == ESurfaceCuttingMode.TRUNCATE)
         {
             for (int i = trianglesEdges.Count - 1; i >= 0; i--)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
+#if SCP_DUPLICATE_DEFINITIONS // second copy: the one built is Scripts/_Enums/EInspectorComponentType.cs
 public enum EInspectorComponentType
 {
     INSPECTOR_ROW = 0,
@@ -13,6 +14,7 @@ public enum EInspectorComponentType
     SIMPLE_BUTTON = 6,
     COLOR_PICKER = 7
 }
+#endif
 
 public abstract partial class ScpInspectorComponent
 {

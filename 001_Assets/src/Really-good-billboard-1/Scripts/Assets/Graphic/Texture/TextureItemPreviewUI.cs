@@ -82,12 +82,13 @@ public class TextureItemPreviewUIElement
     private void RefreshUI()
     {
         label.text = textureItem.GetName();
-        button.style.backgroundImage = textureItem.GetSubTexture(ETextureType.norm);
+        button.style.backgroundImage = textureItem.GetSubTexture(ETextureType.ENormalMap);
     }
     
 
 
 }
+#if SCP_DUPLICATE_DEFINITIONS // second copy: the one built is in ScpTextureImporterDisplayer.cs
 public class TextureItemBorder
 {
     public ScpTextureItem textureItem;
@@ -104,3 +105,4 @@ public class TextureItemBorder
         this.button = button;
     }
 }
+#endif

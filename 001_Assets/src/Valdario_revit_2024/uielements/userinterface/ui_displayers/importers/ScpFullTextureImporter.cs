@@ -43,7 +43,7 @@ public class ScpFullTextureImporter : ScpUIDisplayer
 
     #endregion
 
-    public void OnValidate() { SetDisplayerType(EUIDisplayerType.Debug_FullTextureImporter); }
+    public void OnValidate() { SetDisplayerType(EUIDisplayerType.FULL_TEXTURE_IMPORTER); }
 
     public override void Initialize()
     {

@@ -216,7 +216,7 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 	public Vector3 GetLinkedWorldPointDesiredPosition(ScpWorldPoint linkedWorldPoint)
 	{
 		if (GetLinkedSegment() == null) return Vector3.zero;
-		if (linkMode == ESegmentLinkMode.Percentage) return GetLinkedWorldPointDesiredPositionPercentage(linkedWorldPoint);
+		if (linkMode == ESegmentLinkMode.PERCENTAGE) return GetLinkedWorldPointDesiredPositionPercentage(linkedWorldPoint);
 		return GetLinkedWorldPointDesiredPositionDistance(linkedWorldPoint);
 	}
 	
@@ -240,7 +240,7 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 
 	public float ComputeLinkedWorldPointDistanceAlongSegment(ScpWorldPoint linkedWorldPoint)
 	{
-		if (linkMode == ESegmentLinkMode.Percentage) return ComputeLinkedWorldPointDistanceAlongSegmentPercentage(linkedWorldPoint);
+		if (linkMode == ESegmentLinkMode.PERCENTAGE) return ComputeLinkedWorldPointDistanceAlongSegmentPercentage(linkedWorldPoint);
 		return ComputeLinkedWorldPointDistanceAlongSegmentDistance(linkedWorldPoint);
 	}
 

@@ -8,7 +8,7 @@ public class TileMeshBuilder : MonoBehaviour
     private const int MaxMeshVertexCount = 65534;
 
     // region Builder Data
-    private Dictionary<ESurfaceFillingType, LantavoSurfaceFiller> surfaceFillers = new Dictionary<ESurfaceFillingType, LantavoSurfaceFiller>();
+    private Dictionary<ESurfaceFillingType, ScpSurfaceFiller> surfaceFillers = new Dictionary<ESurfaceFillingType, ScpSurfaceFiller>();
 
     // region data
     [SerializeField] private float heightScale = 0.2f;
@@ -28,41 +28,41 @@ public class TileMeshBuilder : MonoBehaviour
     /// <returns></returns>
     public static TileMeshBuilder GetRef()
     {
-        return LantavoSingletonManager.FindMBSingletonRef<TileMeshBuilder>(true);
+        return ScpSingletonManager.FindMBSingletonRef<TileMeshBuilder>(true);
     }
 
-    public List<LantavoSurfaceFiller> GetSurfaceFillers()
+    public List<ScpSurfaceFiller> GetSurfaceFillers()
     {
-        return new List<LantavoSurfaceFiller>(surfaceFillers.Values);
+        return new List<ScpSurfaceFiller>(surfaceFillers.Values);
     }
 
     // endregion
-    public LantavoSurfaceFiller GetSurfaceFillerOfType(ESurfaceFillingType type)
+    public ScpSurfaceFiller GetSurfaceFillerOfType(ESurfaceFillingType type)
     {
         if (surfaceFillers.ContainsKey(type))
             return surfaceFillers[type];
         return CreateSurfaceFillerOfType(type);
     }
 
-    public LantavoSurfaceFiller CreateSurfaceFillerOfType(ESurfaceFillingType type)
+    public ScpSurfaceFiller CreateSurfaceFillerOfType(ESurfaceFillingType type)
     {
-        LantavoSurfaceFiller filler = null;
+        ScpSurfaceFiller filler = null;
         switch (type)
         {
             case ESurfaceFillingType.STANDARD_BRICK:
-                filler = gameObject.AddComponent<LantavoStandardBrickFiller>();
+                filler = gameObject.AddComponent<ScpStandardBrickFiller>();
                 break;
             case ESurfaceFillingType.DRY_STONE:
-                filler = gameObject.AddComponent<LantavoDryStoneFiller>();
+                filler = gameObject.AddComponent<ScpDryStoneFiller>();
                 break;
             case ESurfaceFillingType.UNIFIED:
-                filler = gameObject.AddComponent<LantavoUnifiedSurfaceFiller>();
+                filler = gameObject.AddComponent<ScpUnifiedSurfaceFiller>();
                 break;
             case ESurfaceFillingType.ROW_BRICK:
-                filler = gameObject.AddComponent<LantavoRowBrickFiller>();
+                filler = gameObject.AddComponent<ScpRowBrickFiller>();
                 break;
             case ESurfaceFillingType.RAW:
-                filler = gameObject.AddComponent<LantavoRawSurfaceFiller>();
+                filler = gameObject.AddComponent<ScpRawSurfaceFiller>();
                 break;
         }
 
@@ -72,7 +72,7 @@ public class TileMeshBuilder : MonoBehaviour
         return filler;
     }
 
-    public void AddSurfaceFiller(ESurfaceFillingType type, LantavoSurfaceFiller filler)
+    public void AddSurfaceFiller(ESurfaceFillingType type, ScpSurfaceFiller filler)
     {
         if (surfaceFillers.ContainsKey(type))
             surfaceFillers[type] = filler;
@@ -108,8 +108,8 @@ public class TileMeshBuilder : MonoBehaviour
 
     public void RebuildAllTileMeshes(int geometryDataParamID = -1, bool bDebug = false)
     {
-        List<LantavoMultiSurfaceMesh> multiSurfaceMeshes = FindObjectsOfType<LantavoMultiSurfaceMesh>().ToList();
-        foreach (LantavoMultiSurfaceMesh multiSurfaceMesh in multiSurfaceMeshes)
+        List<ScpMultiSurfaceMesh> multiSurfaceMeshes = FindObjectsOfType<ScpMultiSurfaceMesh>().ToList();
+        foreach (ScpMultiSurfaceMesh multiSurfaceMesh in multiSurfaceMeshes)
         {
             multiSurfaceMesh.ForceMeshGeneration();
         }
@@ -118,14 +118,14 @@ public class TileMeshBuilder : MonoBehaviour
         List<TileMesh> tileMeshes = FindObjectsOfType<TileMesh>().ToList();
         tileMeshes.ForEach(tileMesh =>
         {
-            if (tileMesh.GetComponentInParent<LantavoMultiSurfaceMesh>() != null) return;
+            if (tileMesh.GetComponentInParent<ScpMultiSurfaceMesh>() != null) return;
             GenerateTileMesh(tileMesh, geometryDataParamID, bDebug);
         });
     }
 
     public void GenerateAndMergeTileMeshesInParent(List<TileMesh> tileMeshes, GameObject parentToMergeMeshIn, int geometryDataParamID, bool bDebug = false)
     {
-        LantavoProfiler.StartMeasurement("Generate Mesh Data");
+        ScpProfiler.StartMeasurement("Generate Mesh Data");
         List<MeshData> meshDataList = new List<MeshData>();
         tileMeshes.ForEach(tileMesh =>
         {
@@ -133,15 +133,15 @@ public class TileMeshBuilder : MonoBehaviour
             if (meshData == null) return;
             meshDataList.Add(meshData);
         });
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
-        LantavoProfiler.StartMeasurement("Merge Mesh Data");
+        ScpProfiler.StartMeasurement("Merge Mesh Data");
         MeshData mergedMeshData = MergeMeshDatas(meshDataList);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
-        LantavoProfiler.StartMeasurement("Apply Mesh Data");
+        ScpProfiler.StartMeasurement("Apply Mesh Data");
         ApplyMeshDataOnGameObject(parentToMergeMeshIn, mergedMeshData.vertices.ToArray(), mergedMeshData.triangles.ToArray(), mergedMeshData.uv.ToArray(), mergedMeshData.uv8.ToArray(), mergedMeshData.material);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
     }
 
     private Mesh[] PrepareMesh(Vector3[] vertices, int[] triangles, Vector2[] uvs, Vector2[] uv8, bool allowSplitting, string meshName = "tilemesh")
@@ -210,7 +210,7 @@ public class TileMeshBuilder : MonoBehaviour
 
     public Mesh CreateMeshFromData(Vector3[] vertices, int[] triangles, Vector2[] uvs, Vector2[] uv8, string meshName)
     {
-        Mesh mesh = LantavoObjectPooler.Get<Mesh>();
+        Mesh mesh = ScpObjectPooler.Get<Mesh>();
         
         if (mesh == null) return null;
 
@@ -241,15 +241,15 @@ public class TileMeshBuilder : MonoBehaviour
 
     public void ApplyMeshDataOnGameObject(GameObject obj, Vector3[] vertices, int[] triangles, Vector2[] uvs, Vector2[] uv8, Material material, bool allowSplit = true)
     {
-        LantavoProfiler.StartMeasurement("prepare mesh");
+        ScpProfiler.StartMeasurement("prepare mesh");
         Mesh[] meshes = PrepareMesh(vertices, triangles, uvs, uv8, allowSplit, obj.name + "_mesh");
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
             
         if (meshes == null) return;
 
-        LantavoProfiler.StartMeasurement("apply mesh");
+        ScpProfiler.StartMeasurement("apply mesh");
         ApplyMeshesOnGameObject(obj, meshes, material);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
     }
 
     public void ApplyMeshesOnGameObject(GameObject obj, Mesh[] meshes, Material material)
@@ -257,9 +257,9 @@ public class TileMeshBuilder : MonoBehaviour
         if (meshes.Length == 1)
         {
             // delete all sub meshes
-            LantavoProfiler.StartMeasurement("DeleteAllSubMeshesOnObject");
+            ScpProfiler.StartMeasurement("DeleteAllSubMeshesOnObject");
             DeleteAllSubMeshesOnObject(obj);
-            LantavoProfiler.EndCurrentMeasurement();
+            ScpProfiler.EndCurrentMeasurement();
             // apply main mesh
             ApplyMeshOnGameObject(obj, meshes[0], material);
             return;
@@ -313,7 +313,7 @@ public class TileMeshBuilder : MonoBehaviour
         Mesh mesh = meshFilter.sharedMesh;
 
         mesh.name = mesh.name + "_disposed";
-        LantavoObjectPooler.DisposeOf(mesh);
+        ScpObjectPooler.DisposeOf(mesh);
         
         // recycle mesh filter
         meshFilter.sharedMesh = null;
@@ -356,11 +356,11 @@ public class TileMeshBuilder : MonoBehaviour
     private void ApplyMeshOnGameObject(GameObject obj, Mesh mesh, Material material)
     {
         // get all sub gameobject and disable all mesh on it except this one one a shared reference
-        LantavoProfiler.StartMeasurement("disable all sub meshes on objj");
+        ScpProfiler.StartMeasurement("disable all sub meshes on objj");
         DisableAllSubMeshesOnGameObject(obj);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
-        LantavoProfiler.StartMeasurement("apply mesh on single obj");
+        ScpProfiler.StartMeasurement("apply mesh on single obj");
 
         // Set the mesh data
         MeshFilter meshFilter = obj.GetComponent<MeshFilter>();
@@ -379,10 +379,10 @@ public class TileMeshBuilder : MonoBehaviour
         if (previousMesh != null)
         {
             previousMesh.name = previousMesh.name + "_disposed";
-            LantavoObjectPooler.DisposeOf(previousMesh);
+            ScpObjectPooler.DisposeOf(previousMesh);
         }
         meshFilter.sharedMesh = mesh;
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
     }
 
 
@@ -418,22 +418,22 @@ public class TileMeshBuilder : MonoBehaviour
 
     public MeshData GenerateMeshData(TileMesh tileMesh, int geometryDataParamID = -1, bool bDebug = false)
     {
-        LantavoProfiler.StartMeasurement("get corresponding material");
+        ScpProfiler.StartMeasurement("get corresponding material");
         Material material = GetCorrespondingMaterial(tileMesh);
         if(material == null)
             material = textureMat;
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
         List<Vector3> vertices = new List<Vector3>();
         List<Vector2> uvs = new List<Vector2>();
         List<Vector2> uv8 = new List<Vector2>();
         List<int> triangles = new List<int>();
             
-        LantavoProfiler.StartMeasurement("create mesh faces");
+        ScpProfiler.StartMeasurement("create mesh faces");
         // decides to compute tessellation uvs only if the material is regular and not a preview
-        LantavoMaterialLib materialLib = LantavoLibManager.GetLibOfType<LantavoMaterialLib>();
+        ScpMaterialLib materialLib = ScpLibManager.GetLibOfType<ScpMaterialLib>();
         bool shouldDensifyTriangulation = !tileMesh.IsPreview() && materialLib.IsTessellationMaterial(material);
-        CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(tileMesh as LantavoSurfaceObject, ref vertices, ref uvs, ref uv8, ref triangles, shouldDensifyTriangulation, bDebug);
-        LantavoProfiler.EndCurrentMeasurement();
+        CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(tileMesh as ScpSurfaceObject, ref vertices, ref uvs, ref uv8, ref triangles, shouldDensifyTriangulation, bDebug);
+        ScpProfiler.EndCurrentMeasurement();
 
         if (vertices.Count != uvs.Count)
         {
@@ -460,27 +460,27 @@ public class TileMeshBuilder : MonoBehaviour
         }
     }
 
-    private void CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(LantavoSurfaceObject surfaceObject, ref List<Vector3> vertices, ref List<Vector2> uv, ref List<Vector2> uv8, ref List<int> triangles, bool shouldDensify, bool shouldDebug = false)
+    private void CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(ScpSurfaceObject surfaceObject, ref List<Vector3> vertices, ref List<Vector2> uv, ref List<Vector2> uv8, ref List<int> triangles, bool shouldDensify, bool shouldDebug = false)
     {
         if (surfaceObject == null) return;
-        if (surfaceObject.GetSurfaceFillingParam() is not LantavoUnifiedSurfaceFillingParam unifiedSurfaceFillingParam)
+        if (surfaceObject.GetSurfaceFillingParam() is not ScpUnifiedSurfaceFillingParam unifiedSurfaceFillingParam)
             return;
 
         int textureID = unifiedSurfaceFillingParam.GetTextureID();
 
-        List<LantavoSurface> surfaceToTruncateWith = surfaceObject.GetTruncatingSurfaces();
-        List<LantavoSurface> surfaceToIntersectWith = surfaceObject.GetIntersectingSurfaces();
+        List<ScpSurface> surfaceToTruncateWith = surfaceObject.GetTruncatingSurfaces();
+        List<ScpSurface> surfaceToIntersectWith = surfaceObject.GetIntersectingSurfaces();
 
-        LantavoSurface surface = surfaceObject.GetSurface();
+        ScpSurface surface = surfaceObject.GetSurface();
         if (surface == null) return;
 
-        LantavoProfiler.StartMeasurement("Get rect outer surface");
-        LantavoSurface rectSurface = surfaceObject.IsRectangleSurface() ? surface : surface.GetRectOuterSurface();
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.StartMeasurement("Get rect outer surface");
+        ScpSurface rectSurface = surfaceObject.IsRectangleSurface() ? surface : surface.GetRectOuterSurface();
+        ScpProfiler.EndCurrentMeasurement();
 
-        LantavoProfiler.StartMeasurement("Create surface face");
+        ScpProfiler.StartMeasurement("Create surface face");
         CreateSurfaceFace(surface, rectSurface, surfaceToTruncateWith, surfaceToIntersectWith, 1, textureID, ref vertices, ref uv, ref uv8, ref triangles, 0f, false, false, Vector3.zero, true, shouldDensify, -1, false);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
     }
 
     public void GenerateTileMesh(TileMesh tileMesh, int geometryDataParamID = -1, bool bDebug = false)
@@ -495,16 +495,16 @@ public class TileMeshBuilder : MonoBehaviour
         // get the material for the tile mesh
         if (tileMesh.IsPreview())
         {
-            LantavoSurfaceFillingParamLib surfaceFillingParamLib = LantavoLibManager.GetLibOfType<LantavoSurfaceFillingParamLib>();
+            ScpSurfaceFillingParamLib surfaceFillingParamLib = ScpLibManager.GetLibOfType<ScpSurfaceFillingParamLib>();
             //for now, we hard coded surface filling param of type SurfaceMeshPreview
-            LantavoSurfaceFillingParam surfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(24);
+            ScpSurfaceFillingParam surfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(24);
             return surfaceFillingParam?.GetMaterial();
         }
-        LantavoSurfaceFillingParam fillingParam = tileMesh.GetSurfaceFillingParam();
+        ScpSurfaceFillingParam fillingParam = tileMesh.GetSurfaceFillingParam();
         if (fillingParam == null) return null;
 
-        LantavoMaterialLib materialLib = LantavoLibManager.GetLibOfType<LantavoMaterialLib>();
-        LantavoMaterialLibElement materialLibElement = materialLib?.GetLibElementByID(fillingParam.GetMaterialID()) as LantavoMaterialLibElement;
+        ScpMaterialLib materialLib = ScpLibManager.GetLibOfType<ScpMaterialLib>();
+        ScpMaterialLibElement materialLibElement = materialLib?.GetLibElementByID(fillingParam.GetMaterialID()) as ScpMaterialLibElement;
         if (materialLibElement == null) return null;
 
         return materialLibElement.GetMaterial();
@@ -522,7 +522,7 @@ public class TileMeshBuilder : MonoBehaviour
                 tileMeshBricks[tileMeshBrickId].GetAssociatedSurface().DebugBorders(10f, Color.red, -Vector3.up * 0.1f);
             }
 
-            LantavoSurface tileMeshBrickSurface = tileMeshBricks[tileMeshBrickId].GetAssociatedSurface();
+            ScpSurface tileMeshBrickSurface = tileMeshBricks[tileMeshBrickId].GetAssociatedSurface();
             float normalOffset = tileMeshBricks[tileMeshBrickId].GetNormalSurfaceOffset();
             Vector3 localNormalOffset = tileMeshBrickSurface.GetLocalSurfaceNormal() * normalOffset;
 
@@ -533,10 +533,10 @@ public class TileMeshBuilder : MonoBehaviour
             bool mirrorX = tileMeshBricks[tileMeshBrickId].GetMirrorX();
             bool mirrorY = tileMeshBricks[tileMeshBrickId].GetMirrorY();
 
-            List<LantavoSurface> surfacesToTruncateWith = tileMeshBricks[tileMeshBrickId].GetSurfacesToTruncateWith();
-            List<LantavoSurface> surfacesToIntersecWith = tileMeshBricks[tileMeshBrickId].GetSurfacesToIntersectWith();
+            List<ScpSurface> surfacesToTruncateWith = tileMeshBricks[tileMeshBrickId].GetSurfacesToTruncateWith();
+            List<ScpSurface> surfacesToIntersecWith = tileMeshBricks[tileMeshBrickId].GetSurfacesToIntersectWith();
 
-            LantavoSurface tileMeshBrickRectSurface = tileMeshBrickSurface.GetRectOuterSurface();
+            ScpSurface tileMeshBrickRectSurface = tileMeshBrickSurface.GetRectOuterSurface();
 
             CreateSurfaceFace(tileMeshBrickSurface, tileMeshBrickRectSurface,
                 surfacesToTruncateWith, surfacesToIntersecWith,
@@ -548,25 +548,25 @@ public class TileMeshBuilder : MonoBehaviour
         }
     }
 
-    public void CreateSurfaceFace(LantavoSurface baseSurface, LantavoSurface baseRectSurface, List<LantavoSurface> surfacesToTruncateWith, List<LantavoSurface> surfacesToIntersectWith, int faceDirection, int textureID, ref List<Vector3> vertices, ref List<Vector2> uv, ref List<Vector2> uv8, ref List<int> triangles, float verticesRotation, bool mirrorX, bool mirrorY, Vector3 normalLocalOffset, bool bAllowTiling, bool shouldDensify, int geometryDataParamID = -1, bool shouldDebug = false)
+    public void CreateSurfaceFace(ScpSurface baseSurface, ScpSurface baseRectSurface, List<ScpSurface> surfacesToTruncateWith, List<ScpSurface> surfacesToIntersectWith, int faceDirection, int textureID, ref List<Vector3> vertices, ref List<Vector2> uv, ref List<Vector2> uv8, ref List<int> triangles, float verticesRotation, bool mirrorX, bool mirrorY, Vector3 normalLocalOffset, bool bAllowTiling, bool shouldDensify, int geometryDataParamID = -1, bool shouldDebug = false)
     {
 
         // compute surface cutting state
-        LantavoSurfaceCuttingHelper1.SCH_SurfaceCuttingState cuttingState = LantavoSurfaceCuttingHelper1.GetCuttingStateOfSurface(baseSurface, surfacesToTruncateWith, surfacesToIntersectWith);
-        if (cuttingState == LantavoSurfaceCuttingHelper1.SCH_SurfaceCuttingState.HIDDEN)
+        ScpSurfaceCuttingHelper1.SCH_SurfaceCuttingState cuttingState = ScpSurfaceCuttingHelper1.GetCuttingStateOfSurface(baseSurface, surfacesToTruncateWith, surfacesToIntersectWith);
+        if (cuttingState == ScpSurfaceCuttingHelper1.SCH_SurfaceCuttingState.HIDDEN)
             return;
         
-        bool shouldCut = cuttingState == LantavoSurfaceCuttingHelper1.SCH_SurfaceCuttingState.CUTTING;
+        bool shouldCut = cuttingState == ScpSurfaceCuttingHelper1.SCH_SurfaceCuttingState.CUTTING;
 
         // get all base data
-        LantavoProfiler.StartMeasurement("Get2DBorderPointsPosition");
+        ScpProfiler.StartMeasurement("Get2DBorderPointsPosition");
         List<Vector2> rectSurfaceBorderPoints2D = baseRectSurface.Get2DBorderPointsPosition();
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
         // get surfaces polygon data
-        LantavoProfiler.StartMeasurement("get simple polygon data with cutting");
+        ScpProfiler.StartMeasurement("get simple polygon data with cutting");
         List<PolygonData> polygonDataList = GetSimplePolygonDataFromSurfaceWithCutting(baseSurface, surfacesToTruncateWith, surfacesToIntersectWith, shouldCut, shouldDensify);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
         foreach (PolygonData polygonData in polygonDataList)
         {
@@ -602,35 +602,35 @@ public class TileMeshBuilder : MonoBehaviour
             }
 
             // Set the UVs
-            LantavoProfiler.StartMeasurement("Apply texture");
+            ScpProfiler.StartMeasurement("Apply texture");
             Texturer.PaintPolygonBrickUVMapWithTextureItem(polygonData.Get2DBorderPointsPosition(),
                 rectSurfaceBorderPoints2D, ref uv, textureID, verticesRotation, mirrorX, mirrorY, bAllowTiling);
-            LantavoProfiler.EndCurrentMeasurement();
+            ScpProfiler.EndCurrentMeasurement();
         }
     }
 
-    private List<PolygonData> GetSimplePolygonDataFromSurfaceWithCutting(LantavoSurface surface, List<LantavoSurface> surfaceToTruncateWith, List<LantavoSurface> surfaceToIntersectWith, bool shouldCut, bool shouldDensify)
+    private List<PolygonData> GetSimplePolygonDataFromSurfaceWithCutting(ScpSurface surface, List<ScpSurface> surfaceToTruncateWith, List<ScpSurface> surfaceToIntersectWith, bool shouldCut, bool shouldDensify)
     {
-        List<LantavoSurface> surfaces = new List<LantavoSurface>();
+        List<ScpSurface> surfaces = new List<ScpSurface>();
 
         if (shouldCut)
         {
-            LantavoProfiler.StartMeasurement("Cutting");
-            LantavoProfiler.StartMeasurement("Truncating");
+            ScpProfiler.StartMeasurement("Cutting");
+            ScpProfiler.StartMeasurement("Truncating");
             // cut the surface with the 2 list of surfaces
-            List<LantavoSurface> truncatedSurfaces = LantavoSurfaceCuttingHelper1.CutSurfaceWith(surface, surfaceToTruncateWith, ESurfaceCuttingMode.TRUNCATE);
-            LantavoProfiler.EndCurrentMeasurement();
-            LantavoProfiler.StartMeasurement("intersecting");
+            List<ScpSurface> truncatedSurfaces = ScpSurfaceCuttingHelper1.CutSurfaceWith(surface, surfaceToTruncateWith, ESurfaceCuttingMode.TRUNCATE);
+            ScpProfiler.EndCurrentMeasurement();
+            ScpProfiler.StartMeasurement("intersecting");
             // intersect with the other surfaces
-            surfaces = LantavoSurfaceCuttingHelper1.CutSurfaceWith(truncatedSurfaces, surfaceToIntersectWith, ESurfaceCuttingMode.INTERSECTION);
-            LantavoProfiler.EndCurrentMeasurement();
-            LantavoProfiler.EndCurrentMeasurement();
+            surfaces = ScpSurfaceCuttingHelper1.CutSurfaceWith(truncatedSurfaces, surfaceToIntersectWith, ESurfaceCuttingMode.INTERSECTION);
+            ScpProfiler.EndCurrentMeasurement();
+            ScpProfiler.EndCurrentMeasurement();
         }
         else
         {
             surfaces.Add(surface);
         }
-        LantavoProfiler.StartMeasurement("Create polygon data");
+        ScpProfiler.StartMeasurement("Create polygon data");
         // get the polygon data from the surfaces
         List<PolygonData> polygonDataList = new List<PolygonData>();
         foreach (var currentSurface in surfaces)
@@ -638,17 +638,17 @@ public class TileMeshBuilder : MonoBehaviour
             PolygonData polygonData = GetSimplePolygonDataFromSurface(currentSurface, shouldDensify);
             polygonDataList.Add(polygonData);
         }
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
         return polygonDataList;
     }
 
-    private PolygonData GetSimplePolygonDataFromSurface(LantavoSurface surface, bool shouldDensify)
+    private PolygonData GetSimplePolygonDataFromSurface(ScpSurface surface, bool shouldDensify)
     {
-        LantavoProfiler.StartMeasurement("Create polygon data");
+        ScpProfiler.StartMeasurement("Create polygon data");
         // PolygonDataCompute data
         Vector2 surfaceRectSize = surface.GetRectSurfaceSize();
         PolygonData surfacePolygonData = new PolygonData(surface.GetSurfaceHorizontalLocalDirection(), surface.GetSurfaceVerticalLocalDirection(), surface.GetLocalSurfaceNormal(), surface.GetBorderPoints()[0].GetLocalPosition(), surfaceRectSize);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
         (List<Vector3> vertices, List<int> triangles, List<Vector2> uvs) = GetProperTriangulationFromSurface(surface, _shouldDensifyTriangulation && shouldDensify);
         
@@ -659,27 +659,27 @@ public class TileMeshBuilder : MonoBehaviour
         return surfacePolygonData;
     }
 
-    private (List<Vector3> vertices, List<int> triangles, List<Vector2> uv8) GetProperTriangulationFromSurface(LantavoSurface surface, bool shouldDensify = true)
+    private (List<Vector3> vertices, List<int> triangles, List<Vector2> uv8) GetProperTriangulationFromSurface(ScpSurface surface, bool shouldDensify = true)
     {
         List<Vector3> vertices = new List<Vector3>();
         List<int> triangles = new List<int>();
         List<Vector2> uv8 = new List<Vector2>();
 
-        LantavoProfiler.StartMeasurement("Get border points");
+        ScpProfiler.StartMeasurement("Get border points");
         var borderPoints = surface.GetBorderPoints();
         for (int i = 0, worldBorderPointCount = borderPoints.Count; i < worldBorderPointCount; i++)
         {
             vertices.Add(borderPoints[i].GetLocalPosition());
             uv8.Add(new Vector2(1f, 1f));
         }
-        LantavoProfiler.EndCurrentMeasurement();
-        LantavoProfiler.StartMeasurement("Triangulate");
+        ScpProfiler.EndCurrentMeasurement();
+        ScpProfiler.StartMeasurement("Triangulate");
         // generate triangulation in local
         foreach (var tri in surface.Triangulate())
         {
             triangles.Add(tri);
         }
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
         // if we don't densify the surface triangulation, we finish directly to get the vertices, triangles and uvs
         if (!shouldDensify)
@@ -687,12 +687,12 @@ public class TileMeshBuilder : MonoBehaviour
             return (vertices, triangles, uv8);
         }
         
-        LantavoProfiler.StartMeasurement("Densify");
+        ScpProfiler.StartMeasurement("Densify");
 
         // otherwise we densify the triangulation
         var (densifiedVertices, densifiedTriangles) = GeometryHelper.DensifyTriangulationOnEdgeLength(vertices, triangles, _maxEdgeLength);
 
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
 
         // and then we add the uvs for the new vertices
         for (int i = 0; i < densifiedVertices.Count; i++)
@@ -720,7 +720,7 @@ public class TileMeshBuilder : MonoBehaviour
         return (densifiedVertices, densifiedTriangles, uv8);
     }
 
-    private List<PolygonData> GetComplexPolygonDataFromSurfaceWithCutting(LantavoSurface surface, List<LantavoSurface> surfaceToTruncateWith, List<LantavoSurface> surfaceToIntersectWith, int textureItemID, bool shouldCut, bool shouldDensify, int geometryDataParamID = -1, bool mirrorX = false, bool mirrorY = false)
+    private List<PolygonData> GetComplexPolygonDataFromSurfaceWithCutting(ScpSurface surface, List<ScpSurface> surfaceToTruncateWith, List<ScpSurface> surfaceToIntersectWith, int textureItemID, bool shouldCut, bool shouldDensify, int geometryDataParamID = -1, bool mirrorX = false, bool mirrorY = false)
     {
         // Check if geometry data should be used
         if (geometryDataParamID == -1 || !shouldUseGeometryData)
@@ -729,8 +729,8 @@ public class TileMeshBuilder : MonoBehaviour
         }
 
         // Try to get geometry data
-        LantavoTextureGeometryDataLib geometryDataLib = LantavoLibManager.GetLibOfType<LantavoTextureGeometryDataLib>();
-        LantavoTextureGeometryData geometryData = geometryDataLib.GetGeometryDataFromTextureItemID(textureItemID, geometryDataParamID);
+        ScpTextureGeometryDataLib geometryDataLib = ScpLibManager.GetLibOfType<ScpTextureGeometryDataLib>();
+        ScpTextureGeometryData geometryData = geometryDataLib.GetGeometryDataFromTextureItemID(textureItemID, geometryDataParamID);
 
         if (geometryData == null || (geometryData.GetErrorString() != "" && geometryData.GetErrorString() != null))
         {
@@ -746,12 +746,12 @@ public class TileMeshBuilder : MonoBehaviour
             return singlePolygonDataList;
         }
 
-        LantavoMBEntity wpMbParentEntity = surface.GetBorderPoints()[0].GetTransformOriginMBEntity();
-        ILantavoEntity wpParentEntity = surface.GetBorderPoints()[0].GetParentEntity();
+        ScpMBEntity wpMbParentEntity = surface.GetBorderPoints()[0].GetTransformOriginMBEntity();
+        IScpEntity wpParentEntity = surface.GetBorderPoints()[0].GetParentEntity();
 
         // cut the surface with the 2 list of surfaces
-        List<LantavoSurface> truncatedSurfaces = LantavoSurfaceCuttingHelper1.CutSurfaceWith(
-            LantavoSurfaceCuttingHelper1.CutSurfaceWith(complexPolygonData.ConvertToSurfaces(
+        List<ScpSurface> truncatedSurfaces = ScpSurfaceCuttingHelper1.CutSurfaceWith(
+            ScpSurfaceCuttingHelper1.CutSurfaceWith(complexPolygonData.ConvertToSurfaces(
                     surface.GetSurfaceParentEntity(),
                     wpMbParentEntity,
                     wpParentEntity),
@@ -759,7 +759,7 @@ public class TileMeshBuilder : MonoBehaviour
             ESurfaceCuttingMode.INTERSECTION);
 
         List<PolygonData> polygonDataList = new List<PolygonData>();
-        foreach (LantavoSurface currentSurface in truncatedSurfaces)
+        foreach (ScpSurface currentSurface in truncatedSurfaces)
         {
             PolygonData polygonData = GetSimplePolygonDataFromSurface(currentSurface, shouldDensify);
             polygonDataList.Add(polygonData);
@@ -768,7 +768,7 @@ public class TileMeshBuilder : MonoBehaviour
         return polygonDataList;
     }
 
-    private PolygonData GetComplexPolygonDataFromSurface(LantavoSurface surface, LantavoTextureGeometryData geometryData, bool mirrorX, bool mirrorY)
+    private PolygonData GetComplexPolygonDataFromSurface(ScpSurface surface, ScpTextureGeometryData geometryData, bool mirrorX, bool mirrorY)
     {
         
         Vector3 surfaceHorizontalLocalDirection = surface.GetSurfaceHorizontalLocalDirection();
@@ -829,7 +829,7 @@ public class TileMeshBuilder : MonoBehaviour
         return polygonData;
     }
 
-    private void SetPolygonFaceTriangles(int faceDirection, LantavoSurface surface, ref List<int> triangles, int startVertexIndex, bool shouldDebug = false)
+    private void SetPolygonFaceTriangles(int faceDirection, ScpSurface surface, ref List<int> triangles, int startVertexIndex, bool shouldDebug = false)
     {
         List<int> surfaceTriangulation = surface.Triangulate();
 
@@ -876,15 +876,15 @@ public class TileMeshBuilder : MonoBehaviour
         if (targetObject == null || fillingParamID < 0) return;
 
         // Search for the material in database to avoid Instantiate
-        LantavoSurfaceFillingParamLib surfaceFillingParamLib = LantavoLibManager.GetLibOfType<LantavoSurfaceFillingParamLib>();
-        LantavoSurfaceFillingParam surfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(fillingParamID);
+        ScpSurfaceFillingParamLib surfaceFillingParamLib = ScpLibManager.GetLibOfType<ScpSurfaceFillingParamLib>();
+        ScpSurfaceFillingParam surfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(fillingParamID);
 
         if (surfaceFillingParam == null) return;
 
         UpdateMaterialOnGameObject(targetObject, surfaceFillingParam);
     }
 
-    public void UpdateMaterialOnGameObject(GameObject targetObject, LantavoSurfaceFillingParam fillingParam)
+    public void UpdateMaterialOnGameObject(GameObject targetObject, ScpSurfaceFillingParam fillingParam)
     {
         if (targetObject == null || fillingParam == null) return;
 
@@ -906,24 +906,24 @@ public class TileMeshBuilder : MonoBehaviour
         meshRenderer.material = material;
     }
 
-    public List<MeshTile> DivideSurfaceIntoTiles(LantavoSurface surface, LantavoSurfaceFillingParam fillingParam, float textureScaleModifier)
+    public List<MeshTile> DivideSurfaceIntoTiles(ScpSurface surface, ScpSurfaceFillingParam fillingParam, float textureScaleModifier)
     {
         if (fillingParam == null)
             return new List<MeshTile>();
         ESurfaceFillingType filler = fillingParam.GetSurfaceFillingType();
-        LantavoSurfaceFiller surfaceFiller = GetSurfaceFillerOfType(filler);
+        ScpSurfaceFiller surfaceFiller = GetSurfaceFillerOfType(filler);
         if (surfaceFiller == null) return new List<MeshTile>();
 
         return surfaceFiller.DivideSurfaceIntoTiles(surface, fillingParam, textureScaleModifier);
     }
 
-    public void FillTileMeshSurfaceWithSurfaceBricks(TileMeshSurface tileMeshSurface, LantavoSurfaceFillingParam fillingParam)
+    public void FillTileMeshSurfaceWithSurfaceBricks(TileMeshSurface tileMeshSurface, ScpSurfaceFillingParam fillingParam)
     {
         if (fillingParam == null)
             return;
 
         ESurfaceFillingType filler = fillingParam.GetSurfaceFillingType();
-        LantavoSurfaceFiller surfaceFiller = GetSurfaceFillerOfType(filler);
+        ScpSurfaceFiller surfaceFiller = GetSurfaceFillerOfType(filler);
         if (surfaceFiller == null) return;
 
         surfaceFiller.FillTileMeshSurfaceWithSurfaceBricks(tileMeshSurface, fillingParam);
@@ -968,22 +968,22 @@ public class TileMeshBuilder : MonoBehaviour
             this.rectSize = rectSize;
         }
 
-        public List<LantavoSurface> ConvertToSurfaces(LantavoMBEntity parentMBEntity, LantavoMBEntity wpMbParentEntity, ILantavoEntity wpParentEntity)
+        public List<ScpSurface> ConvertToSurfaces(ScpMBEntity parentMBEntity, ScpMBEntity wpMbParentEntity, IScpEntity wpParentEntity)
         {
-            List<LantavoSurface> surfaces = new List<LantavoSurface>();
+            List<ScpSurface> surfaces = new List<ScpSurface>();
             //Creating a surface for each triangle
             for (int i = 0; i < triangles.Count; i += 3)
             {
-                LantavoWorldPoint wp1 = LantavoWorldPoint.CreateLocal(localVertices[triangles[i]], wpMbParentEntity, wpParentEntity);
-                LantavoWorldPoint wp2 = LantavoWorldPoint.CreateLocal(localVertices[triangles[i + 1]], wpMbParentEntity, wpParentEntity);
-                LantavoWorldPoint wp3 = LantavoWorldPoint.CreateLocal(localVertices[triangles[i + 2]], wpMbParentEntity, wpParentEntity);
+                ScpWorldPoint wp1 = ScpWorldPoint.CreateLocal(localVertices[triangles[i]], wpMbParentEntity, wpParentEntity);
+                ScpWorldPoint wp2 = ScpWorldPoint.CreateLocal(localVertices[triangles[i + 1]], wpMbParentEntity, wpParentEntity);
+                ScpWorldPoint wp3 = ScpWorldPoint.CreateLocal(localVertices[triangles[i + 2]], wpMbParentEntity, wpParentEntity);
 
-                List<LantavoWorldPoint> borderWorldPoints = new List<LantavoWorldPoint>();
+                List<ScpWorldPoint> borderWorldPoints = new List<ScpWorldPoint>();
                 borderWorldPoints.Add(wp1);
                 borderWorldPoints.Add(wp2);
                 borderWorldPoints.Add(wp3);
 
-                LantavoSurface surface = new LantavoSurface(borderWorldPoints, parentMBEntity, localHorizontal, localVertical);
+                ScpSurface surface = new ScpSurface(borderWorldPoints, parentMBEntity, localHorizontal, localVertical);
                 surfaces.Add(surface);
             }
 

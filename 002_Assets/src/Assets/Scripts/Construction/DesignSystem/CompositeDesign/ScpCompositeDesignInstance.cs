@@ -272,7 +272,7 @@ public class ScpCompositeDesignInstance : ScpMBEntity
 		if (!subDesignSpawners.Contains(spawner))
 			subDesignSpawners.Add(spawner);
 		spawner.SetParentEntity(sizeBox);
-		if (spawner.GetSpawnerType() == EDesignSpawnerType.SEGMENT_SPAWNER)
+		if (spawner.GetSpawnerType() == EDesignSpawnerType.MAIN_SEGMENT)
 		{
 			spawner.GetMainSegment().GetPointA().SetTransformOriginMBEntity(sizeBox);
 			spawner.GetMainSegment().GetPointB().SetTransformOriginMBEntity(sizeBox);

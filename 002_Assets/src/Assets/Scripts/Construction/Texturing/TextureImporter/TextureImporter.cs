@@ -6,7 +6,7 @@ using HabradorGeometry.Algorithms.Polygons;
 using ByteCobra.Logging;
 using System;
 
-public class TextureImporter : LantavoOpenable
+public class TextureImporter : ScpOpenable
 {
     private List<Texture2D> texturesToImport = new List<Texture2D>();
     private List<Texture2D> texturesHeightMapToImport = new List<Texture2D>();
@@ -19,7 +19,7 @@ public class TextureImporter : LantavoOpenable
     private Material currentMaterial;
 
 
-    private LantavoTextureItem currentLantavoTextureItem = null;
+    private ScpTextureItem currentLantavoTextureItem = null;
 
     private int selectedTexureCorner = -1;
     private Vector2 selectedTextureCornerPos;
@@ -38,11 +38,11 @@ public class TextureImporter : LantavoOpenable
     }
 
 
-    public LantavoTextureItem GetCurrentTextureItem()
+    public ScpTextureItem GetCurrentTextureItem()
     {
         return currentLantavoTextureItem;
     }
-    public void SetCurrentTextureItem(LantavoTextureItem lantavoTextureItem)
+    public void SetCurrentTextureItem(ScpTextureItem lantavoTextureItem)
     {
         currentLantavoTextureItem = lantavoTextureItem;
         textureImporterDisplayer.SetCurrentTextureItem(lantavoTextureItem);
@@ -88,7 +88,7 @@ public class TextureImporter : LantavoOpenable
         RefreshMegaTexturesMaterialsList();
 
         // Update the material lib
-        LantavoMaterialLib materialLib = LantavoLibManager.GetLibOfType<LantavoMaterialLib>();
+        ScpMaterialLib materialLib = ScpLibManager.GetLibOfType<ScpMaterialLib>();
 
         if (materialLib != null)
         {
@@ -155,14 +155,14 @@ public class TextureImporter : LantavoOpenable
         UpdateDisplay();
     }
 
-    public List<LantavoTextureItem> GetTexureItemsOfMaterial(Material material)
+    public List<ScpTextureItem> GetTexureItemsOfMaterial(Material material)
     {
         // Retreive the texture lib
-        LantavoTextureLib textureLib = LantavoLibManager.GetTextureLib();
+        ScpTextureLib textureLib = ScpLibManager.GetTextureLib();
 
         if (material == null || textureLib == null)
         {
-            return new List<LantavoTextureItem>();
+            return new List<ScpTextureItem>();
         }
         else
         {
@@ -212,7 +212,7 @@ public class TextureImporter : LantavoOpenable
 
     public void CreateTextureItem(string textureItemName, bool bSelectAfterCreate = true)
     {
-        LantavoTextureLib textureLib = LantavoLibManager.GetTextureLib();
+        ScpTextureLib textureLib = ScpLibManager.GetTextureLib();
 
         if (textureLib == null)
         {
@@ -222,7 +222,7 @@ public class TextureImporter : LantavoOpenable
         string materialName = currentMaterial.name;
 
         // Create a new texture item
-        LantavoTextureItem newTextureItem = new LantavoTextureItem(textureItemName, textureLib.GetMaxID() + 1, materialName, -1);
+        ScpTextureItem newTextureItem = new ScpTextureItem(textureItemName, textureLib.GetMaxID() + 1, materialName, -1);
 
         // Add it to the library
         textureLib.AddTextureItem(newTextureItem);
@@ -235,7 +235,7 @@ public class TextureImporter : LantavoOpenable
         UpdateDisplay();
     }
 
-    public void SelectTextureItem(LantavoTextureItem lantavoTextureItem)
+    public void SelectTextureItem(ScpTextureItem lantavoTextureItem)
     {
         // If the texture item is already selected, cancel the selction
         if (lantavoTextureItem == currentLantavoTextureItem)
@@ -349,7 +349,7 @@ public class TextureImporter : LantavoOpenable
     #region Save System
     public void SaveTextureLib()
     {
-        LantavoTextureLib textureLib = LantavoLibManager.GetTextureLib();
+        ScpTextureLib textureLib = ScpLibManager.GetTextureLib();
 
         if (textureLib == null)
         {

@@ -11,7 +11,7 @@ using static UnityEngine.UI.Button;
 using System.Linq;
 using ByteCobra.Logging;
 
-public class TextureImporterDisplayer : LantavoOpenable
+public class TextureImporterDisplayer : ScpOpenable
 {
     private List<Button> textureItemsBtns = new List<Button>();
 
@@ -62,7 +62,7 @@ public class TextureImporterDisplayer : LantavoOpenable
     private float textureCornerSnappingSubdivisions = 10;
     private bool isTextureCornerSnappingToggled = true;
 
-    private LantavoTextureItem _currentLantavoTextureItem = null;
+    private ScpTextureItem _currentLantavoTextureItem = null;
 
 
     [SerializeField] private Transform imageBottomLeftCorner = null;
@@ -81,7 +81,7 @@ public class TextureImporterDisplayer : LantavoOpenable
         this.selectedMegaTextureMaterial = selectedMegaTextureMaterial;
     }
 
-    public void SetCurrentTextureItem(LantavoTextureItem currentLantavoTextureItem)
+    public void SetCurrentTextureItem(ScpTextureItem currentLantavoTextureItem)
     {
         _currentLantavoTextureItem = currentLantavoTextureItem;
     }
@@ -257,7 +257,7 @@ public class TextureImporterDisplayer : LantavoOpenable
         // Clear the current list
         ClearTextureItemList();
 
-        foreach (LantavoTextureItem textureItem in LantavoLibManager.GetTextureLib().GetTextureItemsOfMaterial(selectedMegaTextureMaterial))
+        foreach (ScpTextureItem textureItem in ScpLibManager.GetTextureLib().GetTextureItemsOfMaterial(selectedMegaTextureMaterial))
         {
             // vreate a texture lib element
             GameObject elementObject = Instantiate(textureItemPrefab, textureItemsParent);
@@ -359,7 +359,7 @@ public class TextureImporterDisplayer : LantavoOpenable
     {
         // Retrieve the number of texture item of the mega texture
         // We need to check library because we need to account for texture item that were not loadex because of the name/material mishmash
-        LantavoTextureLib textureItemLib = LantavoLibManager.GetTextureLib();
+        ScpTextureLib textureItemLib = ScpLibManager.GetTextureLib();
         // Create a name for the texture item
         string textureItemName = selectedMegaTextureMaterial.name + " " + (textureItemLib.GetTextureItemsOfMaterial(selectedMegaTextureMaterial).Count + 1);
 
@@ -376,7 +376,7 @@ public class TextureImporterDisplayer : LantavoOpenable
         UpdateDisplay();
     }
 
-    public void OnTextureItemBtnClicked(LantavoTextureItem lantavoTextureItem)
+    public void OnTextureItemBtnClicked(ScpTextureItem lantavoTextureItem)
     {
         textureImporter.SelectTextureItem(lantavoTextureItem);
     }
@@ -595,14 +595,14 @@ public class TextureImporterDisplayer : LantavoOpenable
         }
 
         // Load the lib
-        LantavoTextureLib libToLoad = LantavoLibManager.GetTextureLib();
+        ScpTextureLib libToLoad = ScpLibManager.GetTextureLib();
 
         // Retrieve all the texture item of this mega texture
-        List<LantavoTextureItem> textureItems = libToLoad.GetTextureItemsOfMaterial(selectedMegaTextureMaterial);
+        List<ScpTextureItem> textureItems = libToLoad.GetTextureItemsOfMaterial(selectedMegaTextureMaterial);
 
         // Store the list of texture corner pos
         List<Vector2> textureCornerPoss = new List<Vector2>();
-        foreach (LantavoTextureItem textureItem in textureItems)
+        foreach (ScpTextureItem textureItem in textureItems)
         {
             textureCornerPoss.AddRange(textureItem.GetTextureCorners());
         }

@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using ByteCobra.Logging;
 using UnityEngine;
 
-public class LantavoSurface
+public class ScpSurface
 {
-    private List<LantavoWorldPoint> borderPoints = new List<LantavoWorldPoint>();
+    private List<ScpWorldPoint> borderPoints = new List<ScpWorldPoint>();
     private Vector3 localSurfaceNormal = Vector3.zero;
 
     private Vector3 surfaceHorizontalLocalDirection = Vector3.right;
     private Vector3 surfaceVerticalLocalDirection = Vector3.up;
-    private LantavoMBEntity surfaceParentEntity;
+    private ScpMBEntity surfaceParentEntity;
 
     private int[] cachedTriangulation = null;
-    public List<LantavoWorldPoint> GetBorderPoints() => borderPoints;
+    public List<ScpWorldPoint> GetBorderPoints() => borderPoints;
 
     public List<Vector3> GetWorldBorderPointsPosition()
     {
         List<Vector3> borderPoints = new List<Vector3>();
-        foreach (LantavoWorldPoint borderPoint in this.borderPoints)
+        foreach (ScpWorldPoint borderPoint in this.borderPoints)
         {
             borderPoints.Add(borderPoint.GetWorldPosition());
         }
@@ -30,7 +30,7 @@ public class LantavoSurface
         Vector3 worldVerticalDir)
     {
         List<Vector2> borderPoints = new List<Vector2>();
-        foreach (LantavoWorldPoint borderPoint in this.borderPoints)
+        foreach (ScpWorldPoint borderPoint in this.borderPoints)
         {
             borderPoints.Add(UnityExtensions.ConvertIn2DBase(borderPoint.GetWorldPosition(), worldOrigin,
                     worldHorizontalDir, worldVerticalDir));
@@ -42,7 +42,7 @@ public class LantavoSurface
     public List<Vector2> Get2DBorderPointsPosition()
     {
         List<Vector2> borderPoints = new List<Vector2>();
-        foreach (LantavoWorldPoint borderPoint in this.borderPoints)
+        foreach (ScpWorldPoint borderPoint in this.borderPoints)
         {
             borderPoints.Add(UnityExtensions.ConvertIn2DBase(borderPoint.GetLocalPosition(), Vector3.zero,
                     GetSurfaceHorizontalLocalDirection(), GetSurfaceVerticalLocalDirection()));
@@ -51,7 +51,7 @@ public class LantavoSurface
         return borderPoints;
     }
 
-    public void AddBorderPoint(LantavoWorldPoint newBorderPoint)
+    public void AddBorderPoint(ScpWorldPoint newBorderPoint)
     {
         if (this.borderPoints.Contains(newBorderPoint))
             return;
@@ -60,7 +60,7 @@ public class LantavoSurface
         ResetCachedTriangulation();
     }
 
-    public void RemoveBorderPoint(LantavoWorldPoint borderPoint)
+    public void RemoveBorderPoint(ScpWorldPoint borderPoint)
     {
         if (!this.borderPoints.Contains(borderPoint))
             return;
@@ -80,16 +80,16 @@ public class LantavoSurface
         UpdateSurfaceNormal();
     }
 
-    public LantavoWorldPoint GetRectOriginWP()
+    public ScpWorldPoint GetRectOriginWP()
     {
         Vector3 verticalWorldDir = GetSurfaceHorizontalWorldDirection();
         Vector3 horizontalWorldDir = GetSurfaceVerticalWorldDirection();
 
-        LantavoWorldPoint maxVerticalWP = null;
-        LantavoWorldPoint maxPreviousVerticalWP = null;
+        ScpWorldPoint maxVerticalWP = null;
+        ScpWorldPoint maxPreviousVerticalWP = null;
         float maxValue = float.MaxValue;
         float secMaxValue = float.MaxValue;
-        foreach (LantavoWorldPoint borderWorldPoint in borderPoints)
+        foreach (ScpWorldPoint borderWorldPoint in borderPoints)
         {
             float dotV = Vector3.Dot(borderWorldPoint.GetWorldPosition(),
                 verticalWorldDir);
@@ -124,7 +124,7 @@ public class LantavoSurface
     public SphereArea GetSphereArea(ESphereAreaContainingMode containingMode)
     {
         List<Vector3> localPoints = new List<Vector3>();
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             localPoints.Add(borderPoint.GetWorldPosition());
         }
@@ -160,7 +160,7 @@ public class LantavoSurface
         return GeometryHelper.GetClosestPointOnPlane(worldPoint, surfacePlane, origin);
     }
 
-    public LantavoMBEntity GetSurfaceParentEntity()
+    public ScpMBEntity GetSurfaceParentEntity()
     {
         return surfaceParentEntity;
     }
@@ -296,15 +296,15 @@ public class LantavoSurface
         cachedTriangulation = null;
     }
 
-    public static LantavoSurface Create(List<LantavoWorldPoint> borderPoints, LantavoMBEntity surfaceParentEntity, Plane surfacePlane, float surfaceRotation)
+    public static ScpSurface Create(List<ScpWorldPoint> borderPoints, ScpMBEntity surfaceParentEntity, Plane surfacePlane, float surfaceRotation)
     {
         (Vector3 surfaceHorizontalDirection, Vector3 surfaceVerticalDirection) =
-            LantavoSurface.GetSurfaceHVAxisFrom(borderPoints, surfacePlane, surfaceRotation);
-        return new LantavoSurface(borderPoints, surfaceParentEntity, surfaceHorizontalDirection,
+            ScpSurface.GetSurfaceHVAxisFrom(borderPoints, surfacePlane, surfaceRotation);
+        return new ScpSurface(borderPoints, surfaceParentEntity, surfaceHorizontalDirection,
             surfaceVerticalDirection);
     }
 
-    public LantavoSurface(List<LantavoWorldPoint> borderPoints, LantavoMBEntity surfaceParentEntity, Vector3 surfaceHorizontalDirection, Vector3 surfaceVerticalDirection,
+    public ScpSurface(List<ScpWorldPoint> borderPoints, ScpMBEntity surfaceParentEntity, Vector3 surfaceHorizontalDirection, Vector3 surfaceVerticalDirection,
         bool areDirectionsWorld = true)
     {
         this.borderPoints = borderPoints;
@@ -323,21 +323,21 @@ public class LantavoSurface
         UpdateSurfaceNormal();
     }
 
-    public LantavoSurface Clone()
+    public ScpSurface Clone()
     {
-        List<LantavoWorldPoint> clonedBorderPoints = new List<LantavoWorldPoint>();
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        List<ScpWorldPoint> clonedBorderPoints = new List<ScpWorldPoint>();
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             clonedBorderPoints.Add(borderPoint.Clone(false));
         }
 
-        return new LantavoSurface(clonedBorderPoints, this.surfaceParentEntity,
+        return new ScpSurface(clonedBorderPoints, this.surfaceParentEntity,
             GetSurfaceHorizontalWorldDirection(), GetSurfaceVerticalWorldDirection());
     }
 
     public void Delete()
     {
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             borderPoint.Delete();
         }
@@ -351,29 +351,29 @@ public class LantavoSurface
         cachedTriangulation = null;
     }
 
-    public static List<LantavoWorldPoint> ReorderRectBorderPoints(List<LantavoWorldPoint> borderPoints,
+    public static List<ScpWorldPoint> ReorderRectBorderPoints(List<ScpWorldPoint> borderPoints,
         Vector3 verticalWorldDir, Vector3 horizontalWorldDir)
     {
-        List<LantavoWorldPoint> reorderedPoints = new List<LantavoWorldPoint>();
+        List<ScpWorldPoint> reorderedPoints = new List<ScpWorldPoint>();
 
-        List<LantavoWorldPoint> localBPCopy = new List<LantavoWorldPoint>(borderPoints);
+        List<ScpWorldPoint> localBPCopy = new List<ScpWorldPoint>(borderPoints);
 
-        LantavoWorldPoint minVertWP =
+        ScpWorldPoint minVertWP =
             FindMinMaxWorldPointAlongDirs(localBPCopy, verticalWorldDir, false, horizontalWorldDir, false);
         reorderedPoints.Add(minVertWP);
         localBPCopy.Remove(minVertWP);
 
-        LantavoWorldPoint minVertMaxHorizWP =
+        ScpWorldPoint minVertMaxHorizWP =
             FindMinMaxWorldPointAlongDirs(localBPCopy, verticalWorldDir, false, horizontalWorldDir, true);
         reorderedPoints.Add(minVertMaxHorizWP);
         localBPCopy.Remove(minVertMaxHorizWP);
 
-        LantavoWorldPoint maxVertMaxHorizWP =
+        ScpWorldPoint maxVertMaxHorizWP =
             FindMinMaxWorldPointAlongDirs(localBPCopy, verticalWorldDir, true, horizontalWorldDir, true);
         reorderedPoints.Add(maxVertMaxHorizWP);
         localBPCopy.Remove(maxVertMaxHorizWP);
 
-        LantavoWorldPoint maxVertMinHorizWP =
+        ScpWorldPoint maxVertMinHorizWP =
             FindMinMaxWorldPointAlongDirs(localBPCopy, verticalWorldDir, true, horizontalWorldDir, false);
         reorderedPoints.Add(maxVertMinHorizWP);
         localBPCopy.Remove(maxVertMinHorizWP);
@@ -381,11 +381,11 @@ public class LantavoSurface
         return reorderedPoints;
     }
 
-    public static LantavoWorldPoint FindMinMaxWorldPointAlongDirs(List<LantavoWorldPoint> points, Vector3 verticalWorldDir,
+    public static ScpWorldPoint FindMinMaxWorldPointAlongDirs(List<ScpWorldPoint> points, Vector3 verticalWorldDir,
         bool bMaxVertical, Vector3 horizontalWorldDir, bool bMaxHorizontal)
     {
-        LantavoWorldPoint maxWorldPoint = null;
-        foreach (LantavoWorldPoint wp in points)
+        ScpWorldPoint maxWorldPoint = null;
+        foreach (ScpWorldPoint wp in points)
         {
             if (maxWorldPoint == null)
             {
@@ -456,7 +456,7 @@ public class LantavoSurface
         return maxWorldPoint;
     }
 
-    public static (Vector3, Vector3) GetSurfaceHVAxisFrom(List<LantavoWorldPoint> borderPoints, Plane surfacePlane, float surfaceRotation)
+    public static (Vector3, Vector3) GetSurfaceHVAxisFrom(List<ScpWorldPoint> borderPoints, Plane surfacePlane, float surfaceRotation)
     {
         Vector3 surfaceHorizontalDirection = borderPoints[1].GetWorldPosition() - borderPoints[0].GetWorldPosition();
         Vector3 surfaceVerticalDirection = Vector3.Cross(surfacePlane.normal, surfaceHorizontalDirection);
@@ -476,7 +476,7 @@ public class LantavoSurface
         this.surfaceVerticalLocalDirection = tempDir;
     }
 
-    public LantavoSurface Move(Vector3 worldTranslation)
+    public ScpSurface Move(Vector3 worldTranslation)
     {
         foreach (var ssws in borderPoints)
         {
@@ -487,11 +487,11 @@ public class LantavoSurface
         return this;
     }
 
-    public LantavoSurface MergeInto(LantavoSurface otherSurface, bool shouldDoItInPlace)
+    public ScpSurface MergeInto(ScpSurface otherSurface, bool shouldDoItInPlace)
     {
-        LantavoSurface thisSurface = shouldDoItInPlace ? this : Clone();
+        ScpSurface thisSurface = shouldDoItInPlace ? this : Clone();
 
-        List<LantavoWorldPoint> newBorderPoints = MergeBorderPoints(thisSurface, otherSurface);
+        List<ScpWorldPoint> newBorderPoints = MergeBorderPoints(thisSurface, otherSurface);
 
         thisSurface.borderPoints = newBorderPoints;
         thisSurface.UpdateSurfaceNormal();
@@ -500,7 +500,7 @@ public class LantavoSurface
         return thisSurface;
     }
 
-    private List<LantavoWorldPoint> MergeBorderPoints(LantavoSurface surface1, LantavoSurface surface2)
+    private List<ScpWorldPoint> MergeBorderPoints(ScpSurface surface1, ScpSurface surface2)
     {
         if (surface1.GetBorderPoints().Count == 4 && surface2.GetBorderPoints().Count == 4)
         {
@@ -511,17 +511,17 @@ public class LantavoSurface
         return null;
     }
 
-    private List<LantavoWorldPoint> MergeRectangleBorderPoints(LantavoSurface surface1, LantavoSurface surface2)
+    private List<ScpWorldPoint> MergeRectangleBorderPoints(ScpSurface surface1, ScpSurface surface2)
     {
         Vector3 origin1 = surface1.GetWorldSurfaceCenter();
         Vector3 origin2 = surface2.GetWorldSurfaceCenter();
 
-        List<LantavoWorldPoint> commonWorldPoints1 =
+        List<ScpWorldPoint> commonWorldPoints1 =
             GetClosestWorldPoints(surface1.GetBorderPoints(), origin2, 2);
-        List<LantavoWorldPoint> commonWorldPoints2 =
+        List<ScpWorldPoint> commonWorldPoints2 =
             GetClosestWorldPoints(surface2.GetBorderPoints(), origin1, 2);
 
-        var newBorderPoints = new List<LantavoWorldPoint>();
+        var newBorderPoints = new List<ScpWorldPoint>();
         newBorderPoints.AddRange(surface1.GetBorderPoints());
         newBorderPoints.AddRange(surface2.GetBorderPoints());
 
@@ -561,7 +561,7 @@ public class LantavoSurface
     public void ReverseBorderPoints()
     {
         this.borderPoints.Reverse();
-        LantavoWorldPoint firstWP = borderPoints[borderPoints.Count - 1];
+        ScpWorldPoint firstWP = borderPoints[borderPoints.Count - 1];
         borderPoints.RemoveAt(borderPoints.Count - 1);
         borderPoints.Insert(0, firstWP);
         
@@ -569,16 +569,16 @@ public class LantavoSurface
         UpdateSurfaceNormal();
     }
 
-    private List<LantavoWorldPoint> GetClosestWorldPoints(List<LantavoWorldPoint> worldPoints, Vector3 position,
+    private List<ScpWorldPoint> GetClosestWorldPoints(List<ScpWorldPoint> worldPoints, Vector3 position,
         int nbOfClosest)
     {
-        worldPoints = new List<LantavoWorldPoint>(worldPoints);
-        List<LantavoWorldPoint> outClosestWorldPoints = new List<LantavoWorldPoint>();
+        worldPoints = new List<ScpWorldPoint>(worldPoints);
+        List<ScpWorldPoint> outClosestWorldPoints = new List<ScpWorldPoint>();
         for (int i = 0; i < nbOfClosest; i++)
         {
-            LantavoWorldPoint closestWorldPoint = null;
+            ScpWorldPoint closestWorldPoint = null;
             float closestDist = float.MaxValue;
-            foreach (LantavoWorldPoint worldPoint in worldPoints)
+            foreach (ScpWorldPoint worldPoint in worldPoints)
             {
                 float dist = Vector3.Distance(worldPoint.GetWorldPosition(), position);
                 if (dist < closestDist)
@@ -626,7 +626,7 @@ public class LantavoSurface
 
         Vector3 firstWorldPos = borderPoints[borderPoints.Count - 1].GetWorldPosition();
         int crossedEdges = 0;
-        foreach (LantavoWorldPoint worldPoint in borderPoints)
+        foreach (ScpWorldPoint worldPoint in borderPoints)
         {
             Vector3 otherWorldPos = worldPoint.GetWorldPosition();
 
@@ -680,7 +680,7 @@ public class LantavoSurface
         return IsPointInsideOrOnSurface(worldPointIn2D, Vector2.one) == EPointState.INSIDE;
     }
 
-    public List<Vector3> GetEdgeCutPointsWithSurface(Vector3 start, Vector3 end, LantavoSurface surfaceToCut,
+    public List<Vector3> GetEdgeCutPointsWithSurface(Vector3 start, Vector3 end, ScpSurface surfaceToCut,
         bool shouldLookForCutPointsInsideSurface)
     {
         //All in transform reference
@@ -692,13 +692,13 @@ public class LantavoSurface
 
         List<Vector3> cutPoints = new List<Vector3>();
 
-        LantavoWorldPoint firstPoint = borderPoints[borderPoints.Count - 1];
+        ScpWorldPoint firstPoint = borderPoints[borderPoints.Count - 1];
         Vector2 firstPoint2D = UnityExtensions.ConvertIn2DBase(firstPoint.GetWorldPosition(), parentWorldPos,
             horizontalDir, verticalDir);
 
         for (int i = 0; i < borderPoints.Count; i++)
         {
-            LantavoWorldPoint secondPoint = borderPoints[i];
+            ScpWorldPoint secondPoint = borderPoints[i];
             Vector2 secondPoint2D = UnityExtensions.ConvertIn2DBase(secondPoint.GetWorldPosition(), parentWorldPos,
                 horizontalDir, verticalDir);
 
@@ -726,13 +726,13 @@ public class LantavoSurface
         return cutPoints;
     }
 
-    public List<Vector3> GetCutPointsInsideSurfaceFromEdge(LantavoSurface surfaceToCut, LantavoWorldPoint edgeStart,
-        LantavoWorldPoint edgeEnd)
+    public List<Vector3> GetCutPointsInsideSurfaceFromEdge(ScpSurface surfaceToCut, ScpWorldPoint edgeStart,
+        ScpWorldPoint edgeEnd)
     {
         List<Vector3> outPoints = new List<Vector3>();
 
-        LantavoWorldPoint pIn = null;
-        LantavoWorldPoint pOut = null;
+        ScpWorldPoint pIn = null;
+        ScpWorldPoint pOut = null;
 
         //Start by checking which points inside surface
         if (surfaceToCut.IsPointInsideSurface(edgeStart.GetWorldPosition()))
@@ -752,7 +752,7 @@ public class LantavoSurface
             return outPoints;
 
         //Get associated surface point 
-        LantavoWorldPoint newPoint = surfaceToCut.GetCommonPointEdgeOtherPoint(pIn, pOut);
+        ScpWorldPoint newPoint = surfaceToCut.GetCommonPointEdgeOtherPoint(pIn, pOut);
 
         while (newPoint != null)
         {
@@ -770,7 +770,7 @@ public class LantavoSurface
         return outPoints;
     }
 
-    public bool IsOtherSurfaceEntirelyOutside(LantavoSurface otherSurface)
+    public bool IsOtherSurfaceEntirelyOutside(ScpSurface otherSurface)
     {
         var horizontalDir = GetSurfaceHorizontalWorldDirection();
         var verticalDir = GetSurfaceVerticalWorldDirection();
@@ -780,7 +780,7 @@ public class LantavoSurface
             otherSurface.Get2DBorderPointsPosition(origin, horizontalDir, verticalDir);
 
         //If one point of the other surface is in this surface, colliding we are !
-        if (LantavoPolygonClipper.ArePolygonIntersecting(thisSurfacePointsIn2D, otherSurfacePointsIn2D))
+        if (ScpPolygonClipper.ArePolygonIntersecting(thisSurfacePointsIn2D, otherSurfacePointsIn2D))
         {
             return false;
         }
@@ -788,7 +788,7 @@ public class LantavoSurface
         return true;
     }
 
-    public bool IsOtherSurfaceEntirelyInside(LantavoSurface otherSurface)
+    public bool IsOtherSurfaceEntirelyInside(ScpSurface otherSurface)
     {
         int[] triangles = GetCachedTriangulation();
         var borderPoints = GetWorldBorderPointsPosition();
@@ -833,7 +833,7 @@ public class LantavoSurface
         Vector3 worldOrigine = GetWorldOrigin();
 
         //Loop thought border 3d point, get the closest and furthest along the vertical direction
-        foreach (LantavoWorldPoint worldBorderPoint in this.borderPoints)
+        foreach (ScpWorldPoint worldBorderPoint in this.borderPoints)
         {
             Vector3 worldBorderPoint3D = worldBorderPoint.GetWorldPosition();
             float dotVariableWorldDir =
@@ -906,7 +906,7 @@ public class LantavoSurface
     public Vector3 GetWorldSurfaceCenter()
     {
         Vector3 center = Vector3.zero;
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             center += borderPoint.GetWorldPosition();
         }
@@ -918,20 +918,20 @@ public class LantavoSurface
     /// <summary>
     /// Get the smallest rect that can contain this rect
     /// </summary>
-    public LantavoSurface GetRectOuterSurface(bool debug = false)
+    public ScpSurface GetRectOuterSurface(bool debug = false)
     {
-        LantavoProfiler.StartMeasurement("GetRectOuterSurface", EMeasurementMode.SUM);
+        ScpProfiler.StartMeasurement("GetRectOuterSurface", EMeasurementMode.SUM);
         var surfacePoint = borderPoints[0].GetWorldPosition();
 
         //Get min max point for horizontal and vertical
-        LantavoProfiler.StartMeasurement("Get min max in rect surface", EMeasurementMode.SUM);
+        ScpProfiler.StartMeasurement("Get min max in rect surface", EMeasurementMode.SUM);
         float maxVerticalValue = float.MaxValue;
         float minVerticalValue = float.MinValue;
         Vector3 maxVerticalDirection = GetSurfaceVerticalWorldDirection();
         float maxHorizontalValue = float.MaxValue;
         float minHorizontalValue = float.MinValue;
         Vector3 maxHorizontalDirection = GetSurfaceHorizontalWorldDirection();
-        foreach (LantavoWorldPoint borderWold in borderPoints)
+        foreach (ScpWorldPoint borderWold in borderPoints)
         {
             var localWorld = borderWold.GetWorldPosition() - surfacePoint;
             float dotH = Vector3.Dot(localWorld, maxHorizontalDirection);
@@ -941,9 +941,9 @@ public class LantavoSurface
             minHorizontalValue = Mathf.Max(minHorizontalValue, dotH);
             minVerticalValue = Mathf.Max(minVerticalValue, dotV);
         }
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
         
-        LantavoProfiler.StartMeasurement("Create world points", EMeasurementMode.SUM);
+        ScpProfiler.StartMeasurement("Create world points", EMeasurementMode.SUM);
         var newWorldPos1 = surfacePoint + maxVerticalValue * maxVerticalDirection +
                            maxHorizontalValue * maxHorizontalDirection;
         var newWorldPos2 = surfacePoint + maxVerticalValue * maxVerticalDirection +
@@ -952,14 +952,14 @@ public class LantavoSurface
                            minHorizontalValue * maxHorizontalDirection;
         var newWorldPos4 = surfacePoint + minVerticalValue * maxVerticalDirection +
                            maxHorizontalValue * maxHorizontalDirection;
-        List<LantavoWorldPoint> outterRectBorderPoints = new List<LantavoWorldPoint>();
-        LantavoMBEntity transformOriginEntity = borderPoints[0].GetTransformOriginMBEntity();
-        ILantavoEntity parentEntity = GetSurfaceParentEntity();
-        outterRectBorderPoints.Add(LantavoWorldPoint.CreateWorld(newWorldPos1, transformOriginEntity, parentEntity, -1, false));
-        outterRectBorderPoints.Add(LantavoWorldPoint.CreateWorld(newWorldPos4, transformOriginEntity, parentEntity, -1, false));
-        outterRectBorderPoints.Add(LantavoWorldPoint.CreateWorld(newWorldPos3, transformOriginEntity, parentEntity, -1, false));
-        outterRectBorderPoints.Add(LantavoWorldPoint.CreateWorld(newWorldPos2, transformOriginEntity, parentEntity, -1, false));
-        LantavoProfiler.EndCurrentMeasurement();
+        List<ScpWorldPoint> outterRectBorderPoints = new List<ScpWorldPoint>();
+        ScpMBEntity transformOriginEntity = borderPoints[0].GetTransformOriginMBEntity();
+        IScpEntity parentEntity = GetSurfaceParentEntity();
+        outterRectBorderPoints.Add(ScpWorldPoint.CreateWorld(newWorldPos1, transformOriginEntity, parentEntity, -1, false));
+        outterRectBorderPoints.Add(ScpWorldPoint.CreateWorld(newWorldPos4, transformOriginEntity, parentEntity, -1, false));
+        outterRectBorderPoints.Add(ScpWorldPoint.CreateWorld(newWorldPos3, transformOriginEntity, parentEntity, -1, false));
+        outterRectBorderPoints.Add(ScpWorldPoint.CreateWorld(newWorldPos2, transformOriginEntity, parentEntity, -1, false));
+        ScpProfiler.EndCurrentMeasurement();
 
         if (debug)
         {
@@ -973,10 +973,10 @@ public class LantavoSurface
                 outterRectBorderPoints[0].GetWorldPosition(), Color.magenta, 5);
         }
 
-        LantavoProfiler.StartMeasurement("Create outter surface", EMeasurementMode.SUM);
-        var newSurface = new LantavoSurface(outterRectBorderPoints, GetSurfaceParentEntity(),
+        ScpProfiler.StartMeasurement("Create outter surface", EMeasurementMode.SUM);
+        var newSurface = new ScpSurface(outterRectBorderPoints, GetSurfaceParentEntity(),
             maxHorizontalDirection, maxVerticalDirection);
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
             
         if (debug)
         {
@@ -985,9 +985,9 @@ public class LantavoSurface
 
         if (Vector3.Dot(newSurface.GetWorldSurfaceNormal(), GetWorldSurfaceNormal()) < 0)
         {
-            LantavoProfiler.StartMeasurement("reverse border points", EMeasurementMode.SUM);
+            ScpProfiler.StartMeasurement("reverse border points", EMeasurementMode.SUM);
             newSurface.ReverseBorderPoints();
-            LantavoProfiler.EndCurrentMeasurement();
+            ScpProfiler.EndCurrentMeasurement();
         }
 
         if (debug)
@@ -995,7 +995,7 @@ public class LantavoSurface
             newSurface.DebugBorders(5, Color.black);
         }
 
-        LantavoProfiler.EndCurrentMeasurement();
+        ScpProfiler.EndCurrentMeasurement();
         return newSurface;
     }
 
@@ -1050,10 +1050,10 @@ public class LantavoSurface
         ResetCachedTriangulation();
     }
 
-    public LantavoWorldPoint GetCommonPointEdgeOtherPoint(LantavoWorldPoint commonPoint, LantavoWorldPoint otherPoint)
+    public ScpWorldPoint GetCommonPointEdgeOtherPoint(ScpWorldPoint commonPoint, ScpWorldPoint otherPoint)
     {
-        LantavoWorldPoint firstBorderPoint = borderPoints[borderPoints.Count - 1];
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        ScpWorldPoint firstBorderPoint = borderPoints[borderPoints.Count - 1];
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             if (commonPoint == borderPoint && otherPoint != firstBorderPoint)
                 return firstBorderPoint;
@@ -1134,7 +1134,7 @@ public class LantavoSurface
     public string GetDebugString()
     {
         string outputStr = "";
-        foreach (LantavoWorldPoint borderPoint in borderPoints)
+        foreach (ScpWorldPoint borderPoint in borderPoints)
         {
             outputStr += borderPoint.GetWorldPosition().x + ", " + borderPoint.GetWorldPosition().y + ", " +
                          borderPoint.GetWorldPosition().z + "\n";
@@ -1152,7 +1152,7 @@ public class LantavoSurface
 
     public void DebugBorders(float duration, Color color, Vector3 offset)
     {
-        LantavoWorldPoint firstWorldPoint = borderPoints[borderPoints.Count - 1];
+        ScpWorldPoint firstWorldPoint = borderPoints[borderPoints.Count - 1];
         for (int i = 0; i < borderPoints.Count; i++)
         {
             Vector3 firstWorldPos = firstWorldPoint.GetWorldPosition() + offset;
@@ -1174,8 +1174,8 @@ public class LantavoSurface
         Color lastBorder = Color.red;
         for (int i = 0; i < borderPoints.Count; i++)
         {
-            LantavoWorldPoint firstWorldPoint = borderPoints[i];
-            LantavoWorldPoint otherWorldPoint = borderPoints[(i + 1) % borderPoints.Count];
+            ScpWorldPoint firstWorldPoint = borderPoints[i];
+            ScpWorldPoint otherWorldPoint = borderPoints[(i + 1) % borderPoints.Count];
             Vector3 firstWorldPos = firstWorldPoint.GetWorldPosition() + offset;
             Vector3 otherWorldPos = otherWorldPoint.GetWorldPosition() + offset;
             Color linesColor = i == 0 ? firstBorder : (i == borderPoints.Count-1 ? lastBorder : middleBorders);

@@ -2,20 +2,20 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class LantavoLevel : LantavoMBEntity, IExportable
+public class ScpLevel : ScpMBEntity, IExportable
 {
     //-------------- PROPERTIES --------------
     private string levelName = "DefaultLevelName";
     private string _lastExportPath = "";
-    private List<LantavoBuildingFloor> buildingFloors;
+    private List<ScpBuildingFloor> buildingFloors;
 
 
     //-------------- GETTERS/SETTERS --------------
     public string GetLevelName() { return levelName; }
     public void SetLevelName(string newLevelName) { levelName = newLevelName; }
-    public List<LantavoBuildingFloor> GetBuildingFloors() { return buildingFloors; }
-    public void SetBuildingFloors(List<LantavoBuildingFloor> newBuildingFloors) { buildingFloors = newBuildingFloors; }
-    public LantavoBuildingFloor GetBuildingFloor(int index)
+    public List<ScpBuildingFloor> GetBuildingFloors() { return buildingFloors; }
+    public void SetBuildingFloors(List<ScpBuildingFloor> newBuildingFloors) { buildingFloors = newBuildingFloors; }
+    public ScpBuildingFloor GetBuildingFloor(int index)
     {
         if (buildingFloors == null || index < 0 || index >= buildingFloors.Count)
         {
@@ -24,9 +24,9 @@ public class LantavoLevel : LantavoMBEntity, IExportable
 
         return buildingFloors[index];
     }
-    public LantavoBuildingFloor GetBuildingFloorAtHeight(float height)
+    public ScpBuildingFloor GetBuildingFloorAtHeight(float height)
     {
-        if (buildingFloors == null) buildingFloors = new List<LantavoBuildingFloor>();
+        if (buildingFloors == null) buildingFloors = new List<ScpBuildingFloor>();
 
         float THRESHOLD = 0.0001f;
         foreach (var item in buildingFloors)
@@ -50,16 +50,16 @@ public class LantavoLevel : LantavoMBEntity, IExportable
     }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoLevel CreateEmpty(string levelName)
+    public static ScpLevel CreateEmpty(string levelName)
     {
-        return Create(null, levelName, new List<LantavoBuildingFloor>());
+        return Create(null, levelName, new List<ScpBuildingFloor>());
     }
-    public static LantavoLevel Create(LantavoLevel existingLevel, string newLevelName, List<LantavoBuildingFloor> newBuildingFloors)
+    public static ScpLevel Create(ScpLevel existingLevel, string newLevelName, List<ScpBuildingFloor> newBuildingFloors)
     {
         if (existingLevel == null)
         {
             GameObject newLevelGO = new GameObject(newLevelName);
-            existingLevel = newLevelGO.AddComponent<LantavoLevel>();
+            existingLevel = newLevelGO.AddComponent<ScpLevel>();
         }
 
         existingLevel.name = newLevelName;
@@ -72,7 +72,7 @@ public class LantavoLevel : LantavoMBEntity, IExportable
         return existingLevel;
     }
 
-    public void SetProperties(string newLevelName, List<LantavoBuildingFloor> newBuildingFloors)
+    public void SetProperties(string newLevelName, List<ScpBuildingFloor> newBuildingFloors)
     {
         SetProperties(null, newLevelName, null);
 
@@ -108,26 +108,26 @@ public class LantavoLevel : LantavoMBEntity, IExportable
             CreateBuildingFloor("Floor 0", 0.0f);
         }
 
-        LantavoUndoRedoManager.Reset();
-        LantavoUndoRedoManager.ActionDone(true);
+        ScpUndoRedoManager.Reset();
+        ScpUndoRedoManager.ActionDone(true);
     }
     public void Close()
     {
         Delete();
     }
 
-    public LantavoBuildingFloor CreateBuildingFloor(string buildingFloorName, float height)
+    public ScpBuildingFloor CreateBuildingFloor(string buildingFloorName, float height)
     {
-        LantavoBuildingFloor newBuildingFloor = LantavoBuildingFloor.CreateEmpty(this, buildingFloorName, height);
+        ScpBuildingFloor newBuildingFloor = ScpBuildingFloor.CreateEmpty(this, buildingFloorName, height);
         RegisterBuildingFloor(newBuildingFloor);
 
-        LantavoUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.HIERARCHY);
+        ScpUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.HIERARCHY);
 
         return newBuildingFloor;
     }
-    public void RegisterBuildingFloor(LantavoBuildingFloor buildingFloor)
+    public void RegisterBuildingFloor(ScpBuildingFloor buildingFloor)
     {
-        if (buildingFloors == null) buildingFloors = new List<LantavoBuildingFloor>();
+        if (buildingFloors == null) buildingFloors = new List<ScpBuildingFloor>();
 
         float THRESHOLD = 0.0001f;
         for (int i = 0; i < buildingFloors.Count; i++)
@@ -146,42 +146,42 @@ public class LantavoLevel : LantavoMBEntity, IExportable
 
         buildingFloor.SetParentEntity(this);
     }
-    public void UnregisterBuildingFloor(LantavoBuildingFloor buildingFloor)
+    public void UnregisterBuildingFloor(ScpBuildingFloor buildingFloor)
     {
         if (buildingFloors == null) return;
         buildingFloors.Remove(buildingFloor);
     }
 
-    public override LantavoEntityKeyInfos GetKeyInfos()
+    public override ScpEntityKeyInfos GetKeyInfos()
     {
-        LantavoBuildingFloorKeyInfos[] buildingFloorsKeyInfos = GetBuildingFloorsKeyInfos();
-        LantavoEntityLink2KeyInfos[] entityLink2KeyInfos = GetEntityLink2KeyInfos();
+        ScpBuildingFloorKeyInfos[] buildingFloorsKeyInfos = GetBuildingFloorsKeyInfos();
+        ScpEntityLink2KeyInfos[] entityLink2KeyInfos = GetEntityLink2KeyInfos();
 
-        return LantavoLevelKeyInfos.Create(GetEntityID(), levelName, buildingFloorsKeyInfos, entityLink2KeyInfos, _lastExportPath);
+        return ScpLevelKeyInfos.Create(GetEntityID(), levelName, buildingFloorsKeyInfos, entityLink2KeyInfos, _lastExportPath);
     }
-    private LantavoBuildingFloorKeyInfos[] GetBuildingFloorsKeyInfos()
+    private ScpBuildingFloorKeyInfos[] GetBuildingFloorsKeyInfos()
     {
-        List<LantavoBuildingFloorKeyInfos> buildingFloorsKeysInfos = new List<LantavoBuildingFloorKeyInfos>();
+        List<ScpBuildingFloorKeyInfos> buildingFloorsKeysInfos = new List<ScpBuildingFloorKeyInfos>();
         foreach (var item in buildingFloors)
         {
-            buildingFloorsKeysInfos.Add(item.GetKeyInfos() as LantavoBuildingFloorKeyInfos);
+            buildingFloorsKeysInfos.Add(item.GetKeyInfos() as ScpBuildingFloorKeyInfos);
         }
 
         return buildingFloorsKeysInfos.ToArray();
     }
 
-    public List<LantavoEntityLink2> GetAllEntityLinks2()
+    public List<ScpEntityLink2> GetAllEntityLinks2()
     {
-        return LantavoEntityManager.GetEntitiesOfType<LantavoEntityLink2>();
+        return ScpEntityManager.GetEntitiesOfType<ScpEntityLink2>();
     }
-    private LantavoEntityLink2KeyInfos[] GetEntityLink2KeyInfos()
+    private ScpEntityLink2KeyInfos[] GetEntityLink2KeyInfos()
     {
-        List<LantavoEntityLink2> entityLink2s = GetAllEntityLinks2();
+        List<ScpEntityLink2> entityLink2s = GetAllEntityLinks2();
 
-        List<LantavoEntityLink2KeyInfos> entityLink2KeyInfos = new List<LantavoEntityLink2KeyInfos>();
+        List<ScpEntityLink2KeyInfos> entityLink2KeyInfos = new List<ScpEntityLink2KeyInfos>();
         foreach (var item in entityLink2s)
         {
-            entityLink2KeyInfos.Add(item.GetKeyInfos() as LantavoEntityLink2KeyInfos);
+            entityLink2KeyInfos.Add(item.GetKeyInfos() as ScpEntityLink2KeyInfos);
         }
 
         return entityLink2KeyInfos.ToArray();
@@ -192,9 +192,9 @@ public class LantavoLevel : LantavoMBEntity, IExportable
         return levelName;
     }
 
-    public override List<ILantavoEntity> GetModificationDependantEntities()
+    public override List<IScpEntity> GetModificationDependantEntities()
     {
-        List<ILantavoEntity> dependantEntities = base.GetModificationDependantEntities();
+        List<IScpEntity> dependantEntities = base.GetModificationDependantEntities();
 
         if(buildingFloors != null)
         {

@@ -1,11 +1,11 @@
 using System;
 using UnityEngine;
 [Serializable]
-public class LantavoStairKeyInfos : LantavoEntityKeyInfos
+public class ScpStairKeyInfos : ScpEntityKeyInfos
 {
     //-------------- PROPERTIES --------------
     [SerializeField]
-    protected Lantavo3DSegmentKeyInfos mainSegmentKeyInfos;
+    protected Scp3DSegmentKeyInfos mainSegmentKeyInfos;
     [SerializeField]
     protected float width;
     [SerializeField]
@@ -18,7 +18,7 @@ public class LantavoStairKeyInfos : LantavoEntityKeyInfos
     protected EStairSegmentAlignmentMode alignmentMode;
 
     //-------------- GETTERS/SETTERS --------------
-    public Lantavo3DSegmentKeyInfos GetMainSegmentKeyInfos() { return mainSegmentKeyInfos; }
+    public Scp3DSegmentKeyInfos GetMainSegmentKeyInfos() { return mainSegmentKeyInfos; }
     public float GetWidth() { return width; }
     public int GetGenerationSeed() { return generationSeed; }
     public int GetStairPresetID() { return stairPresetID; }
@@ -32,14 +32,14 @@ public class LantavoStairKeyInfos : LantavoEntityKeyInfos
     }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoStairKeyInfos Create(int entityID, int parentEntityID, Lantavo3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed, int stairPresetID, float stepHeight, float width, EStairSegmentAlignmentMode alignmentMode)
+    public static ScpStairKeyInfos Create(int entityID, int parentEntityID, Scp3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed, int stairPresetID, float stepHeight, float width, EStairSegmentAlignmentMode alignmentMode)
     {
-        return new LantavoStairKeyInfos(entityID, parentEntityID, mainSegmentKeyInfos, generationSeed, stairPresetID, stepHeight, width, alignmentMode);
+        return new ScpStairKeyInfos(entityID, parentEntityID, mainSegmentKeyInfos, generationSeed, stairPresetID, stepHeight, width, alignmentMode);
     }
 
     //-------------- FUNCTIONS --------------
-    public LantavoStairKeyInfos(int entityID, int parentEntityID, 
-        Lantavo3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed,
+    public ScpStairKeyInfos(int entityID, int parentEntityID, 
+        Scp3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed,
         int stairPresetID, float stepHeight, float width, EStairSegmentAlignmentMode alignmentMode) : base(entityID, parentEntityID, false)
     {
         this.mainSegmentKeyInfos = mainSegmentKeyInfos;
@@ -62,12 +62,12 @@ public class LantavoStairKeyInfos : LantavoEntityKeyInfos
         mainSegmentKeyInfos.ApplyEntityIDRedirector(entityIDRedirectors);
         base.ApplyEntityIDRedirector(entityIDRedirectors);
     }
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        LantavoStair existingStair = FindExistingEntity<LantavoStair>(existingEntity as LantavoStair);
-        LantavoStairFactoryParams stairFactoryParams = new LantavoStairFactoryParams(this, existingStair);
-        LantavoStairFactory stairFactory = new LantavoStairFactory(stairFactoryParams);
-        LantavoStair stair = (LantavoStair)stairFactory.CreateEntity();
+        ScpStair existingStair = FindExistingEntity<ScpStair>(existingEntity as ScpStair);
+        ScpStairFactoryParams stairFactoryParams = new ScpStairFactoryParams(this, existingStair);
+        ScpStairFactory stairFactory = new ScpStairFactory(stairFactoryParams);
+        ScpStair stair = (ScpStair)stairFactory.CreateEntity();
 
         return stair;
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 
 [Serializable]
-public class LantavoSurfaceOpeningKeyInfos : LantavoEntityKeyInfos
+public class ScpSurfaceOpeningKeyInfos : ScpEntityKeyInfos
 {
     //-------------- PROPERTIES --------------
     [SerializeField]
@@ -13,7 +13,7 @@ public class LantavoSurfaceOpeningKeyInfos : LantavoEntityKeyInfos
     [SerializeField]
     protected bool isWindow;
     [SerializeField]
-    protected Lantavo3DSegmentKeyInfos segmentKeyInfos;
+    protected Scp3DSegmentKeyInfos segmentKeyInfos;
     [FormerlySerializedAs("insidePropsID")]
     [SerializeField]
     protected int frameCompositeDesignID = -1;
@@ -25,7 +25,7 @@ public class LantavoSurfaceOpeningKeyInfos : LantavoEntityKeyInfos
     public float GetHeight() { return height; }
     public float GetBaseHeightOffset() { return baseHeightOffset; }
     public bool GetIsWindow() { return isWindow; }
-    public Lantavo3DSegmentKeyInfos GetSegmentKeyInfos() { return segmentKeyInfos; }
+    public Scp3DSegmentKeyInfos GetSegmentKeyInfos() { return segmentKeyInfos; }
     public int GetFrameCompositeDesignID() { return frameCompositeDesignID; }
     public int GetInsideCompositeDesignID() { return insideCompositeDesignID; }
 
@@ -41,15 +41,15 @@ public class LantavoSurfaceOpeningKeyInfos : LantavoEntityKeyInfos
     }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoSurfaceOpeningKeyInfos Create(int entityID, float height, float baseHeightOffset, bool isWindow, Lantavo3DSegmentKeyInfos segmentKeyInfos, int parentWallEntityID, int frameCompositeDesignID, int insideCompositeDesignID)
+    public static ScpSurfaceOpeningKeyInfos Create(int entityID, float height, float baseHeightOffset, bool isWindow, Scp3DSegmentKeyInfos segmentKeyInfos, int parentWallEntityID, int frameCompositeDesignID, int insideCompositeDesignID)
     {
-        return new LantavoSurfaceOpeningKeyInfos(entityID, height, baseHeightOffset, isWindow, segmentKeyInfos, parentWallEntityID, frameCompositeDesignID, insideCompositeDesignID);
+        return new ScpSurfaceOpeningKeyInfos(entityID, height, baseHeightOffset, isWindow, segmentKeyInfos, parentWallEntityID, frameCompositeDesignID, insideCompositeDesignID);
     }
 
 
     //-------------- FUNCTIONS --------------
-    public LantavoSurfaceOpeningKeyInfos(int entityID, float height, float baseHeightOffset, bool isWindow, 
-        Lantavo3DSegmentKeyInfos segmentKeyInfos, int parentWallEntityID, int frameCompositeDesignID, int insideCompositeDesignID) : base(entityID, parentWallEntityID, false)
+    public ScpSurfaceOpeningKeyInfos(int entityID, float height, float baseHeightOffset, bool isWindow, 
+        Scp3DSegmentKeyInfos segmentKeyInfos, int parentWallEntityID, int frameCompositeDesignID, int insideCompositeDesignID) : base(entityID, parentWallEntityID, false)
     {
         this.height = height;
         this.baseHeightOffset = baseHeightOffset;
@@ -73,22 +73,22 @@ public class LantavoSurfaceOpeningKeyInfos : LantavoEntityKeyInfos
 
         base.ApplyEntityIDRedirector(entityIDRedirectors);
     }
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        LantavoSurfaceOpening existingSurfaceOpening = FindExistingEntity<LantavoSurfaceOpening>(existingEntity as LantavoSurfaceOpening);
+        ScpSurfaceOpening existingSurfaceOpening = FindExistingEntity<ScpSurfaceOpening>(existingEntity as ScpSurfaceOpening);
 
         if(isWindow)
         {
-            LantavoWindowFactoryParams windowFactoryParams = new LantavoWindowFactoryParams(this, existingSurfaceOpening as LantavoWindow);
-            LantavoWindowFactory windowFactory = new LantavoWindowFactory(windowFactoryParams);
-            LantavoWindow window = (LantavoWindow)windowFactory.CreateEntity();
+            ScpWindowFactoryParams windowFactoryParams = new ScpWindowFactoryParams(this, existingSurfaceOpening as ScpWindow);
+            ScpWindowFactory windowFactory = new ScpWindowFactory(windowFactoryParams);
+            ScpWindow window = (ScpWindow)windowFactory.CreateEntity();
             return window;
         }
         else
         {
-            LantavoDoorFactoryParams doorFactoryParams = new LantavoDoorFactoryParams(this, existingSurfaceOpening as LantavoDoor);
-            LantavoDoorFactory doorFactory = new LantavoDoorFactory(doorFactoryParams);
-            LantavoDoor door = (LantavoDoor)doorFactory.CreateEntity();
+            ScpDoorFactoryParams doorFactoryParams = new ScpDoorFactoryParams(this, existingSurfaceOpening as ScpDoor);
+            ScpDoorFactory doorFactory = new ScpDoorFactory(doorFactoryParams);
+            ScpDoor door = (ScpDoor)doorFactory.CreateEntity();
             return door;
         }
     }

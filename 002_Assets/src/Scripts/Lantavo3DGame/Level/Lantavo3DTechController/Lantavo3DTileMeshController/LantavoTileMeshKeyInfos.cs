@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 [Serializable]
-public class LantavoTileMeshKeyInfos : LantavoEntityKeyInfos
+public class ScpTileMeshKeyInfos : ScpEntityKeyInfos
 {
     //-------------- PROPERTIES --------------
     [SerializeField]
@@ -11,13 +11,13 @@ public class LantavoTileMeshKeyInfos : LantavoEntityKeyInfos
     public int GetGenerationSeed() { return generationSeed; }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoTileMeshKeyInfos Create(int entityID, int generationSeed, int parentEntityID)
+    public static ScpTileMeshKeyInfos Create(int entityID, int generationSeed, int parentEntityID)
     {
-        return new LantavoTileMeshKeyInfos(entityID, generationSeed, parentEntityID);
+        return new ScpTileMeshKeyInfos(entityID, generationSeed, parentEntityID);
     }
 
     //-------------- FUNCTIONS --------------
-    public LantavoTileMeshKeyInfos(int entityID, int generationSeed, int parentEntityID) : base(entityID, parentEntityID, false)
+    public ScpTileMeshKeyInfos(int entityID, int generationSeed, int parentEntityID) : base(entityID, parentEntityID, false)
     {
         this.generationSeed = generationSeed;
     }

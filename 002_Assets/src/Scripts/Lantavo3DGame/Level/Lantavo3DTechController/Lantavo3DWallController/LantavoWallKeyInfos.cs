@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 [Serializable]
-public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
+public class ScpWallKeyInfos : ScpMultiSurfaceMeshKeyInfos
 {
     //-------------- PROPERTIES --------------
     [SerializeField]
@@ -19,7 +19,7 @@ public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
     protected int sideSurfaceFillingParamID = -1;
 
     [SerializeField]
-    protected Lantavo3DSegmentKeyInfos segmentKeyInfos;
+    protected Scp3DSegmentKeyInfos segmentKeyInfos;
 
 
     //-------------- GETTERS/SETTERS --------------
@@ -29,7 +29,7 @@ public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
     public int GetForwardSurfaceFillingParamID() { return forwardSurfaceFillingParamID; }
     public int GetBackwardSurfaceFillingParamID() { return backwardSurfaceFillingParamID; }
     public int GetSideSurfaceFillingParamID() { return sideSurfaceFillingParamID; }
-    public Lantavo3DSegmentKeyInfos GetSegmentKeyInfos() { return segmentKeyInfos; }
+    public Scp3DSegmentKeyInfos GetSegmentKeyInfos() { return segmentKeyInfos; }
 
     //-------------- ENTITY INTERFACE METHODS --------------
     public override string GetDescription()
@@ -38,13 +38,13 @@ public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
     }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoWallKeyInfos Create(int entityID, int parentEntityID,
+    public static ScpWallKeyInfos Create(int entityID, int parentEntityID,
         int generationSeed,
         float height, float positiveThickness, float negativeThickness,
         int forwardSurfaceFillingParamID, int backwardSurfaceFillingParamID, int sideSurfaceFillingParamID,
-        Lantavo3DSegmentKeyInfos segmentKeyInfos)
+        Scp3DSegmentKeyInfos segmentKeyInfos)
     {
-        return new LantavoWallKeyInfos(entityID, parentEntityID,
+        return new ScpWallKeyInfos(entityID, parentEntityID,
             generationSeed,
             height, positiveThickness, negativeThickness,
             forwardSurfaceFillingParamID, backwardSurfaceFillingParamID, sideSurfaceFillingParamID,
@@ -52,11 +52,11 @@ public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
     }
 
     //-------------- FUNCTIONS --------------
-    public LantavoWallKeyInfos(int entityID, int parentEntityID,
+    public ScpWallKeyInfos(int entityID, int parentEntityID,
         int generationSeed,
         float height, float positiveThickness, float negativeThickness,
         int forwardSurfaceFillingParamID, int backwardSurfaceFillingParamID, int sideSurfaceFillingParamID,
-        Lantavo3DSegmentKeyInfos segmentKeyInfos) : base(entityID, parentEntityID, generationSeed)
+        Scp3DSegmentKeyInfos segmentKeyInfos) : base(entityID, parentEntityID, generationSeed)
     {
         this.height = height;
         this.positiveThickness = positiveThickness;
@@ -82,13 +82,13 @@ public class LantavoWallKeyInfos : LantavoMultiSurfaceMeshKeyInfos
         base.ApplyEntityIDRedirector(entityIDRedirectors);
     }
 
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        LantavoWall existingWall = FindExistingEntity<ILantavoEntity>(existingEntity) as LantavoWall;
+        ScpWall existingWall = FindExistingEntity<IScpEntity>(existingEntity) as ScpWall;
 
-        LantavoWallFactoryParams wallFactoryParams = new LantavoWallFactoryParams(this, existingWall);
-        LantavoWallFactory wallFactory = new LantavoWallFactory(wallFactoryParams);
-        LantavoWall wall = (LantavoWall)wallFactory.CreateEntity();
+        ScpWallFactoryParams wallFactoryParams = new ScpWallFactoryParams(this, existingWall);
+        ScpWallFactory wallFactory = new ScpWallFactory(wallFactoryParams);
+        ScpWall wall = (ScpWall)wallFactory.CreateEntity();
 
         return wall;
     }

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 
 [Serializable]
-public class LantavoWorldPointKeyInfos : LantavoEntityKeyInfos
+public class ScpWorldPointKeyInfos : ScpEntityKeyInfos
 {
     //-------------- PROPERTIES --------------
     [SerializeField]
@@ -36,17 +36,17 @@ public class LantavoWorldPointKeyInfos : LantavoEntityKeyInfos
     }
 
     //-------------- STATIC METHODS --------------
-    public static LantavoWorldPointKeyInfos Create(int entityID, Vector3 localPosition, int originTransformEntityID, int parentEntityID)
+    public static ScpWorldPointKeyInfos Create(int entityID, Vector3 localPosition, int originTransformEntityID, int parentEntityID)
     {
-        return new LantavoWorldPointKeyInfos(entityID, localPosition, originTransformEntityID, parentEntityID);
+        return new ScpWorldPointKeyInfos(entityID, localPosition, originTransformEntityID, parentEntityID);
     }
     //-------------- FUNCTIONS --------------
-    public LantavoWorldPointKeyInfos(int entityID, Vector3 localPosition, int transformOriginMbEntityID, int parentEntityID) : base(entityID, parentEntityID, false)
+    public ScpWorldPointKeyInfos(int entityID, Vector3 localPosition, int transformOriginMbEntityID, int parentEntityID) : base(entityID, parentEntityID, false)
     {
         this.localPosition = localPosition;
         this.transformOriginMbEntityID = transformOriginMbEntityID;
     }
-    public LantavoWorldPointKeyInfos() : base(-1, -1, true) { }
+    public ScpWorldPointKeyInfos() : base(-1, -1, true) { }
 
     public override List<int> GetAllEntityIDs()
     {
@@ -63,13 +63,13 @@ public class LantavoWorldPointKeyInfos : LantavoEntityKeyInfos
 
         transformOriginMbEntityID = entityIDRedirectors.GetRedirectedID(transformOriginMbEntityID);
     }
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        LantavoWorldPoint existingWorldPoint = FindExistingEntity<ILantavoEntity>(existingEntity) as LantavoWorldPoint;
+        ScpWorldPoint existingWorldPoint = FindExistingEntity<IScpEntity>(existingEntity) as ScpWorldPoint;
 
-        LantavoWorldPointFactoryParams worldPointFactoryParams = new LantavoWorldPointFactoryParams(this, existingWorldPoint);
-        LantavoWorldPointFactory worldPointFactory = new LantavoWorldPointFactory(worldPointFactoryParams);
-        LantavoWorldPoint worldPoint = (LantavoWorldPoint)worldPointFactory.CreateEntity();
+        ScpWorldPointFactoryParams worldPointFactoryParams = new ScpWorldPointFactoryParams(this, existingWorldPoint);
+        ScpWorldPointFactory worldPointFactory = new ScpWorldPointFactory(worldPointFactoryParams);
+        ScpWorldPoint worldPoint = (ScpWorldPoint)worldPointFactory.CreateEntity();
 
         return worldPoint;
     }

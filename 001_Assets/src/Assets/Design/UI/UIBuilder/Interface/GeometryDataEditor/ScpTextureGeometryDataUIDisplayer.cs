@@ -98,7 +98,7 @@ public class ScpTextureGeometryDataUIDisplayer : ScpUIDisplayer
 #if UNITY_EDITOR
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.GeometryDataEditorModule);
+        SetDisplayerType(EUIDisplayerType.TEXTURE_GEOMETRY_DATA);
     }
 #endif
     
@@ -382,7 +382,7 @@ public class ScpTextureGeometryDataUIDisplayer : ScpUIDisplayer
                 textureName.text = textureItem.GetName();
                 textureButton.clickable.clicked += () => { OnTextureElementClicked(textureItemUIElement); };
 
-                Texture2D textureToDisplay = textureItem.GetSubTexture(ETextureType.DIFFUSE);
+                Texture2D textureToDisplay = textureItem.GetSubTexture(ETextureType.EMainTexture);
                 
                 textureButton.style.backgroundImage = textureToDisplay;
                 textureElementsContainer.Add(newTextureElement);
@@ -429,8 +429,8 @@ public class ScpTextureGeometryDataUIDisplayer : ScpUIDisplayer
         
         
         // Get first sub textures to display
-        var normalTexture = selectedTextureItem.GetSubTexture(ETextureType.NORMAL);
-        var heightTexture = Texturer.CreateContrastedHeightMap(selectedTextureItem.GetSubTexture(ETextureType.HEIGHT));
+        var normalTexture = selectedTextureItem.GetSubTexture(ETextureType.ENormalMap);
+        var heightTexture = Texturer.CreateContrastedHeightMap(selectedTextureItem.GetSubTexture(ETextureType.EHeightMap));
         
         // Display sub textures in texture displayers
         selectedNormalMapImage.style.backgroundImage = normalTexture;

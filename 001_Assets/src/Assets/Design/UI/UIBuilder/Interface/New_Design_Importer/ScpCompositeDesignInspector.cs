@@ -109,10 +109,10 @@ public class ScpCompositeDesignInspector : ScpUIElement {
 	private void RefreshTopSectionUI() {
 		title.text = selectedCompositeDesign.GetCompositeDesignName();
 		
-		var previewSprite = selectedCompositeDesign.GetPreviewSprite(ECompositeDesignPreviewType.DoorOpening);
+		var previewSprite = selectedCompositeDesign.GetPreviewSprite(ECompositeDesignPreviewType.DOOR);
 
 		if (previewSprite == null) {
-			previewSprite = selectedCompositeDesign.GetPreviewSprite(ECompositeDesignPreviewType.WindowOpening);
+			previewSprite = selectedCompositeDesign.GetPreviewSprite(ECompositeDesignPreviewType.WINDOW);
 		}
 		
 		if (previewSprite != null) {

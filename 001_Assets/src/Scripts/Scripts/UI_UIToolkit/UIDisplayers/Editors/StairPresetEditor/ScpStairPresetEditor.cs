@@ -33,7 +33,7 @@ public class ScpStairPresetEditor : ScpUIDisplayer
 
     public void OnValidate()
     {
-        SetDisplayerType(EUIDisplayerType.STAIR_PRESET_EDITOR);
+        SetDisplayerType(EUIDisplayerType.STAIR_EDITOR);
     }
 
     public override void Initialize()

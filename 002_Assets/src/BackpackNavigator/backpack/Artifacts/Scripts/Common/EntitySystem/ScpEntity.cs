@@ -682,7 +682,7 @@ public class ScpEntity : IScpEntity
 
         if (gizmo != null)
         {
-            EGizmoMode mode = GetToolOwner().IsToolActive() ? EGizmoMode.VISIBLE : EGizmoMode.INVISIBLE;
+            EGizmoMode mode = GetToolOwner().IsToolActive() ? EGizmoMode.PASSIVE : EGizmoMode.DISABLED;
             gizmo.SetGizmoMode(mode);
         }
     }
@@ -789,7 +789,7 @@ public class ScpEntity : IScpEntity
         // Get gizmo if it is intended to be visible
         if (GetGizmo() != null)
         {
-            if (GetGizmo().GetGizmoMode() != EGizmoMode.INVISIBLE)
+            if (GetGizmo().GetGizmoMode() != EGizmoMode.DISABLED)
             {
                 res.Add(GetGizmo());
             }

@@ -3,32 +3,32 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
-public class LantavoLevelFactoryParams : LantavoMBEntityFactoryParams<LantavoLevel, LantavoLevelKeyInfos>
+public class ScpLevelFactoryParams : ScpMBEntityFactoryParams<ScpLevel, ScpLevelKeyInfos>
 {
 
-    public List<LantavoBuildingFloor> GetBuildingFloors() { return buildingFloors; }
+    public List<ScpBuildingFloor> GetBuildingFloors() { return buildingFloors; }
     public string GetLevelName() { return levelName; }
-    public List<LantavoEntityLink2KeyInfos> GetEntityLink2KeyInfos() { return entityLink2KeyInfos; }
+    public List<ScpEntityLink2KeyInfos> GetEntityLink2KeyInfos() { return entityLink2KeyInfos; }
 
-    public List<LantavoBuildingFloor> buildingFloors { private get; set; } = new List<LantavoBuildingFloor>();
+    public List<ScpBuildingFloor> buildingFloors { private get; set; } = new List<ScpBuildingFloor>();
     public string levelName { private get; set; } = "DefaultLevelName";
-    public List<LantavoEntityLink2KeyInfos> entityLink2KeyInfos { private get; set; } = new List<LantavoEntityLink2KeyInfos>();
+    public List<ScpEntityLink2KeyInfos> entityLink2KeyInfos { private get; set; } = new List<ScpEntityLink2KeyInfos>();
 
-    public LantavoLevelFactoryParams()
+    public ScpLevelFactoryParams()
     {
         shouldRegisterEntity = true;
 
         shouldCreateEntityLinkPorts = false;
     }
-    public LantavoLevelFactoryParams(LantavoLevelKeyInfos keyInfos, LantavoLevel existingLevel) : base(keyInfos, existingLevel)
+    public ScpLevelFactoryParams(ScpLevelKeyInfos keyInfos, ScpLevel existingLevel) : base(keyInfos, existingLevel)
     {
         shouldCreateEntityLinkPorts = false;
 
         for (int i = 0; i < keyInfos.GetBuildingFloorsKeyInfos().Length; i++)
         {
             var existingFloor = existingLevel?.GetBuildingFloor(i);
-            var buildingFloorFactoryParams = new LantavoBuildingFloorFactoryParams(keyInfos.GetBuildingFloorsKeyInfos()[i], existingFloor);
-            var buildingFloorFactory = new LantavoBuildingFloorFactory(buildingFloorFactoryParams);
+            var buildingFloorFactoryParams = new ScpBuildingFloorFactoryParams(keyInfos.GetBuildingFloorsKeyInfos()[i], existingFloor);
+            var buildingFloorFactory = new ScpBuildingFloorFactory(buildingFloorFactoryParams);
             buildingFloors.Add(buildingFloorFactory.CreateEntity());
         }
 
@@ -40,15 +40,15 @@ public class LantavoLevelFactoryParams : LantavoMBEntityFactoryParams<LantavoLev
         }
     }
 
-    public override void AssertCompareToEntity(LantavoLevel entity)
+    public override void AssertCompareToEntity(ScpLevel entity)
     {
         base.AssertCompareToEntity(entity);
     }
 }
-public class LantavoLevelFactory : LantavoMBEntityFactory<LantavoLevel, LantavoLevelFactoryParams, LantavoLevelKeyInfos>
+public class ScpLevelFactory : ScpMBEntityFactory<ScpLevel, ScpLevelFactoryParams, ScpLevelKeyInfos>
 {
     //-------------- FUNCTIONS --------------
-    public LantavoLevelFactory(LantavoLevelFactoryParams factoryParams) : base(factoryParams) { }
+    public ScpLevelFactory(ScpLevelFactoryParams factoryParams) : base(factoryParams) { }
 
     protected override bool AreFactoryParamsValid()
     {

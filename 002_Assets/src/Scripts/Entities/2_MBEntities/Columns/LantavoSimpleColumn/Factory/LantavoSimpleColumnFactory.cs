@@ -1,12 +1,12 @@
 using UnityEngine;
 
-public class LantavoSimpleColumnFactory<TSimpleColumnType, TSimpleColumnFactoryParamsType, TSimpleColumnKeyInfosType>
-    : LantavoMBEntityFactory<TSimpleColumnType, TSimpleColumnFactoryParamsType, TSimpleColumnKeyInfosType>
-        where TSimpleColumnType : LantavoSimpleColumn
-        where TSimpleColumnFactoryParamsType : LantavoSimpleColumnFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType>
-        where TSimpleColumnKeyInfosType : LantavoSimpleColumnKeyInfos
+public class ScpSimpleColumnFactory<TSimpleColumnType, TSimpleColumnFactoryParamsType, TSimpleColumnKeyInfosType>
+    : ScpMBEntityFactory<TSimpleColumnType, TSimpleColumnFactoryParamsType, TSimpleColumnKeyInfosType>
+        where TSimpleColumnType : ScpSimpleColumn
+        where TSimpleColumnFactoryParamsType : ScpSimpleColumnFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType>
+        where TSimpleColumnKeyInfosType : ScpSimpleColumnKeyInfos
 {
-    public LantavoSimpleColumnFactory(TSimpleColumnFactoryParamsType factoryParams) : base(factoryParams)
+    public ScpSimpleColumnFactory(TSimpleColumnFactoryParamsType factoryParams) : base(factoryParams)
     {
     }
 

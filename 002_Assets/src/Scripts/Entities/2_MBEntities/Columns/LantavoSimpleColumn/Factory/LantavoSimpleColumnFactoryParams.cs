@@ -1,26 +1,26 @@
 using System;
 
 [Serializable]
-public class LantavoSimpleColumnFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType> : LantavoMBEntityFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType>
-    where TSimpleColumnType : LantavoSimpleColumn
-    where TSimpleColumnKeyInfosType : LantavoSimpleColumnKeyInfos
+public class ScpSimpleColumnFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType> : ScpMBEntityFactoryParams<TSimpleColumnType, TSimpleColumnKeyInfosType>
+    where TSimpleColumnType : ScpSimpleColumn
+    where TSimpleColumnKeyInfosType : ScpSimpleColumnKeyInfos
 {
     #region Properties
 
-    public LantavoSimpleColumnPreset columnPreset { private get; set; }
-    public virtual LantavoSimpleColumnPreset GetColumnPreset()
+    public ScpSimpleColumnPreset columnPreset { private get; set; }
+    public virtual ScpSimpleColumnPreset GetColumnPreset()
     {
         return columnPreset;
     }
 
-    public LantavoOptional3DSegment mainSegment { private get; set; } = new LantavoOptional3DSegment();
-    public virtual Lantavo3DSegment GetMainSegment()
+    public ScpOptional3DSegment mainSegment { private get; set; } = new ScpOptional3DSegment();
+    public virtual Scp3DSegment GetMainSegment()
     {
         return mainSegment.segment;
     }
 
-    public LantavoSimpleColumnInstanceParams instanceParams { private get; set; } = new LantavoSimpleColumnInstanceParams();
-    public virtual LantavoSimpleColumnInstanceParams GetInstanceParams()
+    public ScpSimpleColumnInstanceParams instanceParams { private get; set; } = new ScpSimpleColumnInstanceParams();
+    public virtual ScpSimpleColumnInstanceParams GetInstanceParams()
     {
         return instanceParams;
     }
@@ -29,18 +29,18 @@ public class LantavoSimpleColumnFactoryParams<TSimpleColumnType, TSimpleColumnKe
 
     #region  Constructors && Destructors
 
-    public LantavoSimpleColumnFactoryParams() : base()
+    public ScpSimpleColumnFactoryParams() : base()
     {
     }
 
-    public LantavoSimpleColumnFactoryParams(TSimpleColumnKeyInfosType keyInfos, TSimpleColumnType existingSimpleColumn)
+    public ScpSimpleColumnFactoryParams(TSimpleColumnKeyInfosType keyInfos, TSimpleColumnType existingSimpleColumn)
         : base(keyInfos, existingSimpleColumn)
     {
-        LantavoSimpleColumnPresetLib simpleColumnPresetLib = LantavoLibManager.GetLibOfType<LantavoSimpleColumnPresetLib>();
-        columnPreset = simpleColumnPresetLib.GetLibElementByID(keyInfos.GetColumnPresetID()) as LantavoSimpleColumnPreset;
+        ScpSimpleColumnPresetLib simpleColumnPresetLib = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>();
+        columnPreset = simpleColumnPresetLib.GetLibElementByID(keyInfos.GetColumnPresetID()) as ScpSimpleColumnPreset;
 
-        Lantavo3DSegment existingSegment = existingSimpleColumn != null ? existingSimpleColumn.GetMainSegment() : null;
-        mainSegment = new LantavoOptional3DSegment(keyInfos.GetMainSegmentKeyInfos(), existingSegment);
+        Scp3DSegment existingSegment = existingSimpleColumn != null ? existingSimpleColumn.GetMainSegment() : null;
+        mainSegment = new ScpOptional3DSegment(keyInfos.GetMainSegmentKeyInfos(), existingSegment);
 
         instanceParams = keyInfos.GetInstanceParams();
     }

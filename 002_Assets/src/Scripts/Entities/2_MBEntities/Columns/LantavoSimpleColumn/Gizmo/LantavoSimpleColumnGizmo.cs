@@ -1,50 +1,50 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class LantavoSimpleColumnGizmo : LantavoGizmo
+public class ScpSimpleColumnGizmo : ScpGizmo
 {
     #region Properties
 
-    private LantavoSimpleColumn simpleColumn;
-    public LantavoSimpleColumn GetSimpleColumn()
+    private ScpSimpleColumn simpleColumn;
+    public ScpSimpleColumn GetSimpleColumn()
     {
         return simpleColumn;
     }
 
-    public override ILantavoEntity GetAssociatedEntity()
+    public override IScpEntity GetAssociatedEntity()
     {
         return GetSimpleColumn();
     }
 
-    protected List<LantavoPositionConstraint> _handlePositionConstraints = new List<LantavoPositionConstraint>();
-    public List<LantavoPositionConstraint> GetHandlePositionConstraints()
+    protected List<ScpPositionConstraint> _handlePositionConstraints = new List<ScpPositionConstraint>();
+    public List<ScpPositionConstraint> GetHandlePositionConstraints()
     {
         return _handlePositionConstraints;
     }
-    protected LantavoSnappingSettings _handleSnappingSettings = new LantavoSnappingSettings();
-    public LantavoSnappingSettings GetHandleSnappingSettings()
+    protected ScpSnappingSettings _handleSnappingSettings = new ScpSnappingSettings();
+    public ScpSnappingSettings GetHandleSnappingSettings()
     {
         return _handleSnappingSettings;
     }
 
-    private Lantavo3DSegmentGizmo mainSegmentGizmo;
+    private Scp3DSegmentGizmo mainSegmentGizmo;
 
-    private LantavoModificationTreeExecutionManager modificationTreeExecutionManager;
-    public LantavoModificationTreeExecutionManager GetModificationTreeExecutionManager()
+    private ScpModificationTreeExecutionManager modificationTreeExecutionManager;
+    public ScpModificationTreeExecutionManager GetModificationTreeExecutionManager()
     {
         if (modificationTreeExecutionManager == null)
-            modificationTreeExecutionManager = new LantavoModificationTreeExecutionManager(simpleColumn.GetModificationEventTree());
+            modificationTreeExecutionManager = new ScpModificationTreeExecutionManager(simpleColumn.GetModificationEventTree());
         return modificationTreeExecutionManager;
     }
 
-    private LantavoWorldPoint midHandleWP;
-    private LantavoSimpleColumnVisualParams visualParams;
+    private ScpWorldPoint midHandleWP;
+    private ScpSimpleColumnVisualParams visualParams;
 
     #endregion
 
-    public override List<LantavoGizmoHandle> GetAllGizmosHandles()
+    public override List<ScpGizmoHandle> GetAllGizmosHandles()
     {
-        List<LantavoGizmoHandle> handles = new();
+        List<ScpGizmoHandle> handles = new();
 
         if (mainSegmentGizmo != null)
         {
@@ -59,9 +59,9 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
         return handles;
     }
 
-    public override List<LantavoGizmo> GetSubGizmos()
+    public override List<ScpGizmo> GetSubGizmos()
     {
-        List<LantavoGizmo> subGizmos = new();
+        List<ScpGizmo> subGizmos = new();
 
         if (mainSegmentGizmo != null)
         {
@@ -85,20 +85,20 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
         if (!hasGizmoModeChanged)
             return;
 
-        LantavoSegmentVisualParams visualParams = gizmoMode == EGizmoMode.ACTIVE ? this.visualParams.mainSegmentVisualParams : this.visualParams.mainSegmentPassiveVisualParams;
+        ScpSegmentVisualParams visualParams = gizmoMode == EGizmoMode.ACTIVE ? this.visualParams.mainSegmentVisualParams : this.visualParams.mainSegmentPassiveVisualParams;
 
         mainSegmentGizmo?.SetVisualParams(visualParams);
     }
 
     #region  Constructors && Destructors
 
-    public static LantavoSimpleColumnGizmo Create(LantavoSimpleColumnGizmo existingGizmo, Transform parent, LantavoTool toolOwner, LantavoSimpleColumn simpleColumn,
-                                              LantavoSimpleColumnVisualParams visualParams, EGizmoMode gizmoMode,
-                                              List<LantavoPositionConstraint> handlePositionConstraints,
-                                              LantavoSnappingSettings handleSnappingSettings)
+    public static ScpSimpleColumnGizmo Create(ScpSimpleColumnGizmo existingGizmo, Transform parent, ScpTool toolOwner, ScpSimpleColumn simpleColumn,
+                                              ScpSimpleColumnVisualParams visualParams, EGizmoMode gizmoMode,
+                                              List<ScpPositionConstraint> handlePositionConstraints,
+                                              ScpSnappingSettings handleSnappingSettings)
     {
         if (existingGizmo == null)
-            existingGizmo = new GameObject("Simple Column Gizmo").AddComponent<LantavoSimpleColumnGizmo>();
+            existingGizmo = new GameObject("Simple Column Gizmo").AddComponent<ScpSimpleColumnGizmo>();
 
         if (parent != null)
             existingGizmo.transform.SetParent(parent);
@@ -109,10 +109,10 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
         return existingGizmo;
     }
 
-    public void SetProperties(LantavoTool toolOwner, LantavoSimpleColumn simpleColumn, LantavoSimpleColumnVisualParams visualParams,
+    public void SetProperties(ScpTool toolOwner, ScpSimpleColumn simpleColumn, ScpSimpleColumnVisualParams visualParams,
                               EGizmoMode gizmoMode,
-                              List<LantavoPositionConstraint> handlePositionConstraints,
-                              LantavoSnappingSettings handleSnappingSettings)
+                              List<ScpPositionConstraint> handlePositionConstraints,
+                              ScpSnappingSettings handleSnappingSettings)
     {
         SetProperties(simpleColumn, "", toolOwner);
         this.simpleColumn = simpleColumn;
@@ -157,14 +157,14 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
 
     public void InitializeMainSegmentGizmo()
     {
-        Lantavo3DSegment mainSegment = simpleColumn.GetMainSegment();
+        Scp3DSegment mainSegment = simpleColumn.GetMainSegment();
         
-        LantavoSegmentVisualParams visualParams = this.visualParams.mainSegmentVisualParams;
+        ScpSegmentVisualParams visualParams = this.visualParams.mainSegmentVisualParams;
 
         mainSegmentGizmo = mainSegment.InitializeGizmo(transform, GetToolOwner(), EGizmoMode.ACTIVE, false, visualParams, _handlePositionConstraints, _handleSnappingSettings);
 
-        LantavoWorldPointGizmo aWorldPointGizmo = mainSegment.GetPointA().GetGizmo<LantavoWorldPointGizmo>();
-        LantavoWorldPointGizmo bWorldPointGizmo = mainSegment.GetPointB().GetGizmo<LantavoWorldPointGizmo>();
+        ScpWorldPointGizmo aWorldPointGizmo = mainSegment.GetPointA().GetGizmo<ScpWorldPointGizmo>();
+        ScpWorldPointGizmo bWorldPointGizmo = mainSegment.GetPointB().GetGizmo<ScpWorldPointGizmo>();
 
         aWorldPointGizmo.GetHandle().onEndGrabbing += () => OnSegmentHandleEndGrabbing(mainSegment.GetPointA());
         bWorldPointGizmo.GetHandle().onEndGrabbing += () => OnSegmentHandleEndGrabbing(mainSegment.GetPointB());
@@ -172,12 +172,12 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
 
     private void InitializeMidHandle()
     {
-        midHandleWP = LantavoWorldPoint.CreateWorld(midHandleWP, simpleColumn.GetMainSegment().GetMiddleWorldPos(), simpleColumn, this);
+        midHandleWP = ScpWorldPoint.CreateWorld(midHandleWP, simpleColumn.GetMainSegment().GetMiddleWorldPos(), simpleColumn, this);
         midHandleWP.InitializeGizmo(
             GetToolOwner(), visualParams.midHandleVisualParams, EGizmoMode.ACTIVE,
             _handlePositionConstraints, _handleSnappingSettings, true, this.transform);
 
-        LantavoGizmoHandle handle = midHandleWP.GetGizmo<LantavoWorldPointGizmo>().GetHandle();
+        ScpGizmoHandle handle = midHandleWP.GetGizmo<ScpWorldPointGizmo>().GetHandle();
 
         if (handle != null) { 
             handle.onStartGrabbing = OnStartMovingMidHandle;
@@ -186,7 +186,7 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
         }
     }
 
-    protected override EGizmoMode GetSubGizmoMode(LantavoGizmo subGizmo)
+    protected override EGizmoMode GetSubGizmoMode(ScpGizmo subGizmo)
     {
         if (gizmoMode == EGizmoMode.DISABLED)
             return EGizmoMode.DISABLED;
@@ -251,7 +251,7 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
 
     public void OnMidHandleMoveUpdate()
     {
-        Lantavo3DSegment mainSegment = simpleColumn.GetMainSegment();
+        Scp3DSegment mainSegment = simpleColumn.GetMainSegment();
 
         Vector3 midHandlePosition = midHandleWP.GetWorldPosition();
 
@@ -263,23 +263,23 @@ public class LantavoSimpleColumnGizmo : LantavoGizmo
         GetModificationTreeExecutionManager().UpdateModification();
     }
 
-    private void OnSegmentHandleEndGrabbing(LantavoWorldPoint handlePoint)
+    private void OnSegmentHandleEndGrabbing(ScpWorldPoint handlePoint)
     {
-       LantavoEntityLinkPort handlePointLink = simpleColumn.GetEntityLinksPort(handlePoint);
+       ScpEntityLinkPort handlePointLink = simpleColumn.GetEntityLinksPort(handlePoint);
 
        if(handlePointLink == null)
        {
             return;
        }
 
-       ISnappingTarget lastSnappingTarget = handlePoint.GetGizmo<LantavoWorldPointGizmo>()?.GetHandle().GetLastSnappingTarget();
-       LantavoEntityLinkPort potentialLinkPort = lastSnappingTarget as LantavoEntityLinkPort;
+       ISnappingTarget lastSnappingTarget = handlePoint.GetGizmo<ScpWorldPointGizmo>()?.GetHandle().GetLastSnappingTarget();
+       ScpEntityLinkPort potentialLinkPort = lastSnappingTarget as ScpEntityLinkPort;
        if(lastSnappingTarget == null || potentialLinkPort == null) 
        {
             return;
        }
 
-       LantavoPortLinkerManager.TryLinkingPorts(handlePointLink, potentialLinkPort);
+       ScpPortLinkerManager.TryLinkingPorts(handlePointLink, potentialLinkPort);
     }
 
     #endregion

@@ -1,27 +1,27 @@
 using System;
 
 [Serializable]
-public class LantavoSimpleColumnVisualParams
+public class ScpSimpleColumnVisualParams
 {
     #region Fields
 
-    public LantavoSegmentVisualParams mainSegmentVisualParams;
-    public LantavoSegmentVisualParams mainSegmentPassiveVisualParams;
-    public LantavoWorldPointVisualParams midHandleVisualParams;
+    public ScpSegmentVisualParams mainSegmentVisualParams;
+    public ScpSegmentVisualParams mainSegmentPassiveVisualParams;
+    public ScpWorldPointVisualParams midHandleVisualParams;
     #endregion
 
     #region Constructors
 
-    public LantavoSimpleColumnVisualParams(LantavoSegmentVisualParams mainSegmentVisualParams, LantavoSegmentVisualParams mainSegmentPassiveVisualParams, LantavoWorldPointVisualParams midHandleVisualParams)
+    public ScpSimpleColumnVisualParams(ScpSegmentVisualParams mainSegmentVisualParams, ScpSegmentVisualParams mainSegmentPassiveVisualParams, ScpWorldPointVisualParams midHandleVisualParams)
     {
         this.mainSegmentVisualParams = mainSegmentVisualParams;
         this.mainSegmentPassiveVisualParams = mainSegmentPassiveVisualParams;
         this.midHandleVisualParams = midHandleVisualParams;
     }
 
-    public LantavoSimpleColumnVisualParams Clone()
+    public ScpSimpleColumnVisualParams Clone()
     {
-        return new LantavoSimpleColumnVisualParams(
+        return new ScpSimpleColumnVisualParams(
             mainSegmentVisualParams.Clone(),
             mainSegmentPassiveVisualParams.Clone(),
             midHandleVisualParams.Clone()

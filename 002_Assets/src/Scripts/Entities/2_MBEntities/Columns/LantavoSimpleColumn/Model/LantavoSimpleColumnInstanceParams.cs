@@ -1,7 +1,7 @@
 using System;
 
 [Serializable]
-public class LantavoSimpleColumnInstanceParams
+public class ScpSimpleColumnInstanceParams
 {
     #region Fields
     public int generationSeed;
@@ -14,7 +14,7 @@ public class LantavoSimpleColumnInstanceParams
 
     #region  Constructors && Destructors
 
-    public LantavoSimpleColumnInstanceParams(int generationSeed, EColumnAlignementMode alignementMode, 
+    public ScpSimpleColumnInstanceParams(int generationSeed, EColumnAlignementMode alignementMode, 
                                          EColumnLengthMode lengthMode, float currentRotation,
                                          EColumnPlacementMode placementMode
                                         )
@@ -26,7 +26,7 @@ public class LantavoSimpleColumnInstanceParams
         this.placementMode = placementMode;
     }
 
-    public LantavoSimpleColumnInstanceParams()
+    public ScpSimpleColumnInstanceParams()
     {
         generationSeed = 0;
         alignementMode = EColumnAlignementMode.CENTER;
@@ -35,14 +35,14 @@ public class LantavoSimpleColumnInstanceParams
         placementMode = EColumnPlacementMode.FREE_COMPOSITE_DESIGN;
     }
 
-    public LantavoSimpleColumnInstanceParams Clone()
+    public ScpSimpleColumnInstanceParams Clone()
     {
-        return new LantavoSimpleColumnInstanceParams(generationSeed, alignementMode, lengthMode, currentRotation, placementMode);
+        return new ScpSimpleColumnInstanceParams(generationSeed, alignementMode, lengthMode, currentRotation, placementMode);
     }
 
     #endregion
 
-    public bool Equals(LantavoSimpleColumnInstanceParams other)
+    public bool Equals(ScpSimpleColumnInstanceParams other)
     {
         return         generationSeed == other.generationSeed
                     && alignementMode == other.alignementMode

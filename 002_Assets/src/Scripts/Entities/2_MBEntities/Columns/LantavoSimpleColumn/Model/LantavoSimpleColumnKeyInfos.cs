@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [System.Serializable]
-public class LantavoSimpleColumnKeyInfos : LantavoEntityKeyInfos
+public class ScpSimpleColumnKeyInfos : ScpEntityKeyInfos
 {
     #region  Properties
 
     [SerializeField]
-    protected Lantavo3DSegmentKeyInfos mainSegmentKeyInfos;
-    public Lantavo3DSegmentKeyInfos GetMainSegmentKeyInfos()
+    protected Scp3DSegmentKeyInfos mainSegmentKeyInfos;
+    public Scp3DSegmentKeyInfos GetMainSegmentKeyInfos()
     {
         return mainSegmentKeyInfos;
-    } public void SetMainSegmentKeyInfos(Lantavo3DSegmentKeyInfos mainSegmentKeyInfos)
+    } public void SetMainSegmentKeyInfos(Scp3DSegmentKeyInfos mainSegmentKeyInfos)
     {
         this.mainSegmentKeyInfos = mainSegmentKeyInfos;
     }
@@ -28,20 +28,20 @@ public class LantavoSimpleColumnKeyInfos : LantavoEntityKeyInfos
     }
 
     [SerializeField]
-    protected LantavoSimpleColumnInstanceParams instanceParams;
-    public LantavoSimpleColumnInstanceParams GetInstanceParams()
+    protected ScpSimpleColumnInstanceParams instanceParams;
+    public ScpSimpleColumnInstanceParams GetInstanceParams()
     {
         return instanceParams;
     }
 
-    public void SetInstanceParams(LantavoSimpleColumnInstanceParams instanceParams)
+    public void SetInstanceParams(ScpSimpleColumnInstanceParams instanceParams)
     {
         this.instanceParams = instanceParams;
     }
 
     #endregion
 
-    public LantavoSimpleColumnKeyInfos(int entityID, Lantavo3DSegmentKeyInfos mainSegmentKeyInfos, int columnPresetID, int parentEntityID, LantavoSimpleColumnInstanceParams instanceParams)
+    public ScpSimpleColumnKeyInfos(int entityID, Scp3DSegmentKeyInfos mainSegmentKeyInfos, int columnPresetID, int parentEntityID, ScpSimpleColumnInstanceParams instanceParams)
         : base(entityID, parentEntityID)
     {
         this.mainSegmentKeyInfos = mainSegmentKeyInfos;
@@ -70,14 +70,14 @@ public class LantavoSimpleColumnKeyInfos : LantavoEntityKeyInfos
 
     #region Factory Methods
 
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        LantavoSimpleColumn existingSimpleColumn = FindExistingEntity<LantavoSimpleColumn>(existingEntity as LantavoSimpleColumn);
+        ScpSimpleColumn existingSimpleColumn = FindExistingEntity<ScpSimpleColumn>(existingEntity as ScpSimpleColumn);
 
-        LantavoSimpleColumnFactoryParams<LantavoSimpleColumn, LantavoSimpleColumnKeyInfos > simpleColumnFactoryParams = 
-            new LantavoSimpleColumnFactoryParams<LantavoSimpleColumn, LantavoSimpleColumnKeyInfos >(this, existingSimpleColumn);
+        ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos > simpleColumnFactoryParams = 
+            new ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos >(this, existingSimpleColumn);
 
-        ILantavoEntity result = new LantavoSimpleColumnFactory<LantavoSimpleColumn, LantavoSimpleColumnFactoryParams<LantavoSimpleColumn, LantavoSimpleColumnKeyInfos >, LantavoSimpleColumnKeyInfos >
+        IScpEntity result = new ScpSimpleColumnFactory<ScpSimpleColumn, ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos >, ScpSimpleColumnKeyInfos >
             (simpleColumnFactoryParams).CreateEntity();
         return result;
     }

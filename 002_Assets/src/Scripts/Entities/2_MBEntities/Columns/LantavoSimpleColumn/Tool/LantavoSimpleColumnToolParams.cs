@@ -1,18 +1,18 @@
 using System;
 
 [Serializable]
-public class LantavoSimpleColumnToolParams : LantavoToolParams
+public class ScpSimpleColumnToolParams : ScpToolParams
 {
     #region Fields
 
-    public LantavoSimpleColumnVisualParams simpleColumnVisualParams;
+    public ScpSimpleColumnVisualParams simpleColumnVisualParams;
 
     public EColumnPlacementMode placementMode;
-    public LantavoMBEntity GetParentMbEntity()
+    public ScpMBEntity GetParentMbEntity()
     {
         if (placementMode == EColumnPlacementMode.FREE_COMPOSITE_DESIGN)
         {
-            LantavoCompositeDesignEditor_old compositeDesignEditor = LantavoCompositeDesignEditor_old.GetRef();
+            ScpCompositeDesignEditor_old compositeDesignEditor = ScpCompositeDesignEditor_old.GetRef();
             if (compositeDesignEditor == null)
             {
                 return null;
@@ -23,7 +23,7 @@ public class LantavoSimpleColumnToolParams : LantavoToolParams
 
         if(placementMode == EColumnPlacementMode.VERTICAL_WALL)
         {
-            return LantavoLevelManager.GetCurrentBuildingFloor();
+            return ScpLevelManager.GetCurrentBuildingFloor();
         }
 
         return null;
@@ -34,14 +34,14 @@ public class LantavoSimpleColumnToolParams : LantavoToolParams
 
     #region Constructors
 
-    public LantavoSimpleColumnToolParams(LantavoSimpleColumnVisualParams simpleColumnVisualParams, bool shouldRegisterSimpleColumns, EColumnPlacementMode placementMode)
+    public ScpSimpleColumnToolParams(ScpSimpleColumnVisualParams simpleColumnVisualParams, bool shouldRegisterSimpleColumns, EColumnPlacementMode placementMode)
     {
         this.simpleColumnVisualParams = simpleColumnVisualParams;
         this.shouldRegisterSimpleColumns = shouldRegisterSimpleColumns;
         this.placementMode = placementMode;
     }
 
-    public LantavoSimpleColumnToolParams()
+    public ScpSimpleColumnToolParams()
     {
 
     }

@@ -67,7 +67,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 	}
 
 	public void OnValidate() {
-		SetDisplayerType(EUIDisplayerType.CompositeDesignEditor);
+		SetDisplayerType(EUIDisplayerType.COMPOSITE_DESIGN_EDITOR);
 	}
 
 	public override void Initialize() {
@@ -152,11 +152,11 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 	}
 	
 	private void SetupTools() {
-		SetupTool(EToolName.CompositeSegmentTool);
-		SetupTool(EToolName.CompositeDesignColumnTool);
-		SetupTool(EToolName.CompositeDesignSurfaceObjectTool);
-		SetupTool(EToolName.CompositeDesignItemSpawnerTool);
-		SetupTool(EToolName.CompositeDesignCompositeSpawnerTool);
+		SetupTool(EToolName.COMPOSITE_SEGMENT);
+		SetupTool(EToolName.COMPOSITE_DESIGN_COLUMN);
+		SetupTool(EToolName.SURFACE);
+		SetupTool(EToolName.DESIGN_ITEM_SPAWNER);
+		SetupTool(EToolName.COMPOSITE_DESIGN_SPAWNER);
 	}
 
 	private void SetupTool(EToolName toolName) {
@@ -238,7 +238,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 	private void CreateCompositeDesignInstance(ScpCompositeDesignKeyInfos compositeDesignKeyInfos) {
 		
 		ScpCompositeDesignTool tool =
-			ScpToolManager.GetRef().GetToolOfType(EToolName.CompositeDesignTool) as ScpCompositeDesignTool;
+			ScpToolManager.GetRef().GetToolOfType(EToolName.COMPOSITE_DESIGN) as ScpCompositeDesignTool;
 		
 		if (tool == null) {
 			Log.Warning("No composite design tool found");
@@ -261,38 +261,38 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		
 		RegisterPreviewSubElementsToTools(_compositeDesignInstance);
 		
-		ScpHierarchyManager.GetRef()?.CreateHierarchyOfType(_compositeDesignInstance, EHierarchyType.EntityHierarchy);
+		ScpHierarchyManager.GetRef()?.CreateHierarchyOfType(_compositeDesignInstance, EHierarchyType.COMPOSITE_EDITOR);
 		
-		ScpUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.CompositeDesignLibrary);
+		ScpUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.LIBRARY);
 	}
 	
 	private void RegisterPreviewSubElementsToTools(ScpCompositeDesignInstance compositeDesignInstance) {
 		ScpToolManager toolManager = ScpToolManager.GetRef();
 		
-		ScpCompositeSegmentTool _compositeSegmentTool = toolManager.GetToolOfType(EToolName.CompositeSegmentTool) as ScpCompositeSegmentTool;
+		ScpCompositeSegmentTool _compositeSegmentTool = toolManager.GetToolOfType(EToolName.COMPOSITE_SEGMENT) as ScpCompositeSegmentTool;
 		_compositeSegmentTool?.RegisterEntities(new List<IScpEntity>(compositeDesignInstance.GetSubSegments()));
 		_compositeSegmentTool?.SetCurrentCompositeDesignInstance(compositeDesignInstance);
 		
 		ScpCompositeDesignColumnTool _compositeColumnTool =
-			toolManager.GetToolOfType(EToolName.CompositeDesignColumnTool) as ScpCompositeDesignColumnTool;
+			toolManager.GetToolOfType(EToolName.COMPOSITE_DESIGN_COLUMN) as ScpCompositeDesignColumnTool;
 		
 		_compositeColumnTool?.RegisterEntities(new List<IScpEntity>(compositeDesignInstance.GetSubSimpleColumns()));
 		_compositeColumnTool?.SetCurrentCompositeDesignInstance(compositeDesignInstance);
 		
 		ScpSurfaceObjectTool _compositeSurfaceObjectTool =
-			toolManager.GetToolOfType(EToolName.CompositeDesignSurfaceObjectTool) as ScpSurfaceObjectTool;
+			toolManager.GetToolOfType(EToolName.SURFACE) as ScpSurfaceObjectTool;
 		
 		_compositeSurfaceObjectTool?.RegisterEntities(new List<IScpEntity>(compositeDesignInstance.GetSubSurfaceObjects()));
 		_compositeSurfaceObjectTool?.SetCurrentCompositeDesignInstance(compositeDesignInstance);
 		
 		ScpDesignItemSpawnerTool _compositeDesignItemSpawnerTool =
-			toolManager.GetToolOfType(EToolName.CompositeDesignItemSpawnerTool) as ScpDesignItemSpawnerTool;
+			toolManager.GetToolOfType(EToolName.DESIGN_ITEM_SPAWNER) as ScpDesignItemSpawnerTool;
 		
 		_compositeDesignItemSpawnerTool?.RegisterEntities(new List<IScpEntity>(compositeDesignInstance.GetSubDesignItemSpawners()));
 		_compositeDesignItemSpawnerTool?.SetCompositeDesignInstance(compositeDesignInstance);
 		
 		ScpCompositeDesignSpawnerTool _compositeDesignCompositeSpawnerTool =
-			toolManager.GetToolOfType(EToolName.CompositeDesignCompositeSpawnerTool) as ScpCompositeDesignSpawnerTool;
+			toolManager.GetToolOfType(EToolName.COMPOSITE_DESIGN_SPAWNER) as ScpCompositeDesignSpawnerTool;
 		
 		_compositeDesignCompositeSpawnerTool?.RegisterEntities(new List<IScpEntity>(compositeDesignInstance.GetSubCompositeDesignSpawners()));
 		_compositeDesignCompositeSpawnerTool?.SetCompositeDesignInstance(compositeDesignInstance);
@@ -329,7 +329,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
 
-		string sceneName = selectedCompositeDesign.GetPreviewTexturePathFromRessources(ECompositeDesignPreviewType.Main) +
+		string sceneName = selectedCompositeDesign.GetPreviewTexturePathFromRessources(ECompositeDesignPreviewType.NORMAL) +
 		                   ".png";
 		
 		string path = "Assets/Resources/" + sceneName;
@@ -409,8 +409,8 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		yield return new WaitForEndOfFrame();
 		
 		ECompositeDesignPreviewType previewType = isWindow
-			? ECompositeDesignPreviewType.WindowOpening
-			: ECompositeDesignPreviewType.DoorOpening;
+			? ECompositeDesignPreviewType.WINDOW
+			: ECompositeDesignPreviewType.DOOR;
 		
 		string sceneName = compositeDesign.GetPreviewTexturePathFromRessources(previewType) + ".png";
 		

@@ -74,7 +74,7 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 
 	public void OnValidate()
     {
-		SetDisplayerType(EUIDisplayerType.TextureImporter);
+		SetDisplayerType(EUIDisplayerType.TEXTURE_IMPORTER);
     }
 
     public void Update()
@@ -282,7 +282,7 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 
 			label.text = textureItem.GetName();
 			button.clickable.clicked += () => OnTextureElementClicked(textureItemUIElement);
-			Texture2D tex = textureItem.GetSubTexture(ETextureType.DIFFUSE);
+			Texture2D tex = textureItem.GetSubTexture(ETextureType.EMainTexture);
 			button.style.backgroundImage = tex;
 
 			textureElementsContainer.Add(textureElement);
@@ -370,7 +370,7 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 		selectedTextureItemNameField.value = selectedTextureItem.GetName();
 		selectedTextureItemIDLabel.text = "ID: " + selectedTextureItemID;
 
-		Texture2D tex = selectedTextureItem.GetSubTexture(ETextureType.DIFFUSE);
+		Texture2D tex = selectedTextureItem.GetSubTexture(ETextureType.EMainTexture);
 		selectedTextureItemImage.style.backgroundImage = tex;
 	}
 
@@ -684,9 +684,9 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 		editedBorder.textureItem.SetTextureCorners(correctCorners);
 
 		//Refresh the textures
-		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.DIFFUSE);
-		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.NORMAL);
-		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.HEIGHT);
+		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.EMainTexture);
+		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.ENormalMap);
+		editedBorder.textureItem.CreateAndSaveTexture(ETextureType.EHeightMap);
 
 		RefreshTextureItemsList();
 

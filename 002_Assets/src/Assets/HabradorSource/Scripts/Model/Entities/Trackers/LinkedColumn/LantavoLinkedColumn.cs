@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using static UnityExtensions;
-using static LantavoGizmoHandle;
+using static ScpGizmoHandle;
 using static SnappingUtils;
 
 #if UNITY_EDITOR
@@ -12,19 +12,19 @@ using UnityEditor;
 /// This entity represents two columns that are connected together. It is used to
 /// represent the entrance on a finished building.
 /// </summary>
-public class LantavoLinkedColumn : LantavoEntityLink2
+public class ScpLinkedColumn : ScpEntityLink2
 {
-    protected LantavoSimpleColumn _columnA = null, _columnB = null;   // The simple columns that are represented by this entity
-    private LantavoLinkedColumnState columnAState, columnBState;
+    protected ScpSimpleColumn _columnA = null, _columnB = null;   // The simple columns that are represented by this entity
+    private ScpLinkedColumnState columnAState, columnBState;
     protected int generationSeed;
 
     /// <summary>
     /// Gets the columns that are represented by this entity
     /// </summary>
     /// <returns></returns>
-    public List<LantavoSimpleColumn> GetColumns()
+    public List<ScpSimpleColumn> GetColumns()
     {
-        List<LantavoSimpleColumn> columns = new List<LantavoSimpleColumn>();
+        List<ScpSimpleColumn> columns = new List<ScpSimpleColumn>();
 
         columns.Add(_columnA);
         columns.Add(_columnB);
@@ -36,7 +36,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the A column that is represented by this entity
     /// </summary>
     /// <returns></returns>
-    public LantavoSimpleColumn GetColumnA()
+    public ScpSimpleColumn GetColumnA()
     {
         return _columnA;
     }
@@ -45,7 +45,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the B column that is represented by this entity
     /// </summary>
     /// <returns></returns>
-    public LantavoSimpleColumn GetColumnB()
+    public ScpSimpleColumn GetColumnB()
     {
         return _columnB;
     }
@@ -54,9 +54,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the main segments of the columns that are represented by this entity
     /// </summary>
     /// <returns></returns>
-    public List<Lantavo3DSegment> GetMainSegments()
+    public List<Scp3DSegment> GetMainSegments()
     {
-        List<Lantavo3DSegment> segments = new List<Lantavo3DSegment>();
+        List<Scp3DSegment> segments = new List<Scp3DSegment>();
 
         segments.Add(_columnA.GetMainSegment());
         segments.Add(_columnB.GetMainSegment());
@@ -68,9 +68,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the linked status of a column point
     /// </summary>
     /// <returns></returns>
-    private ELinkedColumnPointState GetPointState(LantavoSimpleColumn column, bool isPointA)
+    private ELinkedColumnPointState GetPointState(ScpSimpleColumn column, bool isPointA)
     {
-        LantavoLinkedColumnState columnState = (column == _columnA) ? columnAState : columnBState;
+        ScpLinkedColumnState columnState = (column == _columnA) ? columnAState : columnBState;
 
         return columnState.GetPointState(isPointA);
     }
@@ -98,21 +98,21 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Sets the linked status of a column point
     /// </summary>
     /// <returns></returns>
-    private void SetPointState(LantavoSimpleColumn column, bool isPointA, ELinkedColumnPointState newState)
+    private void SetPointState(ScpSimpleColumn column, bool isPointA, ELinkedColumnPointState newState)
     {
         if (columnAState == null || columnBState == null)
         {
             SetupColumnsStates();
         }
 
-        LantavoLinkedColumnState columnState = (column == _columnA) ? columnAState : columnBState;
+        ScpLinkedColumnState columnState = (column == _columnA) ? columnAState : columnBState;
 
         columnState.SetPointState(isPointA, newState);
 
         //If we set it at free or grabbed, it means we want to remove all links from this point
         if (newState != ELinkedColumnPointState.LINKED)
         {
-            LantavoWorldPoint pointToClear = isPointA ? column.GetMainSegment().GetPointA() : column.GetMainSegment().GetPointB();
+            ScpWorldPoint pointToClear = isPointA ? column.GetMainSegment().GetPointA() : column.GetMainSegment().GetPointB();
 
             pointToClear.RemoveAllNewLinksAsPort();
         }
@@ -139,7 +139,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         InstantModify();
     }
 
-    public override void SetToolOwner(LantavoTool newToolOwner)
+    public override void SetToolOwner(ScpTool newToolOwner)
     {
         base.SetToolOwner(newToolOwner);
 
@@ -171,9 +171,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the inspector descriptor
     /// </summary>
     /// <returns></returns>
-    public override LantavoInspectorDescriptor GetInspectorDescriptor()
+    public override ScpInspectorDescriptor GetInspectorDescriptor()
     {
-        return new LantavoLinkedColumnInspectorDescriptor(this);
+        return new ScpLinkedColumnInspectorDescriptor(this);
     }
 
     /// <summary>
@@ -184,9 +184,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// <param name="entityID"></param>
     /// <param name="shouldRegisterEntity"></param>
     /// <returns></returns>
-    public static LantavoLinkedColumn TryCreating(List<LantavoEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity)
+    public static ScpLinkedColumn TryCreating(List<ScpEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity)
     {
-        return LantavoLinkedColumn.Create(null, portsToLink, entityLinkType, creationArgs, entityID, shouldRegisterEntity);
+        return ScpLinkedColumn.Create(null, portsToLink, entityLinkType, creationArgs, entityID, shouldRegisterEntity);
     }
 
     /// <summary>
@@ -195,19 +195,19 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// <param name="parentEntity"></param>
     /// <param name="worldPointOriginTransformEntity"></param>
     /// <returns></returns>
-    public static LantavoLinkedColumn CreateEmpty(ILantavoEntity parentEntity, LantavoMBEntity worldPointOriginTransformEntity)
+    public static ScpLinkedColumn CreateEmpty(IScpEntity parentEntity, ScpMBEntity worldPointOriginTransformEntity)
     {
-        LantavoSimpleColumn columnA = LantavoSimpleColumn.CreateEmpty(parentEntity, worldPointOriginTransformEntity);
-        columnA.CreateEntityLinkPorts(LantavoLevelManager.GetCurrentBuildingFloor());
+        ScpSimpleColumn columnA = ScpSimpleColumn.CreateEmpty(parentEntity, worldPointOriginTransformEntity);
+        columnA.CreateEntityLinkPorts(ScpLevelManager.GetCurrentBuildingFloor());
 
-        LantavoSimpleColumn columnB = LantavoSimpleColumn.CreateEmpty(parentEntity, worldPointOriginTransformEntity);
-        columnB.CreateEntityLinkPorts(LantavoLevelManager.GetCurrentBuildingFloor());
+        ScpSimpleColumn columnB = ScpSimpleColumn.CreateEmpty(parentEntity, worldPointOriginTransformEntity);
+        columnB.CreateEntityLinkPorts(ScpLevelManager.GetCurrentBuildingFloor());
 
-        List<LantavoEntityLinkPort> portsToLink = new List<LantavoEntityLinkPort>();
+        List<ScpEntityLinkPort> portsToLink = new List<ScpEntityLinkPort>();
         portsToLink.Add(columnA.GetEntityLinksPort("simple_column_port"));
         portsToLink.Add(columnB.GetEntityLinksPort("simple_column_port"));
 
-        return LantavoLinkedColumn.Create(null, portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], -1, true);
+        return ScpLinkedColumn.Create(null, portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], -1, true);
     }
 
     /// <summary>
@@ -218,14 +218,14 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// <param name="columnB">The second column that is linked by this entity</param>
     /// <param name="entityID">The entity ID of this lantavo entity</param>
     /// <returns></returns>
-    public static LantavoLinkedColumn Create(LantavoLinkedColumn existingLinkedColumn, LantavoSimpleColumn columnA, LantavoSimpleColumn columnB, int entityID = -1)
+    public static ScpLinkedColumn Create(ScpLinkedColumn existingLinkedColumn, ScpSimpleColumn columnA, ScpSimpleColumn columnB, int entityID = -1)
     {
-        List<LantavoEntityLinkPort> portsToLink = new List<LantavoEntityLinkPort>();
+        List<ScpEntityLinkPort> portsToLink = new List<ScpEntityLinkPort>();
 
         portsToLink.Add(columnA.GetEntityLinksPort("simple_column_port"));
         portsToLink.Add(columnB.GetEntityLinksPort("simple_column_port"));
 
-        return LantavoLinkedColumn.Create(existingLinkedColumn, portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], entityID, true);
+        return ScpLinkedColumn.Create(existingLinkedColumn, portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], entityID, true);
     }
 
     /// <summary>
@@ -235,11 +235,11 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// <param name="linkPorts">The column linkports that are linked by this entity</param>
     /// <param name="entityID">The entity's id</param>
     /// <returns></returns>
-    public static LantavoLinkedColumn Create(LantavoLinkedColumn existingLinkedColumn, List<LantavoEntityLinkPort> linkPorts, EEntityLinkType entityLinkType, string[] linkCreationArgs, int entityId = -1, bool shouldRegisterEntity = false, string entityName = "")
+    public static ScpLinkedColumn Create(ScpLinkedColumn existingLinkedColumn, List<ScpEntityLinkPort> linkPorts, EEntityLinkType entityLinkType, string[] linkCreationArgs, int entityId = -1, bool shouldRegisterEntity = false, string entityName = "")
     {
         if (existingLinkedColumn == null)
         {
-            existingLinkedColumn = new LantavoLinkedColumn();
+            existingLinkedColumn = new ScpLinkedColumn();
         }
 
         existingLinkedColumn.SetEntityID(entityId);
@@ -254,7 +254,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Sets the properties of this entity
     /// </summary>
     /// <param name="linkPorts"></param>
-    public void SetProperties(List<LantavoEntityLinkPort> linkPorts, EEntityLinkType linkType, string[] linkCreationArgs, string entityName)
+    public void SetProperties(List<ScpEntityLinkPort> linkPorts, EEntityLinkType linkType, string[] linkCreationArgs, string entityName)
     {
         if (linkPorts.Count != 2 || linkPorts[0] == null || linkPorts[1] == null)
         {
@@ -263,8 +263,8 @@ public class LantavoLinkedColumn : LantavoEntityLink2
             return;
         }
       
-        _columnA = linkPorts[0].GetPortHolderEntity() as LantavoSimpleColumn;
-        _columnB = linkPorts[1].GetPortHolderEntity() as LantavoSimpleColumn;
+        _columnA = linkPorts[0].GetPortHolderEntity() as ScpSimpleColumn;
+        _columnB = linkPorts[1].GetPortHolderEntity() as ScpSimpleColumn;
 
         SetupColumnsStates();
 
@@ -294,15 +294,15 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         base.BindListeners();
 
         //Bind the grabbing events of both end point handles of each column
-        foreach (LantavoSimpleColumn column in GetColumns())
+        foreach (ScpSimpleColumn column in GetColumns())
         {
             if (column == null || column.GetMainSegment() == null)
             {
                 continue;
             }
 
-            LantavoWorldPointGizmo visualPointAA = column.GetMainSegment().GetPointA().GetGizmo() as LantavoWorldPointGizmo;
-            LantavoWorldPointGizmo visualPointAB = column.GetMainSegment().GetPointB().GetGizmo() as LantavoWorldPointGizmo;
+            ScpWorldPointGizmo visualPointAA = column.GetMainSegment().GetPointA().GetGizmo() as ScpWorldPointGizmo;
+            ScpWorldPointGizmo visualPointAB = column.GetMainSegment().GetPointB().GetGizmo() as ScpWorldPointGizmo;
 
             if (visualPointAA != null)
             {
@@ -326,15 +326,15 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         base.UnbindListeners();
 
         //Unbind the grabbing events of both end point handles of each column
-        foreach (LantavoSimpleColumn column in GetColumns())
+        foreach (ScpSimpleColumn column in GetColumns())
         {
             if (column == null || column.GetMainSegment() == null)
             {
                 continue;
             }
 
-            LantavoWorldPointGizmo visualPointAA = column.GetMainSegment().GetPointA().GetGizmo() as LantavoWorldPointGizmo;
-            LantavoWorldPointGizmo visualPointAB = column.GetMainSegment().GetPointB().GetGizmo() as LantavoWorldPointGizmo;
+            ScpWorldPointGizmo visualPointAA = column.GetMainSegment().GetPointA().GetGizmo() as ScpWorldPointGizmo;
+            ScpWorldPointGizmo visualPointAB = column.GetMainSegment().GetPointB().GetGizmo() as ScpWorldPointGizmo;
 
             if (visualPointAA != null)
             {
@@ -375,11 +375,11 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         ELinkedColumnPointState columnBPointAState = _columnB.GetMainSegment().GetPointA().GetEntityLinksAsPortEntity().Count > 0 ? ELinkedColumnPointState.LINKED : ELinkedColumnPointState.FREE;
         ELinkedColumnPointState columnBPointBState = _columnB.GetMainSegment().GetPointB().GetEntityLinksAsPortEntity().Count > 0 ? ELinkedColumnPointState.LINKED : ELinkedColumnPointState.FREE;
 
-        columnAState = new LantavoLinkedColumnState(_columnA, columnAPointAState, columnAPointBState);
-        columnBState = new LantavoLinkedColumnState(_columnB, columnBPointAState, columnBPointBState);
+        columnAState = new ScpLinkedColumnState(_columnA, columnAPointAState, columnAPointBState);
+        columnBState = new ScpLinkedColumnState(_columnB, columnBPointAState, columnBPointBState);
     }
 
-    private void ChangeColumnPointState(LantavoSimpleColumn column, bool isPointA, ELinkedColumnPointState newState)
+    private void ChangeColumnPointState(ScpSimpleColumn column, bool isPointA, ELinkedColumnPointState newState)
     {
         ELinkedColumnPointState oldState = GetPointState(column, isPointA);
 
@@ -390,7 +390,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
 
         if (oldState == ELinkedColumnPointState.FREE)
         {
-            LantavoSimpleColumn otherColumn = (column == _columnA) ? _columnB : _columnA;
+            ScpSimpleColumn otherColumn = (column == _columnA) ? _columnB : _columnA;
 
             SetPointState(otherColumn, isPointA, ELinkedColumnPointState.FREE);
         }
@@ -398,14 +398,14 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         SetPointState(column, isPointA, newState);
     }
 
-    public void OnStartGrabbingColumn(LantavoSimpleColumn column, bool isPointA)
+    public void OnStartGrabbingColumn(ScpSimpleColumn column, bool isPointA)
     {
         ChangeColumnPointState(column, isPointA, ELinkedColumnPointState.GRABBED);
     }
 
-    public void OnEndGrabbingColumn(LantavoSimpleColumn column, bool isPointA)
+    public void OnEndGrabbingColumn(ScpSimpleColumn column, bool isPointA)
     {
-        LantavoWorldPoint pointToClear = isPointA ? column.GetMainSegment().GetPointA() : column.GetMainSegment().GetPointB();
+        ScpWorldPoint pointToClear = isPointA ? column.GetMainSegment().GetPointA() : column.GetMainSegment().GetPointB();
 
         column.TryToFindLinksOnWP(pointToClear);
 
@@ -427,14 +427,14 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         if (isBBfree) MatchColumns(_columnA, true);
     }
 
-    private void MatchColumns(LantavoSimpleColumn source, bool isAnchorPointA)
+    private void MatchColumns(ScpSimpleColumn source, bool isAnchorPointA)
     {
         if (source == null)
         {
             return;
         }
 
-        LantavoSimpleColumn target = (source == _columnA) ? _columnB : _columnA;
+        ScpSimpleColumn target = (source == _columnA) ? _columnB : _columnA;
 
         //Break any links on the target column that is going to be moved
         if (isAnchorPointA)
@@ -474,7 +474,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
 
     private void UpdateColumnsDimensions()
     {
-        LantavoWorldPoint connectionPoint = _columnA.GetMainSegment().GetPointA();
+        ScpWorldPoint connectionPoint = _columnA.GetMainSegment().GetPointA();
 
         Vector3 columnsPositionDiff = _columnB.GetMainSegment().GetPointA().GetWorldPosition() - connectionPoint.GetWorldPosition();
 
@@ -516,7 +516,7 @@ public class LantavoLinkedColumn : LantavoEntityLink2
 
         Random.InitState(generationSeed);
 
-        foreach (LantavoSimpleColumn column in GetColumns())
+        foreach (ScpSimpleColumn column in GetColumns())
         {
             column.SetGenerationSeed(-1);
         }
@@ -553,14 +553,14 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// <summary>
     /// Creates the gizmo that is associated to this entity
     /// </summary>
-    public virtual void InitializeGizmo(LantavoTool toolOwner, Transform parentTransform, LantavoLinkedColumnVisualParams linkedColumnVisualParams, EGizmoMode gizmoMode, List<LantavoPositionConstraint> handlePositionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    public virtual void InitializeGizmo(ScpTool toolOwner, Transform parentTransform, ScpLinkedColumnVisualParams linkedColumnVisualParams, EGizmoMode gizmoMode, List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings)
     {
         if (GetGizmo() != null)
         {
             return;
         }
 
-        LantavoLinkedColumnGizmo gizmo = LantavoLinkedColumnGizmo.CreateLinked(GetGizmo() as LantavoLinkedColumnGizmo, toolOwner, parentTransform, this, gizmoMode, linkedColumnVisualParams, handlePositionConstraints, handleSnappingSettings);
+        ScpLinkedColumnGizmo gizmo = ScpLinkedColumnGizmo.CreateLinked(GetGizmo() as ScpLinkedColumnGizmo, toolOwner, parentTransform, this, gizmoMode, linkedColumnVisualParams, handlePositionConstraints, handleSnappingSettings);
 
         this.SetGizmo(gizmo);
         BindListeners();
@@ -570,9 +570,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
     /// Gets the key infos.
     /// </summary>
     /// <returns></returns>
-    public override LantavoEntityKeyInfos GetKeyInfos()
+    public override ScpEntityKeyInfos GetKeyInfos()
     {
-        return LantavoLinkedColumnKeyInfos.Create(GetEntityID(), _columnA.GetEntityID(), _columnB.GetEntityID(), GetLinkedPointStates(), generationSeed);
+        return ScpLinkedColumnKeyInfos.Create(GetEntityID(), _columnA.GetEntityID(), _columnB.GetEntityID(), GetLinkedPointStates(), generationSeed);
     }
 
     public override string GetDefaultEntityName()
@@ -580,9 +580,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         return "LinkedColumn" + GetEntityID();
     }
 
-    public override List<ILantavoEntity> GetChildrenEntitiesFromWhichThisDepends()
+    public override List<IScpEntity> GetChildrenEntitiesFromWhichThisDepends()
     {
-        List<ILantavoEntity> entities = base.GetChildrenEntitiesFromWhichThisDepends();
+        List<IScpEntity> entities = base.GetChildrenEntitiesFromWhichThisDepends();
 
         if (_columnA != null) entities.Add(_columnA);
         if (_columnB != null) entities.Add(_columnB);
@@ -590,9 +590,9 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         return entities;
     }
 
-    public override List<ILantavoEntity> GetModificationDependantEntities()
+    public override List<IScpEntity> GetModificationDependantEntities()
     {
-        List<ILantavoEntity> entities = base.GetModificationDependantEntities();
+        List<IScpEntity> entities = base.GetModificationDependantEntities();
 
         if (GetColumns() != null)
         {
@@ -602,21 +602,21 @@ public class LantavoLinkedColumn : LantavoEntityLink2
         return entities;
     }
 
-    public override void OnUpdateModification(ILantavoEntity sourceEntity)
+    public override void OnUpdateModification(IScpEntity sourceEntity)
     {
         base.OnUpdateModification(sourceEntity);
 
         UpdateMatchingColumns();
     }
 
-    public override void OnEndModification(ILantavoEntity sourceEntity)
+    public override void OnEndModification(IScpEntity sourceEntity)
     {
         base.OnEndModification(sourceEntity);
 
         UpdateColumnsDimensions();
     }
 
-    public override void OnInstantModification(ILantavoEntity sourceEntity)
+    public override void OnInstantModification(IScpEntity sourceEntity)
     {
         base.OnInstantModification(sourceEntity);
 

@@ -6,21 +6,21 @@ using static UnityExtensions;
 /// Defines the gizmo that represents the linked column by wrapping the column gizmos and a link segment
 /// in the scene to help the user visualize the entity and modify it with handles, or to select it with the selection tool.
 /// </summary>
-public class LantavoLinkedColumnGizmo : LantavoGizmo
+public class ScpLinkedColumnGizmo : ScpGizmo
 {
-    protected LantavoSimpleColumnGizmo columnAGizmo, columnBGizmo;
-    protected Lantavo3DSegmentGizmo segmentLinkGizmo;
-    protected LantavoLinkedColumn linkedColumn;
-    protected Lantavo3DSegment segmentLink;
-    protected LantavoLinkedColumnVisualParams visualParams;
-    protected List<LantavoPositionConstraint> _handlePositionConstraints = new List<LantavoPositionConstraint>();
-    protected LantavoSnappingSettings _handleSnappingSettings;
+    protected ScpSimpleColumnGizmo columnAGizmo, columnBGizmo;
+    protected Scp3DSegmentGizmo segmentLinkGizmo;
+    protected ScpLinkedColumn linkedColumn;
+    protected Scp3DSegment segmentLink;
+    protected ScpLinkedColumnVisualParams visualParams;
+    protected List<ScpPositionConstraint> _handlePositionConstraints = new List<ScpPositionConstraint>();
+    protected ScpSnappingSettings _handleSnappingSettings;
 
     /// <summary>
     /// Gets the linked column entity whose managing by this gizmo.
     /// </summary>
     /// <returns></returns>
-    public LantavoLinkedColumn GetLinkedColumn()
+    public ScpLinkedColumn GetLinkedColumn()
     {
         return this.linkedColumn;
     }
@@ -29,7 +29,7 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
     /// Gets the associated entity (See the EntityRepresentantUtil).
     /// </summary>
     /// <returns></returns>
-    public override ILantavoEntity GetAssociatedEntity()
+    public override IScpEntity GetAssociatedEntity()
     {
         return GetLinkedColumn();
     }
@@ -38,9 +38,9 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
     /// Gets the children gizmos
     /// </summary>
     /// <returns></returns>
-    public override List<LantavoGizmo> GetSubGizmos()
+    public override List<ScpGizmo> GetSubGizmos()
     {
-        List<LantavoGizmo> gizmos = new List<LantavoGizmo>();
+        List<ScpGizmo> gizmos = new List<ScpGizmo>();
 
         gizmos.Add(columnAGizmo);
         gizmos.Add(columnBGizmo);
@@ -59,7 +59,7 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
     /// <param name="gizmoMode">The mode of the gizmo (active or passive)</param>
     /// <param name="linkedColumnVisualParams">The visual parameters of the gizmo</param> 
     /// <returns></returns>
-    public static LantavoLinkedColumnGizmo CreateLinked(LantavoLinkedColumnGizmo existingGizmo, LantavoTool tool, Transform parentTransform, LantavoLinkedColumn linkedColumn, EGizmoMode gizmoMode, LantavoLinkedColumnVisualParams linkedColumnVisualParams, List<LantavoPositionConstraint> handlePositionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    public static ScpLinkedColumnGizmo CreateLinked(ScpLinkedColumnGizmo existingGizmo, ScpTool tool, Transform parentTransform, ScpLinkedColumn linkedColumn, EGizmoMode gizmoMode, ScpLinkedColumnVisualParams linkedColumnVisualParams, List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings)
     {
         //Create the gizmo object and setup the right fields
         if (existingGizmo == null)
@@ -69,7 +69,7 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
             //Attach gizmo to parent
             if (parentTransform != null) gizmoObj.transform.parent = parentTransform;
 
-            existingGizmo = gizmoObj.AddComponent<LantavoLinkedColumnGizmo>();
+            existingGizmo = gizmoObj.AddComponent<ScpLinkedColumnGizmo>();
         }
 
         existingGizmo.SetProperties(linkedColumn, gizmoMode, linkedColumnVisualParams, handlePositionConstraints, handleSnappingSettings);
@@ -80,9 +80,9 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
         return existingGizmo;
     }
 
-    public override List<LantavoGizmoHandle> GetAllGizmosHandles()
+    public override List<ScpGizmoHandle> GetAllGizmosHandles()
     {
-        List<LantavoGizmoHandle> handles = new List<LantavoGizmoHandle>();
+        List<ScpGizmoHandle> handles = new List<ScpGizmoHandle>();
 
         if (columnAGizmo != null)
         {
@@ -100,7 +100,7 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
     /// Sets the properties of this gizmo
     /// </summary>
     /// <param name="linkedColumn">The linked column that is managed by this gizmo</param>
-    public void SetProperties(LantavoLinkedColumn linkedColumn, EGizmoMode gizmoMode, LantavoLinkedColumnVisualParams linkedColumnVisualParams, List<LantavoPositionConstraint> handlePositionConstraints, LantavoSnappingSettings handleSnappingSettings)
+    public void SetProperties(ScpLinkedColumn linkedColumn, EGizmoMode gizmoMode, ScpLinkedColumnVisualParams linkedColumnVisualParams, List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings)
     {
         this.linkedColumn = linkedColumn;
         this.visualParams = linkedColumnVisualParams;
@@ -150,7 +150,7 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
         base.Delete();
     }
 
-    protected override EGizmoMode GetSubGizmoMode(LantavoGizmo subGizmo)
+    protected override EGizmoMode GetSubGizmoMode(ScpGizmo subGizmo)
     {
         if (subGizmo == columnAGizmo || subGizmo == columnBGizmo)
         {
@@ -194,13 +194,13 @@ public class LantavoLinkedColumnGizmo : LantavoGizmo
     protected void SetupSegmentLink()
     {
         //Segment Link
-        segmentLink = Lantavo3DSegment.Create(segmentLink, linkedColumn.GetColumns()[0].GetMainSegment().GetPointA(), linkedColumn.GetColumns()[1].GetMainSegment().GetPointA(), this, false, -1, false);
+        segmentLink = Scp3DSegment.Create(segmentLink, linkedColumn.GetColumns()[0].GetMainSegment().GetPointA(), linkedColumn.GetColumns()[1].GetMainSegment().GetPointA(), this, false, -1, false);
     }
 
     protected void SetupSegmentLinkGizmo()
     {
         //Segment Link gizmo
-        List<LantavoPositionConstraint> constraints = new List<LantavoPositionConstraint>();
+        List<ScpPositionConstraint> constraints = new List<ScpPositionConstraint>();
         segmentLinkGizmo = segmentLink.InitializeGizmo(this.transform, GetToolOwner(), EGizmoMode.PASSIVE, false, visualParams.linkVisualParams, constraints, null, "");
     }
 }

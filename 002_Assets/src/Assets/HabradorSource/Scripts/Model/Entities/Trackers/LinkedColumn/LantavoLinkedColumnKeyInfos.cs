@@ -5,7 +5,7 @@ using UnityEngine;
 /// The data that represents all the characteristics we need to create a LinkedColumn
 /// </summary>
 [System.Serializable]
-public class LantavoLinkedColumnKeyInfos : LantavoEntityKeyInfos
+public class ScpLinkedColumnKeyInfos : ScpEntityKeyInfos
 {
     [SerializeField] protected int columnAEntityID;
     [SerializeField] protected int columnBEntityID;
@@ -58,16 +58,16 @@ public class LantavoLinkedColumnKeyInfos : LantavoEntityKeyInfos
     /// </summary>
     /// <param name="entityID"></param>
     /// <returns></returns>
-    public static LantavoLinkedColumnKeyInfos Create(int entityID, int columnAEntityID, int columnBEntityID, ELinkedColumnPointState[] columnPointStates, int generationSeed)
+    public static ScpLinkedColumnKeyInfos Create(int entityID, int columnAEntityID, int columnBEntityID, ELinkedColumnPointState[] columnPointStates, int generationSeed)
     {
-        return new LantavoLinkedColumnKeyInfos(entityID, columnAEntityID, columnBEntityID, columnPointStates, generationSeed);
+        return new ScpLinkedColumnKeyInfos(entityID, columnAEntityID, columnBEntityID, columnPointStates, generationSeed);
     }
 
     /// <summary>
-    /// Initializes a new instance of the LantavoLinkedColumnKeyInfos class
+    /// Initializes a new instance of the ScpLinkedColumnKeyInfos class
     /// </summary>
     /// <param name="entityID"></param>
-    public LantavoLinkedColumnKeyInfos(int entityID, int columnAEntityID, int columnBEntityID, ELinkedColumnPointState[] columnPointStates, int generationSeed) : base(entityID, -1, false)
+    public ScpLinkedColumnKeyInfos(int entityID, int columnAEntityID, int columnBEntityID, ELinkedColumnPointState[] columnPointStates, int generationSeed) : base(entityID, -1, false)
     {
         this.columnAEntityID = columnAEntityID;
         this.columnBEntityID = columnBEntityID;
@@ -76,9 +76,9 @@ public class LantavoLinkedColumnKeyInfos : LantavoEntityKeyInfos
     }
 
     /// <summary>
-    /// Initializes the default instance of the LantavoLinkedColumnKeyInfos class
+    /// Initializes the default instance of the ScpLinkedColumnKeyInfos class
     /// </summary>
-    public LantavoLinkedColumnKeyInfos() : base(-1, -1, true)
+    public ScpLinkedColumnKeyInfos() : base(-1, -1, true)
     {
 
     }
@@ -107,22 +107,22 @@ public class LantavoLinkedColumnKeyInfos : LantavoEntityKeyInfos
     /// Creates the linked column with all its properties
     /// </summary>
     /// <returns></returns>
-    public override ILantavoEntity CreateEntityInstance(ILantavoEntity existingEntity = null)
+    public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
-        this.FindExistingEntity<LantavoLinkedColumn>(existingEntity as LantavoLinkedColumn);
+        this.FindExistingEntity<ScpLinkedColumn>(existingEntity as ScpLinkedColumn);
 
-        LantavoSimpleColumn columnA = LantavoEntityManager.GetEntity(this.columnAEntityID) as LantavoSimpleColumn;
-        LantavoSimpleColumn columnB = LantavoEntityManager.GetEntity(this.columnBEntityID) as LantavoSimpleColumn;
+        ScpSimpleColumn columnA = ScpEntityManager.GetEntity(this.columnAEntityID) as ScpSimpleColumn;
+        ScpSimpleColumn columnB = ScpEntityManager.GetEntity(this.columnBEntityID) as ScpSimpleColumn;
 
         if (columnA == null || columnB == null)
         {
             return null;
         }
 
-        List<LantavoEntityLinkPort> portsToLink = new List<LantavoEntityLinkPort>();
+        List<ScpEntityLinkPort> portsToLink = new List<ScpEntityLinkPort>();
         portsToLink.Add(columnA.GetEntityLinksPort("simple_column_port"));
         portsToLink.Add(columnB.GetEntityLinksPort("simple_column_port"));
 
-        return LantavoLinkedColumn.TryCreating(portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], this.entityID, true);
+        return ScpLinkedColumn.TryCreating(portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], this.entityID, true);
     }
 }

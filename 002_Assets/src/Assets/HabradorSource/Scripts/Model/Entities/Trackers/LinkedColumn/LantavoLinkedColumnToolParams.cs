@@ -4,12 +4,12 @@ using UnityEngine;
 /// Linked column visual parameters 
 /// </summary>
 [System.Serializable]
-public class LantavoLinkedColumnVisualParams
+public class ScpLinkedColumnVisualParams
 {
-    public LantavoSimpleColumnVisualParams columnVisualParams;
-    public LantavoSegmentVisualParams linkVisualParams;
+    public ScpSimpleColumnVisualParams columnVisualParams;
+    public ScpSegmentVisualParams linkVisualParams;
 
-    public LantavoLinkedColumnVisualParams(LantavoSimpleColumnVisualParams columnVisualParams, LantavoSegmentVisualParams linkVisualParams)
+    public ScpLinkedColumnVisualParams(ScpSimpleColumnVisualParams columnVisualParams, ScpSegmentVisualParams linkVisualParams)
     {
         this.columnVisualParams = columnVisualParams;
         this.linkVisualParams = linkVisualParams ;
@@ -19,9 +19,9 @@ public class LantavoLinkedColumnVisualParams
     /// Clones the current instance of properties
     /// </summary>
     /// <returns></returns>
-    public LantavoLinkedColumnVisualParams Clone()
+    public ScpLinkedColumnVisualParams Clone()
     {
-        return new LantavoLinkedColumnVisualParams(columnVisualParams.Clone(), linkVisualParams.Clone());
+        return new ScpLinkedColumnVisualParams(columnVisualParams.Clone(), linkVisualParams.Clone());
     }
 }
 
@@ -29,20 +29,20 @@ public class LantavoLinkedColumnVisualParams
 /// Contains all data necessary for linked column tool initialization.
 /// </summary>
 [System.Serializable]
-public class LantavoLinkedColumnToolParams : LantavoToolParams
+public class ScpLinkedColumnToolParams : ScpToolParams
 {
-    public LantavoLinkedColumnVisualParams linkedColumnVisualParams;
-    public LantavoMBEntity parentEntity;
+    public ScpLinkedColumnVisualParams linkedColumnVisualParams;
+    public ScpMBEntity parentEntity;
     public bool shouldRegisterLinkedColumns = true;
 
-    public LantavoLinkedColumnToolParams(LantavoLinkedColumnVisualParams linkedColumnVisualParams, LantavoMBEntity parentEntity, bool shouldRegisterLinkedColumns) : base()
+    public ScpLinkedColumnToolParams(ScpLinkedColumnVisualParams linkedColumnVisualParams, ScpMBEntity parentEntity, bool shouldRegisterLinkedColumns) : base()
     {
         this.linkedColumnVisualParams = linkedColumnVisualParams;
         this.parentEntity = parentEntity;
         this.shouldRegisterLinkedColumns = shouldRegisterLinkedColumns;
     }
 
-    public LantavoLinkedColumnToolParams() : base()
+    public ScpLinkedColumnToolParams() : base()
     {
 
     }

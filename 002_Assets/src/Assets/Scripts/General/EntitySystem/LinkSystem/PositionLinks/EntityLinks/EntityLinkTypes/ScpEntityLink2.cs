@@ -240,6 +240,9 @@ public partial class ScpEntityLink2 : ScpEntity
         base.Delete();
     }
 
+    // Saved with the link's key infos, the link class name first
+    public virtual string[] GetCreationArgs() { return new string[] { GetType().Name }; }
+
     public override ScpEntityKeyInfos GetKeyInfos()
     {
         string[] creationArgs = GetCreationArgs();

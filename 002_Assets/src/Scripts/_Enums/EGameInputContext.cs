@@ -1,0 +1,7 @@
+/// <summary>
+/// Input subscription priority of gameplay shortcuts (cast to int, lower = served first).
+/// </summary>
+public enum EGameInputContext
+{
+    Gameplay = 5
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
+
+namespace BuildingEditorPlayer
+{
+    // The scene held the tool manager's tool params; here each is filled with plain values: the classes' own
+    // field initializers, new instances for nested params, a plain material where one is asked.
+    public static class ToolParams
+    {
+        public static void Fill(object owner)
+        {
+            FillFields(owner, 0);
+        }
+
+        private static void FillFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    if (!serialized || field.GetValue(target) != null)
+                    {
+                        continue;
+                    }
+                    object value = Create(field.FieldType, field.Name, depth);
+                    if (value != null)
+                    {
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        private static object Create(Type type, string name, int depth)
+        {
+            if (type == typeof(Material))
+            {
+                return new Material(Shader.Find("Standard")) { name = name };
+            }
+            if (depth > 6 || type.IsAbstract || type.IsInterface || typeof(UnityEngine.Object).IsAssignableFrom(type) || type == typeof(string))
+            {
+                return null;
+            }
+            if (typeof(IList).IsAssignableFrom(type) && !type.IsArray)
+            {
+                return Activator.CreateInstance(type);
+            }
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object value = Activator.CreateInstance(type);
+                FillFields(value, depth + 1);
+                return value;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Assertions (Unity engine, not available outside the editor): imported by the project; a failed assertion is logged.
+namespace UnityEngine.Assertions
+{
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null)
+        {
+            if (!condition)
+            {
+                Debug.LogError("Assertion failure. Value was False" + (message == null ? "" : "\n" + message));
+            }
+        }
+    }
+}
