@@ -48,9 +48,12 @@ namespace BuildingEditorPlayer
             {
                 return Activator.CreateInstance(type);
             }
-            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false))
             {
-                object value = Activator.CreateInstance(type);
+                // as Unity's deserialization: the parameterless constructor where there is one, else an uninitialized object
+                object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 FillFields(value, depth + 1);
                 return value;
             }

@@ -354,9 +354,9 @@ public static class ScpAutoBuildingGenerator
     private static int TryCreatingRoomLink(ScpAutoRoom roomA, ScpAutoRoom roomB, ref List<ScpAutoRoomDoorLink> doorLinks)
     {
         // Test if the door already exists
-        foreach(var doorLink in doorLinks)
+        foreach(var existingDoorLink in doorLinks)
         {
-            if(doorLink.IsBetweenRooms(roomA, roomB)) return 1;
+            if(existingDoorLink.IsBetweenRooms(roomA, roomB)) return 1;
         }
 
         // Find a common edge between the two rooms

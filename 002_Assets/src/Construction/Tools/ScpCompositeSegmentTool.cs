@@ -90,21 +90,21 @@ public class ScpCompositeSegmentTool : ScpTool
             EInputPressStep.PRESS_START,
             5,
             CancelEntityCreation,
-            block: true
+            receiveInputOverButton: true
         );
         SubscribeToInput(
             EInputAction.ESCAPE,
             EInputPressStep.PRESS_START,
             6,
             this.UnselectAllEntitiesOfType<Scp3DSegment>,
-            block: true
+            receiveInputOverButton: true
         );
         SubscribeToInput(
             EInputAction.DELETE,
             EInputPressStep.PRESS_START,
             5,
             this.TryDeleteSelectedEntities<Scp3DSegment>,
-            block: true
+            receiveInputOverButton: true
         );
 
         ScpGizmosManager.GetRef()?.SetupManager();
@@ -300,7 +300,7 @@ public class ScpCompositeSegmentTool : ScpTool
             null,
             segmentPointA,
             segmentPointB,
-            ownerEntity: null
+            parentEntity: null
         );
 
         var spawnRoot = _compositeSegmentToolParams.parentEntity.transform;

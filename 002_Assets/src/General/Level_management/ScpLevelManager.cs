@@ -331,7 +331,7 @@ public static class ScpLevelManager
             return currentLevel;
         }
 
-        ScpHierarchyManager.GetRef()?.CreateHierarchyOfType(currentLevel);
+        ScpHierarchyManager.GetRef()?.CreateHierarchyOfType(currentLevel, EHierarchyType.LEVEL);
         ScpUIManager.GetRef()?.RefreshUIOfTypes(new[] { EUIDisplayerType.HIERARCHY, EUIDisplayerType.FILE_MANAGER, EUIDisplayerType.LEVEL_MAP });
 
         if (currentLevel.GetBuildingFloors()[0].GetWalls().Count > 0)

@@ -63,7 +63,7 @@ public static class ScpUndoRedoManager
         redoStates.Clear();
         editedEntities.Clear();
 
-        ScpEventHelpers.SubscribeToEvent(EEventType.LATE_UPDATE, ScpLateUpdate);
+        ScpEventHelpers.SubscribeToEvent(EEventType.LATE_UPDATE, ScpLateUpdate, typeof(ScpUndoRedoManager));
     }
 
     public static void ActionDone(bool allowEmptyState = false)

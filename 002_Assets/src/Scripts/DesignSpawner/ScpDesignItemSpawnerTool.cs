@@ -26,13 +26,13 @@ public class ScpDesignItemSpawnerTool : ScpDesignSpawnerTool
             baseDesignItem,
             originAnchor,
             designSize,
-            designRot);
+            designRot, -1);
 
         designSpawner.InitializeGizmo(this,
             EGizmoMode.PASSIVE,
             spawnerToolParams.designSpawnerVisualParams,
             GetSpawnerPositionConstraints(null),
-            GetDesignSpawnerSnappingSettings(ScpLevelManager.GetCurrentBuildingFloor()));
+            GetDesignSpawnerSnappingSettings(ScpLevelManager.GetCurrentBuildingFloor(), null));
 
         return designSpawner;
     }

@@ -89,6 +89,11 @@ public partial class ScpDesignSpawner : ScpMBEntity
         RefreshUI();
     }
 
+    public virtual Vector3 GetOriginRelativeCoords()
+    {
+        return Vector3.zero;
+    }
+
     public Vector3 GetWorldOriginRelativeCoords()
     {
         return transform.TransformVector(GetOriginRelativeCoords());
@@ -208,6 +213,25 @@ public partial class ScpDesignSpawner : ScpMBEntity
     public GameObject GetDesignInstanceGO()
     {
         return designInstanceGO;
+    }
+
+    public virtual void ChangeDesign(int designID)
+    {
+    }
+
+    public virtual void SpawnDesignInstance()
+    {
+    }
+
+    public virtual void DeleteDesignInstance()
+    {
+        if (designInstanceGO == null)
+        {
+            return;
+        }
+
+        Destroy(designInstanceGO);
+        designInstanceGO = null;
     }
 
     public override void SetIsPreview(bool isPreview)
@@ -368,7 +392,7 @@ public partial class ScpDesignSpawner : ScpMBEntity
 
     public void Select()
     {
-        OutlineHelper.GetRef()?.BoxOutlineObject(designInstanceGO);
+        OutlineHelper.GetRef()?.BoxOutlineObject(designInstanceGO, true);
     }
 
     public void Unselect()

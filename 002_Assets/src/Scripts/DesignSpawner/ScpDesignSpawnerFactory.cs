@@ -6,7 +6,7 @@ public class ScpDesignSpawnerFactoryParams<TSpawnerType> : ScpMBEntityFactoryPar
     where TSpawnerType : ScpDesignSpawner
 {
     public ScpOptional3DSegment mainSegment { private get; set; } = new ScpOptional3DSegment(null);
-    public ScpOptionalWorldPoint originAnchor { private get; set; } = new ScpOptionalWorldPoint(null);
+    public ScpOptionalWorldPoint originAnchor { private get; set; } = new ScpOptionalWorldPoint((ScpWorldPoint)null);
     public Vector3 desiredLocalSize { private get; set; } = Vector3.one;
     public Quaternion desiredLocalRotation { private get; set; } = Quaternion.identity;
     public int generationSeed { private get; set; } = -1;

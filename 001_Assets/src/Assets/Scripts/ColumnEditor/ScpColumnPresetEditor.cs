@@ -161,8 +161,8 @@ private IEnumerator TakeAllMissingScreenshots()
         TileMeshBuilder.GetRef().SetShouldReverseTriangles(true);
 
         _columnPreview = ScpSimpleColumn.Create(null, null, columnPreset, Scp3DSegment.CreateEmpty(null, null, Vector3.zero, Vector3.one),
-            new ScpSimpleColumnInstanceParams(-1, EColumnAlignementMode.CENTER, EColumnLengthMode.PresetOnly, 0f,
-                EColumnPlacementMode.OnFloor), -1, true);
+            new ScpSimpleColumnInstanceParams(-1, EColumnAlignementMode.CENTER, EColumnLengthMode.FULL_LENGTH, 0f,
+                EColumnPlacementMode.FREE_COMPOSITE_DESIGN), -1, true);
     }
 
     #endregion

@@ -945,7 +945,7 @@ public static class ScpGeometryDataBuilder
                     new float[0],
                     new int[0],
                     geometryDataParams.GetElementID(),
-                    new List<int>());
+                    new List<int>(), "");
             }
 
             GenerateDebugDataForGeometryData(normalMapTexture, heightMapTexture, geometryData, pixelZones, simplifiedPixelZones, textureSizePx, texture4Corners, debugErrorString);
@@ -1035,7 +1035,7 @@ public static class ScpGeometryDataBuilder
             heights.ToArray(),
             triangles.ToArray(),
             geometryDataParamsID,
-            new List<int>());
+            new List<int>(), "");
         if (shouldDebug)
         {
             geometryData.DebugTriangulation(10f);

@@ -338,4 +338,9 @@ public static class UnityExtensions
 
         return "new List<int> { " + string.Join(", ", elements) + " }";
     }
+
+    public static string GetClassCreationString(this object value, string fieldsCreation)
+    {
+        return "new " + value.GetType().Name + "(\n" + fieldsCreation + ")";
+    }
 }

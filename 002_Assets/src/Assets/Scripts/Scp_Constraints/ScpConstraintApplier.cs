@@ -15,7 +15,7 @@ public static class ScpConstraintApplier
         return position;
     }
 
-    public static Vector3 ApplyPositionConstraints(Ray ray, List<ScpPositionConstraint> constraints, Vector3 currentPosition)
+    public static Vector3 ApplyPositionConstraints(this Ray ray, List<ScpPositionConstraint> constraints, Vector3 currentPosition)
     {
         if (constraints == null) return ray.origin;
 

@@ -349,7 +349,7 @@ public class ScpDesignImporter : ScpOpenable
         Vector3 boundsSize = selectedDesignItem.GetBoundsSize();       
 
         designSpawner = ScpDesignItemSpawner.Create(designSpawner, design3DParent.GetComponent<ScpMBEntity>(), selectedDesignItem, 
-            ScpWorldPoint.CreateWorld(design3DParent.position, design3DParent.GetComponent<ScpMBEntity>()), -Vector3.one, Quaternion.identity);
+            ScpWorldPoint.CreateWorld(design3DParent.position, design3DParent.GetComponent<ScpMBEntity>()), -Vector3.one, Quaternion.identity, -1);
 
         GameObject designInstance = designSpawner.GetDesignInstanceGO();
 

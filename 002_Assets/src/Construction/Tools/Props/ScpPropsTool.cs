@@ -79,20 +79,20 @@ public class ScpPropsTool : ScpTool
     {
         base.InitializeTool();
 
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(true));
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(true));
         SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 7, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(false));
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY_LOW, OnPropsCreationActionInput);
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY_LOW, CancelEntityCreation, true);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY, UnselectAllEntitiesOfType<ScpPropsInstance>, true);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY_LOW, TryDeleteSelectedEntities<ScpPropsInstance>, true);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnPropsCreationActionInput);
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation, true);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, UnselectAllEntitiesOfType<ScpPropsInstance>, true);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, TryDeleteSelectedEntities<ScpPropsInstance>, true);
 
-        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY_LOW, () => isShiftPressed = true, true);
-        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_END, TOOL_INPUT_PRIORITY_LOW, () => isShiftPressed = false, true);
-        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_START, TOOL_INPUT_PRIORITY_LOW, () => isCtrlPressed = true, true);
-        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_END, TOOL_INPUT_PRIORITY_LOW, () => isCtrlPressed = false, true);
+        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_START, EInputContext.CREATION, () => isShiftPressed = true, true);
+        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_END, EInputContext.CREATION, () => isShiftPressed = false, true);
+        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_START, EInputContext.CREATION, () => isCtrlPressed = true, true);
+        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_END, EInputContext.CREATION, () => isCtrlPressed = false, true);
 
-        SubscribeToInput(EInputAction.R, EInputPressStep.PRESS_HOLD, TOOL_INPUT_PRIORITY_LOW, () => OnRotateInput(true), true);
-        SubscribeToInput(EInputAction.T, EInputPressStep.PRESS_HOLD, TOOL_INPUT_PRIORITY_LOW, () => OnRotateInput(false), true);
+        SubscribeToInput(EInputAction.R, EInputPressStep.PRESS_HOLD, EInputContext.CREATION, () => OnRotateInput(true), true);
+        SubscribeToInput(EInputAction.T, EInputPressStep.PRESS_HOLD, EInputContext.CREATION, () => OnRotateInput(false), true);
 
         ScpGizmosManager.GetRef().SetupManager();
     }
@@ -257,13 +257,13 @@ public class ScpPropsTool : ScpTool
         }
 
         // find snapping to column segment points first
-        ScpPortSnappingSettings posBASnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.PriorityThenNearest, buildingFloor, new List<string>() { "simple_column_segment_points_group" }, snappingDistanceThreshold: 0.5f, delegeObject);
-        ScpPortSnappingSettings posASnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.PriorityThenNearest, buildingFloor, new List<string>() { "simple_column_segment_port" }, snappingDistanceThreshold: 0.4f, delegeObject);
+        ScpPortSnappingSettings posBASnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.FIRST, buildingFloor, new List<string>() { "simple_column_segment_points_group" }, searchRadius: 0.5f, delegeObject);
+        ScpPortSnappingSettings posASnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.FIRST, buildingFloor, new List<string>() { "simple_column_segment_port" }, searchRadius: 0.4f, delegeObject);
 
-        ScpPortSnappingSettings wallMountedSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.PriorityThenNearest, buildingFloor, new List<string>() { "wall_surface_object_ports_group", "stair_surfaces_group" }, snappingDistanceThreshold: 0.05f, delegeObject);
+        ScpPortSnappingSettings wallMountedSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.FIRST, buildingFloor, new List<string>() { "wall_surface_object_ports_group", "stair_surfaces_group" }, searchRadius: 0.05f, delegeObject);
 
         // after focus on wall or edge
-        return new ScpPortListSnappingSettings(ESnappingPriorityMode.NearestThenPriority, new List<ScpSnappingSettings>() { posBASnappingSettings, posASnappingSettings, wallMountedSnappingSettings });
+        return new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, new List<ScpSnappingSettings>() { posBASnappingSettings, posASnappingSettings, wallMountedSnappingSettings });
     }
     #endregion
 

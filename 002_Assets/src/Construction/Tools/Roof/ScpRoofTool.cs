@@ -104,21 +104,21 @@ public class ScpRoofTool : ScpTool
         base.InitializeTool();
 
         // Inputs
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EventListenerPriority.REGULAR, () => TrySelectMBEntityUnderMouse<ScpRoof>(true), false, true); // Select
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EventListenerPriority.LOW, () => TrySelectMBEntityUnderMouse<ScpRoof>(false), false, true); // Multiselect
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => TrySelectMBEntityUnderMouse<ScpRoof>(true), false, true); // Select
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL_MULTI_SELECTION, () => TrySelectMBEntityUnderMouse<ScpRoof>(false), false, true); // Multiselect
         
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, OnRoofCreationActionInput, false, true);
-        SubscribeToInput(EInputAction.ENTER, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, ValidateCreationStep);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnRoofCreationActionInput, false, true);
+        SubscribeToInput(EInputAction.ENTER, EInputPressStep.PRESS_START, EInputContext.CREATION, ValidateCreationStep);
         
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, CancelEntityCreation);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EventListenerPriority.REGULAR, UnselectAllEntitiesOfType<ScpRoof>);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, TryDeleteSelectedEntities<ScpRoof>);
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, UnselectAllEntitiesOfType<ScpRoof>);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, TryDeleteSelectedEntities<ScpRoof>);
 
-        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, () => _isShiftPressed = true);
-        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_END, EventListenerPriority.OVER_GIZMOS, () => _isShiftPressed = false);
+        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_START, EInputContext.CREATION, () => _isShiftPressed = true);
+        SubscribeToInput(EInputAction.SHIFT, EInputPressStep.PRESS_END, EInputContext.CREATION, () => _isShiftPressed = false);
 
-        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_START, EventListenerPriority.OVER_GIZMOS, () => _isCtrlPressed = true);
-        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_END, EventListenerPriority.OVER_GIZMOS, () => _isCtrlPressed = false);
+        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_START, EInputContext.CREATION, () => _isCtrlPressed = true);
+        SubscribeToInput(EInputAction.CTRL, EInputPressStep.PRESS_END, EInputContext.CREATION, () => _isCtrlPressed = false);
         
         ScpGizmosManager.GetRef().SetupManager();
     }
@@ -478,7 +478,7 @@ public class ScpRoofTool : ScpTool
         InitializeBottomBorderPreviewGizmos();
 
         // Update the bottom surface
-        if (_bottomSurfaceMeshObject != null) Destroy(_bottomSurfaceMeshObject);
+        if (_bottomSurfaceMeshObject != null) GameObject.Destroy(_bottomSurfaceMeshObject);
         _bottomSurfaceMeshObject = CreateBottomSurfacePreview(_roofPreviewBottomBorderPoints, null);
 
         // Hide the non selected rooms
@@ -579,11 +579,11 @@ public class ScpRoofTool : ScpTool
         // Destroy the visuals meshes
         foreach (GameObject selectableRoom in _possibleRoomsSelectableVisuals)
         {
-            Destroy(selectableRoom);
+            GameObject.Destroy(selectableRoom);
         }
         _possibleRoomsSelectableVisuals.Clear();
 
-        if (_bottomSurfaceMeshObject != null) Destroy(_bottomSurfaceMeshObject);
+        if (_bottomSurfaceMeshObject != null) GameObject.Destroy(_bottomSurfaceMeshObject);
         _bottomSurfaceMeshObject = null;
     }
 

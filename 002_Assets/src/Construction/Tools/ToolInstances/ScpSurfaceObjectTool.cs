@@ -121,7 +121,7 @@ public class ScpSurfaceObjectTool : ScpTool
 
         ScpPortListSnappingSettings pointsSnappingSettings;
 
-        int mode = (int)ESnappingPriorityMode.PRIORITY_LIST;
+        int mode = (int)ESnappingPriorityMode.FIRST;
         List<ScpSnappingSettings> pointsSnaps = new();
         pointsSnaps.Add(compositePointSnappingSettings);
         pointsSnaps.Add(simpleColumnPointsSnappingSettings);
@@ -130,7 +130,7 @@ public class ScpSurfaceObjectTool : ScpTool
 
         ScpPortListSnappingSettings segmentsSnappingSettings;
 
-        mode = (int)ESnappingPriorityMode.PRIORITY_LIST;
+        mode = (int)ESnappingPriorityMode.FIRST;
         List<ScpSnappingSettings> segmentsSnaps = new();
         segmentsSnaps.Add(compositeSegmentSnappingSettings);
         segmentsSnaps.Add(simpleColumnSegmentSnappingSettings);

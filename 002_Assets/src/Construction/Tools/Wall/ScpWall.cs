@@ -844,7 +844,7 @@ public class ScpWall : ScpMultiSurfaceMesh
 
 	protected ScpSurfaceObject CreateSurfaceObject(ScpSurfaceFillingParam surfaceFillingParam, string surfaceSuffix, bool shouldIntersect = true, bool isSurfaceRectangle = false)
 	{
-		ScpSurfaceObjectParams wallCreationParams = new ScpSurfaceObjectParams(new List<ScpWorldPoint>(), GetGenerationSeed(), isMasterSurface: false, 0f, surfaceFillingParam, isSurfaceRectangle);
+		ScpSurfaceObjectParams wallCreationParams = new ScpSurfaceObjectParams(new List<ScpWorldPoint>(), GetGenerationSeed(), isDoubleSided: false, 0f, surfaceFillingParam, isSurfaceRectangle);
 		ScpSurfaceObject scpSurfaceObject = ScpSurfaceObject.Create(null, this, wallCreationParams);
 		scpSurfaceObject.SetEntityName(GetEntityName() + surfaceSuffix);
 		scpSurfaceObject.shouldIntersectOuterSurface = shouldIntersect;
@@ -2142,7 +2142,7 @@ public class ScpWall : ScpMultiSurfaceMesh
 		{
 			surfaceObject.SetSurfaceFillingParam(scpSurfaceFillingParam);
 		}
-		surfaceObject.UpdateBorderPointsWorldPositions(borderPoints, isSurfaceRectangle: true);
+		surfaceObject.UpdateBorderPointsWorldPositions(borderPoints);
 	}
 
 	private void ApplyOpeningCuttingsOnSurfaceObject(ScpSurfaceObject surfaceObject, Vector3 wallNormalInRightDirection)

@@ -496,7 +496,7 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
     {
         ScpSurfaceObjectParams surfaceObjectParams = new ScpSurfaceObjectParams(new List<ScpWorldPoint>(), GetGenerationSeed(), false, 0,
             surfaceFillingParam, false);
-        ScpSurfaceObject surfaceObject = ScpSurfaceObject.Create(null, this, surfaceObjectParams, shouldRegisterEntity: true, -1, shouldCreateEntityLinkPorts: false);
+        ScpSurfaceObject surfaceObject = ScpSurfaceObject.Create(null, this, surfaceObjectParams, entityID: -1, shouldRegisterEntity: true);
         surfaceObject.SetEntityName(GetEntityName() + "_surfaceObject");
 
         surfaceObject.shouldIntersectOuterSurface = shouldIntersect;
@@ -527,7 +527,7 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
         }
 
         List<Vector3> topSurfacePointsWorldPositions = GetSurfacePointsWorldPositions(true);
-        topSurfaceObject.UpdateBorderPointsWorldPositions(topSurfacePointsWorldPositions, recalculateNormal: false);
+        topSurfaceObject.UpdateBorderPointsWorldPositions(topSurfacePointsWorldPositions, shouldRegenerateSurface: false);
     }
 
     private void UpdateBottomSurface()
@@ -538,7 +538,7 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
         }
 
         List<Vector3> bottomSurfacePointsWorldPositions = GetSurfacePointsWorldPositions(false);
-        bottomSurfaceObject.UpdateBorderPointsWorldPositions(bottomSurfacePointsWorldPositions, recalculateNormal: false);
+        bottomSurfaceObject.UpdateBorderPointsWorldPositions(bottomSurfacePointsWorldPositions, shouldRegenerateSurface: false);
     }
 
     private List<Vector3> GetSurfacePointsWorldPositions(bool isTopSurface)
@@ -582,7 +582,7 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
             (Vector3 startPoint, Vector3 endPoint) = borderPointsWorldEdges[i];
             List<Vector3> surfacePointsWorldPositions = GetSideSurfacePointsWorldPositions(startPoint, endPoint);
             
-            sideSurfaceObjects[i].UpdateBorderPointsWorldPositions(surfacePointsWorldPositions, recalculateNormal: false);
+            sideSurfaceObjects[i].UpdateBorderPointsWorldPositions(surfacePointsWorldPositions, shouldRegenerateSurface: false);
         }
     }
 
@@ -734,8 +734,8 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
         ScpWorldPoint borderPointA = borderPoints[borderSegmentIndex];
         ScpWorldPoint borderPointB = borderPoints[(borderSegmentIndex + 1) % borderPoints.Count];
 
-        borderSegment.SetPointA(borderPointA, shouldUpdateReal: false);
-        borderSegment.SetPointB(borderPointB, shouldUpdateReal: false);
+        borderSegment.SetPointA(borderPointA, shouldDeleteOldPoint: false);
+        borderSegment.SetPointB(borderPointB, shouldDeleteOldPoint: false);
     }
 
     private void ClearBorderSegments()

@@ -7,12 +7,12 @@ public class ScpAdaptativePlaneConstraint : ScpPlaneConstraint
     private Transform normalVectorTransform;
     private ETransformVector directionTransformVector;
 
-    public ScpAdaptativePlaneConstraint(Scp3DSegment planeNormalSegment) : base(default)
+    public ScpAdaptativePlaneConstraint(Scp3DSegment planeNormalSegment) : base(default(Plane))
     {
         this.planeNormalSegment = planeNormalSegment;
     }
 
-    public ScpAdaptativePlaneConstraint(Transform normalVectorTransform, ETransformVector directionTransformVector) : base(default)
+    public ScpAdaptativePlaneConstraint(Transform normalVectorTransform, ETransformVector directionTransformVector) : base(default(Plane))
     {
         this.normalVectorTransform = normalVectorTransform;
         this.directionTransformVector = directionTransformVector;

@@ -34,7 +34,7 @@ public class ScpSimpleColumnTool : ScpTool
         // Change preview
         if (simpleColumnPreview != null)
         {
-            ScpBaseLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
+            ScpLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
             ScpSimpleColumnPreset preset = libElem as ScpSimpleColumnPreset;
             simpleColumnPreview.SetColumnPreset(preset);
         }
@@ -148,7 +148,7 @@ public class ScpSimpleColumnTool : ScpTool
                 }
                 break;
             case EColumnPlacementMode.VERTICAL_WALL:
-                Vector3 gridOrigin = ScpGridManager.GetGrid(GlobalGridID).GetOrigin();
+                Vector3 gridOrigin = ScpGridManager.GetGrid("Global").GetOrigin();
                 constraints.Add(new ScpPlaneConstraint(new Plane(Vector3.up, gridOrigin)));
                 break;
         }
@@ -157,13 +157,13 @@ public class ScpSimpleColumnTool : ScpTool
 
     protected virtual ScpSnappingSettings GetColumnSnappingSettings(ScpSimpleColumn simpleColumn, ScpBuildingFloor buildingFloor)
     {
-        ScpPortGroupSnappingSettings anchorPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "sizebox_anchor_points_group", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortGroupSnappingSettings segmentPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "sizebox_segments_group", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortGroupSnappingSettings compositeSegmentPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_point_group", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortSnappingSettings compositeSegmentPortsSnappingSettings = new ScpPortSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_port", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortSnappingSettings columnPortsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "simple_column_segment_points_group", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortSnappingSettings columnSegmentPortsSnappingSettings = new ScpPortSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "simple_column_segment_port", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
-        ScpPortGroupSnappingSettings surfaceBorderPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "surface_border_points_group", outerRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortGroupSnappingSettings anchorPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "sizebox_anchor_points_group", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortGroupSnappingSettings segmentPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "sizebox_segments_group", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortGroupSnappingSettings compositeSegmentPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_point_group", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortSnappingSettings compositeSegmentPortsSnappingSettings = new ScpPortSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_port", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortSnappingSettings columnPortsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "simple_column_segment_points_group", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortSnappingSettings columnSegmentPortsSnappingSettings = new ScpPortSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "simple_column_segment_port", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
+        ScpPortGroupSnappingSettings surfaceBorderPointsSnappingSettings = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "surface_border_points_group", searchRadius: 0.5f, simpleColumn.GetEntityLinksPorts);
 
         ScpPortListSnappingSettings pointsSnappingSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, new List<ScpSnappingSettings>()
         {
@@ -179,7 +179,7 @@ public class ScpSimpleColumnTool : ScpTool
             columnSegmentPortsSnappingSettings
         });
 
-        ScpPortListSnappingSettings finalSnappingSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.PRIORITY, new List<ScpSnappingSettings>()
+        ScpPortListSnappingSettings finalSnappingSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.FIRST, new List<ScpSnappingSettings>()
         {
             pointsSnappingSettings,
             portsSnappingSettings
@@ -351,7 +351,7 @@ public class ScpSimpleColumnTool : ScpTool
     {
         Scp3DSegment mainSegment = CreateEmptySimpleColumnSegmentPreview(pos);
 
-        ScpBaseLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
+        ScpLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
         ScpSimpleColumnPreset preset = libElem as ScpSimpleColumnPreset;
 
         ScpSimpleColumn column = CreateSimpleColumnFromParams(null, null, preset, mainSegment, -1, false, EColumnAlignementMode.CENTER, EColumnLengthMode.FULL_LENGTH, 0f);
@@ -383,7 +383,7 @@ public class ScpSimpleColumnTool : ScpTool
             parentEntity = simpleColumnToolParams.GetParentMbEntity();
         }
 
-        ScpBaseLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
+        ScpLibElement libElem = ScpLibManager.GetLibOfType<ScpSimpleColumnPresetLib>().GetLibElementByID(currentColumnPresetID);
         ScpSimpleColumnPreset preset = libElem as ScpSimpleColumnPreset;
 
         Scp3DSegment mainSegment = simpleColumnSegmentPreview.Clone();

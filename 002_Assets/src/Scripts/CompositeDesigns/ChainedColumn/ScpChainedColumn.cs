@@ -389,7 +389,7 @@ public class ScpChainedColumn : ScpLinkedColumn
         // add to event tree
         if (this.GetModificationEventTree() != null)
         {
-            ScpModificationEventNode newColumnModifNode = ScpModificationEventNode.Create(null, newColumn, this.GetModificationEventTree(), -1, ScpGlobalConstants.ModificationEventType.LINEAR_COMPOSITE_DESIGN, null, true);
+            ScpModificationEventNode newColumnModifNode = ScpModificationEventNode.Create(null, newColumn, this.GetModificationEventTree(), -1, newColumn.GetModificationTreePriority(), null, true);
             this.GetModificationEventTree().AddChild(newColumnModifNode);
         }
     }

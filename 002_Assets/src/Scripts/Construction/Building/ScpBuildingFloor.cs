@@ -829,7 +829,7 @@ public class ScpBuildingFloor : ScpMBEntity, IExportable
             return;
         }
         ScpRoom newRoom = ScpRoom.Create(null, this, pathWorldPointFromPath,
-            wallsFromPath, new List<ScpFloorObject>());
+            wallsFromPath, new List<ScpFloorObject>(), null);
         existingRooms.Add(newRoom);
     }
 

@@ -20,7 +20,7 @@ public static class Texturer
         public Color color;
         public bool isFull;
     
-        public TexturePolygon(Vector2Int[] points, Color color, bool isFull)
+        public TexturePolygon(Vector2Int[] points, Color color, bool isFull = true)
         {
             this.points = points;
             this.color = color;
@@ -29,7 +29,7 @@ public static class Texturer
     }
     
     public class TextureRectangle : TexturePolygon {
-        public TextureRectangle(Vector2Int bottomLeft, Vector2Int topRight, Color color, bool isFull) : base(new[] {
+        public TextureRectangle(Vector2Int bottomLeft, Vector2Int topRight, Color color, bool isFull = true) : base(new[] {
             bottomLeft,
             new Vector2Int(topRight.x, bottomLeft.y),
             topRight,

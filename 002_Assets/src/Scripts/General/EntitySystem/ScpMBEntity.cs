@@ -753,7 +753,7 @@ public class ScpMBEntity : ScpInputReceiverMB, IScpEntity
 
         if(this is ScpWall)
         {
-            ScpLog.Debug();
+            ScpLog.Debug("");
         }
 
         var buildingFloor = GetParentEntity() as ScpBuildingFloor;

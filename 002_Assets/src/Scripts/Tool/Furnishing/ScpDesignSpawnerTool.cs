@@ -174,7 +174,7 @@ public partial class ScpDesignSpawnerTool : ScpTool
 
         ScpPortListSnappingSettings entitySnappingSettings =
             new ScpPortListSnappingSettings(
-                ESnappingPriorityMode.FIRST_VALID,
+                ESnappingPriorityMode.FIRST,
                 new List<ScpSnappingSettings>
                 {
                     sizeBoxAnchorPointsSnappingSettings,
@@ -185,7 +185,7 @@ public partial class ScpDesignSpawnerTool : ScpTool
 
         ScpPortListSnappingSettings entitySnappingSettingsSegment =
             new ScpPortListSnappingSettings(
-                ESnappingPriorityMode.FIRST_VALID,
+                ESnappingPriorityMode.FIRST,
                 new List<ScpSnappingSettings>
                 {
                     sizeBoxSegmentsSnappingSettings,
@@ -194,7 +194,7 @@ public partial class ScpDesignSpawnerTool : ScpTool
                 });
 
         return new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.OPTIMAL,
+            ESnappingPriorityMode.CLOSEST,
             new List<ScpSnappingSettings>
             {
                 entitySnappingSettings,
@@ -224,7 +224,7 @@ public partial class ScpDesignSpawnerTool : ScpTool
             return false;
         }
 
-        if (!hasCreatedFirstPoint && spawnerPreview.GetSpawnerType() == ScpDesignSpawnerType.LINE) {
+        if (!hasCreatedFirstPoint && spawnerPreview.GetSpawnerType() == EDesignSpawnerType.MAIN_SEGMENT) {
             CreateFirstSpawnerPoint();
         } else {
             EndCreatingEntity();
@@ -254,6 +254,16 @@ public partial class ScpDesignSpawnerTool : ScpTool
         spawnerPreview = CreateEmptySpawnerPreview(mouseWorldPosOnSpawnerPlane);
 
         return true;
+    }
+
+    public virtual ScpDesignSpawner CreateEmptySpawnerPreview(Vector3 pos)
+    {
+        return null;
+    }
+
+    public virtual ScpDesignSpawner CompleteSpawnerCreation(ScpDesignSpawner spawnerPreview)
+    {
+        return null;
     }
 
     private List<ScpPositionConstraint> GetSpawnerPreviewPositionConstraints()

@@ -94,9 +94,9 @@ public class ScpLinkedColumnTool : ScpTool
         SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 5,
 			OnLinkedColumnCreationActionInput);
         SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, 5,
-			CancelLinkedColumnCreation, consumeInput: true);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, this.UnselectAllEntitiesOfType<ScpLinkedColumn>, consumeInput: true);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, () => this.TryDeleteSelectedEntities<ScpLinkedColumn>(), consumeInput: true);
+			CancelLinkedColumnCreation, receiveInputOverButton: true);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, this.UnselectAllEntitiesOfType<ScpLinkedColumn>, receiveInputOverButton: true);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, () => this.TryDeleteSelectedEntities<ScpLinkedColumn>(), receiveInputOverButton: true);
         
         ScpGizmosManager.GetRef()?.SetupManager();
     }
@@ -192,7 +192,7 @@ public class ScpLinkedColumnTool : ScpTool
             simpleColumnSegmentPointSnappingSettings
         });
         
-        ScpPortListSnappingSettings portListSnappingSetting = new ScpPortListSnappingSettings(ESnappingPriorityMode.PRIORITY,
+        ScpPortListSnappingSettings portListSnappingSetting = new ScpPortListSnappingSettings(ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>
             {
                 pointPortListSnappingSetting,

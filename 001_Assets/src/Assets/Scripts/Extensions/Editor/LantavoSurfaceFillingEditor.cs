@@ -609,7 +609,7 @@ public class ScpSurfaceFillingEditor : ScpUIDisplayer
         {
             newSurfaceFillingParam = new DryStoneFillingParam();
         }
-        else if (surfaceFillingType == ESurfaceFillingType.CUSTOM)
+        else if (surfaceFillingType == ESurfaceFillingType.UNIFIED)
         {
             newSurfaceFillingParam = new ScpUnifiedSurfaceFillingParam();
         }

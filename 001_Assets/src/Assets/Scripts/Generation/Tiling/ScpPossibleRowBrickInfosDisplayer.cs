@@ -121,7 +121,7 @@ public class ScpPossibleRowBrickInfosDisplayer
         textureItemIDLabel.text = textureItem != null ? textureItem.GetID().ToString() : "N/A";
         textureItemNameLabel.text = textureItem != null ? textureItem.GetName() : "N/A";
 
-        textureItemPreview.style.backgroundImage = textureItem != null ? textureItem.GetSubTexture(ETextureType.COLOR) : null;
+        textureItemPreview.style.backgroundImage = textureItem != null ? textureItem.GetSubTexture(ETextureType.EMainTexture) : null;
     }
 
     private void RefreshSize()

@@ -78,7 +78,7 @@ public class ScpCompositeDesignUIElement : ScpUIElement
 			return;
 		}
 		label.text = (compositeDesignPreset).GetCompositeDesignName();
-		UnityEngine.Sprite compositeDesignPreviewSprite = (compositeDesignPreset).GetPreviewSprite(ECompositeDesignPreviewType.EXTERNAL_VIEW);
+		UnityEngine.Sprite compositeDesignPreviewSprite = (compositeDesignPreset).GetPreviewSprite(ECompositeDesignPreviewType.NORMAL);
 		if (compositeDesignPreviewSprite != null)
 		{
 			button.style.backgroundImage = new StyleBackground(compositeDesignPreviewSprite);

@@ -31,11 +31,11 @@ public class ScpCompositeToolBarDisplayer : ScpUIElement
 	{
 		toolBtns = new List<ScpToolButton>();
 		toolNameClasses = new Dictionary<EToolName, string>() {
-			{ EToolName.PRECISION_WALL, "Icon_Wall" },
-			{ EToolName.PRECISION_COLUMN, "Icon_Column" },
-			{ EToolName.PRECISION_ROOF, "Icon_Roof" },
-			{ EToolName.SOLO_OBJECT, "Icon_Object" },
-			{ EToolName.PRECISION_FLOOR, "Icon_Floor" }
+			{ EToolName.WALL, "Icon_Wall" },
+			{ EToolName.COMPOSITE_DESIGN_COLUMN, "Icon_Column" },
+			{ EToolName.ROOF, "Icon_Roof" },
+			{ EToolName.PROPS, "Icon_Object" },
+			{ EToolName.FLOOR, "Icon_Floor" }
 		};
 		_toolBtnAsset = toolBtnPrefab;
 	}
@@ -136,7 +136,7 @@ public class ScpCompositeToolBarDisplayer : ScpUIElement
 		{
 			return;
 		}
-		toolManager.ChangeToolStateFromType(toolName, EToolState.ACTIVE, EToolState.BEING_DISABLED);
+		toolManager.ChangeToolStateFromType(toolName, EToolState.ACTIVE, EToolState.INACTIVE);
 		toolBtn.StartCreatingEntity();
 
 		onRefreshUI?.Invoke();

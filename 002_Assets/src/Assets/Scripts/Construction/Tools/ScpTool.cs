@@ -302,7 +302,7 @@ public partial class ScpTool : ScpInputReceiver
 		
 		ScpLog.Debug($"Unselect entity {entity.GetEntityName()}", LogCategories.TOOLS);
 			
-		ScpEntitySelector.RemoveFromSelection(entity, true);
+		ScpEntitySelector.RemoveFromSelection(entity, shouldMatchToolsToSelection: true);
 
 		return true;
 	}
@@ -314,7 +314,7 @@ public partial class ScpTool : ScpInputReceiver
 			return false;
 		}
 
-		ScpEntitySelector.ClearSelectionOfEntityType<T>(true);
+		ScpEntitySelector.ClearSelectionOfEntityType<T>(shouldMatchToolsToSelection: true);
 
 		return GetToolState() != EToolState.MULTI_SELECTION;
 	}

@@ -12,6 +12,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
     public const float                          MAX_ROOF_HEIGHT = 10f;
     public const float                          DEFAULT_ROOF_HEIGHT =           2.5f;
     public const float                          MAX_EXCEEDING_DISTANCE_FROM_WALL = 5f;
+    public const int                            UNASSIGNED_ID = -1;
 
     public const string                         BOTTOM_BORDER_POINT_PORT =      "bottom_border_point_port";
     public const string                         GROUP_BOTTOM_BORDER_POINT_PORTS = "group_bottom_border_point_ports";
@@ -821,19 +822,17 @@ public class ScpRoof : ScpMultiSurfaceMesh
 
         // create the surface params
         ScpSurfaceObjectParams surfaceObjectParams = new ScpSurfaceObjectParams(
-            surfacePoints: worldPoints,
-            surfaceGroundLinkType: 0,
-            shouldSpecifyDoublePointMirrorAxis: false,
+            borderPoints: worldPoints,
+            generationSeed: GetGenerationSeed(),
+            isDoubleSided: false,
             textureRotation: textureRotation + correspondingPreset.GetRoofSurfaceTextureRotation(),
-            surfaceFillingParam: fillingParam,
-            shouldSpawnEmptyOnDepleted: false
+            surfaceFillingParam: fillingParam
         );
 
         ScpSurfaceObject surfaceObject = ScpSurfaceObject.Create(
-            existingEntity: existingSurfaceObject,
+            existingSurfaceObject: existingSurfaceObject,
             parentEntity: this,
-            surfaceObjectParams: surfaceObjectParams,
-            shouldSpecifyDoublePointMirrorAxis: false
+            surfaceObjectParams: surfaceObjectParams
         );
 
         surfaceObject.SetShouldGenerateMeshOnObject(true);
@@ -889,10 +888,10 @@ public class ScpRoof : ScpMultiSurfaceMesh
     {
         ScpRoofGizmo myGizmo = ScpRoofGizmo.Create (
             existingGizmo:  GetGizmo() as ScpRoofGizmo,
-            parentTransform:transform,
+            parent:         transform,
             toolOwner:      toolOwner,
-            correspondingWall: this,
-            entityVisualParams: visualParams,
+            roof:           this,
+            visualParams:   visualParams,
             gizmoMode:      gizmoMode);
 
         SetGizmo (myGizmo);
@@ -961,7 +960,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
                 () => GetBottomBorderPoints()[index],
                 new ScpWorldPointSnapHandler(() => GetBottomBorderPoints()[index]),
                 buildingFloor,
-                new() { GROUP_BOTTOM_BORDER_POINT_PORTS }
+                new List<string>() { GROUP_BOTTOM_BORDER_POINT_PORTS }
             ));
         }
     }

@@ -72,7 +72,7 @@ public class RotationTool : MonoBehaviour
         }
 
         selectedTool = aimedObj;
-        OutlineHelper.OutlineObject(selectedTool);
+        OutlineHelper.OutlineObject(selectedTool, true);
 
         StartRotating(movementDirection);
     }

@@ -37,7 +37,7 @@ public class ScpCompositeSegmentGizmo : Scp3DSegmentGizmo
     // ========== INHERITED : ScpGizmo ==========
     protected override EGizmoMode GetSubGizmoMode(ScpGizmo subGizmo)
     {
-        EGizmoMode childGizmoMode = gizmoMode == EGizmoMode.DISABLED ? EGizmoMode.DISABLED : EGizmoMode.LIMITED;
+        EGizmoMode childGizmoMode = gizmoMode == EGizmoMode.DISABLED ? EGizmoMode.DISABLED : EGizmoMode.ACTIVE;
 
         if (subGizmo == this.pointAGizmo)
         {
@@ -89,13 +89,13 @@ public class ScpCompositeSegmentGizmo : Scp3DSegmentGizmo
             compositeSegment.GetEntityLinksPorts);
 
         ScpPortListSnappingSettings pointsSnappingSettings = new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.SELECTOR,
+            ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>()
             {
             cornerPointGroupsSnappingSettings, segmentPointGroupSnappingSettings, simpleColumnPointGroupSnappingSettings, surfaceBorderPointGroupsSnappingSettings
             });
         ScpPortListSnappingSettings portsSnappingSettings = new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.SELECTOR,
+            ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>()
             {
             cornerPortsSnappingSettings, segmentPortsSnappingSettings, simpleColumnPortsSnappingSettings

@@ -144,8 +144,8 @@ public class ScpWorldPointGizmo : ScpGizmo
 
     public static ScpWorldPointGizmo Create(ScpWorldPointGizmo existingGizmo, ScpTool tool,
         Transform parentTransform, ScpWorldPoint worldPoint, EGizmoMode gizmoMode,
-        List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings,
-        ScpWorldPointVisualParams visualParams, bool hasControlOnPoint, string entityName = "")
+        List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings = null,
+        ScpWorldPointVisualParams visualParams = null, bool hasControlOnPoint = true, string entityName = "")
     {
         if (existingGizmo == null)
         {

@@ -470,7 +470,7 @@ public class ScpStairTool : ScpTool
 
         if (!InputManager.GetRef().GetInputActionHoldState(EInputAction.CTRL))
         {
-            ScpStairSnappingSettings snappingSettings = !hasCreatedFirstStairPoint ? ScpStairGizmo.GetStairFirstPointSnappingSettings(null) : ScpStairGizmo.GetStairSecondPointSnappingSettings(null);
+            ScpSnappingSettings snappingSettings = !hasCreatedFirstStairPoint ? ScpStairGizmo.GetStairFirstPointSnappingSettings(null) : ScpStairGizmo.GetStairSecondPointSnappingSettings(null);
             snappingSettings.ApplySnapping(null, ref finalPosition, out newSnappingTarget);
         }
 

@@ -294,10 +294,10 @@ public class ScpWallGizmo : ScpGizmo
 
         ScpSnapHandlerSnappingSettings globalSnapHandlerSnappingSettings = new ScpSnapHandlerSnappingSettings(
             new ScpGridSnapHandler("Global"),
-            searchRadius: 0.5f);
+            snappingDistance: 0.5f);
 
         ScpPortListSnappingSettings wallSegmentPortListSnappingSettings = new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.PRIORITY,
+            ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>()
             {
                 wallPointPortListSnappingSettings,
@@ -440,8 +440,8 @@ public class ScpWallGizmo : ScpGizmo
                 wallTopSegment,
                 wallTopSegmentPointA,
                 wallTopSegmentPointB,
-                ownerRelatedObject: wall,
-                linkToAdjacencySegment: false);
+                parentEntity: wall,
+                hasControlOverPoints: false);
         }
 
         if (wallLeftSegment == null)
@@ -450,8 +450,8 @@ public class ScpWallGizmo : ScpGizmo
                 wallLeftSegment,
                 wallBaseSegment.GetPointA(),
                 wallTopSegmentPointA,
-                ownerRelatedObject: wall,
-                linkToAdjacencySegment: false);
+                parentEntity: wall,
+                hasControlOverPoints: false);
         }
 
         if (wallRightSegment == null)
@@ -460,8 +460,8 @@ public class ScpWallGizmo : ScpGizmo
                 wallRightSegment,
                 wallBaseSegment.GetPointB(),
                 wallTopSegmentPointB,
-                ownerRelatedObject: wall,
-                linkToAdjacencySegment: false);
+                parentEntity: wall,
+                hasControlOverPoints: false);
         }
     }
 
@@ -485,76 +485,76 @@ public class ScpWallGizmo : ScpGizmo
             wallFootPrintSegment1,
             wallFootPrintPoints[0],
             wallFootPrintPoints[1],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: true);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallFootPrintSegment2 = Scp3DSegment.Create(
             wallFootPrintSegment2,
             wallFootPrintPoints[1],
             wallTopPoints[2],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallFootPrintSegment3 = Scp3DSegment.Create(
             wallFootPrintSegment3,
             wallTopPoints[2],
             wallTopPoints[3],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallFootPrintSegment4 = Scp3DSegment.Create(
             wallFootPrintSegment4,
             wallTopPoints[3],
             wallFootPrintPoints[0],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: true);
+            parentEntity: wall,
+            hasControlOverPoints: false);
 
         wallTopSegment1 = Scp3DSegment.Create(
             wallTopSegment1,
             wallFootPrintPoints[3],
             wallFootPrintPoints[2],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: true);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallTopSegment2 = Scp3DSegment.Create(
             wallTopSegment2,
             wallFootPrintPoints[2],
             wallTopPoints[1],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallTopSegment3 = Scp3DSegment.Create(
             wallTopSegment3,
             wallTopPoints[1],
             wallTopPoints[0],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallTopSegment4 = Scp3DSegment.Create(
             wallTopSegment4,
             wallTopPoints[0],
             wallFootPrintPoints[3],
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
 
         wallVerticalSegment1 = Scp3DSegment.Create(
             wallVerticalSegment1,
             wallFootPrintSegment1.GetPointA(),
             wallTopSegment1.GetPointA(),
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallVerticalSegment2 = Scp3DSegment.Create(
             wallVerticalSegment2,
             wallFootPrintSegment2.GetPointA(),
             wallTopSegment2.GetPointA(),
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallVerticalSegment3 = Scp3DSegment.Create(
             wallVerticalSegment3,
             wallFootPrintSegment3.GetPointA(),
             wallTopSegment3.GetPointA(),
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
         wallVerticalSegment4 = Scp3DSegment.Create(
             wallVerticalSegment4,
             wallFootPrintSegment4.GetPointA(),
             wallTopSegment4.GetPointA(),
-            ownerRelatedObject: wall,
-            linkToAdjacencySegment: false);
+            parentEntity: wall,
+            hasControlOverPoints: false);
     }
 
     private void DeleteBorderSegments()

@@ -145,7 +145,7 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 		return new[] { "ScpSegmentWorldPointsPositionLink", linkMode.ToString(), bIsTargetPointA.ToString() };
 	}
 	
-	public static ScpSegmentWorldPointsPositionLink TryCreating(List<ScpEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity)
+	public static ScpSegmentWorldPointsPositionLink TryCreating(List<ScpEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity = true)
 	{
 		Scp3DSegment segment = ScpEntityLinkPort.GetPortEntityFromPorts<Scp3DSegment>(portsToLink);
 		List<ScpWorldPoint> worldPoints = ScpEntityLinkPort.GetPortEntitiesFromPorts<ScpWorldPoint>(portsToLink);

@@ -17,7 +17,7 @@ public class ScpWallPortLinker : ScpPortLinker
 		
 		// Try to create world point link
 		List<int> isLinkedWorldPointMaster = GetIsLinkedWorldPointMaster(portsToLink);
-		ScpWorldPointsPositionLink2 newLink = ScpWorldPointsPositionLink2.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID, isLinkedWorldPointMaster: isLinkedWorldPointMaster);
+		ScpWorldPointsPositionLink2 newLink = ScpWorldPointsPositionLink2.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID, linkedWorldPointPriorities: isLinkedWorldPointMaster);
 		if (newLink != null) return newLink;
 		
 		return null;

@@ -17,7 +17,7 @@ public class ScpWallStairPortLinker : ScpPortLinker
 		for (int i = 0; i < portsToLink.Count; i++)
 			isLinkedWorldPointMaster.Add(portsToLink[i].GetPortHolderEntity() is ScpWall ? 1 : 0);
 		
-		ScpWorldPointsPositionLink2 newLink = ScpWorldPointsPositionLink2.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID, isLinkedWorldPointMaster: isLinkedWorldPointMaster);
+		ScpWorldPointsPositionLink2 newLink = ScpWorldPointsPositionLink2.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID, linkedWorldPointPriorities: isLinkedWorldPointMaster);
 		if (newLink != null) return newLink;
 		
 		return null;

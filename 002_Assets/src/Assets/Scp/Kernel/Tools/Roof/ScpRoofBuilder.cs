@@ -593,7 +593,7 @@ public static class ScpRoofBuilder
         float roofSurfaceRotation = ComputeRoofSurfaceRotation(polygon);
 
         //Create the roof surface
-        ScpSurface surface = ScpSurface.Create(worldPoints, null, surfacePlane);
+        ScpSurface surface = ScpSurface.Create(worldPoints, null, surfacePlane, roofSurfaceRotation);
 
         return (surface, roofSurfaceRotation);
     }
@@ -1365,11 +1365,11 @@ public static class ScpRoofBuilder
                 continue;
             }
 
-            ScpSurface surface = ScpSurface.Create(worldPoints, null, surfacePlane);
-            roofSurfaces.Add(surface);
-
             //Create rotation
             float roofSurfaceRotation = ComputeRoofSurfaceRotationFromSkeletonPoints(skeletonSurface.surfacePoint, skeletonPointToWorldPoint);
+
+            ScpSurface surface = ScpSurface.Create(worldPoints, null, surfacePlane, roofSurfaceRotation);
+            roofSurfaces.Add(surface);
 
             roofSurfacesRotation.Add(roofSurfaceRotation);
         }

@@ -123,7 +123,7 @@ public class TileMeshBuilder : MonoBehaviour
         });
     }
 
-    public void GenerateAndMergeTileMeshesInParent(List<TileMesh> tileMeshes, GameObject parentToMergeMeshIn, int geometryDataParamID, bool bDebug = false)
+    public void GenerateAndMergeTileMeshesInParent(List<TileMesh> tileMeshes, GameObject parentToMergeMeshIn, int geometryDataParamID = -1, bool bDebug = false)
     {
         ScpProfiler.StartMeasurement("Generate Mesh Data");
         List<MeshData> meshDataList = new List<MeshData>();
@@ -432,7 +432,10 @@ public class TileMeshBuilder : MonoBehaviour
         // decides to compute tessellation uvs only if the material is regular and not a preview
         ScpMaterialLib materialLib = ScpLibManager.GetLibOfType<ScpMaterialLib>();
         bool shouldDensifyTriangulation = !tileMesh.IsPreview() && materialLib.IsTessellationMaterial(material);
-        CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(tileMesh as ScpSurfaceObject, ref vertices, ref uvs, ref uv8, ref triangles, shouldDensifyTriangulation, bDebug);
+        if (tileMesh.GetSurfaceFillingParam() is ScpUnifiedSurfaceFillingParam)
+            CreateMeshFacesFromSurfaceObjectWithoutMeshBricks(tileMesh as ScpSurfaceObject, ref vertices, ref uvs, ref uv8, ref triangles, shouldDensifyTriangulation, bDebug);
+        else
+            CreateMeshFacesFromTileMeshUsingMeshBricks(tileMesh, ref vertices, ref uvs, ref uv8, ref triangles, shouldDensifyTriangulation, geometryDataParamID, bDebug);
         ScpProfiler.EndCurrentMeasurement();
 
         if (vertices.Count != uvs.Count)
@@ -575,6 +578,9 @@ public class TileMeshBuilder : MonoBehaviour
                 Debug.LogWarning("The triangles count is not a multiple of 3 " + polygonData.triangles.Count);
                 continue;
             }
+
+            if (faceDirection == -1)
+                polygonData.triangles.Reverse();
 
             int verticesStartCount = triangles.Count;
             int minVertexIndex = vertices.Count;

@@ -253,7 +253,7 @@ public class ScpSurface
 
     public void UpdateSurfaceLocalDirections()
     {
-        Vector3 surfaceNormal = GetWorldSurfaceNormal();
+        Vector3 surfaceNormal = GetLocalSurfaceNormal();
         if (UnityExtensions.AlmostEqual(GetSurfaceHorizontalLocalDirection(), Vector3.zero))
         {
             surfaceHorizontalLocalDirection =

@@ -94,7 +94,7 @@ public class ScpCompositeDesignColumnTool : ScpSimpleColumnTool
         );
 
         var prioritySnapGroupPoints = new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.PRIORITY_MODE,
+            ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>()
             {
                 colliderSizeboxPointPorts,
@@ -104,7 +104,7 @@ public class ScpCompositeDesignColumnTool : ScpSimpleColumnTool
         );
 
         var prioritySnapGroupPorts = new ScpPortListSnappingSettings(
-            ESnappingPriorityMode.PRIORITY_MODE,
+            ESnappingPriorityMode.FIRST,
             new List<ScpSnappingSettings>()
             {
                 colliderSizeboxOutlinePorts,

@@ -57,7 +57,7 @@ public class ScpFreeColumnTool : ScpSimpleColumnTool
         };
 
         var columnSegmentPointPorts = new ScpPortGroupSnappingSettings(
-            ESnappingPriorityMode.PRIORITY_MODE,
+            ESnappingPriorityMode.FIRST,
             buildingFloor,
             new List<string>()
             {
@@ -71,7 +71,7 @@ public class ScpFreeColumnTool : ScpSimpleColumnTool
         );
 
         var columnSegmentPorts = new ScpPortGroupSnappingSettings(
-            ESnappingPriorityMode.PRIORITY_MODE,
+            ESnappingPriorityMode.FIRST,
             buildingFloor,
             new List<string>()
             {
@@ -85,7 +85,7 @@ public class ScpFreeColumnTool : ScpSimpleColumnTool
         );
 
         var columnSurfacePorts = new ScpPortGroupSnappingSettings(
-            ESnappingPriorityMode.PRIORITY_MODE,
+            ESnappingPriorityMode.FIRST,
             buildingFloor,
             new List<string>()
             {

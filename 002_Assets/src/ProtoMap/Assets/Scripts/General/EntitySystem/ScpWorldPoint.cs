@@ -209,7 +209,7 @@ public class ScpWorldPoint : ScpEntity
         
     }
     
-    public ScpWorldPoint(Vector3 localPosition, ScpMBEntity transformOriginMbEntity, IScpEntity parentEntity = null)
+    public ScpWorldPoint(Vector3 localPosition, ScpMBEntity transformOriginMbEntity = null, IScpEntity parentEntity = null)
     {
         this.localPosition = localPosition;
         this.transformOriginMBEntity = transformOriginMbEntity;
@@ -259,8 +259,8 @@ public class ScpWorldPoint : ScpEntity
         ScpWorldPointVisualParams pointVisualParams,
         EGizmoMode gizmoMode,
         List<ScpPositionConstraint> handlePositionConstraints,
-        ScpSnappingSettings handleSnappingSettings,
-        bool hasControlOverPoint,
+        ScpSnappingSettings handleSnappingSettings = null,
+        bool hasControlOverPoint = true,
         Transform parent = null,
         string entityName = "")
     {

@@ -506,7 +506,7 @@ public class ScpDryStoneFiller : ScpTileSurfaceFiller
                 }
                 else
                 {
-                    currentLineSurface.MergeInto(meshTiles[index].GetTileSurface());
+                    currentLineSurface.MergeInto(meshTiles[index].GetTileSurface(), true);
                 }
                 meshTiles[index].SetIsFilled(true);
             }
@@ -528,7 +528,7 @@ public class ScpDryStoneFiller : ScpTileSurfaceFiller
             }
             else
             {
-                totalSurface.MergeInto(lineSurface);
+                totalSurface.MergeInto(lineSurface, true);
             }
         }
 

@@ -183,7 +183,7 @@ public class ScpWorldPointsPositionLink2 : ScpEntityLink2
 		return new string[1] { "ScpWorldPointsPositionLink2" };
 	}
 
-	public static ScpWorldPointsPositionLink2 TryCreating(List<ScpEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity, List<int> linkedWorldPointPriorities = null)
+	public static ScpWorldPointsPositionLink2 TryCreating(List<ScpEntityLinkPort> portsToLink, EEntityLinkType entityLinkType, string[] creationArgs, int entityID, bool shouldRegisterEntity = true, List<int> linkedWorldPointPriorities = null)
 	{
 		foreach (ScpEntityLinkPort port in portsToLink)
 		{

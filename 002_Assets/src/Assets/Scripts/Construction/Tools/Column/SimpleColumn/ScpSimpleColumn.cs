@@ -324,9 +324,9 @@ public class ScpSimpleColumn : ScpMBEntity
     private ScpColumnElementsGenerationParams GetColumnElementsGenerationParams()
     {
         // Compute various values
-        var minMidPossibleLength = columnPreset.GetMinPossibleLength();
+        var minMidPossibleLength = columnPreset.GetMinPossibleLength(false);
         var minEndPossibleLength = columnPreset.GetMinPossibleLength(true);
-        var maxMidPossibleLength = columnPreset.GetMaxPossibleLength();
+        var maxMidPossibleLength = columnPreset.GetMaxPossibleLength(false);
 
         // Initialize column elements by type
         var adaptedMidColumnElements = GetColumnElementPresetsOfType(EColumnElementType.MIDDLE);
@@ -504,7 +504,7 @@ public class ScpSimpleColumn : ScpMBEntity
         {
             elementRotation = 0;
         }
-        else if (rotationMode == ERotationMode.RANDOM_SYMMETRIC)
+        else if (rotationMode == ERotationMode.RANDOM)
         {
             var maxOffset = columnPreset.GetRotationMaxOffset();
             elementRotation = Random.Range(-maxOffset, maxOffset);
@@ -524,7 +524,7 @@ public class ScpSimpleColumn : ScpMBEntity
         // Determine dimensions
         var dimensionsMode = columnPreset.GetDimensionsMode();
         Vector2 elementDimensions = Vector2.zero;
-        if (dimensionsMode == EColumnDimensionsMode.DEFAULT)
+        if (dimensionsMode == EColumnDimensionsMode.FREE)
         {
             elementDimensions = columnElementPreset.GetDefaultDimensions();
         }
@@ -586,7 +586,7 @@ public class ScpSimpleColumn : ScpMBEntity
         var columnElementPresets = new List<ScpColumnElementPreset>();
         foreach (var columnElementPreset in columnPreset.GetColumnElements())
         {
-            if (columnElementPreset.GetElementType() == columnElementType || columnElementPreset.GetElementType() == EColumnElementType.WILDCARD)
+            if (columnElementPreset.GetElementType() == columnElementType || columnElementPreset.GetElementType() == EColumnElementType.HYBRID)
                 columnElementPresets.Add(columnElementPreset);
         }
         return columnElementPresets;

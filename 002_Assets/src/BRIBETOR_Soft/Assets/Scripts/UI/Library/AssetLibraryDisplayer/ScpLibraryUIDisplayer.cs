@@ -51,7 +51,7 @@ public class ScpLibraryUIDisplayer : ScpUIDisplayer
         pathDisplayer = new ScpPathDisplayer(
             rootElement: pathContainer,
             currentFolder: currentFolder,
-            onFolderClicked: OnFolderClicked,
+            onPathElementClicked: OnFolderClicked,
             pathElementUIElementPrefab: pathElementUIElementPrefab);
 
         // Get references - Library content

@@ -10,7 +10,7 @@ public class ScpLinkedColumnPortLinker : ScpPortLinker
         }
 
         ScpLinkedColumn linkedColumns =
-            ScpLinkedColumn.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID);
+            ScpLinkedColumn.TryCreating(portsToLink, GetLinkType(), creationArgs, linkEntityID, true);
 
         if (linkedColumns != null)
         {

@@ -171,7 +171,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		tool.onEntityCreated += OnEntityCreated;
 		tool.onEntityDeleted += OnEntityDeleted;
 		
-		toolManager.ChangeToolState(tool, EToolState.Preview);
+		toolManager.ChangeToolState(tool, EToolState.INACTIVE);
 	}
 
 	private void OnEntityCreated(int entityID) {

@@ -159,7 +159,7 @@ public class ScpLinkedColumnGizmo : ScpGizmo
 
         if (subGizmo == segmentLinkGizmo)
         {
-            if (gizmoMode != EGizmoMode.STATIC)
+            if (gizmoMode != EGizmoMode.DISABLED)
             {
                 return EGizmoMode.PASSIVE;
             }

@@ -40,9 +40,9 @@ public class ScpColumnPresetLibraryAsset : ScpLibraryAsset
         ScpSimpleColumnPreset columnPreset,
         ELibraryAssetType libraryAssetType) : base(
             parentFolder: parentFolder,
-            getSpriteDelegate: columnPreset.GetPreviewSprite,
-            getNameDelegate: columnPreset.GetElementName,
-            libraryAssetType: libraryAssetType,
+            getPreviewSprite: columnPreset.GetPreviewSprite,
+            getName: columnPreset.GetElementName,
+            assetType: libraryAssetType,
             columnPreset.GetElementID())
     {
         this.columnPreset = columnPreset;

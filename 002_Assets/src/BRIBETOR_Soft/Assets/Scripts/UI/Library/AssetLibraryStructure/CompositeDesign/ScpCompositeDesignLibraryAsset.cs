@@ -37,10 +37,10 @@ public class ScpCompositeDesignLibraryAsset : ScpLibraryAsset
         ScpCompositeDesignKeyInfos compositeDesign, 
         ELibraryAssetType libraryAssetType) : base(
             parentFolder: parentFolder,
-            getSpriteDelegate: () => compositeDesign?.GetPreviewSprite(libraryAssetType == ELibraryAssetType.DOOR_COMPOSITE_DESIGN ? ECompositeDesignPreviewType.DOOR : ECompositeDesignPreviewType.WINDOW),
-            getNameDelegate: compositeDesign.GetCompositeDesignName,
-            libraryAssetType: libraryAssetType,
-            libraryAssetID: compositeDesign.GetCompositeDesignID())
+            getPreviewSprite: () => compositeDesign?.GetPreviewSprite(libraryAssetType == ELibraryAssetType.DOOR_COMPOSITE_DESIGN ? ECompositeDesignPreviewType.DOOR : ECompositeDesignPreviewType.WINDOW),
+            getName: compositeDesign.GetCompositeDesignName,
+            assetType: libraryAssetType,
+            assetID: compositeDesign.GetCompositeDesignID())
     {
         this.compositeDesign = compositeDesign;
     }

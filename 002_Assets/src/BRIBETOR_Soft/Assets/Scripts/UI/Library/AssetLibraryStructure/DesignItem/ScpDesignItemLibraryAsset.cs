@@ -39,10 +39,10 @@ public class ScpDesignItemLibraryAsset : ScpLibraryAsset
         ScpDesignItem designItem, 
         ELibraryAssetType libraryAssetType) : base(
             parentFolder: parentFolder,
-            getSpriteDelegate: designItem.GetPreviewSprite,
-            getNameDelegate: designItem.GetElementName,
-            libraryAssetType: libraryAssetType,
-            libraryAssetID: designItem.GetElementID())
+            getPreviewSprite: designItem.GetPreviewSprite,
+            getName: designItem.GetElementName,
+            assetType: libraryAssetType,
+            assetID: designItem.GetElementID())
     {
         this.designItem = designItem;
     }

@@ -107,10 +107,10 @@ public class ScpFillingParamLibraryAsset : ScpLibraryAsset
         ScpSurfaceFillingParam fillingParam, 
         ELibraryAssetType libraryAssetType) : base(
             parentFolder: parentFolder,
-            getSpriteDelegate: () => fillingParam?.GetPreviewSprite(libraryAssetType == ELibraryAssetType.WALL_FILLING_PARAM, libraryAssetType == ELibraryAssetType.FLOOR_FILLING_PARAM),
-            getNameDelegate: fillingParam.GetElementName,
-            libraryAssetType: libraryAssetType,
-            libraryAssetID: fillingParam.GetElementID())
+            getPreviewSprite: () => fillingParam?.GetPreviewSprite(libraryAssetType == ELibraryAssetType.WALL_FILLING_PARAM, libraryAssetType == ELibraryAssetType.FLOOR_FILLING_PARAM),
+            getName: fillingParam.GetElementName,
+            assetType: libraryAssetType,
+            assetID: fillingParam.GetElementID())
     {
         this.fillingParam = fillingParam;
     }

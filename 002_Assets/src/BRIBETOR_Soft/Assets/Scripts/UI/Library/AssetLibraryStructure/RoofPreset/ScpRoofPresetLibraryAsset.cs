@@ -39,9 +39,9 @@ public class ScpRoofPresetLibraryAsset : ScpLibraryAsset
         ScpRoofPreset roofPreset,
         ELibraryAssetType libraryAssetType) : base(
             parentFolder: parentFolder,
-            getSpriteDelegate: roofPreset.GetPreviewSprite,
-            getNameDelegate: roofPreset.GetElementName,
-            libraryAssetType: libraryAssetType,
+            getPreviewSprite: roofPreset.GetPreviewSprite,
+            getName: roofPreset.GetElementName,
+            assetType: libraryAssetType,
             roofPreset.GetElementID())
     {
         this.roofPreset = roofPreset;

@@ -360,7 +360,7 @@ public class ScpStairGizmo : ScpGizmo
     ScpPortGroupSnappingSettings underlyingPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, underlyingBuildingFloor, "wall_sub_outer_segment_ports_group", 0.4f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
     ScpPortGroupSnappingSettings floorObjectsPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_points_group", 0.5f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
     ScpPortGroupSnappingSettings floorObjectsSegmentsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_segments_group", 0.4f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpSnapHandlerSnappingSettings globalsSnapping = new ScpSnapHandlerSnappingSettings((IScpSnapHandler) new ScpGridSnapHandler(globalGridName), 0.5f);
+    ScpSnapHandlerSnappingSettings globalsSnapping = new ScpSnapHandlerSnappingSettings((ScpSnapHandler) new ScpGridSnapHandler(globalGridName), 0.5f);
     ESnappingPriorityMode prioritizationMode = default(ESnappingPriorityMode);
     List<ScpSnappingSettings> snappingSettingsList = new List<ScpSnappingSettings>();
     snappingSettingsList.Add((ScpSnappingSettings) floorFloorPortSnapping);

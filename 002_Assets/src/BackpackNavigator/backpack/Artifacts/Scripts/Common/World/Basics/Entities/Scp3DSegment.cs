@@ -429,7 +429,7 @@ public class Scp3DSegment : ScpEntity
     /// <param name="isSegmentMovable"></param>
     /// <param name="segmentVisualParams"></param>
     /// <returns></returns>
-    public virtual Scp3DSegmentGizmo InitializeGizmo(Transform parentTransform, ScpTool tool, EGizmoMode gizmoMode, bool isSegmentMovable, ScpSegmentVisualParams segmentVisualParams, List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings, string entityName="")
+    public virtual Scp3DSegmentGizmo InitializeGizmo(Transform parentTransform, ScpTool tool, EGizmoMode gizmoMode, bool isSegmentMovable, ScpSegmentVisualParams segmentVisualParams, List<ScpPositionConstraint> handlePositionConstraints = null, ScpSnappingSettings handleSnappingSettings = null, string entityName="")
     {
         Scp3DSegmentGizmo newGizmo = Scp3DSegmentGizmo.Create(
             GetGizmo() as Scp3DSegmentGizmo,
