@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using BuildingEditorPlayer;
 using UnityEngine;
 
@@ -14,6 +18,7 @@ namespace BuildingEditor.Tests
 
         public TestEditor(string folder = null)
         {
+            ProjectStatics.Restore();
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "be-tests-" + Guid.NewGuid().ToString("N"));
             if (folder == null)
             {
@@ -73,6 +78,54 @@ namespace BuildingEditor.Tests
                 string destination = Path.Combine(target, Path.GetRelativePath(source, file));
                 Directory.CreateDirectory(Path.GetDirectoryName(destination));
                 File.Copy(file, destination);
+            }
+        }
+    
+    }
+
+    // Each start of the program is a new process: the project's static fields are put back as they were first initialized
+    // (collections emptied), so that one test's levels, selections and managers don't leak into the next.
+    internal static class ProjectStatics
+    {
+        private static readonly List<(FieldInfo field, object value)> initial = Capture();
+
+        private static List<(FieldInfo, object)> Capture()
+        {
+            List<(FieldInfo, object)> fields = new List<(FieldInfo, object)>();
+            foreach (Type type in typeof(ScpLevelManager).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition)
+                {
+                    continue;
+                }
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsLiteral)
+                    {
+                        fields.Add((field, field.GetValue(null)));
+                    }
+                }
+            }
+            return fields;
+        }
+
+        public static void Restore()
+        {
+            foreach ((FieldInfo field, object value) in initial)
+            {
+                if (field.IsInitOnly)
+                {
+                    (field.GetValue(null) as IList)?.Clear();
+                    (field.GetValue(null) as IDictionary)?.Clear();
+                    continue;
+                }
+                object fresh = value;
+                if (value is IEnumerable && !(value is string) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+                {
+                    fresh = Activator.CreateInstance(value.GetType());
+                }
+                field.SetValue(null, fresh);
             }
         }
     }

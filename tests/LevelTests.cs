@@ -1,0 +1,98 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    // Levels from the file manager: created at first start, create, rename, open, delete, floors, reopen on restart.
+    public class LevelTests
+    {
+        private static string OpenLevelName(TestEditor editor)
+        {
+            return Regex.Match(editor.Screen(), "Button ProjectNameGeneral_Button \"([^\"]*)\"").Groups[1].Value;
+        }
+
+        private static void SelectProject(string name)
+        {
+            VisualElement list = ScpUIManager.GetRef().GetUIDocument().rootVisualElement.Q<ScrollView>("ProjectHierarchy_ScrollView");
+            UIHost.Click(list.Query<Button>("Selection_Button").ToList().First(button => button.text == name));
+        }
+
+        private static bool LevelFileExists(TestEditor editor, string name)
+        {
+            return File.Exists(Path.Combine(editor.LevelsFolder, name + ".json"));
+        }
+
+        [Fact]
+        public void FirstStartCreatesAndOpensNewLevel0()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3");
+
+            Assert.True(LevelFileExists(editor, "NewLevel0"));
+            Assert.Equal("NewLevel0", OpenLevelName(editor));
+        }
+
+        [Fact]
+        public void CreateRenameOpenAndDeleteFromTheFileManager()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick OpenFileManager_Button\nclick CreateProject_Button\nframe 2");
+            Assert.True(LevelFileExists(editor, "NewLevel1"));
+            Assert.Equal("NewLevel1", OpenLevelName(editor));
+
+            editor.Run("type ProjectName_InputParent Kitchen\nframe 2");
+            Assert.True(LevelFileExists(editor, "Kitchen"));
+
+            SelectProject("Kitchen");
+            editor.Run("click DeleteProject_Button\nclick DeleteCancel_Button");
+            Assert.True(LevelFileExists(editor, "Kitchen"));
+            editor.Run("click DeleteProject_Button\nclick DeleteValidation_Button\nframe");
+            Assert.False(LevelFileExists(editor, "Kitchen"));
+
+            SelectProject("NewLevel0");
+            editor.Run("click OpenProject_Button\nframe");
+            Assert.Equal("NewLevel0", OpenLevelName(editor));
+        }
+
+        [Fact]
+        public void RenameDropsCharactersAFileNameCannotHold()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick OpenFileManager_Button\ntype ProjectName_InputParent Ga/rage\nframe");
+
+            Assert.True(LevelFileExists(editor, "Garage"));
+            Assert.False(LevelFileExists(editor, "NewLevel0"));
+        }
+
+        [Fact]
+        public void FloorButtonsMoveUpAndDownAFloor()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3");
+            string ground = Regex.Match(editor.Screen(), "Label BuildingFloorLabel \"([^\"]*)\"").Groups[1].Value;
+
+            editor.Run("click MoveUpBuildingFloorButton\nframe");
+            Assert.DoesNotContain($"BuildingFloorLabel \"{ground}\"", editor.Screen());
+
+            editor.Run("click MoveDownBuildingFloorButton\nframe");
+            Assert.Contains($"BuildingFloorLabel \"{ground}\"", editor.Screen());
+        }
+
+        [Fact]
+        public void RestartReopensTheLastSavedLevel()
+        {
+            string folder;
+            using (TestEditor first = new TestEditor())
+            {
+                first.Run("frame 3\nclick OpenFileManager_Button\nclick CreateProject_Button\nframe 2");
+                folder = first.Folder;
+                using TestEditor second = new TestEditor(folder);
+                second.Run("frame 3");
+                Assert.Equal("NewLevel1", OpenLevelName(second));
+            }
+        }
+    }
+}
