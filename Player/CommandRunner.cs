@@ -127,6 +127,7 @@ namespace BuildingEditorPlayer
 
         private static void MovePointer(Vector3 position)
         {
+            UIHost.Hover(null);
             Input.HostSetMousePosition(position);
             PlayerInput.HostSetActionValue("Point", new Vector2(position.x, position.y));
         }
