@@ -1,10 +1,9 @@
 /// <summary>
-/// Holds the game state (input, events and level access need PLAYING) and whether tests drive the program.
+/// Holds the game state (input, events and level access need PLAYING) and whether Unity's test runner drives the program.
 /// </summary>
 public static class ScpStateManager
 {
     private static EGameState gameState = EGameState.NONE;
-    private static bool isInTestMode = false;
 
     public static EGameState GetGameState()
     {
@@ -24,11 +23,7 @@ public static class ScpStateManager
 
     public static bool IsInTestMode()
     {
-        return isInTestMode;
-    }
-
-    public static void SetIsInTestMode(bool newIsInTestMode)
-    {
-        isInTestMode = newIsInTestMode;
+        // Unity's EditMode/PlayMode test runner is not part of this program: its tests start the editor as the Player does.
+        return false;
     }
 }

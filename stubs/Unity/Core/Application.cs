@@ -11,8 +11,6 @@ namespace UnityEngine
 
         public static bool isEditor => true;
 
-        public static bool isPlaying => true;
-
         public static void OpenURL(string url)
         {
             Debug.Log("OpenURL: " + url);

@@ -3,12 +3,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition)
-            {
-                Debug.LogError("Assertion failure. Value was False" + (message == null ? "" : "\n" + message));
-            }
-        }
     }
 }

@@ -148,11 +148,6 @@ namespace UnityEngine
             owner?.components.Remove(this);
         }
 
-        internal bool HasMagic(string name)
-        {
-            return FindMagic(GetType(), name) != null;
-        }
-
         // Calls a Unity message (Awake, Update, ...) declared with any visibility on the runtime type or a base; exceptions are logged.
         internal void CallMagic(string name)
         {

@@ -52,10 +52,6 @@ namespace UnityEngine
             return this.tag == tag;
         }
 
-        //-------------- ACTIVATION --------------
-
-        public bool activeSelf => activeSelfFlag;
-
         public bool activeInHierarchy
         {
             get

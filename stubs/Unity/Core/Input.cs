@@ -25,24 +25,9 @@ namespace UnityEngine
             return pressed.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return released.Contains(key);
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return held.Contains(MouseKey(button));
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return pressed.Contains(MouseKey(button));
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return released.Contains(MouseKey(button));
         }
 
         private static KeyCode MouseKey(int button)
@@ -72,11 +57,6 @@ namespace UnityEngine
         public static void HostSetMouseButton(int button, bool down)
         {
             HostSetKey(MouseKey(button), down);
-        }
-
-        public static void HostSetMouseScrollDelta(Vector2 d)
-        {
-            scroll = d;
         }
 
         // End of a frame: the "this frame" flags and the scroll delta are spent.

@@ -258,15 +258,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null)
-            {
-                return;
-            }
-            Populate(objectToOverwrite, objectToOverwrite.GetType(), Parse(json), 0);
-        }
-
         private static JToken Parse(string json)
         {
             using (JsonTextReader reader = new JsonTextReader(new StringReader(json)))

@@ -34,11 +34,6 @@ namespace UnityEngine
             objectName = value ?? "";
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         public override int GetHashCode()
         {
             return instanceId;
@@ -191,10 +186,6 @@ namespace UnityEngine
         internal virtual void DestroyNow()
         {
             isDestroyed = true;
-        }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
         }
 
         //-------------- FIND --------------

@@ -48,24 +48,6 @@ namespace UnityEngine
             Set(key, new JValue((double)value));
         }
 
-        public static void SetString(string key, string value)
-        {
-            Set(key, new JValue(value));
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key))
-            {
-                Save();
-            }
-        }
-
         public static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));

@@ -14,9 +14,5 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static Scene GetActiveScene()
-        {
-            return new Scene();
-        }
     }
 }

@@ -36,12 +36,6 @@ namespace UnityEngine
             set => localScaleValue = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotationValue.eulerAngles;
-            set => localRotationValue = Quaternion.Euler(value);
-        }
-
         //-------------- WORLD --------------
 
         public Vector3 position
@@ -82,8 +76,6 @@ namespace UnityEngine
                 return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
             }
         }
-
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public Vector3 TransformPoint(Vector3 position)
         {

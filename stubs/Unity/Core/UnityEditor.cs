@@ -10,8 +10,5 @@ namespace UnityEditor
 
     public static class EditorUtility
     {
-        public static void SetDirty(UnityEngine.Object target)
-        {
-        }
     }
 }

@@ -126,11 +126,6 @@ namespace UnityEngine.InputSystem
                 return contextAction == null ? default : contextAction.ReadValue<T>();
             }
 
-            public bool ReadValueAsButton()
-            {
-                return ReadValue<float>() >= 0.5f;
-            }
-
             public object ReadValueAsObject()
             {
                 return contextAction?.ReadValueAsObject();
@@ -171,11 +166,6 @@ namespace UnityEngine.InputSystem
                 throw new ArgumentException("No action '" + actionNameOrId + "' in asset", nameof(actionNameOrId));
             }
             return null;
-        }
-
-        public void Enable()
-        {
-            enabled = true;
         }
 
         public void Disable()

@@ -22,8 +22,6 @@ namespace Unity.Mathematics
             y = v;
         }
 
-        public float2 yx => new float2(y, x);
-
         public static implicit operator float2(float v) => new float2(v);
         public static implicit operator float2(UnityEngine.Vector2 v) => new float2(v.x, v.y);
         public static implicit operator UnityEngine.Vector2(float2 v) => new UnityEngine.Vector2(v.x, v.y);
@@ -174,13 +172,6 @@ namespace Unity.Mathematics
 
         public static readonly quaternion identity = new quaternion(0f, 0f, 0f, 1f);
 
-        // angle in radians, axis of unit length.
-        public static quaternion AxisAngle(float3 axis, float angle)
-        {
-            float s = (float)Math.Sin(angle * 0.5f);
-            return new quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(angle * 0.5f));
-        }
-
         public static implicit operator quaternion(UnityEngine.Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
         public static implicit operator UnityEngine.Quaternion(quaternion q) => new UnityEngine.Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
 
@@ -195,8 +186,6 @@ namespace Unity.Mathematics
     {
         public const float PI = 3.14159265358979323846f;
         public const float EPSILON = 1.1920929e-7f;
-
-        public static float abs(float x) => Math.Abs(x);
         public static float min(float x, float y) => x < y ? x : y;
         public static float max(float x, float y) => x > y ? x : y;
         public static int min(int x, int y) => x < y ? x : y;
@@ -208,12 +197,8 @@ namespace Unity.Mathematics
         public static float clamp(float x, float a, float b) => max(a, min(b, x));
         public static int clamp(int x, int a, int b) => max(a, min(b, x));
         public static float sqrt(float x) => (float)Math.Sqrt(x);
-        public static float sin(float x) => (float)Math.Sin(x);
         public static float cos(float x) => (float)Math.Cos(x);
         public static float tan(float x) => (float)Math.Tan(x);
-        public static float asin(float x) => (float)Math.Asin(x);
-        public static float acos(float x) => (float)Math.Acos(x);
-        public static float atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float radians(float x) => x * (PI / 180f);
         public static float degrees(float x) => x * (180f / PI);
         public static float sign(float x) => x > 0f ? 1f : (x < 0f ? -1f : 0f);
@@ -251,7 +236,5 @@ namespace Unity.Mathematics
         {
             return (UnityEngine.Quaternion)q * (UnityEngine.Vector3)v;
         }
-
-        public static float3 mul(quaternion q, float3 v) => rotate(q, v);
     }
 }

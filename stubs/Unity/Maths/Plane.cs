@@ -40,26 +40,6 @@ namespace UnityEngine
             set => m_Distance = value;
         }
 
-        public Plane flipped => new Plane(-m_Normal, -m_Distance);
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip()
-        {
-            m_Normal = -m_Normal;
-            m_Distance = -m_Distance;
-        }
-
         public Vector3 ClosestPointOnPlane(Vector3 point)
         {
             float pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
@@ -67,15 +47,6 @@ namespace UnityEngine
         }
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-
-        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
-
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
-        }
 
         // enter is the distance along the ray; false (enter 0) when parallel, false (enter negative) when behind.
         public bool Raycast(Ray ray, out float enter)

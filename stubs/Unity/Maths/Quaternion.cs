@@ -250,37 +250,6 @@ namespace UnityEngine
             return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            double dot = Dot(a, b);
-            double bx = b.x, by = b.y, bz = b.z, bw = b.w;
-            if (dot < 0.0)
-            {
-                dot = -dot;
-                bx = -bx;
-                by = -by;
-                bz = -bz;
-                bw = -bw;
-            }
-            double wa, wb;
-            if (dot > 0.9995)
-            {
-                wa = 1.0 - t;
-                wb = t;
-            }
-            else
-            {
-                double theta = Math.Acos(dot);
-                double sinTheta = Math.Sin(theta);
-                wa = Math.Sin((1.0 - t) * theta) / sinTheta;
-                wb = Math.Sin(t * theta) / sinTheta;
-            }
-            return Normalize(new Quaternion((float)(wa * a.x + wb * bx), (float)(wa * a.y + wb * by),
-                (float)(wa * a.z + wb * bz), (float)(wa * a.w + wb * bw)));
-        }
-
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -289,16 +258,6 @@ namespace UnityEngine
             float ta = 1f - t;
             float tb = t * sign;
             return Normalize(new Quaternion(ta * a.x + tb * b.x, ta * a.y + tb * b.y, ta * a.z + tb * b.z, ta * a.w + tb * b.w));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)

@@ -9,7 +9,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
 
         // Screen width / height unless set.
@@ -18,8 +17,6 @@ namespace UnityEngine
             get => float.IsNaN(_aspect) ? (float)Screen.width / Screen.height : _aspect;
             set => _aspect = value;
         }
-
-        public void ResetAspect() => _aspect = float.NaN;
 
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -80,27 +77,6 @@ namespace UnityEngine
             Transform t = transform;
             return t.position + t.rotation * local;
         }
-
-        // OpenGL convention as Unity: camera space looks down -z.
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (!orthographic)
-                {
-                    return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-                }
-                float h = orthographicSize;
-                float w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-            }
-        }
-
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * cameraToWorldMatrixNoFlip.inverse;
-
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-
-        private Matrix4x4 cameraToWorldMatrixNoFlip => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
 
         private Vector2 ScreenToNdc(Vector3 pos)
         {

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         // Nearest hit of this collider alone, whatever its enabled state and layer.
@@ -159,8 +157,6 @@ namespace UnityEngine
                 _sharedMesh = value;
             }
         }
-
-        public bool convex { get; set; }
 
         public override Bounds bounds
         {

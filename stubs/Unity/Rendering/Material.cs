@@ -84,12 +84,6 @@ namespace UnityEngine
             set => SetTextureScale("_MainTex", value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset("_MainTex");
-            set => SetTextureOffset("_MainTex", value);
-        }
-
         public bool HasProperty(string name)
         {
             string key = Key(name);
@@ -124,15 +118,7 @@ namespace UnityEngine
 
         public Vector2 GetTextureScale(string name) => _textureScales.TryGetValue(Key(name), out Vector2 v) ? v : Vector2.one;
 
-        public void SetTextureOffset(string name, Vector2 value) => _textureOffsets[Key(name)] = value;
-
         public Vector2 GetTextureOffset(string name) => _textureOffsets.TryGetValue(Key(name), out Vector2 v) ? v : Vector2.zero;
-
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 
         // The main colour and texture go by two names (built-in "_Color"/"_MainTex", URP "_BaseColor"/"_BaseMap"): one slot each.
         private static string Key(string name)

@@ -136,23 +136,6 @@ namespace UnityEngine
             }
         }
 
-        public int subMeshCount
-        {
-            get => _subMeshes.Count;
-            set
-            {
-                int count = Mathf.Max(0, value);
-                while (_subMeshes.Count > count)
-                {
-                    _subMeshes.RemoveAt(_subMeshes.Count - 1);
-                }
-                while (_subMeshes.Count < count)
-                {
-                    _subMeshes.Add(new int[0]);
-                }
-            }
-        }
-
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
             if (submesh < 0 || submesh >= _subMeshes.Count)
@@ -298,10 +281,6 @@ namespace UnityEngine
         }
 
         public void Optimize()
-        {
-        }
-
-        public void MarkDynamic()
         {
         }
 

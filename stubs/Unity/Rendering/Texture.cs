@@ -127,24 +127,6 @@ namespace UnityEngine
             }
         }
 
-        public Color32[] GetPixels32()
-        {
-            Color32[] result = new Color32[_pixels.Length];
-            for (int i = 0; i < _pixels.Length; i++)
-            {
-                result[i] = ToColor32(_pixels[i]);
-            }
-            return result;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < _pixels.Length && i < colors.Length; i++)
-            {
-                _pixels[i] = Quantize(new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f));
-            }
-        }
-
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
         }

@@ -51,21 +51,10 @@ namespace TMPro
             set { m_OnEndEdit = value; }
         }
 
-        public SubmitEvent onSubmit
-        {
-            get { return m_OnSubmit ??= new SubmitEvent(); }
-            set { m_OnSubmit = value; }
-        }
-
         public string text
         {
             get { return m_Text ?? ""; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         private void SetText(string value, bool sendCallback)

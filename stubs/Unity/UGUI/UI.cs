@@ -80,11 +80,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value)

@@ -146,8 +146,6 @@ namespace UnityEngine.UIElements
     {
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
-        public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
-        public Color tintColor { get; set; } = Color.white;
     }
 
     public abstract class BaseField<TValueType> : BindableElement, INotifyValueChanged<TValueType>
@@ -229,10 +227,6 @@ namespace UnityEngine.UIElements
         public bool isPasswordField { get; set; }
         public char maskChar { get; set; } = '*';
         public abstract string text { get; }
-
-        public void SelectAll()
-        {
-        }
 
         internal override bool TryParseUxmlValue(string text, out TValueType result) => TryParseText(text, out result);
 
@@ -621,7 +615,6 @@ namespace UnityEngine.UIElements
         public VisualElement contentViewport { get; }
         public override VisualElement contentContainer => m_Content;
         public ScrollViewMode mode { get; set; }
-        public Vector2 scrollOffset { get; set; }
 
         internal override void SetUxmlAttribute(string attribute, string value)
         {

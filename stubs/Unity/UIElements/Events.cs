@@ -82,8 +82,6 @@ namespace UnityEngine.UIElements
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
     {
         static readonly long s_TypeId = RegisterEventType();
-
-        public static long TypeId() => s_TypeId;
         public override long eventTypeId => s_TypeId;
 
         public static T GetPooled() => new T();
@@ -604,7 +602,6 @@ namespace UnityEngine.UIElements
 
     public sealed class TransitionEndEvent : EventBase<TransitionEndEvent>
     {
-        public double elapsedTime { get; private set; }
 
         protected override void Init()
         {

@@ -218,8 +218,6 @@ namespace UnityEngine.UIElements
     {
         internal static IEventHandler s_Captured;
 
-        public static bool HasPointerCapture(this IEventHandler handler, int pointerId) => s_Captured != null && s_Captured == handler;
-
         public static void CapturePointer(this IEventHandler handler, int pointerId)
         {
             s_Captured = handler;
@@ -236,8 +234,6 @@ namespace UnityEngine.UIElements
 
     public static class MouseCaptureController
     {
-        public static bool IsMouseCaptured() => PointerCaptureHelper.s_Captured != null;
-        public static bool HasMouseCapture(this IEventHandler handler) => handler.HasPointerCapture(PointerId.mousePointerId);
         public static void CaptureMouse(this IEventHandler handler) => handler.CapturePointer(PointerId.mousePointerId);
         public static void ReleaseMouse(this IEventHandler handler) => handler.ReleasePointer(PointerId.mousePointerId);
     }

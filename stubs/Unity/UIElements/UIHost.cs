@@ -121,19 +121,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        // Presses on from, moves over to (null: over no UI, e.g. the 3D view) and releases there.
-        public static void Drag(VisualElement from, VisualElement to)
-        {
-            if (from == null || from.panel == null || !from.enabledInHierarchy)
-            {
-                return;
-            }
-            Hover(from);
-            Press(from);
-            Hover(to);
-            Release(to);
-        }
-
         // A key pressed and released on the focused element (or the panel when nothing has focus).
         public static void Key(KeyCode key, char character = '\0')
         {

@@ -24,7 +24,6 @@ namespace UnityEngine.UIElements
 
         public string name { get; set; }
         public PickingMode pickingMode { get; set; }
-        public object userData { get; set; }
         public string tooltip { get; set; }
         public string viewDataKey { get; set; }
         public IStyle style => m_Style;
@@ -130,24 +129,6 @@ namespace UnityEngine.UIElements
         public void RemoveFromHierarchy()
         {
             m_PhysicalParent?.hierarchy.Remove(this);
-        }
-
-        public void BringToFront()
-        {
-            if (m_PhysicalParent != null)
-            {
-                m_PhysicalParent.m_Children.Remove(this);
-                m_PhysicalParent.m_Children.Add(this);
-            }
-        }
-
-        public void SendToBack()
-        {
-            if (m_PhysicalParent != null)
-            {
-                m_PhysicalParent.m_Children.Remove(this);
-                m_PhysicalParent.m_Children.Insert(0, this);
-            }
         }
 
         // True when child is below this element (Unity: this element is an ancestor of child).
@@ -283,10 +264,6 @@ namespace UnityEngine.UIElements
             EventDispatcher.Dispatch(e, false);
         }
 
-        public void MarkDirtyRepaint()
-        {
-        }
-
         //-------------- CLASSES --------------
 
         public void AddToClassList(string className)
@@ -301,34 +278,6 @@ namespace UnityEngine.UIElements
         public bool ClassListContains(string cls) => m_Classes.Contains(cls);
         public void ClearClassList() => m_Classes.Clear();
         public IEnumerable<string> GetClasses() => m_Classes.ToArray();
-
-        public void ToggleInClassList(string className)
-        {
-            if (ClassListContains(className))
-            {
-                RemoveFromClassList(className);
-            }
-            else
-            {
-                AddToClassList(className);
-            }
-        }
-
-        public void EnableInClassList(string className, bool enable)
-        {
-            if (enable)
-            {
-                AddToClassList(className);
-            }
-            else
-            {
-                RemoveFromClassList(className);
-            }
-        }
-
-        //-------------- STATE --------------
-
-        public bool enabledSelf => m_EnabledSelf;
         public bool enabledInHierarchy => m_EnabledSelf && (m_PhysicalParent == null || m_PhysicalParent.enabledInHierarchy);
 
         public void SetEnabled(bool value)
@@ -361,7 +310,6 @@ namespace UnityEngine.UIElements
         // of the parent); unset sizes are zero, except the panel (the screen) and document roots (their parent).
 
         public Rect layout => ComputeLayout();
-        public Rect localBound => layout;
         public Rect contentRect => new Rect(0f, 0f, layout.width, layout.height);
 
         public Rect worldBound
@@ -406,8 +354,6 @@ namespace UnityEngine.UIElements
         }
 
         public Vector2 WorldToLocal(Vector2 p) => p - worldBound.position;
-        public Vector2 LocalToWorld(Vector2 p) => p + worldBound.position;
-        public Vector2 ChangeCoordinatesTo(VisualElement dest, Vector2 point) => dest.WorldToLocal(LocalToWorld(point));
         public virtual bool ContainsPoint(Vector2 localPoint) => contentRect.Contains(localPoint);
 
         //-------------- UXML --------------
@@ -422,7 +368,6 @@ namespace UnityEngine.UIElements
 
     public class BindableElement : VisualElement
     {
-        public string bindingPath { get; set; }
     }
 
     public class TemplateContainer : BindableElement
