@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -6,7 +7,7 @@ using Xunit;
 
 namespace BuildingEditor.Tests
 {
-    // Levels from the file manager: created at first start, create, rename, open, delete, floors, reopen on restart.
+    // Levels from the file manager: created at first start, create, rename, open, delete, floors, autosave, reopen on restart.
     public class LevelTests
     {
         private static string OpenLevelName(TestEditor editor)
@@ -58,13 +59,40 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void RenameDropsCharactersAFileNameCannotHold()
+        public void LevelListIsOrderedBySaveDateKeepsAClashingNameAndDropsCharactersAFileNameCannotHold()
         {
             using TestEditor editor = new TestEditor();
-            editor.Run("frame 3\nclick OpenFileManager_Button\ntype ProjectName_InputParent Ga/rage\nframe");
+            editor.Run("frame 3");
+            string saved = File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json"));
+            foreach ((string name, string date) in new[] { ("Alpha", "2099-01-01T00:00:00"), ("Zed", "2001-01-01T00:00:00") })
+            {
+                string level = Regex.Replace(saved, "\"lastSaveDate\":\"[^\"]*\"", $"\"lastSaveDate\":\"{date}\"").Replace("\"NewLevel0\"", $"\"{name}\"");
+                File.WriteAllText(Path.Combine(editor.LevelsFolder, name + ".json"), level);
+            }
 
+            Assert.Equal(new[] { "Zed", "NewLevel0", "Alpha" }, ScpSaveManager.RefreshLevelList().Select(level => level.GetLevelName()));
+            Assert.Equal("Alpha", ScpSaveManager.GetLastSavedProject().GetLevelName());
+
+            Assert.Equal("2001-01-01T00:00:00", ScpSaveManager.CreateNewLevel("Zed").GetLastSaveDate());
+            Assert.Equal("NewLevel0", ScpLevelManager.GetCurrentLevelName());
+
+            Assert.Equal("NewLevel3", ScpSaveManager.ValidateLevelName(" / "));
+            editor.Run("click OpenFileManager_Button\ntype ProjectName_InputParent Ga/rage\nframe");
             Assert.True(LevelFileExists(editor, "Garage"));
             Assert.False(LevelFileExists(editor, "NewLevel0"));
+        }
+
+        [Fact]
+        public void EveryUndoableActionSavesTheLevelWithItsSaveDate()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3");
+            DateTime opened = DateTime.Parse(UndoTests.SavedLevel(editor, "NewLevel0").GetLastSaveDate());
+
+            editor.Run(UndoTests.DrawWall(0));
+
+            Assert.NotEmpty(UndoTests.SavedWallIDs(editor));
+            Assert.True(DateTime.Parse(UndoTests.SavedLevel(editor, "NewLevel0").GetLastSaveDate()) > opened);
         }
 
         [Fact]
@@ -87,11 +115,12 @@ namespace BuildingEditor.Tests
             string folder;
             using (TestEditor first = new TestEditor())
             {
-                first.Run("frame 3\nclick OpenFileManager_Button\nclick CreateProject_Button\nframe 2");
+                first.Run("frame 3\nclick OpenFileManager_Button\nclick CreateProject_Button\nclick CloseFileManager_Button\nframe 2\n" + UndoTests.DrawWall(0));
                 folder = first.Folder;
                 using TestEditor second = new TestEditor(folder);
                 second.Run("frame 3");
                 Assert.Equal("NewLevel1", OpenLevelName(second));
+                Assert.Matches("ScpWall [^\\n]* mesh \\(4", second.Screen());
             }
         }
     }

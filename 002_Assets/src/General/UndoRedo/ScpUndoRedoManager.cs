@@ -118,6 +118,7 @@ public static class ScpUndoRedoManager
             redoStates.Add(undo);
 
             ScpUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.UNDO_REDO);
+            if (!ScpStateManager.IsInTestMode()) ScpLevelManager.SaveCurrentLevel();
         }
         isLoadingUndoState = false;
     }
@@ -200,6 +201,7 @@ public static class ScpUndoRedoManager
             undoStates.Add(redo);
 
             ScpUIManager.GetRef()?.RefreshUIOfType(EUIDisplayerType.UNDO_REDO);
+            if (!ScpStateManager.IsInTestMode()) ScpLevelManager.SaveCurrentLevel();
         }
         isLoadingUndoState = false;
     }

@@ -53,7 +53,7 @@ public class ScpWorldPointKeyInfos : ScpEntityKeyInfos
         List<int> linkedEntityIDs = new List<int>();
         linkedEntityIDs.AddRange(base.GetAllEntityIDs());
 
-        linkedEntityIDs.AddRange(base.GetAllEntityIDs());
+        linkedEntityIDs.Add(transformOriginMbEntityID);
 
         return linkedEntityIDs;
     }
