@@ -331,13 +331,14 @@ public static class ScpAutoBuildingGenerator
         List<ScpAutoRoomDoorLink> doorLinks = new();
 
         // Create doors between rooms
-        for(int i=0;i < rooms.Count-1;i++)
+        for(int i=0;i < rooms.Count;i++)
         {
             ScpAutoRoom roomA = rooms[i];
             int roomALinks = 0;
 
-            for(int j = i + 1; j < rooms.Count;j++) 
+            for(int j = 0; j < rooms.Count;j++) 
             { 
+                if(j == i) continue;
                 ScpAutoRoom roomB = rooms[j];
                 roomALinks += TryCreatingRoomLink(roomA, roomB, ref doorLinks);
             }
