@@ -79,6 +79,9 @@ namespace BuildingEditorPlayer
                 case "click":
                     UIHost.Click(FindElement(args[0], args.Length > 1 ? int.Parse(args[1]) : 1));
                     break;
+                case "drag":
+                    UIHost.Drag(FindElement(args[0], int.Parse(args[1])), FindElement(args[2], args.Length > 3 ? int.Parse(args[3]) : 1));
+                    break;
                 case "type":
                     UIHost.Type(FindElement(args[0], 1), TextAfter(line, 2));
                     break;

@@ -77,6 +77,20 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // A left-button drag: hover from, pointer/mouse down on it, move over to (events go to whatever captured the
+        // pointer), pointer/mouse up over to. No ClickEvent.
+        public static void Drag(VisualElement from, VisualElement to)
+        {
+            if (from == null || from.panel == null || !from.enabledInHierarchy)
+            {
+                return;
+            }
+            Hover(from);
+            Press(from);
+            Hover(to);
+            Release(to);
+        }
+
         // Focuses the text field (or the first one inside the element given), sets its value from the text
         // (ChangeEvent when it differs; numbers read in invariant culture, bad text keeps the value), then leaves it.
         public static void Type(VisualElement field, string text)

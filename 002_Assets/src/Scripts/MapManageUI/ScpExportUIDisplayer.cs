@@ -82,7 +82,7 @@ public class ScpExportUIDisplayer : ScpUIDisplayer {
     private void OnExportButtonClicked() {
 
         ScpProjectManagerUIDisplayer projectManager = 
-            ScpUIManager.GetRef().GetDisplayersOfType(EUIDisplayerType.FILE_MANAGER)[0] as ScpProjectManagerUIDisplayer;
+            ScpUIManager.GetRef().GetDisplayersOfType(EUIDisplayerType.FILE_MANAGER).Find(displayer => displayer is ScpProjectManagerUIDisplayer) as ScpProjectManagerUIDisplayer;
             
         if (projectManager == null) {
             Debug.LogError("Project Manager UIDisplayer not found.");

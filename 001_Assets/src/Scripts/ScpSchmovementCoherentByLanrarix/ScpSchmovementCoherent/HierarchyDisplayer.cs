@@ -182,6 +182,7 @@ public class HierarchyDisplayer : ScpUIDisplayer
         {
             CreateHierarchyElementUI(hierarchyElementUIData);
         }
+        hierarchyElementUIData.GetElementUI().Q<Button>(ASSET_SELECTION_BUTTON_NAME).text = hierarchyElementUIData.GetHierarchyElementName();
 
         UpdateTreeBranchesUI(hierarchyElementUIData);
         UpdateIcon(hierarchyElementUIData);

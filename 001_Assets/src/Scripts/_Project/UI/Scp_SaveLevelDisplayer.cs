@@ -32,6 +32,12 @@ public class ScpSaveLevelDisplayer : ScpUIDisplayer
 
     private void SetupButtons()
     {
+        saveButton = FindVisualElement(SAVE_BUTTON_PARENT_NAME).Q<Button>(BUTTON_NAME);
+        loadButton = FindVisualElement(LOAD_BUTTON_PARENT_NAME).Q<Button>(BUTTON_NAME);
+        exportButton = FindVisualElement(EXPORT_BUTTON_PARENT_NAME).Q<Button>(BUTTON_NAME);
+        saveButton.clicked += ScpLevelManager.SaveCurrentLevel;
+        loadButton.clicked += ScpLevelManager.OpenLastSavedLevel;
+        exportButton.clicked += () => System.Array.ForEach(SFB.StandaloneFileBrowser.OpenFolderPanel("Export", Application.dataPath, false), ScpLevelManager.ExportCurrentLevel);
     }
 
     public override void RefreshUI()

@@ -52,14 +52,20 @@ public class ScpUSDExporter
         ScpLog.Debug("Exporting USD file to " + exportParams.GetFilePath());
 
         // Try catch general exceptions
+        System.Globalization.CultureInfo userCulture = System.Globalization.CultureInfo.CurrentCulture;
         try
         {
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture; // USD numbers are written with '.'
             CreateSceneUSDAFile();
             CreateMeshFilesFromList();
         }
         catch (Exception e)
         {
             Debug.LogError(e.Message);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = userCulture;
         }
     }
 

@@ -282,7 +282,7 @@ public class ScpProjectManagerUIDisplayer : ScpUIDisplayer
             RefreshUI();
         }
 
-        if (ScpUIManager.GetRef().GetDisplayersOfType(EUIDisplayerType.EXPORT)[0] is ScpExportUIDisplayer exportUIDisplayer)
+        if (ScpUIManager.GetRef().GetDisplayersOfType(EUIDisplayerType.EXPORT).Find(displayer => displayer is ScpExportUIDisplayer) is ScpExportUIDisplayer exportUIDisplayer)
         {
             exportUIDisplayer.OnSelectedProjectChanged(_selectedProject);
         }

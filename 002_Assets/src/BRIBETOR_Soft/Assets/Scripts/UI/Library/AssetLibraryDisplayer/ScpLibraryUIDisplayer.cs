@@ -191,7 +191,7 @@ public class ScpLibraryUIDisplayer : ScpUIDisplayer
     {
         VisualElement assetUIElement = assetUIElementPrefab.CloneTree();
 
-        int insertIndex = assetUIElements.Count;
+        int insertIndex = folderUIElements.Count + assetUIElements.Count;
         libraryContentScrollView.Insert(insertIndex, assetUIElement);
 
         ScpLibraryAssetUIElement assetUIElementScript = new ScpLibraryAssetUIElement(

@@ -1,0 +1,227 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    // The editor's panels: export, hierarchy, inspector, library, save-level, link ports, profiler, tutorial, edit window.
+    public class PanelTests
+    {
+        // Walls from (0,0,0) to (4,0,0) to (4,0,3); the hierarchy's rows are then the level, "Floor 0", the walls, ...
+        private const string Walls = "frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +
+            "point 4 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\n";
+
+        private static string[] All(string text, string pattern)
+        {
+            return Regex.Matches(text, pattern).Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        // The part of the screen from the line holding start to the next line holding end.
+        private static string Part(string screen, string start, string end)
+        {
+            int from = screen.IndexOf(start);
+            return screen.Substring(from, screen.IndexOf(end, from) - from);
+        }
+
+        private static string[] Rows(string screen)
+        {
+            return All(Part(screen, "Hierarchy_ScrollView", "VisualElement Library"), "Selection_Button \"([^\"]*)\"");
+        }
+
+        private static string[] SelectedRows(string screen)
+        {
+            return All(screen, "Background .Element_Selected\\s+VisualElement Icon_Image[^\\n]*\\s+Button Selection_Button \"([^\"]*)\"");
+        }
+
+        private static string[] Walls3D(string screen)
+        {
+            return All(screen, "ScpWall \"[^\"]*\" id \\d+ at \\S+ \\S+ \\S+ mesh \\(([^)]*)\\)");
+        }
+
+        [Fact]
+        public void ExportWritesTheLevelUsdaWithTheWallMeshesInPointDecimals()
+        {
+            using TestEditor editor = new TestEditor();
+            string folder = Directory.CreateDirectory(Path.Combine(editor.Folder, "export")).FullName;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            string screen;
+            try
+            {
+                screen = editor.Run(Walls + $"click OpenFileManager_Button\nfile {folder}\nclick ChangeExportPath_Button\nclick Export_Button\nframe\nscreen");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Contains($"ExportPath_Label \"Path: {folder}\"", screen);
+            string level = File.ReadAllText(Path.Combine(folder, "NewLevel0.usda"));
+            Assert.Contains("def Xform \"NewLevel0\"", level);
+            Assert.Equal(2, All(level, "def \"(Wall\\d+)\"").Length);
+            string[] meshFiles = All(level, "prepend references = @(meshes/[^@]+)@");
+            Assert.Equal(2, meshFiles.Length);
+            foreach (string mesh in meshFiles.Select(file => File.ReadAllText(Path.Combine(folder, file))))
+            {
+                int[] counts = All(mesh, "faceVertexCounts = \\[([^\\]]*)\\]")[0].Split(", ").Select(int.Parse).ToArray();
+                int[] indices = All(mesh, "faceVertexIndices = \\[([^\\]]*)\\]")[0].Split(", ").Select(int.Parse).ToArray();
+                string points = All(mesh, "point3f\\[\\] points = \\[([^\\]]*)\\]")[0];
+                Assert.Contains("def Mesh", mesh);
+                Assert.Equal(counts.Sum(), indices.Length);
+                Assert.Equal(indices.Max() + 1, Regex.Matches(points, "\\(-?[\\d.E-]+, -?[\\d.E-]+, -?[\\d.E-]+\\)").Count);
+                Assert.DoesNotMatch("\\d,\\d", mesh + level);
+            }
+        }
+
+        [Fact]
+        public void HierarchyShowsTheLevelTreeFoldsAFolderAndSelectsRows()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] rows = Rows(editor.Run(Walls + "screen"));
+            Assert.Equal(new[] { "NewLevel0", "Floor 0" }, rows.Take(2));
+            Assert.Matches("^Wall\\d+$", rows[2]);
+            Assert.Matches("^Wall\\d+$", rows[3]);
+
+            Assert.Matches("\"Floor 0\"\\s+VisualElement Children_Container .Children_Retracted", editor.Run("click Fold_Button 2\nframe\nscreen"));
+            Assert.Matches("\"Floor 0\"\\s+VisualElement Children_Container .Children_Deployed", editor.Run("click Fold_Button 2\nframe\nscreen"));
+
+            Assert.Equal(new[] { rows[2] }, SelectedRows(editor.Run("click Selection_Button 3\nframe\nscreen")));
+            Assert.Equal(new[] { rows[2], rows[3] }, SelectedRows(editor.Run("keydown LeftShift\nclick Selection_Button 4\nkeyup LeftShift\nframe\nscreen")));
+            Assert.Equal(new[] { rows[3] }, SelectedRows(editor.Run("click Selection_Button 3\nframe\nscreen")));
+        }
+
+        [Fact]
+        public void HierarchyRowsFollowTheOpenLevel()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] rows = Rows(editor.Run(Walls + "screen"));
+
+            string[] newLevelRows = Rows(editor.Run("click OpenFileManager_Button\nclick CreateProject_Button\nframe 2\nscreen"));
+            Assert.Equal("NewLevel1", newLevelRows[0]);
+            Assert.DoesNotContain(newLevelRows, row => row.StartsWith("Wall"));
+
+            UIHost.Click(ScpUIManager.GetRef().GetUIDocument().rootVisualElement.Q<ScrollView>("ProjectHierarchy_ScrollView")
+                .Query<Button>("Selection_Button").ToList().First(button => button.text == "NewLevel0"));
+            Assert.Equal(new[] { "NewLevel0", "Floor 0", rows[2], rows[3], "Floor -1" }, Rows(editor.Run("click OpenProject_Button\nframe 2\nscreen")));
+        }
+
+        [Fact]
+        public void InspectorShowsTheSelectedWallAndAnEditIsOneUndoStep()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(Walls + "click Selection_Button 3\nframe\nscreen");
+            Assert.Contains("Label Group_Label \"Wall\"", screen);
+            Assert.Equal(new[] { "Height", "Thickness", "Length", "Generation seed", "Regenerate", "Side filling" }, All(screen, "Row_Label \"([^\"]*)\"").Take(6));
+            Assert.Equal("2.50", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
+
+            screen = editor.Run("type TextField 3.5\nframe\nscreen");
+            Assert.Equal("3.50", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
+            Assert.Equal("4.15, 3.5, 0.3", Walls3D(screen)[0]);
+            Assert.Equal("3.50", All(editor.Run("type TextField three\nframe\nscreen"), "TextField TextField \"([^\"]*)\"")[0]);
+
+            Assert.Equal("4.15, 2.5, 0.3", Walls3D(editor.Run("click Button_UndoRedo 1\nframe 2\nscreen"))[0]);
+        }
+
+        [Fact]
+        public void LibraryBrowsesFoldersStartsAToolAndDropsAssets()
+        {
+            using TestEditor editor = new TestEditor();
+            string Cards(string screen) => string.Join(" ", All(Part(screen, "LibraryContent_ScrollView", "VisualElement Inspector"), "Card_Label \"([^\"]*)\""));
+            string Path(string screen) => string.Join("/", All(screen, "Library_Path_Label \"([^\"]*)\""));
+            string[] Fillings(string screen) => All(screen, "DropdownField Dropdown \"([^\"]*)\"");
+
+            string screen = editor.Run("frame 3\nscreen");
+            Assert.Equal(".../All Assets", Path(screen));
+            Assert.Equal("Floors Medias Surface Wall", Cards(screen));
+
+            screen = editor.Run("click Button_Container_Library_Card 1\nframe\nscreen");
+            Assert.Equal(".../All Assets/Floors", Path(screen));
+            Assert.Equal("Floor", Cards(screen));
+            Assert.Equal("Floors Medias Surface Wall", Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
+            Assert.Equal("All Assets", Cards(editor.Run("click Button_Library_Path_Label 1\nframe\nscreen")));
+
+            screen = editor.Run("click Button_Container_Library_Card 1\nframe\nclick Button_Container_Library_Card 3\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +
+                "point 4 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\nclick Selection_Button 3\nframe\nscreen");
+            Assert.Equal(new[] { "Wall", "Surface", "Surface" }, Fillings(screen));
+            Assert.Equal(new[] { "Wall", "Surface", "Wall" }, Fillings(editor.Run("drag Draggable 2 FrameSlot_Button 2\nframe\nscreen")));
+            Assert.Equal(new[] { "Wall", "Wall", "Wall" }, Fillings(editor.Run("point 2 1 0\nframe\ndrag Draggable 2 EditWindow_HoverTrigger\nframe\nscreen")));
+        }
+
+        [Fact]
+        public void SaveLevelPanelSavesLoadsAndExports()
+        {
+            using TestEditor editor = new TestEditor();
+            string level = Path.Combine(editor.LevelsFolder, "NewLevel0.json");
+            editor.Run("frame 3");
+            string emptyLevel = File.ReadAllText(level);
+            editor.Run(Walls);
+            File.Delete(level);
+            editor.Run("click .Icon_Save\nframe");
+            Assert.Contains("\"wallsKeyInfos\":[{", File.ReadAllText(level));
+
+            File.WriteAllText(level, emptyLevel);
+            string screen = editor.Run("click RefreshProjectHierarchy_Button\nclick .Icon_Load\nframe 2\nscreen");
+            Assert.DoesNotContain("ScpWall", screen);
+            Assert.Contains("ProjectNameGeneral_Button \"NewLevel0\"", screen);
+
+            string folder = Directory.CreateDirectory(Path.Combine(editor.Folder, "export")).FullName;
+            editor.Run($"file {folder}\nclick .Icon_Export\nframe");
+            Assert.True(File.Exists(Path.Combine(folder, "NewLevel0.usda")));
+        }
+
+        [Fact]
+        public void LinkPortsOfTheSelectionShowFoldAndLoseAPort()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(Walls + "click Selection_Button 3\nframe\npress SHIFT\nframe\ntap RIGHT_CLICK\nrelease SHIFT\nframe\nscreen");
+            Assert.Contains("Button LinkPortPreview_Button \"1\"", screen);
+
+            screen = editor.Run("click LinkPortPreview_Button\nframe\nscreen");
+            Assert.Matches("LinkPortName_Label \"wall_base_segment_point_b \\(\\d+\\)\"", screen);
+            Assert.Matches("LinkName_Label \"[A-Z_]+\\(\\d+\\)\"\\s+Button FoldLink_Button \"\\+\"", screen);
+            Assert.Equal(2, All(editor.Run("click FoldLink_Button\nframe\nscreen"), "PortName_Label \"(wall_base_segment_point_[ab])").Distinct().Count());
+
+            screen = editor.Run("click RemovePortFromLink_Button 1\nframe 2\nscreen");
+            Assert.DoesNotContain("LinkPortPreview_Button", screen);
+            Assert.DoesNotContain("LinkName_Label", screen);
+            Assert.Equal("4, 2.5, 0.3", Walls3D(screen)[0]);
+        }
+
+        [Fact]
+        public void ProfilerListsFramesAndNestedMeasurements()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\ntap PROFILER\n" + Walls + "choose FrameElement_Foldout true\nframe\nscreen");
+            Assert.Matches("Foldout FrameElement_Foldout \"Frame \\d+ \\([\\d.]+ms\\)\" open\\s+Foldout MeasurementElement_Foldout", screen);
+            Assert.Matches("\\n( +)Foldout MeasurementElement_Foldout [^\\n]*\\n\\1  Foldout MeasurementElement_Foldout", screen);
+
+            Assert.DoesNotContain("Profiler_Element", editor.Run("tap PROFILER\nframe\nscreen"));
+        }
+
+        [Fact]
+        public void TutorialPagesToItsEndAndStaysDone()
+        {
+            using TestEditor editor = new TestEditor();
+            Assert.Contains("Pagination_Label \"1/2\"", editor.Run("frame 3\nscreen"));
+            Assert.Contains("Pagination_Label \"2/2\"", editor.Run("click Close_Button\nframe\nscreen"));
+            Assert.DoesNotContain("Tutorials_Parent", editor.Run("click Next_Button\nframe\nscreen"));
+
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            Assert.DoesNotContain("Tutorials_Parent", restarted.Run("frame 3\nscreen"));
+        }
+
+        [Fact]
+        public void EditWindowKeepsWhetherTheMouseIsOverTheScene()
+        {
+            using TestEditor editor = new TestEditor();
+            System.Reflection.FieldInfo overUI = typeof(RayCastingHelper).GetField("isMouseOverUI", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            editor.Run("frame 3\nclick EditWindow_HoverTrigger");
+            Assert.False((bool)overUI.GetValue(null));
+            editor.Run("click OpenFileManager_Button");
+            Assert.True((bool)overUI.GetValue(null));
+        }
+    }
+}
