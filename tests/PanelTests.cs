@@ -62,6 +62,7 @@ namespace BuildingEditor.Tests
             string level = File.ReadAllText(Path.Combine(folder, "NewLevel0.usda"));
             Assert.Contains("def Xform \"NewLevel0\"", level);
             Assert.Equal(2, All(level, "def \"(Wall\\d+)\"").Length);
+            Assert.True(File.Exists(Path.Combine(folder, All(level, "asset inputs:file = @(textures/[^@]+)@")[0])));
             string[] meshFiles = All(level, "prepend references = @(meshes/[^@]+)@");
             Assert.Equal(2, meshFiles.Length);
             foreach (string mesh in meshFiles.Select(file => File.ReadAllText(Path.Combine(folder, file))))
