@@ -117,6 +117,8 @@ namespace BuildingEditor.Tests
             Assert.Contains("Label Group_Label \"Wall\"", screen);
             Assert.Equal(new[] { "Height", "Thickness", "Length", "Generation seed", "Regenerate", "Side filling" }, All(screen, "Row_Label \"([^\"]*)\"").Take(6));
             Assert.Equal("2.50", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
+            Assert.DoesNotContain("Row_Label \"Height\"", editor.Run("click Button_Icon_Deploy\nframe\nscreen"));
+            Assert.Contains("Row_Label \"Height\"", editor.Run("click Button_Icon_Deploy\nframe\nscreen"));
 
             screen = editor.Run("type TextField 3.5\nframe\nscreen");
             Assert.Equal("3.50", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
@@ -131,16 +133,17 @@ namespace BuildingEditor.Tests
         {
             using TestEditor editor = new TestEditor();
             string Cards(string screen) => string.Join(" ", All(Part(screen, "LibraryContent_ScrollView", "VisualElement Inspector"), "Card_Label \"([^\"]*)\""));
-            string Path(string screen) => string.Join("/", All(screen, "Library_Path_Label \"([^\"]*)\""));
+            string PathBar(string screen) => string.Join("/", All(screen, "Library_Path_Label \"([^\"]*)\""));
             string[] Fillings(string screen) => All(screen, "DropdownField Dropdown \"([^\"]*)\"");
 
             string screen = editor.Run("frame 3\nscreen");
-            Assert.Equal(".../All Assets", Path(screen));
+            Assert.Equal(".../All Assets", PathBar(screen));
             Assert.Equal("Floors Medias Surface Wall", Cards(screen));
 
             screen = editor.Run("click Button_Container_Library_Card 1\nframe\nscreen");
-            Assert.Equal(".../All Assets/Floors", Path(screen));
+            Assert.Equal(".../All Assets/Floors", PathBar(screen));
             Assert.Equal("Floor", Cards(screen));
+            Assert.Matches("IconButton_Actif\\s+VisualElement ToolButton_Icon .Icon_Floor\n", editor.Run("click Button_Container_Library_Card 1\nframe\nscreen"));
             Assert.Equal("Floors Medias Surface Wall", Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
             Assert.Equal("All Assets", Cards(editor.Run("click Button_Library_Path_Label 1\nframe\nscreen")));
 
@@ -174,10 +177,17 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void LinkPortsOfTheSelectionShowFoldAndLoseAPort()
+        public void LinkPortsOfTheSelectionShowFoldAndLoseAPortOrTheLink()
         {
+            const string ShowPorts = Walls + "click Selection_Button 3\nframe\npress SHIFT\nframe\ntap RIGHT_CLICK\nrelease SHIFT\nframe\n";
+            using (TestEditor deleting = new TestEditor())
+            {
+                string deleted = deleting.Run(ShowPorts + "click LinkPortPreview_Button\nclick DeleteLink_Button\nframe 2\nscreen");
+                Assert.DoesNotContain("LinkName_Label", deleted);
+                Assert.Equal("4, 2.5, 0.3", Walls3D(deleted)[0]);
+            }
             using TestEditor editor = new TestEditor();
-            string screen = editor.Run(Walls + "click Selection_Button 3\nframe\npress SHIFT\nframe\ntap RIGHT_CLICK\nrelease SHIFT\nframe\nscreen");
+            string screen = editor.Run(ShowPorts + "screen");
             Assert.Contains("Button LinkPortPreview_Button \"1\"", screen);
 
             screen = editor.Run("click LinkPortPreview_Button\nframe\nscreen");
@@ -217,6 +227,7 @@ namespace BuildingEditor.Tests
         [Fact]
         public void EditWindowKeepsWhetherTheMouseIsOverTheScene()
         {
+            // The flag is only kept (RayCastingHelper.IsMouseOverUI does not read it yet): read where it is kept.
             using TestEditor editor = new TestEditor();
             System.Reflection.FieldInfo overUI = typeof(RayCastingHelper).GetField("isMouseOverUI", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             editor.Run("frame 3\nclick EditWindow_HoverTrigger");
