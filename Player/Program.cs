@@ -18,7 +18,7 @@ namespace BuildingEditorPlayer
                 }
                 else
                 {
-                    script = args[i];
+                    script = Path.GetFullPath(args[i]);
                 }
             }
 
