@@ -116,7 +116,11 @@ namespace BuildingEditor.Tests
             {
                 if (field.IsInitOnly)
                 {
-                    (field.GetValue(null) as IList)?.Clear();
+                    // readonly arrays are constant tables (Clear would zero them), not collections that fill up
+                    if (!field.FieldType.IsArray)
+                    {
+                        (field.GetValue(null) as IList)?.Clear();
+                    }
                     (field.GetValue(null) as IDictionary)?.Clear();
                     continue;
                 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -6,15 +7,60 @@ namespace BuildingEditor.Tests
 {
     public class WallTests
     {
+        // Four walls drawn as a closed room from (0,0,0) to (4,0,0) to (4,0,3) to (0,0,3) and back.
+        internal const string Room = "frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\n" +
+            "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\n" +
+            "point 0 0 3\nframe\ntap LEFT_CLICK\npoint 0 0 0\nframe\ntap LEFT_CLICK\nframe 3";
+
+        // Mesh sizes of the entities of that type on the screen, in order.
+        internal static string[] Meshes(string screen, string type)
+        {
+            return Regex.Matches(screen, type + " \"[^\"]*\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
+        }
+
         [Fact]
-        public void ClickedPointsOnTheGridDrawAWallChain()
+        public void ClickedPointsDrawAWallChainAndClosingTheLoopAddsAFloorSlabKeptAfterRestart()
         {
             using TestEditor editor = new TestEditor();
-            string screen = editor.Run("frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\n" +
-                "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            string[] lines = Room.Split('\n');
+            string screen = editor.Run(string.Join("\n", lines.Take(lines.Length - 7)) + "\nframe 3\nscreen");
+            Assert.Equal(new[] { "4.15, 2.5, 0.3", "0.3, 2.5, 3.15" }, Meshes(screen, "ScpWall"));
 
-            string[] meshes = Regex.Matches(screen, "ScpWall \"[^\"]*\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
-            Assert.Equal(new[] { "4.15, 2.5, 0.3", "0.3, 2.5, 3.15" }, meshes);
+            screen = editor.Run(string.Join("\n", lines.Skip(lines.Length - 7)) + "\nscreen");
+            Assert.Equal(new[] { "4.3, 2.5, 0.3", "0.3, 2.5, 3.3", "4.3, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
+            Assert.Equal(new[] { "4, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
+
+            using TestEditor second = new TestEditor(editor.Folder);
+            screen = second.Run("frame 3\nscreen");
+            Assert.Equal(4, Meshes(screen, "ScpWall").Length);
+            Assert.Equal(new[] { "4, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
+        }
+
+        [Fact]
+        public void ClickSelectsShiftAddsEscapeClearsDeleteDeletesAndUndoBringsBack()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(Room + "\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nkeydown LeftShift\npoint 1 1 3.15\nframe\ntap LEFT_CLICK\nkeyup LeftShift\ntap DELETE\nframe 3");
+            Assert.Equal(new[] { "0.3, 2.5, 3", "0.3, 2.5, 3" }, Meshes(editor.Screen(), "ScpWall"));
+
+            editor.Run("point 4.15 1 1\nframe\ntap LEFT_CLICK\ntap ESCAPE\ntap DELETE\nframe 3");
+            Assert.Equal(2, Meshes(editor.Screen(), "ScpWall").Length);
+
+            editor.Run("tap UNDO\nframe 3");
+            Assert.Equal(4, Meshes(editor.Screen(), "ScpWall").Length);
+        }
+
+        [Fact]
+        public void DraggingAWallEndMovesTheJoinedWallAndSlabAsOneUndoStepThatIsSaved()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(Room + "\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 5 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
+            Assert.Equal(new[] { "5.36, 2.5, 0.3", "1.32, 2.5, 3.3", "4.26, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
+            Assert.Equal(new[] { "5, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
+            Assert.Contains("\"x\":5.0,\"y\":0.0,\"z\":0.0", File.ReadAllText(Directory.GetFiles(editor.LevelsFolder).Single()));
+
+            screen = editor.Run("tap UNDO\nframe 3\nscreen");
+            Assert.Equal(new[] { "4.3, 2.5, 0.3", "0.3, 2.5, 3.3", "4.3, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
         }
     }
 }

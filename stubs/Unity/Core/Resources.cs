@@ -158,7 +158,7 @@ namespace UnityEngine
                     loaded = Material.HostLoad(file);
                     break;
                 case ".prefab":
-                    return Placeholder(assetPath);
+                    return Placeholder(assetPath, file);
                 default:
                     return null;
             }
@@ -178,7 +178,8 @@ namespace UnityEngine
         }
 
         // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path.
-        private static GameObject Placeholder(string assetPath)
+        // Of a .prefab file (Unity YAML) only the layer ("m_Layer: N") and a default "BoxCollider:" are read.
+        private static GameObject Placeholder(string assetPath, string file = null)
         {
             string key = "prefab|" + assetPath;
             if (cache.TryGetValue(key, out (Object asset, DateTime stamp) cached) && cached.asset != null)
@@ -187,6 +188,16 @@ namespace UnityEngine
             }
             int slash = assetPath.LastIndexOf('/');
             GameObject go = new GameObject(slash < 0 ? assetPath : assetPath.Substring(slash + 1), true);
+            string text = file != null ? File.ReadAllText(file) : "";
+            System.Text.RegularExpressions.Match layer = System.Text.RegularExpressions.Regex.Match(text, @"m_Layer: (\d+)");
+            if (layer.Success)
+            {
+                go.layer = int.Parse(layer.Groups[1].Value);
+            }
+            if (text.Contains("BoxCollider:"))
+            {
+                go.AddComponent<BoxCollider>();
+            }
             cache[key] = (go, default);
             return go;
         }

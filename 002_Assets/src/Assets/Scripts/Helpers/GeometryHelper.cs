@@ -293,8 +293,9 @@ public static class GeometryHelper
         rect.ReorderToHaveFirstIndexAs(firstIndex);
     }
 
-    // Points closer than epsilon to the border count as inside, or as outside when isBorderOutside is true.
-    public static bool IsPointInsidePolygon(List<Vector2> polygon, Vector2 point, float epsilon = EPSILON, bool isBorderOutside = false)
+    // Points closer than epsilon to the border count as inside, or as outside when isBorderInside is false
+    // (the polygon clipper passes true: its results, made of border points, must lie inside the target).
+    public static bool IsPointInsidePolygon(List<Vector2> polygon, Vector2 point, float epsilon = EPSILON, bool isBorderInside = true)
     {
         int count = polygon.Count;
         if (count < 3)
@@ -306,7 +307,7 @@ public static class GeometryHelper
         {
             if (DistanceToSegment(point, polygon[i], polygon[(i + 1) % count]) <= epsilon)
             {
-                return !isBorderOutside;
+                return isBorderInside;
             }
         }
 
@@ -328,9 +329,9 @@ public static class GeometryHelper
         return isInside;
     }
 
-    public static bool IsPointInsidePolygon(List<Vector2Int> polygon, Vector2Int point, float epsilon = EPSILON, bool isBorderOutside = false)
+    public static bool IsPointInsidePolygon(List<Vector2Int> polygon, Vector2Int point, float epsilon = EPSILON, bool isBorderInside = true)
     {
-        return IsPointInsidePolygon(ToVector2List(polygon), point, epsilon, isBorderOutside);
+        return IsPointInsidePolygon(ToVector2List(polygon), point, epsilon, isBorderInside);
     }
 
     public static bool ArePointsInsidePolygon(List<Vector2> points, List<Vector2> polygon)

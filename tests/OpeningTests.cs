@@ -1,0 +1,36 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    public class OpeningTests
+    {
+        // Whether a ray from outside the room at (x, y) along the wall's normal meets a wall's faces (not an opening).
+        private static bool WallFaceAt(Vector3 origin, Vector3 direction)
+        {
+            return Physics.RaycastAll(origin, direction, 1f).Any(hit => hit.collider.GetComponentInParent<ScpSurfaceOpening>() == null && hit.collider.GetComponentInParent<ScpWall>() != null);
+        }
+
+        [Fact]
+        public void DoorAndWindowCutTheirHoleIntoTheNearestWallWithTwoClicksAndFollowIt()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(WallTests.Room + "\nclick .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
+                "click .Icon_Window_Tool\nframe\npoint 4 0 1\nframe\ntap LEFT_CLICK\npoint 4 0 2\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("ScpDoor ", screen);
+            Assert.Contains("ScpWindow ", screen);
+            Assert.DoesNotContain("not inside the target polygon", screen);
+            Vector3 front = new Vector3(0, 0, -1), right = new Vector3(5, 0, 0);
+            Assert.False(WallFaceAt(front + new Vector3(1.5f, 1, 0), Vector3.forward));
+            Assert.True(WallFaceAt(front + new Vector3(1.5f, 2.2f, 0), Vector3.forward));
+            Assert.True(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
+            Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+            Assert.True(WallFaceAt(right + new Vector3(0, 0.2f, 1.5f), Vector3.left));
+
+            editor.Run("click .Icon_Wall\nframe\npoint 3 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 6 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
+            Assert.True(WallFaceAt(front + new Vector3(1.2f, 1, 0), Vector3.forward));
+            Assert.False(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
+        }
+    }
+}
