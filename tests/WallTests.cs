@@ -25,6 +25,7 @@ namespace BuildingEditor.Tests
             string[] lines = Room.Split('\n');
             string screen = editor.Run(string.Join("\n", lines.Take(lines.Length - 7)) + "\nframe 3\nscreen");
             Assert.Equal(new[] { "4.15, 2.5, 0.3", "0.3, 2.5, 3.15" }, Meshes(screen, "ScpWall"));
+            Assert.Empty(Meshes(screen, "ScpFloorObject"));
 
             screen = editor.Run(string.Join("\n", lines.Skip(lines.Length - 7)) + "\nscreen");
             Assert.Equal(new[] { "4.3, 2.5, 0.3", "0.3, 2.5, 3.3", "4.3, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
@@ -34,6 +35,21 @@ namespace BuildingEditor.Tests
             screen = second.Run("frame 3\nscreen");
             Assert.Equal(4, Meshes(screen, "ScpWall").Length);
             Assert.Equal(new[] { "4, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
+        }
+
+        [Fact]
+        public void WallEndsSnapToTheGridOrOntoAWallUnlessCtrlIsHeldAndAJunctionClosesTheSmallestLoop()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0.2 0 -0.2\nframe\ntap LEFT_CLICK\npress CTRL\npoint 2.3 0 0.4\nframe\n" +
+                "tap LEFT_CLICK\nrelease CTRL\npoint 2.4 0 2.6\nframe\ntap LEFT_CLICK\npoint 1.4 0 0.23\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            string[] ends = Regex.Matches(screen, "BaseSegment_PointBGizmo\" id -1 at \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(new[] { "2.3, 0, 0.4", "2.4, 0, 2.6", "1.4, 0, 0.24" }, ends);
+            Assert.Contains("Wall13_BaseSegment_PointAGizmo\" id -1 at (0, 0, 0)", screen);
+            Assert.Equal(new[] { "1, 0.11, 2.36" }, Meshes(screen, "ScpFloorObject"));
+
+            screen = editor.Run("click .Icon_Wall_Tool\nframe\npoint 2.3 0 0.4\nframe\ntap LEFT_CLICK\npoint 5 0 0\nframe\ntap LEFT_CLICK\npoint 2.4 0 2.6\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            Assert.Equal(new[] { "1, 0.11, 2.36", "2.7, 0.11, 2.6" }, Meshes(screen, "ScpFloorObject"));
         }
 
         [Fact]

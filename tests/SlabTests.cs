@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    public class SlabTests
+    {
+        private const string FloorTool = "frame 3\nclick .Icon_Floor\nframe\nclick .Icon_Floor_Tool\nframe\n";
+
+        private static string Clicks(params string[] points)
+        {
+            return string.Concat(points.Select(p => "point " + p + "\nframe\ntap LEFT_CLICK\n")) + "frame 3";
+        }
+
+        // Border points (x z) of each saved slab, in their saved order.
+        private static string[] SavedBorders(TestEditor editor)
+        {
+            string level = File.ReadAllText(Directory.GetFiles(editor.LevelsFolder).Single());
+            return Regex.Matches(level, "\"borderPointsKeyInfos\":\\[(.*?)\\],\"top").Select(m => string.Join(" ",
+                Regex.Matches(m.Groups[1].Value, "\"x\":([-0-9.]+),\"y\":[-0-9.]+,\"z\":([-0-9.]+)").Select(p => p.Groups[1].Value + "," + p.Groups[2].Value))).ToArray();
+        }
+
+        [Fact]
+        public void ClickedPointsClosingOnTheFirstOrADraggedRectangleMakeASlab()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "3 0 2", "0 0 2", "0 0 0"));
+            editor.Run("click .Icon_Floor_Tool\nframe\npoint 5 0 0\nframe\npress LEFT_CLICK\nframe 20\npoint 7 0 3\nframe 3\nrelease LEFT_CLICK\nframe 3");
+            Assert.Equal(new[] { "3, 0.11, 2", "2, 0.11, 3" }, WallTests.Meshes(editor.Screen(), "ScpFloorObject"));
+        }
+
+        [Fact]
+        public void SlabBorderIsSavedClockwiseWhicheverWayItWasDrawn()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "3 0 2", "0 0 0") + "\nclick .Icon_Floor_Tool\nframe\n" + Clicks("5 0 0", "5 0 2", "8 0 0", "5 0 0"));
+            Assert.Equal(new[] { "3.0,2.0 3.0,0.0 0.0,0.0", "5.0,0.0 5.0,2.0 8.0,0.0" }, SavedBorders(editor));
+        }
+    }
+}
