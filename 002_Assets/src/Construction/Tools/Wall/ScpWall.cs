@@ -1159,12 +1159,12 @@ public class ScpWall : ScpMultiSurfaceMesh
 		bottomSurfaceObjects = new List<ScpSurfaceObject>();
 		for (int i = 0; i < 2; i++)
 		{
-			if (i <= leftSurfaceObjects.Count)
+			if (i >= leftSurfaceObjects.Count)
 			{
 				leftSurfaceObjects.Add(null);
 			}
 			leftSurfaceObjects[i] = SetupSurfaceObject(sideSurfaceFillingParam, leftSurfaceObjects[i], "_leftSurface" + i, shouldIntersect: false, isSurfaceRectangle: true);
-			if (i <= rightSurfaceObjects.Count)
+			if (i >= rightSurfaceObjects.Count)
 			{
 				rightSurfaceObjects.Add(null);
 			}
