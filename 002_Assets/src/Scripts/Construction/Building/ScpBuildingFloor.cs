@@ -349,7 +349,7 @@ public class ScpBuildingFloor : ScpMBEntity, IExportable
     {
         base.Initialize();
         
-        SetEntityName($"Floor {(int)(floorHeight / 2)}");
+        SetEntityName($"Floor {(int)(floorHeight / 2.5f)}");
         
         UpdateAllParents();
         CreateAllEntityPorts();
