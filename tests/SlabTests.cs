@@ -32,6 +32,15 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void DraggingABorderPointOrTheThicknessHandleReshapesTheSlab()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "3 0 2", "0 0 2", "0 0 0") + "\npoint 1.5 0.01 1\nframe\npress LEFT_CLICK\nframe\npoint 1.5 0.5 1\nframe 2\nrelease LEFT_CLICK\nframe 3\n" +
+                "point 3 0 2\nframe\npress LEFT_CLICK\nframe\npoint 4 0 3\nframe 2\nrelease LEFT_CLICK\nframe 3");
+            Assert.Equal(new[] { "4, 0.6, 3" }, WallTests.Meshes(editor.Screen(), "ScpFloorObject"));
+        }
+
+        [Fact]
         public void SlabBorderIsSavedClockwiseWhicheverWayItWasDrawn()
         {
             using TestEditor editor = new TestEditor();
