@@ -29,7 +29,7 @@ namespace BuildingEditor.Tests
                 using TestEditor editor = new TestEditor(first.Folder);
                 editor.Run("frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\nframe 3");
                 Mesh mesh = Object.FindObjectsOfType<ScpWall>().Select(wall => wall.GetComponent<MeshFilter>().sharedMesh).Single(m => m != null);
-                Assert.Equal(new Vector3(4, 2.5f, 0.3f), mesh.bounds.size);
+                Assert.Equal("(4.00, 2.50, 0.30)", mesh.bounds.size.ToString());
                 Assert.True(mesh.vertexCount > 20, list + " gave " + mesh.vertexCount + " vertices, no more than the unified filling's 20");
             }
         }

@@ -45,11 +45,23 @@ namespace BuildingEditor.Tests
                 "tap LEFT_CLICK\nrelease CTRL\npoint 2.4 0 2.6\nframe\ntap LEFT_CLICK\npoint 1.4 0 0.23\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
             string[] ends = Regex.Matches(screen, "BaseSegment_PointBGizmo\" id -1 at \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
             Assert.Equal(new[] { "2.3, 0, 0.4", "2.4, 0, 2.6", "1.4, 0, 0.24" }, ends);
-            Assert.Contains("Wall13_BaseSegment_PointAGizmo\" id -1 at (0, 0, 0)", screen);
+            Assert.Contains("_BaseSegment_PointAGizmo\" id -1 at (0, 0, 0)", screen);
             Assert.Equal(new[] { "1, 0.11, 2.36" }, Meshes(screen, "ScpFloorObject"));
 
             screen = editor.Run("click .Icon_Wall_Tool\nframe\npoint 2.3 0 0.4\nframe\ntap LEFT_CLICK\npoint 5 0 0\nframe\ntap LEFT_CLICK\npoint 2.4 0 2.6\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
             Assert.Equal(new[] { "1, 0.11, 2.36", "2.7, 0.11, 2.6" }, Meshes(screen, "ScpFloorObject"));
+        }
+
+        [Fact]
+        public void EachWallOfTheRoomIsOneUndoStepTheLastWithItsSlab()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(Room + "\ntap UNDO\nframe 3\nscreen");
+            Assert.Equal(new[] { "4.15, 2.5, 0.3", "0.3, 2.5, 3.3", "4.15, 2.5, 0.3" }, Meshes(screen, "ScpWall"));
+            Assert.Empty(Meshes(screen, "ScpFloorObject"));
+
+            screen = editor.Run("tap UNDO\nframe 3\nscreen");
+            Assert.Equal(new[] { "4.15, 2.5, 0.3", "0.3, 2.5, 3.15" }, Meshes(screen, "ScpWall"));
         }
 
         [Fact]

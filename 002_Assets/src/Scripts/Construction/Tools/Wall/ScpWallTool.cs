@@ -280,7 +280,7 @@ public class ScpWallTool : ScpTool
     }
     public ScpWall CreateWallPreviewFromSegment(Scp3DSegment segment)
     {
-        ScpWall newWall = ScpWall.Create(null, ScpLevelManager.GetCurrentBuildingFloor(), GetWallParams(segment, forwardSurfaceFillingParamID, backwardSurfaceFillingParamID, sideSurfaceFillingParamID));
+        ScpWall newWall = ScpWall.Create(null, ScpLevelManager.GetCurrentBuildingFloor(), GetWallParams(segment, forwardSurfaceFillingParamID, backwardSurfaceFillingParamID, sideSurfaceFillingParamID), shouldRegisterEntity: false);
         newWall.SetIsCreationPreview(true);
         newWall.SetIsPreview(true);
         newWall.InitializeGizmos(wallToolParams.wallVisualParams, this, EGizmoMode.PASSIVE);
