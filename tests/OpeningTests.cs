@@ -34,14 +34,17 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void DraggingTheDoorsTopHandleRaisesItAndItsSideHandleWidensIt()
+        public void DraggingTheDoorsTopAndSideHandlesAndTheWindowsBottomHandleReshapeTheirHoles()
         {
             using TestEditor editor = new TestEditor();
             editor.Run(WallTests.Room + "\nclick .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
-                "point 1.5 1.9 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 1.5 2.2 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3\npoint 2 0 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 2.5 0 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3");
+                "point 1.5 1.9 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 1.5 2.2 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3\npoint 2 0 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 2.5 0 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3\n" +
+                "click .Icon_Window_Tool\nframe\npoint 3 0 0.4\nframe\ntap LEFT_CLICK\npoint 3.8 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\npoint 3.4 0.4 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 3.4 0.8 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3");
             Assert.False(WallFaceAt(new Vector3(1.5f, 2.1f, -1), Vector3.forward));
             Assert.False(WallFaceAt(new Vector3(2.4f, 1, -1), Vector3.forward));
             Assert.True(WallFaceAt(new Vector3(1.5f, 2.3f, -1), Vector3.forward));
+            Assert.True(WallFaceAt(new Vector3(3.4f, 0.6f, -1), Vector3.forward));
+            Assert.False(WallFaceAt(new Vector3(3.4f, 1, -1), Vector3.forward));
         }
     }
 }
