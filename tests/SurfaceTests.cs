@@ -17,15 +17,35 @@ namespace BuildingEditor.Tests
             ("rawSurfaceFillingParams", "\"textureID\": 0"),
         };
 
+        // Adds a filling param to the library file of the editor's folder (taking the wall's ID 21 over if asked).
+        private static void AddToLibrary(TestEditor editor, string list, string param, bool replacesWall)
+        {
+            string libFile = Path.Combine(editor.Folder, "Assets", "Resources", "Save", "SurfaceFillingParamLib.json");
+            string shipped = File.ReadAllText(libFile);
+            shipped = replacesWall ? shipped.Replace("\"elementID\": 21,", "\"elementID\": 0,") : shipped;
+            File.WriteAllText(libFile, shipped.TrimEnd().TrimEnd('}') + $", \"{list}\": [{{{param}}}]}}");
+        }
+
+        [Fact]
+        public void ChoosingAWallsSideFillingInTheInspectorRemeshesItsSides()
+        {
+            using TestEditor first = new TestEditor();
+            AddToLibrary(first, WallFillings[0].list, "\"elementName\": \"Brick\", \"elementID\": 25, \"materialID\": 0, " + WallFillings[0].fields, false);
+            using TestEditor editor = new TestEditor(first.Folder);
+            editor.Run(WallTests.Room + "\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nframe 2");
+            ScpWall wall = Object.FindObjectsOfType<ScpWall>().First(w => w.IsSelected());
+            int unifiedVertices = wall.GetComponent<MeshFilter>().sharedMesh.vertexCount;
+            editor.Run("choose Dropdown Brick\nframe 3");
+            Assert.True(wall.GetComponent<MeshFilter>().sharedMesh.vertexCount > unifiedVertices);
+        }
+
         [Fact]
         public void EachFillerMeshesTheWallFacesOfItsFillingParam()
         {
             foreach ((string list, string fields) in WallFillings)
             {
                 using TestEditor first = new TestEditor();
-                string libFile = Path.Combine(first.Folder, "Assets", "Resources", "Save", "SurfaceFillingParamLib.json");
-                string shipped = File.ReadAllText(libFile).Replace("\"elementID\": 21,", "\"elementID\": 0,");
-                File.WriteAllText(libFile, shipped.TrimEnd().TrimEnd('}') + $", \"{list}\": [{{\"elementName\": \"Wall\", \"elementID\": 21, \"materialID\": 0, {fields}}}]}}");
+                AddToLibrary(first, list, "\"elementName\": \"Wall\", \"elementID\": 21, \"materialID\": 0, " + fields, true);
                 using TestEditor editor = new TestEditor(first.Folder);
                 editor.Run("frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\nframe 3");
                 Mesh mesh = Object.FindObjectsOfType<ScpWall>().Select(wall => wall.GetComponent<MeshFilter>().sharedMesh).Single(m => m != null);
