@@ -21,23 +21,18 @@ namespace BuildingEditorPlayer
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    if (serialized && field.GetValue(target) == null)
+                    {
+                        object value = Create(field.FieldType, field.Name, depth);
+                        if (value != null)
+                        {
+                            field.SetValue(target, value);
+                        }
+                    }
                     if (field.Name == "handlesVisualParams" && field.GetValue(target) is ScpWorldPointVisualParams handles)
                     {
                         // handles are drawn bigger than the dots at segment ends, so a click on a corner grabs the handle
                         handles.pointVisualScale = 0.2f;
-                    }
-                    if (!serialized || field.GetValue(target) != null)
-                    {
-                        continue;
-                    }
-                    object value = Create(field.FieldType, field.Name, depth);
-                    if (value is ScpWorldPointVisualParams newHandles && field.Name == "handlesVisualParams")
-                    {
-                        newHandles.pointVisualScale = 0.2f;
-                    }
-                    if (value != null)
-                    {
-                        field.SetValue(target, value);
                     }
                 }
             }
