@@ -13,7 +13,7 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void DoorAndWindowCutTheirHoleIntoTheNearestWallWithTwoClicksAndFollowIt()
+        public void DoorAndWindowCutTheirHoleIntoTheNearestWallWithTwoClicksDeleteUndoAndFollowIt()
         {
             using TestEditor editor = new TestEditor();
             string screen = editor.Run(WallTests.Room + "\nclick .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
@@ -27,6 +27,10 @@ namespace BuildingEditor.Tests
             Assert.True(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
             Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
             Assert.True(WallFaceAt(right + new Vector3(0, 0.2f, 1.5f), Vector3.left));
+            editor.Run("tap DELETE\nframe 3");
+            Assert.True(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+            editor.Run("tap UNDO\nframe 3");
+            Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
 
             editor.Run("click .Icon_Wall\nframe\npoint 3 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 6 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
             Assert.True(WallFaceAt(front + new Vector3(1.2f, 1, 0), Vector3.forward));

@@ -23,12 +23,15 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void ClickedPointsClosingOnTheFirstOrADraggedRectangleMakeASlab()
+        public void ClickedPointsClosingOnTheFirstOrADraggedRectangleMakeASlabThatDeletesAndComesBackOnUndo()
         {
             using TestEditor editor = new TestEditor();
             editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "3 0 2", "0 0 2", "0 0 0"));
             editor.Run("click .Icon_Floor_Tool\nframe\npoint 5 0 0\nframe\npress LEFT_CLICK\nframe 20\npoint 7 0 3\nframe 3\nrelease LEFT_CLICK\nframe 3");
             Assert.Equal(new[] { "3, 0.11, 2", "2, 0.11, 3" }, WallTests.Meshes(editor.Screen(), "ScpFloorObject"));
+
+            Assert.Equal(new[] { "3, 0.11, 2" }, WallTests.Meshes(editor.Run("tap DELETE\nframe 3\nscreen"), "ScpFloorObject"));
+            Assert.Equal(2, WallTests.Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpFloorObject").Length);
         }
 
         [Fact]
