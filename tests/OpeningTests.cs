@@ -1,0 +1,54 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    public class OpeningTests
+    {
+        // Whether a ray from outside the room at (x, y) along the wall's normal meets a wall's faces (not an opening).
+        private static bool WallFaceAt(Vector3 origin, Vector3 direction)
+        {
+            return Physics.RaycastAll(origin, direction, 1f).Any(hit => hit.collider.GetComponentInParent<ScpSurfaceOpening>() == null && hit.collider.GetComponentInParent<ScpWall>() != null);
+        }
+
+        [Fact]
+        public void DoorAndWindowCutTheirHoleIntoTheNearestWallWithTwoClicksDeleteUndoAndFollowIt()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(WallTests.Room + "\nclick .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
+                "click .Icon_Window_Tool\nframe\npoint 4 0 1\nframe\ntap LEFT_CLICK\npoint 4 0 2\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("ScpDoor ", screen);
+            Assert.Contains("ScpWindow ", screen);
+            Assert.DoesNotContain("not inside the target polygon", screen);
+            Vector3 front = new Vector3(0, 0, -1), right = new Vector3(5, 0, 0);
+            Assert.False(WallFaceAt(front + new Vector3(1.5f, 1, 0), Vector3.forward));
+            Assert.True(WallFaceAt(front + new Vector3(1.5f, 2.2f, 0), Vector3.forward));
+            Assert.True(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
+            Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+            Assert.True(WallFaceAt(right + new Vector3(0, 0.2f, 1.5f), Vector3.left));
+            editor.Run("tap DELETE\nframe 3");
+            Assert.True(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+            editor.Run("tap UNDO\nframe 3");
+            Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+
+            editor.Run("click .Icon_Wall\nframe\npoint 3 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 6 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
+            Assert.True(WallFaceAt(front + new Vector3(1.2f, 1, 0), Vector3.forward));
+            Assert.False(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
+        }
+
+        [Fact]
+        public void DraggingTheDoorsTopAndSideHandlesAndTheWindowsBottomHandleReshapeTheirHoles()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(WallTests.Room + "\nclick .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
+                "point 1.5 1.9 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 1.5 2.2 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3\npoint 2 0 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 2.5 0 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3\n" +
+                "click .Icon_Window_Tool\nframe\npoint 3 0 0.4\nframe\ntap LEFT_CLICK\npoint 3.8 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\npoint 3.4 0.4 -0.15\nframe\npress LEFT_CLICK\nframe\npoint 3.4 0.8 -0.15\nframe 2\nrelease LEFT_CLICK\nframe 3");
+            Assert.False(WallFaceAt(new Vector3(1.5f, 2.1f, -1), Vector3.forward));
+            Assert.False(WallFaceAt(new Vector3(2.4f, 1, -1), Vector3.forward));
+            Assert.True(WallFaceAt(new Vector3(1.5f, 2.3f, -1), Vector3.forward));
+            Assert.True(WallFaceAt(new Vector3(3.4f, 0.6f, -1), Vector3.forward));
+            Assert.False(WallFaceAt(new Vector3(3.4f, 1, -1), Vector3.forward));
+        }
+    }
+}
