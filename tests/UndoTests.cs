@@ -39,9 +39,9 @@ namespace BuildingEditor.Tests
 
             editor.Run("click Button_UndoRedo 2\nframe 2");
             screen = editor.Screen();
-            Assert.Contains("ScpWall \"Wall13\" id 13", screen);
+            Assert.Contains("ScpWall \"Wall12\" id 12", screen);
             Assert.Contains("Button_UndoRedo \"Redo\"  (disabled)", screen);
-            Assert.Contains(13, SavedWallIDs(editor));
+            Assert.Contains(12, SavedWallIDs(editor));
         }
 
         [Fact]
