@@ -70,6 +70,13 @@ namespace BuildingEditorPlayer
                 case "keyup":
                     Input.HostSetKey(Key(args[0]), false);
                     break;
+                case "key" when args.Length > 1:
+                    VisualElement field = FindElement(args[1], 1);
+                    field = field.Q<TextField>() ?? field;
+                    field.Focus();
+                    UIHost.Key(Key(args[0]));
+                    field.Blur();
+                    break;
                 case "key":
                     Input.HostSetKey(Key(args[0]), true);
                     Frames(1);

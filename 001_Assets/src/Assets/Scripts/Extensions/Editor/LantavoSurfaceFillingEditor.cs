@@ -617,6 +617,10 @@ public class ScpSurfaceFillingEditor : ScpUIDisplayer
         {
             newSurfaceFillingParam = new ScpRowBrickFillingParam();
         }
+        else if (surfaceFillingType == ESurfaceFillingType.RAW)
+        {
+            newSurfaceFillingParam = new ScpRawSurfaceFillingParam();
+        }
 
         ScpLibManager.GetSurfaceFillingParamLib().AddSurfaceFillingParam(newSurfaceFillingParam);
         currentSurfaceFillingParam = newSurfaceFillingParam;
