@@ -149,6 +149,7 @@ namespace UnityEngine
                 case ".jpg":
                 case ".jpeg":
                     Texture2D texture = sprite ? (Texture2D)LoadFile(assetPath, file, extension, typeof(Texture2D)) : LoadTexture(file);
+                    texture.HostResourcePath = assetPath;
                     loaded = sprite ? Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : texture;
                     break;
                 case ".uxml":

@@ -242,6 +242,9 @@ public class ScpMaterialLib : ScpLib
     }
     public void SaveMaterial(Material materialToSave)
     {
+#if UNITY_EDITOR
+        UnityEditor.AssetDatabase.CreateAsset(materialToSave, "Assets/Resources/MegaTextures/Materials/" + materialToSave.name + ".mat");
+#endif
     }
     public (ScpMaterialLibElement, ScpMaterialLibElement) CreateMaterialLibElementsFromTextures(string materialName, Texture2D[] textures)
     {

@@ -29,6 +29,7 @@ public class ScpTextureItem
         id = newID;
         textureCorners = corners;
         materialRef = mat;
+        materialName = mat.name;
     }
 
     public ScpTextureItem(string newName, int newID, string materialName, int geometryDataID = -1)
