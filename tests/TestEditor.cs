@@ -116,7 +116,7 @@ namespace BuildingEditor.Tests
             {
                 if (field.IsInitOnly)
                 {
-                    (field.GetValue(null) as IList)?.Clear();
+                    (field.GetValue(null) is Array ? null : field.GetValue(null) as IList)?.Clear(); // constant tables stay
                     (field.GetValue(null) as IDictionary)?.Clear();
                     continue;
                 }

@@ -391,7 +391,7 @@ public class ScpCompositeDesignKeyInfos : ScpEntityKeyInfos
 
     public static ScpCompositeDesignKeyInfos CreateEmpty()
     {
-        return Create(null, -1, -1, "New Composite Design", "", new List<int>(), -1, null, null, null,
+        return Create(null, -1, -1, "New Composite Design", "", new List<int>(), -1, ScpSizeBoxKeyInfos.Create(-1, -1, Vector3.one, Vector3.zero), null, null,
             null, null, null, null, null);
     }
     

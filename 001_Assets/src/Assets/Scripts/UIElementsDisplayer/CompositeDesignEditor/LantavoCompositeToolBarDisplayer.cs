@@ -31,11 +31,11 @@ public class ScpCompositeToolBarDisplayer : ScpUIElement
 	{
 		toolBtns = new List<ScpToolButton>();
 		toolNameClasses = new Dictionary<EToolName, string>() {
-			{ EToolName.WALL, "Icon_Wall" },
+			{ EToolName.COMPOSITE_SEGMENT, "Icon_Wall" },
 			{ EToolName.COMPOSITE_DESIGN_COLUMN, "Icon_Column" },
-			{ EToolName.ROOF, "Icon_Roof" },
-			{ EToolName.PROPS, "Icon_Object" },
-			{ EToolName.FLOOR, "Icon_Floor" }
+			{ EToolName.COMPOSITE_DESIGN_SPAWNER, "Icon_Roof" },
+			{ EToolName.DESIGN_ITEM_SPAWNER, "Icon_Object" },
+			{ EToolName.SURFACE, "Icon_Floor" }
 		};
 		_toolBtnAsset = toolBtnPrefab;
 	}

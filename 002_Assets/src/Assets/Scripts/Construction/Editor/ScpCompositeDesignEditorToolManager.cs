@@ -34,4 +34,20 @@ public class ScpCompositeDesignEditorToolManager : ScpToolManager
 	    
 	    return toolParams;
     }
+
+    //-------------- TOOLS --------------
+
+    /// <summary>
+    /// Creates the composite design editor's tools from their params and hands them to the scene's tool manager, where the
+    /// editor looks them up (opening the editor's level resets that manager and starts only its own tools).
+    /// </summary>
+    public void CreateTools()
+    {
+        foreach (ScpToolParams toolParams in GetDefaultToolParams())
+        {
+            ScpTool tool = CreateTool(toolParams.GetToolName());
+            RemoveTool(tool);
+            ScpToolManager.GetRef().AddTool(tool);
+        }
+    }
 }

@@ -139,6 +139,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		ScpEntityManager.Reset();
 		
 		ScpLevelManager.CreateLevel(compositeDesignKeyInfos.GetCompositeDesignName() + " Level");
+		GetComponent<ScpCompositeDesignEditorToolManager>().CreateTools();
 		SetupTools();
 		
 		CreateExampleWalls();
