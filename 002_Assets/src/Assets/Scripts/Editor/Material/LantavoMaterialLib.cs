@@ -158,7 +158,7 @@ public class ScpMaterialLib : ScpLib
         string[] materialTextureNames = GetMaterialTextureNames(IsTessellationMaterial(material));
         for (int i = 0; i < materialTextureNames.Length; i++)
         {
-            material.SetTexture(materialTextureNames[i], textures[i]);
+            material.SetTexture(materialTextureNames[i], textures[Mathf.Min(i, textures.Length - 1)]);
         }
     }
     public Texture2D[] GetMaterialTextures(Material material)

@@ -376,14 +376,13 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 
 	public void OnTextureSelected(ChangeEvent<string> evt)
 	{
-		EndEditingBorder();
-
 		ScpMaterialLibElement libElement = ScpLibManager.GetLibOfType<ScpMaterialLib>().GetMaterialLibElementByName(evt.newValue);
 		if (libElement == null)
 			return;
 
 		currentMaterialID = libElement.GetElementID();
 		selectedTextureItemID = -1;
+		EndEditingBorder();
 
 		RefreshTextureItemsList();
 		RefreshTextureItemsBordersList();
