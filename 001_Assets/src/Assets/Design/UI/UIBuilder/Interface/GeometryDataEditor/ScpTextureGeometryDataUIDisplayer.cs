@@ -178,12 +178,12 @@ public class ScpTextureGeometryDataUIDisplayer : ScpUIDisplayer
 
         if (standardTileMesh != null && standardTileMesh.gameObject != null)
         {
-            Destroy(standardTileMesh.gameObject);
+            standardTileMesh.gameObject.SetActive(false);
         }
         
         if (tessellatedTileMesh != null && tessellatedTileMesh.gameObject != null)
         {
-            Destroy(tessellatedTileMesh.gameObject);
+            tessellatedTileMesh.gameObject.SetActive(false);
         }
 
         saveButton.clickable.clicked -= OnSaveButtonClicked;
