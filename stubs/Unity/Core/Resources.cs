@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine.UIElements;
 
 namespace UnityEngine
@@ -149,6 +150,7 @@ namespace UnityEngine
                 case ".jpg":
                 case ".jpeg":
                     Texture2D texture = sprite ? (Texture2D)LoadFile(assetPath, file, extension, typeof(Texture2D)) : LoadTexture(file);
+                    texture.HostResourcePath = assetPath;
                     loaded = sprite ? Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : texture;
                     break;
                 case ".uxml":
@@ -158,7 +160,7 @@ namespace UnityEngine
                     loaded = Material.HostLoad(file);
                     break;
                 case ".prefab":
-                    return Placeholder(assetPath, file);
+                    return Placeholder(assetPath, File.ReadAllText(file));
                 default:
                     return null;
             }
@@ -177,9 +179,10 @@ namespace UnityEngine
             return texture;
         }
 
-        // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path.
-        // Of a .prefab file (Unity YAML) only the layer ("m_Layer: N") and a default "BoxCollider:" are read.
-        private static GameObject Placeholder(string assetPath, string file = null)
+        // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path. Of a prefab file shipped
+        // in Resources (Unity YAML) the layer is read ("m_Layer: 6"); one with a "BoxCollider:" (a handle's visual) gets a unit box
+        // collider, any other (a design item's art) stands as a unit box standing on the origin, with a mesh, a material and a collider.
+        private static GameObject Placeholder(string assetPath, string shippedPrefab = null)
         {
             string key = "prefab|" + assetPath;
             if (cache.TryGetValue(key, out (Object asset, DateTime stamp) cached) && cached.asset != null)
@@ -188,15 +191,28 @@ namespace UnityEngine
             }
             int slash = assetPath.LastIndexOf('/');
             GameObject go = new GameObject(slash < 0 ? assetPath : assetPath.Substring(slash + 1), true);
-            string text = file != null ? File.ReadAllText(file) : "";
-            System.Text.RegularExpressions.Match layer = System.Text.RegularExpressions.Regex.Match(text, @"m_Layer: (\d+)");
-            if (layer.Success)
-            {
-                go.layer = int.Parse(layer.Groups[1].Value);
-            }
-            if (text.Contains("BoxCollider:"))
+            Match layer = Regex.Match(shippedPrefab ?? "", "m_Layer: (\\d+)");
+            go.layer = layer.Success ? int.Parse(layer.Groups[1].Value) : 0;
+            if (shippedPrefab != null && shippedPrefab.Contains("BoxCollider:"))
             {
                 go.AddComponent<BoxCollider>();
+            }
+            else if (shippedPrefab != null)
+            {
+                GameObject box = new GameObject("Box", true);
+                box.layer = go.layer;
+                box.transform.SetParent(go.transform);
+                Mesh mesh = new Mesh();
+                List<Vector3> corners = new List<Vector3>();
+                for (int corner = 0; corner < 8; corner++)
+                {
+                    corners.Add(new Vector3((corner & 1) - 0.5f, (corner >> 1) & 1, ((corner >> 2) & 1) - 0.5f));
+                }
+                mesh.vertices = corners.ToArray();
+                mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+                box.AddComponent<MeshFilter>().sharedMesh = mesh;
+                box.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                box.AddComponent<BoxCollider>();
             }
             cache[key] = (go, default);
             return go;

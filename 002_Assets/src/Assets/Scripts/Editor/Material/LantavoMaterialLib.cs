@@ -158,7 +158,7 @@ public class ScpMaterialLib : ScpLib
         string[] materialTextureNames = GetMaterialTextureNames(IsTessellationMaterial(material));
         for (int i = 0; i < materialTextureNames.Length; i++)
         {
-            material.SetTexture(materialTextureNames[i], textures[i]);
+            material.SetTexture(materialTextureNames[i], textures[Mathf.Min(i, textures.Length - 1)]);
         }
     }
     public Texture2D[] GetMaterialTextures(Material material)
@@ -242,6 +242,9 @@ public class ScpMaterialLib : ScpLib
     }
     public void SaveMaterial(Material materialToSave)
     {
+#if UNITY_EDITOR
+        UnityEditor.AssetDatabase.CreateAsset(materialToSave, "Assets/Resources/MegaTextures/Materials/" + materialToSave.name + ".mat");
+#endif
     }
     public (ScpMaterialLibElement, ScpMaterialLibElement) CreateMaterialLibElementsFromTextures(string materialName, Texture2D[] textures)
     {
