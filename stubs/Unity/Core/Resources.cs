@@ -158,7 +158,7 @@ namespace UnityEngine
                     loaded = Material.HostLoad(file);
                     break;
                 case ".prefab":
-                    return Placeholder(assetPath);
+                    return Placeholder(assetPath, true);
                 default:
                     return null;
             }
@@ -177,8 +177,9 @@ namespace UnityEngine
             return texture;
         }
 
-        // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path.
-        private static GameObject Placeholder(string assetPath)
+        // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path. A prefab file shipped
+        // in Resources (a design item's art) stands as a unit box standing on the origin, with a mesh and a material.
+        private static GameObject Placeholder(string assetPath, bool isShippedArt = false)
         {
             string key = "prefab|" + assetPath;
             if (cache.TryGetValue(key, out (Object asset, DateTime stamp) cached) && cached.asset != null)
@@ -187,6 +188,21 @@ namespace UnityEngine
             }
             int slash = assetPath.LastIndexOf('/');
             GameObject go = new GameObject(slash < 0 ? assetPath : assetPath.Substring(slash + 1), true);
+            if (isShippedArt)
+            {
+                GameObject box = new GameObject("Box", true);
+                box.transform.SetParent(go.transform);
+                Mesh mesh = new Mesh();
+                List<Vector3> corners = new List<Vector3>();
+                for (int corner = 0; corner < 8; corner++)
+                {
+                    corners.Add(new Vector3((corner & 1) - 0.5f, (corner >> 1) & 1, ((corner >> 2) & 1) - 0.5f));
+                }
+                mesh.vertices = corners.ToArray();
+                mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+                box.AddComponent<MeshFilter>().sharedMesh = mesh;
+                box.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            }
             cache[key] = (go, default);
             return go;
         }

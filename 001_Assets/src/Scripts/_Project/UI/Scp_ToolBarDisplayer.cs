@@ -59,7 +59,9 @@ public class ScpToolBarDisplayer : ScpUIDisplayer
         { EToolName.OPENING, "Icon_Opening" },
         { EToolName.FLOOR, "Icon_Floor" },
         { EToolName.STAIR, "Icon_Stair" },
-        { EToolName.PROPS, "Icon_Object" }
+        { EToolName.PROPS, "Icon_Object" },
+        { EToolName.FREE_COLUMN, "Icon_Column" },
+        { EToolName.ROOF, "Icon_Roof" }
     };
 
     private Dictionary<EToolName, List<ScpSubTool>> secondaryToolIconsClasses = new Dictionary<EToolName, List<ScpSubTool>>()
