@@ -44,6 +44,11 @@ namespace BuildingEditorPlayer
             {
                 return null;
             }
+            if (type == typeof(System.Collections.Generic.List<Color>))
+            {
+                // a colour sequence (the roof tool's room colours)
+                return new System.Collections.Generic.List<Color> { Color.red, Color.green, Color.blue, Color.yellow };
+            }
             if (typeof(IList).IsAssignableFrom(type) && !type.IsArray)
             {
                 return Activator.CreateInstance(type);
