@@ -1,13 +1,128 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
 namespace BuildingEditor.Tests
 {
+    // Columns, stairs, roofs and props placed from the toolbar, then the rules they rest on.
     public class ColumnStairRoofTests
     {
+        private const string FourWalls = "frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\n" +
+            "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\n" +
+            "point 0 0 3\nframe\ntap LEFT_CLICK\npoint 0 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe\n";
+
+        private const string Column = "frame 3\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\n" +
+            "point 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\n";
+
+        private static string[] Meshes(string screen, string type)
+        {
+            return Regex.Matches(screen, type + " \"[^\"]*\" id -?\\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        private static string Level(TestEditor editor)
+        {
+            return File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json"));
+        }
+
+        //-------------- JOBS --------------
+
+        [Fact]
+        public void TwoClicksPlaceAFreeColumnOfStackedElements()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] elements = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
+
+            Assert.True(elements.Length >= 2);
+            Assert.All(elements, size => Assert.StartsWith("0.2, 0.2, ", size));
+            Assert.Matches("\"_freeColumnKeyInfosArray\":\\[\\{\"entityID\":\\d+", Level(editor));
+        }
+
+        [Fact]
+        public void ThreeClicksDrawAStairUpToTheNextFloorWithStepsFromItsHeight()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\nclick .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npoint 0.5 0 1\nframe\ntap LEFT_CLICK\n" +
+                "point 3.5 2.5 1\nframe\ntap LEFT_CLICK\npoint 3.5 2.5 2\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
+            Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+
+            // 2.5 m with the preset's 0.18 m steps: 14 steps, a riser and a tread each (+ left, right, back, bottom closures)
+            ScpStair stair = Object.FindObjectOfType<ScpStair>();
+            Assert.Equal(14 * 2 + 4, stair.GetSurfaceObjects().Count);
+            stair.SetOverridenStepHeight(0.5f);
+            editor.Run("frame");
+            Assert.Equal(5 * 2 + 4, stair.GetSurfaceObjects().Count);
+            stair.SetOverridenStepHeight(0.3f);
+            editor.Run("frame");
+            Assert.Equal(9 * 2 + 4, stair.GetSurfaceObjects().Count);
+        }
+
+        [Fact]
+        public void AutomaticRoofCoversThePickedRoomOnItsSkeleton()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\n" +
+                "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
+
+            Assert.Contains("\"roof_top_point_0\" id -1 at (1.5, 4.5, 1.5)", screen);
+            Assert.Contains("\"roof_top_point_1\" id -1 at (2.5, 4.5, 1.5)", screen);
+            Assert.Contains("\"exceeding_distance_handle_0\" id -1 at (2, 2.5, -0.5)", screen);
+            Assert.Equal(8, Regex.Matches(screen, "ScpSurfaceObject \"SurfaceObject \\d+\"").Count);
+            Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+        }
+
+        [Fact(Skip = "blocked: GeometryHelper.IsPointInsidePolygon(..., true) counts the border as outside, so ScpRoofBuilder's diagonals and the surface clipping fail (issue 7 owns GeometryHelper)")]
+        public void ManualRoofTakesTheRidgeDrawnInsideThePickedRoom()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Roof_Tool\nframe 2\n" +
+                "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe\n" +
+                "point 1 5 1.5\nframe 2\ntap LEFT_CLICK\npoint 3 5 1.5\nframe 2\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
+
+            Assert.Contains("\"roof_top_point_0\" id -1 at (1, 5, 1.5)", screen);
+            Assert.Contains("\"roof_top_point_1\" id -1 at (3, 5, 1.5)", screen);
+            Assert.Contains("mesh (5, 2.5, 2)", screen);
+            Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+        }
+
+        [Fact]
+        public void PropFollowsTheMouseTurnsWithRAndIsPlacedByAClick()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\n" +
+                "press R\nframe 15\nrelease R\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+
+            Assert.Matches("ScpPropsInstance \"PropsInstance\\d+\" id \\d+ at \\(6, 0, -2\\) mesh \\(1.41, 1, 1.41\\)", screen);
+            Assert.Matches("\"_designItemID\":3,.*\"_relativeRotation\":\\{\"x\":0.0,\"y\":45.0", Level(editor));
+        }
+
         //-------------- RULES --------------
+
+        [Fact]
+        public void ColumnElementsArePickedByTheGenerationSeed()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] first = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
+            using (TestEditor restarted = new TestEditor(editor.Folder))
+            {
+                Assert.Equal(first, Meshes(restarted.Run("frame 3\nscreen"), "ScpColumnElementInstance"));
+                Assert.NotEqual(first, Meshes(restarted.Run("key Space\nframe 2\nscreen"), "ScpColumnElementInstance"));
+            }
+        }
+
+        [Fact]
+        public void PropsTurnAt180DegreesASecondAnd45WithShift()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\n" +
+                "press SHIFT\npress T\nframe 20\nrelease T\nrelease SHIFT\nframe\ntap LEFT_CLICK\nframe 3");
+
+            Assert.Matches("\"_relativeRotation\":\\{\"x\":0.0,\"y\":-15.0", Level(editor));
+        }
 
         [Fact]
         public void AutomaticRoofHasRidgesAndHipsOnTheStraightSkeleton()

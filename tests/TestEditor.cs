@@ -116,7 +116,10 @@ namespace BuildingEditor.Tests
             {
                 if (field.IsInitOnly)
                 {
-                    (field.GetValue(null) as IList)?.Clear();
+                    if (field.GetValue(null) is IList list && !list.IsFixedSize)
+                    {
+                        list.Clear();
+                    }
                     (field.GetValue(null) as IDictionary)?.Clear();
                     continue;
                 }

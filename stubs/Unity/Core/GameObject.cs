@@ -225,9 +225,12 @@ namespace UnityEngine
             return GetComponentInChildren<T>(false);
         }
 
+        // Searching children, a prefab asset counts as active, as in Unity (where prefab.GetComponentInChildren finds its parts).
+        private bool activeForSearch => !isDestroyed && activeSelfFlag && (transformComponent.parentTransform == null || transformComponent.parentTransform.gameObject.activeForSearch);
+
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!includeInactive && !activeForSearch)
             {
                 return default;
             }
@@ -267,7 +270,7 @@ namespace UnityEngine
 
         private void AddInChildren<T>(List<T> result, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!includeInactive && !activeForSearch)
             {
                 return;
             }
