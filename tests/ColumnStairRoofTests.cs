@@ -38,6 +38,10 @@ namespace BuildingEditor.Tests
             Assert.True(elements.Length >= 2);
             Assert.All(elements, size => Assert.StartsWith("0.2, 0.2, ", size));
             Assert.Matches("\"_freeColumnKeyInfosArray\":\\[\\{\"entityID\":\\d+", Level(editor));
+
+            editor.Run("tap CANCEL\npoint 6 0 -1\nframe\ntap LEFT_CLICK\nframe\ntap DELETE\nframe 2");
+            Assert.Empty(Meshes(editor.Screen(), "ScpColumnElementInstance"));
+            Assert.Equal(elements, Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
         }
 
         [Fact]

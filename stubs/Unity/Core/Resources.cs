@@ -178,7 +178,7 @@ namespace UnityEngine
         }
 
         // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path. A prefab file shipped
-        // in Resources (a design item's art) stands as a unit box standing on the origin, with a mesh and a material.
+        // in Resources (a design item's art) stands as a unit box standing on the origin, with a mesh, a material and a collider.
         private static GameObject Placeholder(string assetPath, bool isShippedArt = false)
         {
             string key = "prefab|" + assetPath;
@@ -202,6 +202,7 @@ namespace UnityEngine
                 mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
                 box.AddComponent<MeshFilter>().sharedMesh = mesh;
                 box.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                box.AddComponent<BoxCollider>();
             }
             cache[key] = (go, default);
             return go;
