@@ -256,6 +256,10 @@ public class ScpSimpleColumnGizmo : ScpGizmo
         Vector3 midHandlePosition = midHandleWP.GetWorldPosition();
 
         Vector3 offset = mainSegment.GetPointB().GetWorldPosition() - mainSegment.GetPointA().GetWorldPosition();
+        if (simpleColumn.GetPlacementMode() != EColumnPlacementMode.VERTICAL_WALL)
+        {
+            midHandlePosition -= offset / 2;
+        }
 
         mainSegment.GetPointA().SetWorldPosition(midHandlePosition);
         mainSegment.GetPointB().SetWorldPosition(midHandlePosition + offset);
