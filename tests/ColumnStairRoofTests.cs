@@ -53,6 +53,8 @@ namespace BuildingEditor.Tests
 
             Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
             Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+            Assert.DoesNotContain("ScpStair ", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpStair ", editor.Run("tap UNDO\nframe 3\nscreen"));
 
             // 2.5 m with the preset's 0.18 m steps: 14 steps, a riser and a tread each (+ left, right, back, bottom closures)
             ScpStair stair = Object.FindObjectOfType<ScpStair>();
@@ -77,6 +79,9 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"exceeding_distance_handle_0\" id -1 at (2, 2.5, -0.5)", screen);
             Assert.Equal(8, Regex.Matches(screen, "ScpSurfaceObject \"SurfaceObject \\d+\"").Count);
             Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+
+            Assert.DoesNotContain("ScpRoof ", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpRoof ", editor.Run("tap UNDO\nframe 3\nscreen"));
         }
 
         [Fact(Skip = "blocked: GeometryHelper.IsPointInsidePolygon(..., true) counts the border as outside, so ScpRoofBuilder's diagonals and the surface clipping fail (issue 7 owns GeometryHelper)")]
