@@ -258,7 +258,7 @@ public class ScpRoofGizmo : ScpGizmo
             if (segments.Count == 1)
             {
                 ScpWorldPoint roofTopPointCopy = roofTopPoint.Clone();
-                roofTopPoints.Add(roofTopPointCopy);
+                roofTopPointsHandles.Add(roofTopPointCopy);
 
                 // Instantiate roof top point gizmo
                 ScpWorldPointGizmo wallTopPointGizmo = roofTopPointCopy.InitializeGizmo(GetToolOwner(), this.visualParams.roofTopSegmentsVisualParams.pointAVisualParams, EGizmoMode.ACTIVE, new List<ScpPositionConstraint>(), null, true, base.transform, "roof_top_point_" + wpIndex.ToString());

@@ -71,6 +71,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
                                                 )
     {
         this.bottomBorderSegments = bottomBorderSegments;
+        _bottomBorderPoints = null;
 
         if (!HasBeenInitialized())
             return;
@@ -360,6 +361,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
         else            // not custom generated
         {
             roofTopSegments = null;
+            roofTopPoint    = null;
         }
     }
 
@@ -794,7 +796,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
     {
         // use ScpWorldPoints
         List<ScpWorldPoint> worldPoints = new List<ScpWorldPoint>();
-        Vector3 thicknessTranslation = dir * roofPreset.GetRoofThickness() / 2;
+        Vector3 thicknessTranslation = dir * correspondingPreset.GetRoofThickness() / 2;
         Vector3 center = Vector3.zero;
         foreach (ScpWorldPoint point in surface.GetBorderPoints())
         {
