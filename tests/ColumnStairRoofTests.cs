@@ -48,8 +48,8 @@ namespace BuildingEditor.Tests
         public void ThreeClicksDrawAStairUpToTheNextFloorWithStepsFromItsHeight()
         {
             using TestEditor editor = new TestEditor();
-            string screen = editor.Run("frame 3\nclick .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npoint 0.5 0 1\nframe\ntap LEFT_CLICK\n" +
-                "point 3.5 2.5 1\nframe\ntap LEFT_CLICK\npoint 3.5 2.5 2\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            string screen = editor.Run("frame 3\nclick .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +
+                "point 3 2.5 0\nframe\ntap LEFT_CLICK\npoint 3 2.5 1\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
 
             Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
             Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));

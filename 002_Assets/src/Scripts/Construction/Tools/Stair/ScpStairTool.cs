@@ -511,7 +511,7 @@ public class ScpStairTool : ScpTool
         widthSegmentPreview.GetGizmo().SetGizmoMode(EGizmoMode.DISABLED);
         
         if (previewSegmentsPoints[0].GetWorldPosition().AlmostEqual(previewSegmentsPoints[1].GetWorldPosition())
-        || previewSegmentsPoints[2].GetWorldPosition().AlmostEqual(previewSegmentsPoints[0].GetWorldPosition()))
+        || (stairCreationMode == EStairCreationMode.TWO_STEP && previewSegmentsPoints[2].GetWorldPosition().AlmostEqual(previewSegmentsPoints[0].GetWorldPosition())))
         {
             CancelEntityCreation();
             return true;
