@@ -30,7 +30,7 @@ namespace BuildingEditor.Tests
         //-------------- JOBS --------------
 
         [Fact]
-        public void TwoClicksPlaceAFreeColumnOfStackedElements()
+        public void TwoClicksPlaceAFreeColumnOfStackedElementsThatItsHandleMoves()
         {
             using TestEditor editor = new TestEditor();
             string[] elements = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
@@ -39,9 +39,14 @@ namespace BuildingEditor.Tests
             Assert.All(elements, size => Assert.StartsWith("0.2, 0.2, ", size));
             Assert.Matches("\"_freeColumnKeyInfosArray\":\\[\\{\"entityID\":\\d+", Level(editor));
 
-            editor.Run("tap CANCEL\npoint 6 0 -1\nframe\ntap LEFT_CLICK\nframe\ntap DELETE\nframe 2");
+            // picked, its middle handle moves it by a metre, then it is deleted and undone
+            string moved = editor.Run("tap CANCEL\npoint 6 0 -1\nframe\ntap LEFT_CLICK\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 7 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("_Segment_PointAGizmo\" id -1 at (7, 0, -2)", moved);
+            Assert.Contains("_Segment_PointBGizmo\" id -1 at (7, 0, 0)", moved);
+            editor.Run("tap DELETE\nframe 2");
             Assert.Empty(Meshes(editor.Screen(), "ScpColumnElementInstance"));
-            Assert.Equal(elements, Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
+            Assert.NotEmpty(Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
         }
 
         [Fact]

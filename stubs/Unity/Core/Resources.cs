@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine.UIElements;
 
 namespace UnityEngine
@@ -158,7 +159,7 @@ namespace UnityEngine
                     loaded = Material.HostLoad(file);
                     break;
                 case ".prefab":
-                    return Placeholder(assetPath, true);
+                    return Placeholder(assetPath, File.ReadAllText(file));
                 default:
                     return null;
             }
@@ -178,8 +179,9 @@ namespace UnityEngine
         }
 
         // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path. A prefab file shipped
-        // in Resources (a design item's art) stands as a unit box standing on the origin, with a mesh, a material and a collider.
-        private static GameObject Placeholder(string assetPath, bool isShippedArt = false)
+        // in Resources (a design item's art, a handle's visual) stands as a unit box standing on the origin, with a mesh, a material
+        // and a collider, on the layer its text names as a Unity prefab does ("m_Layer: 6").
+        private static GameObject Placeholder(string assetPath, string shippedPrefab = null)
         {
             string key = "prefab|" + assetPath;
             if (cache.TryGetValue(key, out (Object asset, DateTime stamp) cached) && cached.asset != null)
@@ -188,9 +190,11 @@ namespace UnityEngine
             }
             int slash = assetPath.LastIndexOf('/');
             GameObject go = new GameObject(slash < 0 ? assetPath : assetPath.Substring(slash + 1), true);
-            if (isShippedArt)
+            if (shippedPrefab != null)
             {
                 GameObject box = new GameObject("Box", true);
+                Match layer = Regex.Match(shippedPrefab, "m_Layer: (\\d+)");
+                go.layer = box.layer = layer.Success ? int.Parse(layer.Groups[1].Value) : 0;
                 box.transform.SetParent(go.transform);
                 Mesh mesh = new Mesh();
                 List<Vector3> corners = new List<Vector3>();
