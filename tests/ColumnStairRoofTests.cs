@@ -112,6 +112,12 @@ namespace BuildingEditor.Tests
 
             Assert.Matches("ScpPropsInstance \"PropsInstance\\d+\" id \\d+ at \\(6, 0, -2\\) mesh \\(1.41, 1, 1.41\\)", screen);
             Assert.Matches("\"_designItemID\":3,.*\"_relativeRotation\":\\{\"x\":0.0,\"y\":45.0", Level(editor));
+
+            // its anchor handle moves it; deleted and undone
+            Assert.Matches("ScpPropsInstance \"PropsInstance\\d+\" id \\d+ at \\(6, 0, -3\\)", editor.Run("tap CANCEL\nframe\npoint 6 0 -2\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 6 0 -3\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.DoesNotContain("ScpPropsInstance \"PropsInstance", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpPropsInstance \"PropsInstance", editor.Run("tap UNDO\nframe 3\nscreen"));
         }
 
         //-------------- RULES --------------
