@@ -58,6 +58,9 @@ namespace BuildingEditor.Tests
 
             Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
             Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+            // its top end handle lengthens it by a metre; deleted and undone
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(4, 2.5, ", editor.Run("point 3 2.5 0\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 4 2.5 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             Assert.DoesNotContain("ScpStair ", editor.Run("tap DELETE\nframe 2\nscreen"));
             Assert.Contains("ScpStair ", editor.Run("tap UNDO\nframe 3\nscreen"));
 
