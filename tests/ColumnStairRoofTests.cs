@@ -92,7 +92,7 @@ namespace BuildingEditor.Tests
             Assert.Contains("ScpRoof ", editor.Run("tap UNDO\nframe 3\nscreen"));
         }
 
-        [Fact(Skip = "blocked: GeometryHelper.IsPointInsidePolygon(..., true) counts the border as outside, so ScpRoofBuilder's diagonals and the surface clipping fail (issue 7 owns GeometryHelper)")]
+        [Fact(Skip = "blocked: GeometryHelper.IsPointInsidePolygon(..., true) counts the border as outside, so ScpRoofBuilder's diagonals and the surface clipping fail (issue 7 owns GeometryHelper); passes with the border counted inside")]
         public void ManualRoofTakesTheRidgeDrawnInsideThePickedRoom()
         {
             using TestEditor editor = new TestEditor();
@@ -103,6 +103,10 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"roof_top_point_0\" id -1 at (1, 5, 1.5)", screen);
             Assert.Contains("\"roof_top_point_1\" id -1 at (3, 5, 1.5)", screen);
             Assert.Contains("mesh (5, 2.5, 2)", screen);
+
+            // the height handle of a ridge end raises that end by a metre
+            Assert.Contains("\"roof_top_point_0\" id -1 at (1, 6, 1.5)", editor.Run("point 1 5.3 1.5\nframe\npress LEFT_CLICK\nframe\n" +
+                "point 1 6.3 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
         }
 
