@@ -10,9 +10,10 @@ namespace BuildingEditor.Tests
     // Columns, stairs, roofs and props placed from the toolbar, then the rules they rest on.
     public class ColumnStairRoofTests
     {
+        // drawn clockwise seen from above: the roof gizmo's overhang handles point outward for a clockwise outline
         private const string FourWalls = "frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\n" +
-            "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\n" +
-            "point 0 0 3\nframe\ntap LEFT_CLICK\npoint 0 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe\n";
+            "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 0 0 3\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\n" +
+            "point 4 0 0\nframe\ntap LEFT_CLICK\npoint 0 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe\n";
 
         private const string Column = "frame 3\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\n" +
             "point 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\n";
@@ -82,12 +83,15 @@ namespace BuildingEditor.Tests
             string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\n" +
                 "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
 
-            Assert.Contains("\"roof_top_point_0\" id -1 at (1.5, 4.5, 1.5)", screen);
-            Assert.Contains("\"roof_top_point_1\" id -1 at (2.5, 4.5, 1.5)", screen);
-            Assert.Contains("\"exceeding_distance_handle_0\" id -1 at (2, 2.5, -0.5)", screen);
+            Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(1.5, 4.5, 1.5\\)", screen);
+            Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(2.5, 4.5, 1.5\\)", screen);
+            Assert.Contains("\"exceeding_distance_handle_3\" id -1 at (2, 2.5, -0.5)", screen);
             Assert.Equal(8, Regex.Matches(screen, "ScpSurfaceObject \"SurfaceObject \\d+\"").Count);
             Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
 
+            // the overhang handle of the front side pulls it out to 1.5 m; deleted and undone
+            Assert.Contains("\"exceeding_distance_handle_3\" id -1 at (2, 2.5, -1.5)", editor.Run("point 2 2.5 -0.5\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 2 2.5 -1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             Assert.DoesNotContain("ScpRoof ", editor.Run("tap DELETE\nframe 2\nscreen"));
             Assert.Contains("ScpRoof ", editor.Run("tap UNDO\nframe 3\nscreen"));
         }
