@@ -138,13 +138,13 @@ namespace BuildingEditor.Tests
 
             string screen = editor.Run("frame 3\nscreen");
             Assert.Equal(".../All Assets", PathBar(screen));
-            Assert.Equal("Floors Medias Surface Wall", Cards(screen));
+            Assert.Equal("Floors Objects Surface Wall Stair", Cards(screen));
 
             screen = editor.Run("click Button_Container_Library_Card 1\nframe\nscreen");
             Assert.Equal(".../All Assets/Floors", PathBar(screen));
             Assert.Equal("Floor", Cards(screen));
             Assert.Matches("IconButton_Actif\\s+VisualElement ToolButton_Icon .Icon_Floor\n", editor.Run("click Button_Container_Library_Card 1\nframe\nscreen"));
-            Assert.Equal("Floors Medias Surface Wall", Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
+            Assert.Equal("Floors Objects Surface Wall Stair", Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
             Assert.Equal("All Assets", Cards(editor.Run("click Button_Library_Path_Label 1\nframe\nscreen")));
 
             screen = editor.Run("click Button_Container_Library_Card 1\nframe\nclick Button_Container_Library_Card 3\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    // Columns, stairs, roofs and props placed from the toolbar, then the rules they rest on.
+    public class ColumnStairRoofTests
+    {
+        // drawn clockwise seen from above: the roof gizmo's overhang handles point outward for a clockwise outline
+        private const string FourWalls = "frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\n" +
+            "point 0 0 0\nframe\ntap LEFT_CLICK\npoint 0 0 3\nframe\ntap LEFT_CLICK\npoint 4 0 3\nframe\ntap LEFT_CLICK\n" +
+            "point 4 0 0\nframe\ntap LEFT_CLICK\npoint 0 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe\n";
+
+        private const string Column = "frame 3\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\n" +
+            "point 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\n";
+
+        private static string[] Meshes(string screen, string type)
+        {
+            return Regex.Matches(screen, type + " \"[^\"]*\" id -?\\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        private static string Level(TestEditor editor)
+        {
+            return File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json"));
+        }
+
+        //-------------- JOBS --------------
+
+        [Fact]
+        public void TwoClicksPlaceAFreeColumnOfStackedElementsThatItsHandleMoves()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] elements = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
+
+            Assert.True(elements.Length >= 2);
+            Assert.All(elements, size => Assert.StartsWith("0.2, 0.2, ", size));
+            Assert.Matches("\"_freeColumnKeyInfosArray\":\\[\\{\"entityID\":\\d+", Level(editor));
+
+            // picked, its middle handle moves it by a metre, then it is deleted and undone
+            string moved = editor.Run("tap CANCEL\npoint 6 0 -1\nframe\ntap LEFT_CLICK\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 7 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("_Segment_PointAGizmo\" id -1 at (7, 0, -2)", moved);
+            Assert.Contains("_Segment_PointBGizmo\" id -1 at (7, 0, 0)", moved);
+            editor.Run("tap DELETE\nframe 2");
+            Assert.Empty(Meshes(editor.Screen(), "ScpColumnElementInstance"));
+            Assert.NotEmpty(Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
+        }
+
+        [Fact]
+        public void ThreeClicksDrawAStairUpToTheNextFloorWithStepsFromItsHeight()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\nclick .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +
+                "point 3 2.5 0\nframe\ntap LEFT_CLICK\npoint 3 2.5 1\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
+            Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+            // its top end handle lengthens it by a metre; deleted and undone
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(4, 2.5, ", editor.Run("point 3 2.5 0\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 4 2.5 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.DoesNotContain("ScpStair ", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpStair ", editor.Run("tap UNDO\nframe 3\nscreen"));
+
+            // 2.5 m with the preset's 0.18 m steps: 14 steps, a riser and a tread each (+ left, right, back, bottom closures)
+            ScpStair stair = Object.FindObjectOfType<ScpStair>();
+            Assert.Equal(14 * 2 + 4, stair.GetSurfaceObjects().Count);
+            stair.SetOverridenStepHeight(0.5f);
+            editor.Run("frame");
+            Assert.Equal(5 * 2 + 4, stair.GetSurfaceObjects().Count);
+            stair.SetOverridenStepHeight(0.3f);
+            editor.Run("frame");
+            Assert.Equal(9 * 2 + 4, stair.GetSurfaceObjects().Count);
+        }
+
+        [Fact]
+        public void AutomaticRoofCoversThePickedRoomOnItsSkeleton()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\n" +
+                "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
+
+            Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(1.5, 4.5, 1.5\\)", screen);
+            Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(2.5, 4.5, 1.5\\)", screen);
+            Assert.Contains("\"exceeding_distance_handle_3\" id -1 at (2, 2.5, -0.5)", screen);
+            Assert.Equal(8, Regex.Matches(screen, "ScpSurfaceObject \"SurfaceObject \\d+\"").Count);
+            Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+
+            // the overhang handle of the front side pulls it out to 1.5 m; deleted and undone
+            Assert.Contains("\"exceeding_distance_handle_3\" id -1 at (2, 2.5, -1.5)", editor.Run("point 2 2.5 -0.5\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 2 2.5 -1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.DoesNotContain("ScpRoof ", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpRoof ", editor.Run("tap UNDO\nframe 3\nscreen"));
+        }
+
+        [Fact]
+        public void ManualRoofTakesTheRidgeDrawnInsideThePickedRoom()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Roof_Tool\nframe 2\n" +
+                "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe\n" +
+                "point 1 5 1.5\nframe 2\ntap LEFT_CLICK\npoint 3 5 1.5\nframe 2\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
+
+            Assert.Contains("\"roof_top_point_0\" id -1 at (1, 5, 1.5)", screen);
+            Assert.Contains("\"roof_top_point_1\" id -1 at (3, 5, 1.5)", screen);
+            Assert.Contains("mesh (5, 2.5, 2)", screen);
+
+            // the height handle of a ridge end raises that end by a metre
+            Assert.Contains("\"roof_top_point_0\" id -1 at (1, 6, 1.5)", editor.Run("point 1 5.3 1.5\nframe\npress LEFT_CLICK\nframe\n" +
+                "point 1 6.3 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.Matches("\"roofKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
+        }
+
+        [Fact]
+        public void PropFollowsTheMouseTurnsWithRAndIsPlacedByAClick()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\n" +
+                "press R\nframe 15\nrelease R\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+
+            Assert.Matches("ScpPropsInstance \"PropsInstance\\d+\" id \\d+ at \\(6, 0, -2\\) mesh \\(1.41, 1, 1.41\\)", screen);
+            Assert.Matches("\"_designItemID\":3,.*\"_relativeRotation\":\\{\"x\":0.0,\"y\":45.0", Level(editor));
+
+            // its anchor handle moves it; deleted and undone
+            Assert.Matches("ScpPropsInstance \"PropsInstance\\d+\" id \\d+ at \\(6, 0, -3\\)", editor.Run("tap CANCEL\nframe\npoint 6 0 -2\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 6 0 -3\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.DoesNotContain("ScpPropsInstance \"PropsInstance", editor.Run("tap DELETE\nframe 2\nscreen"));
+            Assert.Contains("ScpPropsInstance \"PropsInstance", editor.Run("tap UNDO\nframe 3\nscreen"));
+        }
+
+        //-------------- RULES --------------
+
+        [Fact]
+        public void ColumnElementsArePickedByTheGenerationSeed()
+        {
+            using TestEditor editor = new TestEditor();
+            string[] first = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
+            using (TestEditor restarted = new TestEditor(editor.Folder))
+            {
+                Assert.Equal(first, Meshes(restarted.Run("frame 3\nscreen"), "ScpColumnElementInstance"));
+                Assert.NotEqual(first, Meshes(restarted.Run("key Space\nframe 2\nscreen"), "ScpColumnElementInstance"));
+            }
+        }
+
+        [Fact]
+        public void PropsTurnAt180DegreesASecondAnd45WithShift()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\n" +
+                "press SHIFT\npress T\nframe 20\nrelease T\nrelease SHIFT\nframe\ntap LEFT_CLICK\nframe 3");
+
+            Assert.Matches("\"_relativeRotation\":\\{\"x\":0.0,\"y\":-15.0", Level(editor));
+        }
+
+        [Fact]
+        public void AutomaticRoofHasRidgesAndHipsOnTheStraightSkeleton()
+        {
+            using TestEditor editor = new TestEditor();
+            string Roof(params float[] outline)
+            {
+                List<ScpWorldPoint> points = new List<ScpWorldPoint>();
+                for (int i = 0; i < outline.Length; i += 2)
+                {
+                    points.Add(ScpWorldPoint.CreateWorld(new Vector3(outline[i], 2.5f, outline[i + 1])));
+                }
+                ScpRoofBuildingData data = ScpRoofBuilder.AutoGenerateRoofBuildingDataFromBottomPoints(points);
+                string Segments(List<Scp3DSegment> segments) => string.Join(" ", segments.Select(s => s.GetPointA().GetWorldPosition() + "-" + s.GetPointB().GetWorldPosition()).OrderBy(s => s));
+                return $"ridges {Segments(data.roofTopSegments)} hips {data.linkingSegments.Count} faces {data.roofSurfaces.Count}";
+            }
+
+            Assert.Equal("ridges (1.50, 4.00, 1.50)-(2.50, 4.00, 1.50) hips 4 faces 4", Roof(0, 0, 4, 0, 4, 3, 0, 3));
+            Assert.Equal("ridges (1.00, 3.50, 1.00)-(1.00, 3.50, 3.00) (1.00, 3.50, 1.00)-(3.00, 3.50, 1.00) hips 6 faces 6", Roof(0, 0, 4, 0, 4, 2, 2, 2, 2, 4, 0, 4));
+        }
+    }
+}
