@@ -131,6 +131,22 @@ namespace BuildingEditor.Tests
             Assert.Contains("ScpPropsInstance \"PropsInstance", editor.Run("tap UNDO\nframe 3\nscreen"));
         }
 
+        [Fact]
+        public void DroppingRoofStairAndColumnPresetAssetsOnThemChangesTheirPreset()
+        {
+            // the library's root assets: Surface, Wall, Door, Window, Stair, Steep stair, Roof, RoofPreview, Column, Thick column
+            using TestEditor editor = new TestEditor();
+            editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\npoint 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\ntap ESCAPE\nframe\n" +
+                "click .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npoint 6 0 2\nframe\ntap LEFT_CLICK\npoint 9 2.5 2\nframe\ntap LEFT_CLICK\npoint 9 2.5 3\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe\n" +
+                Column + "tap ESCAPE\nframe\n");
+            editor.Run("point 2 4 1.5\nframe\ndrag Draggable 8 EditWindow_HoverTrigger\nframe 2\npoint 7.5 1.25 2.5\nframe\ndrag Draggable 6 EditWindow_HoverTrigger\nframe 2\n" +
+                "point 6 0.1 -1\nframe\ndrag Draggable 10 EditWindow_HoverTrigger\nframe 3");
+
+            Assert.Contains("\"roofPresetID\":4", Level(editor));
+            Assert.Contains("\"stairPresetID\":1", Level(editor));
+            Assert.Contains("\"columnPresetID\":4", Level(editor));
+        }
+
         //-------------- RULES --------------
 
         [Fact]

@@ -92,6 +92,12 @@ namespace BuildingEditor.Tests
             Assert.Equal(new[] { rows[2] }, SelectedRows(editor.Run("click Selection_Button 3\nframe\nscreen")));
             Assert.Equal(new[] { rows[2], rows[3] }, SelectedRows(editor.Run("keydown LeftShift\nclick Selection_Button 4\nkeyup LeftShift\nframe\nscreen")));
             Assert.Equal(new[] { rows[3] }, SelectedRows(editor.Run("click Selection_Button 3\nframe\nscreen")));
+
+            // a door cut into the first wall makes that wall a folder holding it; a prop goes in its design category's folder
+            string screen = editor.Run("click .Icon_Opening\nframe\nclick .Icon_Door_Tool\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3\n" +
+                "tap ESCAPE\nframe 2\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\nscreen");
+            Assert.Matches($"^NewLevel0 Floor 0 {rows[3]} {rows[2]} {rows[2]} Door\\d+ Objects PropsInstance\\d+ Floor -1$", string.Join(" ", Rows(screen)));
+            Assert.Matches($"Fold_Button_Image \\S+\\s+Button Selection_Button \"{rows[2]}\"[\\s\\S]+Fold_Button_Image \\S+\\s+Button Selection_Button \"Objects\"", screen);
         }
 
         [Fact]
@@ -128,6 +134,8 @@ namespace BuildingEditor.Tests
             Assert.Equal("4.15, 2.5, 0.3", Walls3D(editor.Run("click Button_UndoRedo 1\nframe 2\nscreen"))[0]);
         }
 
+        private const string RootCards = "Floors Objects Surface Wall Door Window Stair Steep stair Roof RoofPreview Column Thick column";
+
         [Fact]
         public void LibraryBrowsesFoldersStartsAToolAndDropsAssets()
         {
@@ -138,13 +146,13 @@ namespace BuildingEditor.Tests
 
             string screen = editor.Run("frame 3\nscreen");
             Assert.Equal(".../All Assets", PathBar(screen));
-            Assert.Equal("Floors Objects Surface Wall Stair", Cards(screen));
+            Assert.Equal(RootCards, Cards(screen));
 
             screen = editor.Run("click Button_Container_Library_Card 1\nframe\nscreen");
             Assert.Equal(".../All Assets/Floors", PathBar(screen));
             Assert.Equal("Floor", Cards(screen));
             Assert.Matches("IconButton_Actif\\s+VisualElement ToolButton_Icon .Icon_Floor\n", editor.Run("click Button_Container_Library_Card 1\nframe\nscreen"));
-            Assert.Equal("Floors Objects Surface Wall Stair", Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
+            Assert.Equal(RootCards, Cards(editor.Run("click Button_Library_Path_Label 2\nframe\nscreen")));
             Assert.Equal("All Assets", Cards(editor.Run("click Button_Library_Path_Label 1\nframe\nscreen")));
 
             screen = editor.Run("click Button_Container_Library_Card 1\nframe\nclick Button_Container_Library_Card 3\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\n" +
@@ -152,6 +160,16 @@ namespace BuildingEditor.Tests
             Assert.Equal(new[] { "Wall", "Surface", "Surface" }, Fillings(screen));
             Assert.Equal(new[] { "Wall", "Surface", "Wall" }, Fillings(editor.Run("drag Draggable 2 FrameSlot_Button 2\nframe\nscreen")));
             Assert.Equal(new[] { "Wall", "Wall", "Wall" }, Fillings(editor.Run("point 2 1 0\nframe\ndrag Draggable 2 EditWindow_HoverTrigger\nframe\nscreen")));
+
+            // door and window designs, stair, roof and column presets and design items each start their tool with that asset
+            string Start(int card) => editor.Run($"tap CANCEL\nframe\nclick Button_Container_Library_Card {card}\nframe\nscreen");
+            Assert.Contains("ScpDoor \"Door-1\"", Start(5));
+            Assert.Contains("ScpWindow \"Window-1\"", Start(6));
+            Assert.Contains("StairPreviewPoint0Gizmo", Start(8));
+            Assert.Matches("IconButton_Actif\\s+VisualElement ToolButton_Icon .Icon_Roof\n", Start(9));
+            Start(12);
+            Assert.Contains("mesh (0.3, 0.3, ", editor.Run("point 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\nscreen"));
+            Assert.Contains("ScpPropsInstance \"PropsPreview\"", editor.Run("tap CANCEL\nframe\nclick Button_Container_Library_Card 2\nframe\nclick Button_Container_Library_Card 1\nframe\nscreen"));
         }
 
         [Fact]

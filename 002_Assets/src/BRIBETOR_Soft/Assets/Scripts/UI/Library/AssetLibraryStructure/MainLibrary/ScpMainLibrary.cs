@@ -29,6 +29,8 @@ public class ScpMainLibrary : ScpAssetLibrary
 
         // Add Stair Presets
         AddStairPresetAssets(rootFolder, designCategoryFolders);
+        AddRoofPresetAssets(rootFolder);
+        AddColumnPresetAssets(rootFolder);
 
         // Get or create the folder of category 10 for design items
         ScpLibraryFolder mediasFolder = GetCorrespondingFolder(rootFolder, 10, null, designCategoryFolders);
