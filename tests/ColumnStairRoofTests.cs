@@ -59,9 +59,11 @@ namespace BuildingEditor.Tests
 
             Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\([^,]+, 2.5, ", screen);
             Assert.Matches("\"stairsKeyInfos\":\\[\\{\"entityID\":\\d+", Level(editor));
-            // its top end handle lengthens it by a metre; deleted and undone
-            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(4, 2.5, ", editor.Run("point 3 2.5 0\nframe\n" +
+            // its top end handle lengthens it by a metre, a width handle widens it (centred) to 3 m; deleted and undone
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(4, 2.5, 2\\)", editor.Run("point 3 2.5 0\nframe\n" +
                 "press LEFT_CLICK\nframe\npoint 4 2.5 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+            Assert.Matches("ScpStair \"Stair\\d+\" id \\d+ at [^ ]+ [^ ]+ [^ ]+ mesh \\(4, 2.5, 3\\)", editor.Run("point 2 1.25 1\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 2 1.25 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             Assert.DoesNotContain("ScpStair ", editor.Run("tap DELETE\nframe 2\nscreen"));
             Assert.Contains("ScpStair ", editor.Run("tap UNDO\nframe 3\nscreen"));
 
@@ -80,8 +82,11 @@ namespace BuildingEditor.Tests
         public void AutomaticRoofCoversThePickedRoomOnItsSkeleton()
         {
             using TestEditor editor = new TestEditor();
-            string screen = editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\n" +
-                "point 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe\ntap ENTER\nframe 3\nscreen");
+            editor.Run(FourWalls + "click .Icon_Roof\nframe\nclick .Icon_Window_Tool\nframe 2\npoint 2 2.5 1.5\nframe\ntap LEFT_CLICK\nframe");
+            // the rooms are picked from above, with an orthographic camera, and the roof is shown in perspective
+            Assert.True(Camera.main.orthographic);
+            string screen = editor.Run("tap ENTER\nframe 3\nscreen");
+            Assert.False(Camera.main.orthographic);
 
             Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(1.5, 4.5, 1.5\\)", screen);
             Assert.Matches("\"roof_top_point_\\d\" id -1 at \\(2.5, 4.5, 1.5\\)", screen);
