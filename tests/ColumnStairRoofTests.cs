@@ -113,6 +113,10 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"roof_top_point_1\" id -1 at (3, 5, 1.5)", screen);
             Assert.Contains("mesh (5, 2.5, 2)", screen);
 
+            // a ridge end's handle slides it along the ridge, narrowing that end's hip face to 1 m
+            string slid = editor.Run("point 3 5 1.5\nframe\npress LEFT_CLICK\nframe\npoint 3.5 5 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("\"roof_top_point_1\" id -1 at (3.5, 5, 1.5)", slid);
+            Assert.Contains("mesh (1, 2.5, 4)", slid);
             // the height handle of a ridge end raises that end by a metre
             Assert.Contains("\"roof_top_point_0\" id -1 at (1, 6, 1.5)", editor.Run("point 1 5.3 1.5\nframe\npress LEFT_CLICK\nframe\n" +
                 "point 1 6.3 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
