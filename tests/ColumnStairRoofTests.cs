@@ -48,6 +48,11 @@ namespace BuildingEditor.Tests
             editor.Run("tap DELETE\nframe 2");
             Assert.Empty(Meshes(editor.Screen(), "ScpColumnElementInstance"));
             Assert.NotEmpty(Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
+
+            // a second column's end handle, dropped on the first column, links that end to it
+            editor.Run("click .Icon_Beam\nframe\npoint 9 0 0\nframe\ntap LEFT_CLICK\npoint 11 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap CANCEL\nframe\n" +
+                "point 10 0 0\nframe\ntap LEFT_CLICK\nframe\npoint 9 0 0\nframe\npress LEFT_CLICK\nframe\npoint 7.05 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
+            Assert.Matches("\"_portName\":\"simple_column_segment_port\",\"_portHolderEntityID\":(\\d+)\\},\\{\"_portName\":\"simple_column_point_a_port\",\"_portHolderEntityID\":(?!\\1\\})\\d+", Level(editor));
         }
 
         [Fact]
