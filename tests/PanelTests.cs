@@ -173,6 +173,18 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void TextureItemLibraryListsEachMaterialsItemsInItsFolder()
+        {
+            using TestEditor editor = new TestEditor();
+            string Cards(string screen) => string.Join(" ", All(Part(screen, "TextureElements_Container", "TextureGeometryContentWindow"), "Card_Label \"([^\"]*)\""));
+            string screen = editor.Run("frame 3\nchoose ImporterSwitcher_Dropdown TEXTURE_GEOMETRY_DATA\nframe\nscreen");
+            int mainCards = All(Part(screen, "LibraryContent_ScrollView", "VisualElement Inspector"), "Card_Label \"([^\"]*)\"").Length;
+            Assert.Equal("Debug Normal", Cards(screen));
+            Assert.Equal("Default_Standard", Cards(editor.Run($"click Button_Container_Library_Card {mainCards + 2}\nframe\nscreen")));
+            Assert.Equal("Default", Cards(editor.Run($"click Button_Container_Library_Card {mainCards + 1}\nframe\nscreen")));
+        }
+
+        [Fact]
         public void SaveLevelPanelSavesLoadsAndExports()
         {
             using TestEditor editor = new TestEditor();
