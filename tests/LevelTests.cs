@@ -34,6 +34,7 @@ namespace BuildingEditor.Tests
 
             Assert.True(LevelFileExists(editor, "NewLevel0"));
             Assert.Equal("NewLevel0", OpenLevelName(editor));
+            Assert.Single(Regex.Matches(editor.Screen(), "ScpBuildingFloor "));
         }
 
         [Fact]

@@ -31,7 +31,9 @@ namespace BuildingEditor.Tests
             editor.Run("frame 3");
             Assert.Contains("Button_UndoRedo \"Undo\"  (disabled)", editor.Screen());
 
-            editor.Run(DrawWall(0) + "\nclick Button_UndoRedo 1\nframe 2");
+            editor.Run(DrawWall(0));
+            int wallID = SavedWallIDs(editor).Single();
+            editor.Run("click Button_UndoRedo 1\nframe 2");
             string screen = editor.Screen();
             Assert.DoesNotContain("ScpWall ", screen);
             Assert.Contains("Button_UndoRedo \"Undo\"  (disabled)", screen);
@@ -39,9 +41,9 @@ namespace BuildingEditor.Tests
 
             editor.Run("click Button_UndoRedo 2\nframe 2");
             screen = editor.Screen();
-            Assert.Contains("ScpWall \"Wall12\" id 12", screen);
+            Assert.Contains($"ScpWall \"Wall{wallID}\" id {wallID}", screen);
             Assert.Contains("Button_UndoRedo \"Redo\"  (disabled)", screen);
-            Assert.Contains(12, SavedWallIDs(editor));
+            Assert.Contains(wallID, SavedWallIDs(editor));
         }
 
         [Fact]

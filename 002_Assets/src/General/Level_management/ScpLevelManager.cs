@@ -304,6 +304,7 @@ public static class ScpLevelManager
                                             })
                                             .CreateEntity();
         
+        if (levelKeyInfos.GetBuildingFloorsKeyInfos()?.Length > 0)
         currentBuildingFloor = new ScpBuildingFloorFactory(new ScpBuildingFloorFactoryParams {
                                                 entityID = levelKeyInfos.GetBuildingFloorsKeyInfos()?.Length > 0 ? levelKeyInfos.GetBuildingFloorsKeyInfos()[0].GetEntityID() : -1,
                                                 parentEntity = currentLevel
