@@ -143,6 +143,9 @@ namespace BuildingEditor.Tests
                 "press LEFT_CLICK\nframe\npoint 6 0 -3\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             Assert.DoesNotContain("ScpPropsInstance \"PropsInstance", editor.Run("tap DELETE\nframe 2\nscreen"));
             Assert.Contains("ScpPropsInstance \"PropsInstance", editor.Run("tap UNDO\nframe 3\nscreen"));
+            // dropping the design item ("Objects" folder) on it is an undo step of its own: undoing it keeps the move
+            Assert.Matches("ScpPropsInstance \"\\w+\" id \\d+ at \\(6, 0, -3\\)", editor.Run("click Button_Container_Library_Card 2\nframe\npoint 6 0.5 -3\nframe\n" +
+                "drag Draggable 1 EditWindow_HoverTrigger\nframe 3\ntap UNDO\nframe 3\nscreen"));
         }
 
         [Fact]

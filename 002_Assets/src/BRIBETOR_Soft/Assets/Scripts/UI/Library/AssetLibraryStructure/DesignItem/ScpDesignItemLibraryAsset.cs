@@ -19,6 +19,7 @@ public class ScpDesignItemLibraryAsset : ScpLibraryAsset
         propsInstance.SetDesignItem(designItem);
         var manager = ScpToolManager.GetRef();
         (manager.GetToolOfType(EToolName.PROPS) as ScpPropsTool)?.SetCurrentDesignItemID(designItem.GetElementID());
+        ScpUndoRedoManager.ActionDone();
         return true;
     }
 
