@@ -47,7 +47,8 @@ namespace BuildingEditor.Tests
                 using TestEditor first = new TestEditor();
                 AddToLibrary(first, list, "\"elementName\": \"Wall\", \"elementID\": 21, \"materialID\": 0, " + fields, true);
                 using TestEditor editor = new TestEditor(first.Folder);
-                editor.Run("frame 3\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\nframe 3");
+                // the library saved first from the surface filling editor (a save emptied the lookup list)
+                editor.Run("frame 3\nchoose ImporterSwitcher_Dropdown SURFACE_FILLING_EDITOR\nframe\nclick Save_Button\nframe\nclick .Icon_Wall\nframe\nclick .Icon_Wall_Tool\nframe\npoint 0 0 0\nframe\ntap LEFT_CLICK\npoint 4 0 0\nframe\ntap LEFT_CLICK\nframe 3");
                 Mesh mesh = Object.FindObjectsOfType<ScpWall>().Select(wall => wall.GetComponent<MeshFilter>().sharedMesh).Single(m => m != null);
                 Assert.Equal("(4.00, 2.50, 0.30)", mesh.bounds.size.ToString());
                 Assert.True(mesh.vertexCount > 20, list + " gave " + mesh.vertexCount + " vertices, no more than the unified filling's 20");

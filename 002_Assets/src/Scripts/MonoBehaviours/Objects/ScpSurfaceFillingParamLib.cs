@@ -193,6 +193,7 @@ public class ScpSurfaceFillingParamLib : ScpLib
 		PrepareForSave();
 
 		base.SaveLib();
+		OnLoad();
 	}
 
 	public override void LoadLib()
