@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -31,6 +32,10 @@ namespace BuildingEditor.Tests
             Assert.True(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
             editor.Run("tap UNDO\nframe 3");
             Assert.False(WallFaceAt(right + new Vector3(0, 1.2f, 1.5f), Vector3.left));
+
+            // the library's Door design dropped on the selected door's inside design slot (its spawner was never made: it threw)
+            editor.Run("tap ESCAPE\nframe\npoint 1.5 1 -0.15\nframe\ntap LEFT_CLICK\nframe 2\ndrag Draggable 3 FrameSlot_Button 2\nframe 3");
+            Assert.Contains("\"insideCompositeDesignID\":1", File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json")));
 
             editor.Run("click .Icon_Wall\nframe\npoint 3 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 6 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
             Assert.True(WallFaceAt(front + new Vector3(1.2f, 1, 0), Vector3.forward));

@@ -719,6 +719,11 @@ public class ScpSurfaceOpening : ScpMBEntity
             _frameCompositeDesignSpawner = ScpCompositeDesignSpawner.Create(_frameCompositeDesignSpawner, this, frameCompositeDesignKeyInfos, segment, Quaternion.identity, frameGenerationSeed, false, -1, true);
         }
 
+        if (insideCompositeDesignKeyInfos != null)
+        {
+            _insideCompositeDesignSpawner = ScpCompositeDesignSpawner.Create(_insideCompositeDesignSpawner, this, insideCompositeDesignKeyInfos, segment, Quaternion.identity, insideGenerationSeed, false, -1, true);
+        }
+
         InitSpawnerGizmos();
     }
 
