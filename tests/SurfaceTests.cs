@@ -37,6 +37,7 @@ namespace BuildingEditor.Tests
             int unifiedVertices = wall.GetComponent<MeshFilter>().sharedMesh.vertexCount;
             editor.Run("choose Dropdown Brick\nframe 3");
             Assert.True(wall.GetComponent<MeshFilter>().sharedMesh.vertexCount > unifiedVertices);
+            Assert.Contains("\"sideSurfaceFillingParamID\":25", File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json")));
         }
 
         [Fact]

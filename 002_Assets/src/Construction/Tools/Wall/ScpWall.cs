@@ -641,6 +641,8 @@ public class ScpWall : ScpMultiSurfaceMesh
 				rightSurfaceObject.SetSurfaceFillingParam(sideSurfaceFillingParam);
 			}
 			onFillingParamChanged?.Invoke();
+			EntityEdited();
+			PlanMeshGeneration();
 		}
 	}
 
