@@ -42,7 +42,7 @@ public class ScpCompositeSegment : Scp3DSegment
     }
     public override Scp3DSegmentGizmo InitializeGizmo(Transform parentTransform, ScpTool tool, EGizmoMode gizmoMode, bool isSegmentMovable, ScpSegmentVisualParams segmentVisualParams, List<ScpPositionConstraint> handlePositionConstraints, ScpSnappingSettings handleSnappingSettings, string entityName = "")
     {
-        ScpCompositeSegmentGizmo segmentGizmo = Scp3DSegmentGizmo.Create(GetGizmo() as ScpCompositeSegmentGizmo, tool, parentTransform, this, gizmoMode, isSegmentMovable, segmentVisualParams, handlePositionConstraints, handleSnappingSettings, entityName) as ScpCompositeSegmentGizmo;
+        ScpCompositeSegmentGizmo segmentGizmo = ScpCompositeSegmentGizmo.Create(GetGizmo() as ScpCompositeSegmentGizmo, tool, parentTransform, this, gizmoMode, isSegmentMovable, segmentVisualParams, handlePositionConstraints, handleSnappingSettings);
         SetGizmo(segmentGizmo);
         return segmentGizmo;
     }
