@@ -346,7 +346,7 @@ public partial class ScpDesignSpawnerTool : ScpTool
             }
         }
 
-        onEntityCreated?.Invoke(spawnerPreview.GetEntityID());
+        onEntityCreated?.Invoke(designSpawner.GetEntityID());
         ScpUndoRedoManager.ActionDone(false);
 
         //reinitializing the spawner
