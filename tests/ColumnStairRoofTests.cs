@@ -81,6 +81,10 @@ namespace BuildingEditor.Tests
             stair.SetOverridenStepHeight(0.3f);
             editor.Run("frame");
             Assert.Equal(9 * 2 + 4, stair.GetSurfaceObjects().Count);
+
+            // CTRL held on the first click: two clicks on the floor, then the top above the second; the preview rises to it (it stayed flat)
+            Assert.Matches("ScpStair \"Stair-1\" id -1 at [^ ]+ [^ ]+ [^ ]+ mesh \\(3, 2.5, ", editor.Run("tap ESCAPE\nframe\nclick .Icon_Stair_Tool\nframe\npress CTRL\n" +
+                "point 6 0 2\nframe\ntap LEFT_CLICK\nrelease CTRL\npoint 9 0 2\nframe\ntap LEFT_CLICK\npoint 9 2.5 2\nframe 3\nscreen"));
         }
 
         [Fact]
