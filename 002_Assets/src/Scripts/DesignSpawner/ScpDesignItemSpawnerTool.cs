@@ -48,7 +48,7 @@ public class ScpDesignItemSpawnerTool : ScpDesignSpawnerTool
             spawnerPreview.GetMainSegment() != null ? spawnerPreview.GetMainSegment().Clone() : null,
             spawnerPreview.GetDesiredLocalSize(),
             spawnerPreview.GetLocalDesiredRotation(),
-            spawnerPreview.GetGenerationSeed());
+            spawnerPreview.GetGenerationSeed(), false, -1, true);
 
         // Notify entity creation
         onEntityCreated?.Invoke(finalDesignSpawner.GetEntityID());
