@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine.UIElements;
 
@@ -210,6 +211,8 @@ namespace UnityEngine
                 }
                 mesh.vertices = corners.ToArray();
                 mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+                mesh.uv = corners.Select(corner => new Vector2(corner.x + 0.5f, corner.z + 0.5f)).ToArray();
+                mesh.RecalculateNormals();
                 box.AddComponent<MeshFilter>().sharedMesh = mesh;
                 box.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
                 box.AddComponent<BoxCollider>();
