@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -51,7 +52,7 @@ namespace BuildingEditor.Tests
             string screen;
             try
             {
-                screen = editor.Run(Walls + $"click OpenFileManager_Button\nfile {folder}\nclick ChangeExportPath_Button\nclick Export_Button\nframe\nscreen");
+                screen = editor.Run(Walls + "click .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\n" + $"click OpenFileManager_Button\nfile {folder}\nclick ChangeExportPath_Button\nclick Export_Button\nframe\nscreen");
             }
             finally
             {
@@ -64,7 +65,7 @@ namespace BuildingEditor.Tests
             Assert.Equal(2, All(level, "def \"(Wall\\d+)\"").Length);
             Assert.True(File.Exists(Path.Combine(folder, All(level, "asset inputs:file = @(textures/[^@]+)@")[0])));
             string[] meshFiles = All(level, "prepend references = @(meshes/[^@]+)@");
-            Assert.Equal(2, meshFiles.Length);
+            Assert.Equal(3, meshFiles.Length); // the walls' and the prop's (its placeholder box has normals and UVs)
             foreach (string mesh in meshFiles.Select(file => File.ReadAllText(Path.Combine(folder, file))))
             {
                 int[] counts = All(mesh, "faceVertexCounts = \\[([^\\]]*)\\]")[0].Split(", ").Select(int.Parse).ToArray();
@@ -197,7 +198,19 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"wallsKeyInfos\":[{", File.ReadAllText(level));
 
             File.WriteAllText(level, emptyLevel);
-            string screen = editor.Run("click RefreshProjectHierarchy_Button\nclick .Icon_Load\nframe 2\nscreen");
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            string screen;
+            try
+            {
+                screen = editor.Run("click RefreshProjectHierarchy_Button\nclick .Icon_Load\nframe 2\nscreen");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("[Error]", log.ToString()); // the closed level's walls generated no mesh without their surfaces
             Assert.DoesNotContain("ScpWall", screen);
             Assert.Contains("ProjectNameGeneral_Button \"NewLevel0\"", screen);
 

@@ -161,6 +161,7 @@ public class ScpMultiSurfaceMesh : ScpMBEntity, IMeshExportable
         {
             surface.Delete();
         }
+        shouldGenerateMeshThisFrame = false;
 
         base.Delete();
     }
