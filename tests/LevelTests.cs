@@ -122,6 +122,9 @@ namespace BuildingEditor.Tests
                 second.Run("frame 3");
                 Assert.Equal("NewLevel1", OpenLevelName(second));
                 Assert.Matches("ScpWall [^\\n]* mesh \\(4", second.Screen());
+                // the level-open baseline holds the loaded entities: undoing a first edit brings the wall back as loaded
+                second.Run("click Selection_Button 3\nframe\ntype TextField 3.5\nframe\nclick Button_UndoRedo 1\nframe 2");
+                Assert.Matches("ScpWall [^\\n]* mesh \\(4, 2.5, 0.3\\)", second.Screen());
             }
         }
     }

@@ -293,6 +293,7 @@ public static class ScpLevelManager
         }
 
         CloseCurrentLevel();
+        ScpUndoRedoManager.Reset();
 
         ScpStateManager.SetGameState(EGameState.PLAYING);
 

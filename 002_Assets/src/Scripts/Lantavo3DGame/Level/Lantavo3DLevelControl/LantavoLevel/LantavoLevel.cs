@@ -108,7 +108,6 @@ public class ScpLevel : ScpMBEntity, IExportable
             CreateBuildingFloor("Floor 0", 0.0f);
         }
 
-        ScpUndoRedoManager.Reset();
         ScpUndoRedoManager.ActionDone(true);
     }
     public void Close()
