@@ -35,6 +35,9 @@ namespace BuildingEditor.Tests
             screen = second.Run("frame 3\nscreen");
             Assert.Equal(4, Meshes(screen, "ScpWall").Length);
             Assert.Equal(new[] { "4, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
+            // still editable: the camera did not fly into the room's corner when the level opened (its meshes not made yet)
+            screen = second.Run("click .Icon_Wall\nframe\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 5 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
+            Assert.Equal(new[] { "5, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
         }
 
         [Fact]

@@ -148,7 +148,8 @@ public class CameraController : MonoBehaviour
     /// <summary>
     /// Frames the meshes of the object (and its children): in perspective the camera moves back along its view
     /// direction (its current one when shouldKeepViewDirection, else the default three-quarter one) until the
-    /// bounds fit the field of view; in orthographic it looks down on them with a size that holds them.
+    /// bounds fit the field of view; in orthographic it looks down on them with a size that holds them. With no mesh yet
+    /// (a level just opened: its meshes are made in the next LateUpdate) the camera stays where it is.
     /// </summary>
     public void FocusOnObject(GameObject target, bool shouldKeepViewDirection = false)
     {
@@ -159,7 +160,10 @@ public class CameraController : MonoBehaviour
 
         ScpLog.Debug($"Camera {cameraMode} focuses on {target.name}", LogCategories.CONTROLS);
 
-        GetWorldBounds(target, out Vector3 min, out Vector3 max);
+        if (!GetWorldBounds(target, out Vector3 min, out Vector3 max))
+        {
+            return;
+        }
         Vector3 center = (min + max) * 0.5f;
         Vector3 extents = (max - min) * 0.5f;
         float radius = Mathf.Max(extents.magnitude, MIN_FOCUS_RADIUS) * FOCUS_MARGIN;
@@ -183,7 +187,7 @@ public class CameraController : MonoBehaviour
         transform.rotation = Quaternion.LookRotation(viewDirection);
     }
 
-    private static void GetWorldBounds(GameObject target, out Vector3 min, out Vector3 max)
+    private static bool GetWorldBounds(GameObject target, out Vector3 min, out Vector3 max)
     {
         min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
@@ -212,11 +216,7 @@ public class CameraController : MonoBehaviour
             hasMesh = true;
         }
 
-        if (!hasMesh)
-        {
-            min = target.transform.position;
-            max = target.transform.position;
-        }
+        return hasMesh;
     }
 
     //-------------- UNITY METHODS --------------
