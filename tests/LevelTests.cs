@@ -122,6 +122,9 @@ namespace BuildingEditor.Tests
                 second.Run("frame 3");
                 Assert.Equal("NewLevel1", OpenLevelName(second));
                 Assert.Matches("ScpWall [^\\n]* mesh \\(4", second.Screen());
+                // the reopened wall is in the undo history's baseline: undoing its first drag moves it back (it deleted it)
+                Assert.Matches("ScpWall [^\\n]* mesh \\(5", second.Run("click .Icon_Wall\nframe\npoint 2 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 5 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
+                Assert.Matches("ScpWall [^\\n]* mesh \\(4", second.Run("tap UNDO\nframe 3\nscreen"));
             }
         }
     }

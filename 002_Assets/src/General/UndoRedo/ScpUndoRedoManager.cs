@@ -61,7 +61,6 @@ public static class ScpUndoRedoManager
     {
         undoStates.Clear();
         redoStates.Clear();
-        editedEntities.Clear();
 
         ScpEventHelpers.SubscribeToEvent(EEventType.LATE_UPDATE, ScpLateUpdate, typeof(ScpUndoRedoManager));
     }
