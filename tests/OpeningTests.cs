@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -40,6 +41,15 @@ namespace BuildingEditor.Tests
             editor.Run("click .Icon_Wall\nframe\npoint 3 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 6 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3");
             Assert.True(WallFaceAt(front + new Vector3(1.2f, 1, 0), Vector3.forward));
             Assert.False(WallFaceAt(front + new Vector3(2.5f, 1, 0), Vector3.forward));
+
+            // the wall deleted with its door is not re-meshed that frame with its surfaces gone (NullReferenceException in the log)
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            editor.Run("tap DELETE\nframe 3");
+            Console.SetOut(console);
+            Assert.DoesNotContain("ScpDoor ", editor.Screen());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
 
         [Fact]

@@ -163,6 +163,7 @@ public class ScpMultiSurfaceMesh : ScpMBEntity, IMeshExportable
         }
 
         base.Delete();
+        shouldGenerateMeshThisFrame = false;
     }
 
     public void PlanMeshGeneration()
