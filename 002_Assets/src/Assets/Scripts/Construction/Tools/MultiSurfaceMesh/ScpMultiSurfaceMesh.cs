@@ -161,9 +161,9 @@ public class ScpMultiSurfaceMesh : ScpMBEntity, IMeshExportable
         {
             surface.Delete();
         }
-        shouldGenerateMeshThisFrame = false;
 
         base.Delete();
+        shouldGenerateMeshThisFrame = false;
     }
 
     public void PlanMeshGeneration()
