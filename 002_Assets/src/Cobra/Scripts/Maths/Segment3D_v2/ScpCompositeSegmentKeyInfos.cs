@@ -35,6 +35,9 @@ public class ScpCompositeSegmentKeyInfos : Scp3DSegmentKeyInfos
         // The segment's own key infos hold no parent: the composite design injects it into the point A key infos
         IScpEntity parentEntity = ScpEntityManager.GetEntity(pointAKeyInfos.GetParentEntityID());
 
-        return ScpCompositeSegment.Create(existingSegment, pointA, pointB, parentEntity, hasControlOverPoints, entityID, true);
+        // Its ports as the composite segment tool gives them, so that the design's saved links find them
+        ScpCompositeSegment segment = ScpCompositeSegment.Create(existingSegment, pointA, pointB, parentEntity, hasControlOverPoints, entityID, true);
+        segment.CreateEntityLinkPorts(ScpLevelManager.GetCurrentBuildingFloor());
+        return segment;
     }
 }

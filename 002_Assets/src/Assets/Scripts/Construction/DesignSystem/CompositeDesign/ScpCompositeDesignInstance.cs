@@ -157,7 +157,7 @@ public class ScpCompositeDesignInstance : ScpMBEntity
 			Vector3 originalSize = compositeDesign.GetSizeBoxKeyInfos().GetBoxSize();
 			if (originalSize.x == 0 || originalSize.y == 0 || originalSize.z == 0)
 				return defaultRescaleFactor;
-			defaultRescaleFactor = new Vector3(_defaulLocalSize.x / originalSize.x, _defaulLocalSize.y / originalSize.y, _defaulLocalSize.z / originalSize.z);
+			// the saved key infos are already divided by it (ScpCompositeDesignKeyInfos.Create normalises them by the box): the default size is the factor
 		}
 
 		return defaultRescaleFactor;
