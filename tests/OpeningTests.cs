@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -64,6 +65,15 @@ namespace BuildingEditor.Tests
             Assert.True(WallFaceAt(new Vector3(1.5f, 2.3f, -1), Vector3.forward));
             Assert.True(WallFaceAt(new Vector3(3.4f, 0.6f, -1), Vector3.forward));
             Assert.False(WallFaceAt(new Vector3(3.4f, 1, -1), Vector3.forward));
+
+            // entity IDs are unique, also once the level is opened again (the surfaces rebuilt with it took its saved IDs: the door's, the walls')
+            string screen = editor.Screen();
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            foreach (string shown in new[] { screen, restarted.Run("frame 3\nscreen") })
+            {
+                string[] ids = Regex.Matches(shown, "\" id (\\d+)").Select(m => m.Groups[1].Value).ToArray();
+                Assert.Equal(ids.Distinct(), ids);
+            }
         }
     }
 }

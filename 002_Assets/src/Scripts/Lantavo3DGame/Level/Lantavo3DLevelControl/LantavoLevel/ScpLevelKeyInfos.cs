@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 // The save format of a level: written to SoftwareData/Levels/<levelName>.json by ScpSaveManager
@@ -54,8 +56,18 @@ public class ScpLevelKeyInfos : ScpEntityKeyInfos
         this.lastSaveDate = DateTime.Now.ToString("o", CultureInfo.InvariantCulture);
     }
 
+    public override List<int> GetAllEntityIDs()
+    {
+        List<int> entityIDs = buildingFloorsKeyInfos.SelectMany(buildingFloorKeyInfos => buildingFloorKeyInfos.GetAllEntityIDs()).ToList();
+        entityIDs.AddRange(entityLink2KeyInfos.SelectMany(entityLink2KeyInfo => entityLink2KeyInfo.GetAllEntityIDs()));
+        entityIDs.AddRange(base.GetAllEntityIDs());
+        return entityIDs;
+    }
+
     public override IScpEntity CreateEntityInstance(IScpEntity existingEntity = null)
     {
+        // The saved IDs are booked first: the surfaces, segments and points made while the level is rebuilt take none of them
+        ScpEntityManager.UpdateMaxID(GetAllEntityIDs().Max());
         ScpLevel existingLevel = FindExistingEntity<ScpLevel>(existingEntity as ScpLevel);
 
         ScpLevelFactoryParams levelFactoryParams = new ScpLevelFactoryParams(this, existingLevel);
