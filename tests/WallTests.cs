@@ -85,13 +85,17 @@ namespace BuildingEditor.Tests
         public void DraggingAWallEndMovesTheJoinedWallAndSlabAsOneUndoStepThatIsSaved()
         {
             using TestEditor editor = new TestEditor();
-            string screen = editor.Run(Room + "\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 5 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
-            Assert.Equal(new[] { "5.36, 2.5, 0.3", "1.32, 2.5, 3.3", "4.26, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
+            const string drag = "\npoint 1 1 -0.15\nframe\ntap LEFT_CLICK\nframe\npoint 4 0 0\nframe\npress LEFT_CLICK\nframe\npoint 5 0 0\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen";
+            string[] dragged = { "5.36, 2.5, 0.3", "1.32, 2.5, 3.3", "4.26, 2.5, 0.3", "0.3, 2.5, 3.3" };
+            string screen = editor.Run(Room + drag);
+            Assert.Equal(dragged, Meshes(screen, "ScpWall"));
             Assert.Equal(new[] { "5, 0.11, 3" }, Meshes(screen, "ScpFloorObject"));
             Assert.Contains("\"x\":5.0,\"y\":0.0,\"z\":0.0", File.ReadAllText(Directory.GetFiles(editor.LevelsFolder).Single()));
 
             screen = editor.Run("tap UNDO\nframe 3\nscreen");
             Assert.Equal(new[] { "4.3, 2.5, 0.3", "0.3, 2.5, 3.3", "4.3, 2.5, 0.3", "0.3, 2.5, 3.3" }, Meshes(screen, "ScpWall"));
+            // the handle drives the undone wall again (the undo rebuilt the point's modification tree)
+            Assert.Equal(dragged, Meshes(editor.Run(drag), "ScpWall"));
         }
     }
 }

@@ -72,6 +72,7 @@ public class ScpGizmoHandle : MonoBehaviour
 	    this.associatedWorldPoint = associatedWorldPoint;
 	    this.handlePositionConstraints = handlePositionConstraints;
 	    this._handleSnappingSettings = snappingSettings;
+	    _modificationTreeExecutionManager = null;
     }
     
     
