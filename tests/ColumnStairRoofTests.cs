@@ -45,6 +45,9 @@ namespace BuildingEditor.Tests
                 "press LEFT_CLICK\nframe\npoint 7 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
             Assert.Contains("_Segment_PointAGizmo\" id -1 at (7, 0, -2)", moved);
             Assert.Contains("_Segment_PointBGizmo\" id -1 at (7, 0, 0)", moved);
+            // undone, the same handle moves it again (its gizmo kept the modification tree the undo replaced)
+            Assert.Contains("_Segment_PointBGizmo\" id -1 at (7, 0, 0)", editor.Run("tap UNDO\nframe 3\npoint 6 0 -1\nframe\n" +
+                "press LEFT_CLICK\nframe\npoint 7 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             editor.Run("tap DELETE\nframe 2");
             Assert.Empty(Meshes(editor.Screen(), "ScpColumnElementInstance"));
             Assert.NotEmpty(Meshes(editor.Run("tap UNDO\nframe 3\nscreen"), "ScpColumnElementInstance"));

@@ -116,6 +116,7 @@ public class ScpSimpleColumnGizmo : ScpGizmo
     {
         SetProperties(simpleColumn, "", toolOwner);
         this.simpleColumn = simpleColumn;
+        modificationTreeExecutionManager = null;
         this.visualParams = visualParams;
         this.gizmoMode = gizmoMode;
 
