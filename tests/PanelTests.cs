@@ -133,6 +133,24 @@ namespace BuildingEditor.Tests
             Assert.Equal("3.50", All(editor.Run("type TextField three\nframe\nscreen"), "TextField TextField \"([^\"]*)\"")[0]);
 
             Assert.Equal("4.15, 2.5, 0.3", Walls3D(editor.Run("click Button_UndoRedo 1\nframe 2\nscreen"))[0]);
+
+            // a library element dropdown: the wall's side filling
+            string level = Path.Combine(editor.LevelsFolder, "NewLevel0.json");
+            Assert.Equal("Surface", All(editor.Run("click Selection_Button 3\nframe\nchoose Dropdown Surface\nframe\nscreen"), "DropdownField Dropdown \"([^\"]*)\"")[0]);
+            Assert.Contains("\"sideSurfaceFillingParamID\":8", File.ReadAllText(level));
+            editor.Run("click Button_UndoRedo 1\nframe 2");
+            Assert.DoesNotContain("\"sideSurfaceFillingParamID\":8", File.ReadAllText(level));
+
+            // a free column's int (generation seed; bad input reverts) and enum (length mode) fields
+            screen = editor.Run("tap ESCAPE\nframe\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\npoint 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\n" +
+                "click Selection_Button 5\nframe\ntype TextField 7\nframe\ntype TextField seven\nframe\nscreen");
+            Assert.Equal("7", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
+            Assert.Single(All(screen, "(ScpColumnElementInstance)"));
+            Assert.Contains("\"generationSeed\":7,", File.ReadAllText(level));
+            screen = editor.Run("choose Dropdown MIDDLE\nframe\nscreen");
+            Assert.Contains("ScpColumnElementInstance \"DesignItemSpawner-1\" id -1 at (6, 0, -1) mesh (0.2, 0.2, 2)", screen);
+            screen = editor.Run("click Button_UndoRedo 1\nframe 2\nclick Selection_Button 5\nframe\nscreen");
+            Assert.Equal(new[] { "7", "FULL_LENGTH" }, new[] { All(screen, "TextField TextField \"([^\"]*)\"")[0], All(screen, "DropdownField Dropdown \"([^\"]*)\"")[0] });
         }
 
         private const string RootCards = "Floors Objects Surface Wall Door Window Stair Steep stair Roof RoofPreview Column Thick column";
