@@ -129,6 +129,9 @@ namespace BuildingEditor.Tests
             string slid = editor.Run("point 3 5 1.5\nframe\npress LEFT_CLICK\nframe\npoint 3.5 5 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen");
             Assert.Contains("\"roof_top_point_1\" id -1 at (3.5, 5, 1.5)", slid);
             Assert.Contains("mesh (1, 2.5, 4)", slid);
+            // after undoing the slide and re-selecting the roof, the same handle slides it again
+            Assert.Contains("\"roof_top_point_1\" id -1 at (3.5, 5, 1.5)", editor.Run("tap UNDO\nframe 3\npoint 2 4 1.5\nframe\ntap LEFT_CLICK\nframe 3\n" +
+                "point 3 5 1.5\nframe\npress LEFT_CLICK\nframe\npoint 3.5 5 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             // the height handle of a ridge end raises that end by a metre
             Assert.Contains("\"roof_top_point_0\" id -1 at (1, 6, 1.5)", editor.Run("point 1 5.3 1.5\nframe\npress LEFT_CLICK\nframe\n" +
                 "point 1 6.3 1.5\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));

@@ -742,7 +742,7 @@ public class ScpRoof : ScpMultiSurfaceMesh
         );
 
         // much clone the input so that the segment will never be deleted or registered by accident
-        Scp3DSegment freshCloneSegment = Scp3DSegment.Create(null, segment.GetPointA(), segment.GetPointB(), this, shouldRegisterEntity: false);
+        Scp3DSegment freshCloneSegment = Scp3DSegment.Create(null, segment.GetPointA(), segment.GetPointB(), this, false, shouldRegisterEntity: false);
 
         // create the column
         return ScpSimpleColumn.Create(existingColumn, this, preset, freshCloneSegment, columnInstanceParams);
