@@ -178,10 +178,15 @@ namespace BuildingEditor.Tests
         {
             using TestEditor editor = new TestEditor();
             string[] first = Meshes(editor.Run(Column + "screen"), "ScpColumnElementInstance");
+            // a seed typed in the inspector and a move by the middle handle give the pieces a redo and a restart rebuild from the saved state
+            string[] typed = Meshes(editor.Run("tap CANCEL\npoint 6 0 -1\nframe\ntap LEFT_CLICK\nframe\ntype TextField 7\nframe 2\nscreen"), "ScpColumnElementInstance");
+            Assert.NotEqual(first, typed);
+            Assert.Equal(typed, Meshes(editor.Run("press LEFT_CLICK\nframe\npoint 7 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"), "ScpColumnElementInstance"));
+            Assert.Equal(typed, Meshes(editor.Run("tap UNDO\nframe 3\ntap REDO\nframe 3\nscreen"), "ScpColumnElementInstance"));
             using (TestEditor restarted = new TestEditor(editor.Folder))
             {
-                Assert.Equal(first, Meshes(restarted.Run("frame 3\nscreen"), "ScpColumnElementInstance"));
-                Assert.NotEqual(first, Meshes(restarted.Run("key Space\nframe 2\nscreen"), "ScpColumnElementInstance"));
+                Assert.Equal(typed, Meshes(restarted.Run("frame 3\nscreen"), "ScpColumnElementInstance"));
+                Assert.NotEqual(typed, Meshes(restarted.Run("key Space\nframe 2\nscreen"), "ScpColumnElementInstance"));
             }
         }
 

@@ -145,7 +145,7 @@ namespace BuildingEditor.Tests
             screen = editor.Run("tap ESCAPE\nframe\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\npoint 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\n" +
                 "click Selection_Button 5\nframe\ntype TextField 7\nframe\ntype TextField seven\nframe\nscreen");
             Assert.Equal("7", All(screen, "TextField TextField \"([^\"]*)\"")[0]);
-            Assert.Single(All(screen, "(ScpColumnElementInstance)"));
+            Assert.Equal(3, All(screen, "(ScpColumnElementInstance)").Length);
             Assert.Contains("\"generationSeed\":7,", File.ReadAllText(level));
             screen = editor.Run("choose Dropdown MIDDLE\nframe\nscreen");
             Assert.Contains("ScpColumnElementInstance \"DesignItemSpawner-1\" id -1 at (6, 0, -1) mesh (0.2, 0.2, 2)", screen);

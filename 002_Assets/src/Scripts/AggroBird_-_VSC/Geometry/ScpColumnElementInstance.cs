@@ -28,7 +28,7 @@ public class ScpColumnElementInstance : ScpMBEntity
   public float GetBaseOccupiedSpace(EColumnLengthMode columnLengthMode)
   {
     // Last element of the column is half the size of the other elements if the column type is center
-    if (columnLengthMode == EColumnLengthMode.MIDDLE && isEndElement)
+    if (columnLengthMode == EColumnLengthMode.FULL_LENGTH && isEndElement)
       return (GetBaseLength() * GetMarginFactor()) / 2;
 
     return GetBaseLength() * GetMarginFactor();
@@ -36,7 +36,7 @@ public class ScpColumnElementInstance : ScpMBEntity
   public float GetAdaptedOccupiedSpace(EColumnLengthMode columnLengthMode)
   {
     // Last element of the column is half the size of the other elements if the column type is center
-    if (columnLengthMode == EColumnLengthMode.MIDDLE && isEndElement)
+    if (columnLengthMode == EColumnLengthMode.FULL_LENGTH && isEndElement)
       return (GetAdaptedLength() * GetMarginFactor()) / 2;
 
     return GetAdaptedLength() * GetMarginFactor();

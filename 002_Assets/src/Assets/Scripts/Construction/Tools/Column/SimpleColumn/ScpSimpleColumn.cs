@@ -380,20 +380,20 @@ public class ScpSimpleColumn : ScpMBEntity
         ScpProfiler.EndCurrentMeasurement();
 
         // Check if already contains elements
+        if (columnElements.Count != 0)
+        {
+            // Make room for the 2nd/end column element
+            ScpProfiler.StartMeasurement("MakeRoomForEndElement");
+            MakeRoomForEndElement(ref generationParams.remainingSpace, generationParams.maxMidPossibleLength);
+            RemoveUnadaptedColumnElementPresets(ref generationParams.adaptedMidColumnElements, generationParams.remainingSpace);
+            ScpProfiler.EndCurrentMeasurement();
+        }
         if (columnElements.Count == 0)
         {
             ScpProfiler.StartMeasurement("CreateFirstColumnElement");
             // Create the two end elements
             CreateNextColumnElement(ref generationParams.adaptedEndColumnElements, ref generationParams.remainingSpace, true);
             CreateNextColumnElement(ref generationParams.adaptedEndColumnElements, ref generationParams.remainingSpace, true);
-            ScpProfiler.EndCurrentMeasurement();
-        }
-        else
-        {
-            // Make room for the 2nd/end column element
-            ScpProfiler.StartMeasurement("MakeRoomForEndElement");
-            MakeRoomForEndElement(ref generationParams.remainingSpace, generationParams.maxMidPossibleLength);
-            RemoveUnadaptedColumnElementPresets(ref generationParams.adaptedMidColumnElements, generationParams.remainingSpace);
             ScpProfiler.EndCurrentMeasurement();
         }
 
@@ -434,8 +434,7 @@ public class ScpSimpleColumn : ScpMBEntity
         int elementsCount = columnElements.Count;
         int lastMidElementIndex = elementsCount > 2 ? elementsCount - 2 : elementsCount - 1;
         var lastMidElement = columnElements[lastMidElementIndex];
-        float originalLength = lastMidElement.GetBaseLength();
-        remainingSpace += originalLength * lastMidElement.GetMarginFactor();
+        remainingSpace += lastMidElement.GetBaseOccupiedSpace(GetLengthMode());
         lastMidElement.Delete();
         columnElements.RemoveAt(lastMidElementIndex);
     }
