@@ -190,6 +190,9 @@ namespace BuildingEditor.Tests
             {
                 Assert.Equal(typed, Meshes(restarted.Run("frame 3\nscreen"), "ScpColumnElementInstance"));
                 Assert.NotEqual(typed, Meshes(restarted.Run("key Space\nframe 2\nscreen"), "ScpColumnElementInstance"));
+                // after the restart its middle handle moves its end handles too (its gizmo, disabled at load, was out of its modification tree)
+                Assert.Contains("_Segment_PointBGizmo\" id -1 at (8, 0, 0)", restarted.Run("point 7 0 -1\nframe\ntap LEFT_CLICK\nframe\n" +
+                    "press LEFT_CLICK\nframe\npoint 8 0 -1\nframe 2\nrelease LEFT_CLICK\nframe 3\nscreen"));
             }
         }
 

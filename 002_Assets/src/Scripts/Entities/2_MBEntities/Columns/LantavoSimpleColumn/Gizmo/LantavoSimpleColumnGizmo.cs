@@ -219,6 +219,7 @@ public class ScpSimpleColumnGizmo : ScpGizmo
 
     public void OnStartMovingMidHandle()
     {
+        simpleColumn.LinkModificationTreeToChildren();
         GetModificationTreeExecutionManager().StartModification();
         simpleColumn.GetMainSegment().GetPointA().RemoveAllNewLinksAsPort();
         simpleColumn.GetMainSegment().GetPointB().RemoveAllNewLinksAsPort();
