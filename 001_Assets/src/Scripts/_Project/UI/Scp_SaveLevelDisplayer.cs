@@ -37,7 +37,17 @@ public class ScpSaveLevelDisplayer : ScpUIDisplayer
         exportButton = FindVisualElement(EXPORT_BUTTON_PARENT_NAME).Q<Button>(BUTTON_NAME);
         saveButton.clicked += ScpLevelManager.SaveCurrentLevel;
         loadButton.clicked += ScpLevelManager.OpenLastSavedLevel;
-        exportButton.clicked += () => System.Array.ForEach(SFB.StandaloneFileBrowser.OpenFolderPanel("Export", Application.dataPath, false), ScpLevelManager.ExportCurrentLevel);
+        exportButton.clicked += OnExportButtonClicked;
+    }
+
+    private void OnExportButtonClicked()
+    {
+        string[] paths = SFB.StandaloneFileBrowser.OpenFolderPanel("Export", Application.dataPath, false);
+        if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
+        {
+            return;
+        }
+        ScpLevelManager.ExportCurrentLevel(paths[0]);
     }
 
     public override void RefreshUI()
