@@ -84,16 +84,40 @@ namespace BuildingEditorPlayer
                     Frames(1);
                     break;
                 case "click":
-                    UIHost.Click(FindElement(args[0], args.Length > 1 ? int.Parse(args[1]) : 1));
+                    object clicked = Find(args[0], args.Length > 1 ? int.Parse(args[1]) : 1);
+                    if (clicked is GameObject button)
+                    {
+                        LegacyUI.Click(button);
+                    }
+                    else
+                    {
+                        UIHost.Click((VisualElement)clicked);
+                    }
                     break;
                 case "drag":
                     UIHost.Drag(FindElement(args[0], int.Parse(args[1])), FindElement(args[2], args.Length > 3 ? int.Parse(args[3]) : 1));
                     break;
                 case "type":
-                    UIHost.Type(FindElement(args[0], 1), TextAfter(line, 2));
+                    object typed = Find(args[0], 1);
+                    if (typed is GameObject input)
+                    {
+                        LegacyUI.Type(input, TextAfter(line, 2));
+                    }
+                    else
+                    {
+                        UIHost.Type((VisualElement)typed, TextAfter(line, 2));
+                    }
                     break;
                 case "choose":
-                    UIHost.Choose(FindElement(args[0], 1), TextAfter(line, 2));
+                    object chosen = Find(args[0], 1);
+                    if (chosen is GameObject dropdown)
+                    {
+                        LegacyUI.Choose(dropdown, TextAfter(line, 2));
+                    }
+                    else
+                    {
+                        UIHost.Choose((VisualElement)chosen, TextAfter(line, 2));
+                    }
                     break;
                 case "file":
                     SFB.StandaloneFileBrowser.HostQueueAnswer(TextAfter(line, 1));
@@ -178,14 +202,21 @@ namespace BuildingEditorPlayer
             return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
         }
 
-        // The N-th visible element with that name, or for ".CLASS" the button holding an element of that class.
         private static VisualElement FindElement(string name, int index)
         {
-            List<VisualElement> found = new List<VisualElement>();
+            return Find(name, index) as VisualElement ?? throw new ArgumentException($"'{name}' is a uGUI object");
+        }
+
+        // The N-th visible element with that name, or for ".CLASS" the button holding an element of that class; after the
+        // UI Toolkit elements come the active uGUI objects of that GameObject name.
+        private static object Find(string name, int index)
+        {
+            List<object> found = new List<object>();
             foreach (VisualElement root in UIHost.AllPanels())
             {
                 Collect(root, name, found);
             }
+            found.AddRange(LegacyUI.Objects().Where(gameObject => gameObject.name == name));
             if (index < 1 || index > found.Count)
             {
                 throw new ArgumentException($"no visible element '{name}' number {index} ({found.Count} found)");
@@ -193,7 +224,7 @@ namespace BuildingEditorPlayer
             return found[index - 1];
         }
 
-        private static void Collect(VisualElement element, string name, List<VisualElement> found)
+        private static void Collect(VisualElement element, string name, List<object> found)
         {
             if (!ScreenPrinter.IsShown(element))
             {
