@@ -216,7 +216,7 @@ namespace BuildingEditorPlayer
             {
                 Collect(root, name, found);
             }
-            found.AddRange(LegacyUI.Objects().Where(gameObject => gameObject.name == name));
+            found.AddRange(LegacyUI.Objects().Where(gameObject => LegacyUI.IsNamed(gameObject, name)));
             if (index < 1 || index > found.Count)
             {
                 throw new ArgumentException($"no visible element '{name}' number {index} ({found.Count} found)");

@@ -36,6 +36,12 @@ namespace BuildingEditorPlayer
             { "designDeleteBtn", "designPropertiesEditWindow" }, { "toImportListParent", "toImportWindow" },
         };
 
+        // Objects the code asks for another component than the field's (the design importer's 3D parent is an entity).
+        private static readonly Dictionary<string, Type> Holding = new Dictionary<string, Type>
+        {
+            { "design3DParent", typeof(ScpMBEntity) },
+        };
+
         // The openables a window's own switcher switches between (by the openables' types, found under the window).
         private static readonly Dictionary<string, Type[]> Switched = new Dictionary<string, Type[]>
         {
@@ -51,9 +57,7 @@ namespace BuildingEditorPlayer
             List<ScpOpenable> windows = new List<ScpOpenable>();
             foreach (Type windowType in WindowTypes)
             {
-                ScpOpenable window = (ScpOpenable)Add(canvas.transform, windowType.Name, windowType);
-                EditorScene.SetField(window, "shouldOpenOnStart", false);
-                windows.Add(window);
+                windows.Add((ScpOpenable)Add(canvas.transform, windowType.Name, windowType));
             }
             SetSwitcher(switcher, windows);
             canvas.SetActive(true);
@@ -157,6 +161,10 @@ namespace BuildingEditorPlayer
             {
                 GameObject gameObject = new GameObject(field.Name);
                 gameObject.transform.SetParent(parent, false);
+                if (Holding.TryGetValue(field.Name, out Type held))
+                {
+                    gameObject.AddComponent(held);
+                }
                 return gameObject.transform;
             }
             if (type == typeof(ScpOpenableSwitcher) && Switched.TryGetValue(field.Name, out Type[] switched))

@@ -36,6 +36,15 @@ namespace BuildingEditorPlayer
             }
         }
 
+        // NAME, or PARENT/NAME for one under a parent of that name (two selectors both hold a "searchInput").
+        public static bool IsNamed(GameObject gameObject, string name)
+        {
+            int slash = name.LastIndexOf('/');
+            Transform parent = gameObject.transform.parent;
+            return slash < 0 ? gameObject.name == name
+                : gameObject.name == name.Substring(slash + 1) && parent != null && parent.name == name.Substring(0, slash);
+        }
+
         // A Button is pressed (when interactable), a Toggle switched.
         public static void Click(GameObject target)
         {
