@@ -42,12 +42,6 @@ namespace BuildingEditorPlayer
             { "design3DParent", typeof(ScpMBEntity) },
         };
 
-        // The openables a window's own switcher switches between (by the openables' types, found under the window).
-        private static readonly Dictionary<string, Type[]> Switched = new Dictionary<string, Type[]>
-        {
-            { "topWindowSwitcher", new[] { typeof(ScpCompositeDesignLibDisplayer), typeof(ScpCompositeDesignPropertiesDisplayer) } },
-        };
-
         public static void Build()
         {
             GameObject canvas = new GameObject("Canvas");
@@ -57,7 +51,13 @@ namespace BuildingEditorPlayer
             List<ScpOpenable> windows = new List<ScpOpenable>();
             foreach (Type windowType in WindowTypes)
             {
-                windows.Add((ScpOpenable)Add(canvas.transform, windowType.Name, windowType));
+                ScpOpenable window = (ScpOpenable)Add(canvas.transform, windowType.Name, windowType);
+                if (windowType == typeof(ScpCompositeDesignEditor_old))
+                {
+                    // opened from the switcher once a level is open: opening it makes its tools, which read the current level
+                    EditorScene.SetField(window, "shouldOpenOnStart", false);
+                }
+                windows.Add(window);
             }
             SetSwitcher(switcher, windows);
             canvas.SetActive(true);
@@ -166,17 +166,6 @@ namespace BuildingEditorPlayer
                     gameObject.AddComponent(held);
                 }
                 return gameObject.transform;
-            }
-            if (type == typeof(ScpOpenableSwitcher) && Switched.TryGetValue(field.Name, out Type[] switched))
-            {
-                ScpOpenableSwitcher switcher = (ScpOpenableSwitcher)Add(parent, field.Name, type);
-                List<ScpOpenable> openables = new List<ScpOpenable>();
-                foreach (Type openableType in switched)
-                {
-                    openables.Add(Array.Find(parent.GetComponentsInChildren<ScpOpenable>(true), openable => openable.GetType() == openableType));
-                }
-                SetSwitcher(switcher, openables);
-                return switcher;
             }
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
             {

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace BuildingEditorPlayer
@@ -101,6 +102,10 @@ namespace BuildingEditorPlayer
             output.WriteLine("== uGUI");
             foreach (GameObject gameObject in Objects())
             {
+                if (!HoldsUI(gameObject))
+                {
+                    continue; // an entity shown under a window (a preview), printed with the scene
+                }
                 int depth = 0;
                 for (Transform parent = gameObject.transform.parent; parent != null; parent = parent.parent)
                 {
@@ -108,6 +113,12 @@ namespace BuildingEditorPlayer
                 }
                 output.WriteLine($"{new string(' ', depth * 2)}{Describe(gameObject)}");
             }
+        }
+
+        private static bool HoldsUI(GameObject gameObject)
+        {
+            return gameObject.GetComponentInChildren<UIBehaviour>() != null || gameObject.GetComponentInChildren<FlexibleColorPicker>() != null
+                || gameObject.GetComponent<Canvas>() != null || gameObject.GetComponent<ScpOpenableSwitcher>() != null;
         }
 
         private static string Describe(GameObject gameObject)

@@ -465,6 +465,12 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
             return;
         }
 
+        // the tools of the params registered above are made here (GetToolOfType makes them only in test mode)
+        foreach (EToolName toolName in new[] { EToolName.COMPOSITE_DESIGN, EToolName.COMPOSITE_SEGMENT, EToolName.DESIGN_ITEM_SPAWNER, EToolName.COMPOSITE_DESIGN_SPAWNER, EToolName.LINKED_COLUMN, EToolName.CHAINED_COLUMN, EToolName.SURFACE })
+        {
+            if (!toolManager.HasToolOfType(toolName)) toolManager.CreateTool(toolName);
+        }
+
         SetupTool(toolManager.GetToolOfType(EToolName.COMPOSITE_SEGMENT));
         SetupTool(toolManager.GetToolOfType(EToolName.DESIGN_ITEM_SPAWNER));
         SetupTool(toolManager.GetToolOfType(EToolName.COMPOSITE_DESIGN_SPAWNER));
@@ -476,6 +482,7 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
 
     private void SetupTool(ScpTool tool)
     {
+        if (tool == null) return; // SIMPLE_COLUMN has no tool description
         if (tool is ScpCompositeSegmentTool)
         {
             SetupSegmentTool(tool as ScpCompositeSegmentTool);
