@@ -36,37 +36,44 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void ADesignItemAndACompositeDesignGetACategoryAndADescriptionReachTheMainLibraryAndAreDeleted()
+        public void ADesignItemImportedInTheEditorGetsACategoryAndADescriptionReachesTheMainLibraryAndIsDeleted()
         {
             TestEditor editor = new TestEditor();
-            string resources = Path.Combine(editor.Folder, "Assets", "Resources");
-            File.Copy(Path.Combine(resources, "Designs", "Imported", "Box.prefab"), Path.Combine(resources, "Designs", "ToImport", "Chair.prefab"));
-            File.WriteAllText(Path.Combine(resources, "Designs", "ToImport", "Chair.prefab.meta"), "");
+            string toImport = Path.Combine(editor.Folder, "Assets", "Resources", "Designs", "ToImport");
+            File.Copy(Path.Combine(toImport, "..", "Imported", "Box.prefab"), Path.Combine(toImport, "Chair.prefab"));
+            File.WriteAllText(Path.Combine(toImport, "Chair.prefab.meta"), "");
             // imported (with its preview) in the design-item editor, then given a category and a description in the old window
             editor.Run("frame 3\nclick addBtn\ntype categoryNameInputField Furniture\nclick saveBtn\n" +
                 "choose ImporterSwitcher_Dropdown DESIGN_ITEM_EDITOR\nframe\nclick ImportAllDesignItems_Button\nframe\nclick DesignItem_Button 3\nframe\n" +
                 "click RetakeScreenshot_Button\nclick SaveDesignItemLib_Button\nframe\nchoose ImporterSwitcher_Dropdown DESIGN_ITEM_EDITOR\nframe\n" +
                 "click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\ntype designDescriptionInput A plain chair\n" +
-                "type designCategorySelector/searchInput Furn\nclick categoryList(Clone)\nclick saveBtn\n" +
-                "click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\ntype designNameInput Plank door\n" +
-                "type designDescriptionInput Boards on a frame\ntype designCategorySelector/searchInput Doors\nclick categoryList(Clone)\n" +
-                "click doorScreenShotBtn\nframe 4\nclick saveBtn\nframe");
+                "type designCategorySelector/searchInput Furn\nclick categoryList(Clone)\nclick saveBtn");
             Assert.Contains("\"elementName\":\"Chair\",\"elementID\":4,\"designItemDescription\":\"A plain chair\",\"designItemCategoryIDs\":[11]", SaveFile(editor, "DesignItemLib"));
 
-            // after a restart: the chair in Objects/Furniture, the door design at the root among the doors, cutting a door
-            TestEditor restarted = new TestEditor(editor.Folder);
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            Assert.Contains("Card_Label \"Chair\"", restarted.Run("frame 3\nclick Button_Container_Library_Card 2\nframe\nclick Button_Container_Library_Card 1\nframe\nscreen"));
+            restarted.Run("click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\nclick designDeleteBtn\nclick saveBtn");
+            Assert.DoesNotContain("Chair", SaveFile(restarted, "DesignItemLib"));
+        }
+
+        [Fact]
+        public void ACompositeDesignGetsTheDoorCategoryADescriptionAndAPreviewCutsADoorAfterARestartAndIsDeleted()
+        {
+            TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\ntype designNameInput Plank door\n" +
+                "type designDescriptionInput Boards on a frame\ntype designCategorySelector/searchInput Doors\nclick categoryList(Clone)\n" +
+                "click doorScreenShotBtn\nframe 4\nclick saveBtn\nframe");
+            Assert.Contains("\"compositeDesignID\":0,\"compositeDesignName\":\"Plank door\",\"compositeDesignDescription\":\"Boards on a frame\",\"designCategoryIDs\":[9]", SaveFile(editor, "CompositeDesignLib"));
+
+            // after a restart: at the root among the doors, its card starts the door tool with it
+            using TestEditor restarted = new TestEditor(editor.Folder);
             string cards = string.Join(" ", Regex.Matches(restarted.Run("frame 3\nscreen"), "Card_Label \"([^\"]*)\"").Select(m => m.Groups[1].Value));
             Assert.Contains("Wall Plank door Door Window", cards);
-            Assert.Contains("Card_Label \"Chair\"", restarted.Run("click Button_Container_Library_Card 2\nframe\nclick Button_Container_Library_Card 1\nframe\nscreen"));
-            restarted.Run("click Button_Library_Path_Label 2\nframe\n" + WallTests.Room.Substring("frame 3\n".Length) + "\ntap CANCEL\nframe\nclick Button_Container_Library_Card 5\nframe\n" +
-                "point 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3");
+            restarted.Run(WallTests.Room + "\ntap CANCEL\nframe\nclick Button_Container_Library_Card 5\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3");
             Assert.Contains("\"insideCompositeDesignID\":0", File.ReadAllText(Path.Combine(restarted.LevelsFolder, "NewLevel0.json")));
 
-            restarted.Run("click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\nclick designDeleteBtn\nclick saveBtn\n" +
-                "click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\nclick designDeleteBtn\nclick saveBtn\nframe");
-            Assert.DoesNotContain("Chair", SaveFile(restarted, "DesignItemLib"));
+            restarted.Run("click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\nclick designDeleteBtn\nclick saveBtn\nframe");
             Assert.DoesNotContain("Plank door", SaveFile(restarted, "CompositeDesignLib"));
-            restarted.Dispose();
         }
     }
 }
