@@ -17,6 +17,7 @@ namespace BuildingEditorPlayer
         private static readonly Type[] WindowTypes =
         {
             typeof(ScpDesignCategoryImporter), typeof(ScpDesignImporter), typeof(ScpCompositeDesignEditor_old),
+            typeof(ScpSimpleColumnPresetEditor), typeof(TextureImporter),
         };
 
         // The parts a window finds with GetComponentInChildren, each on its own object under the window's "window".
@@ -24,6 +25,7 @@ namespace BuildingEditorPlayer
         {
             { typeof(ScpDesignImporter), new[] { typeof(ScpDesignItemLibDisplayer) } },
             { typeof(ScpCompositeDesignEditor_old), new[] { typeof(ScpDesignItemLibDisplayer), typeof(ScpCompositeDesignLibDisplayer), typeof(ScpCompositeDesignPropertiesDisplayer) } },
+            { typeof(TextureImporter), new[] { typeof(MegaTextureExplorer), typeof(TextureImporterDisplayer) } },
         };
 
         // Fields shown inside another field's object (a properties window), as the scene nested them.
@@ -34,6 +36,56 @@ namespace BuildingEditorPlayer
             { "designIDText", "designPropertiesEditWindow" }, { "designNameInput", "designPropertiesEditWindow" },
             { "designDescriptionInput", "designPropertiesEditWindow" }, { "designCategorySelector", "designPropertiesEditWindow" },
             { "designDeleteBtn", "designPropertiesEditWindow" }, { "toImportListParent", "toImportWindow" },
+            { "addColumnElementBtn", "columnElementDisplayersContainer" }, { "maxDimensionVectorDisplayer", "maxDimensionRow" },
+            { "rotationStepInputField", "rotationStepRow" }, { "rotationDeltaInputField", "rotationDeltaRow" },
+        };
+
+        // A list whose first child the code takes as its item template (inactive, with that component).
+        private static readonly Dictionary<string, Type> FirstChild = new Dictionary<string, Type>
+        {
+            { "columnElementDisplayersContainer", typeof(ScpColumElementDisplayer) },
+        };
+
+        // Dropdowns whose options the scene listed (an enum's names); the others are filled by their code.
+        private static readonly Dictionary<string, Type> Options = new Dictionary<string, Type>
+        {
+            { "widthModeDropdown", typeof(EColumnDimensionsMode) }, { "rotationModeDropdown", typeof(ERotationMode) },
+            { "elementTypeDropdown", typeof(EColumnElementType) },
+        };
+
+        // The scene's own components beside a field's object (the column editor's 3D parent is an entity).
+        private static readonly Dictionary<string, Type> Beside = new Dictionary<string, Type>
+        {
+            { "parent3D", typeof(ScpMBEntity) },
+        };
+
+        // Calls the scene (or a prefab) set in the inspector on a control's event: "Type.field" -> method of that component.
+        private static readonly Dictionary<string, string> SceneCalls = new Dictionary<string, string>
+        {
+            { "TextureImporterDisplayer.textureShapeDropdown", "OnTextureItemShapeDropdownValueChanged" },
+            { "TextureImporterDisplayer.textureNameInputField", "OnTextureItemNameChanged" },
+            { "TextureImporterDisplayer.zoomSlider", "OnZoomSliderValueChanged" },
+            { "TextureImporterDisplayer.textureCornerSnappingToggle", "OnTextureCornerSnappingToggleChanged" },
+            { "TextureImporterDisplayer.textureCornerSnappingInputField", "OnTextureCornerSnappingInputFieldChanged" },
+            { "MegaTextureElement.", "OpenBtnPressed" }, { "TextureCorner.", "OnClicked" },
+        };
+
+        // Buttons only the scene held (no field), each calling a method of the window's part: type -> (name, method).
+        private static readonly Dictionary<Type, string[]> SceneButtons = new Dictionary<Type, string[]>
+        {
+            { typeof(TextureImporterDisplayer), new[] { "CreateTextureItem", "OnSaveBtnClicked" } },
+        };
+
+        // Objects the scene placed on the (screen-space) canvas, in pixels: the texture image's corners (a 512 px image).
+        private static readonly Dictionary<string, Vector3> Placed = new Dictionary<string, Vector3>
+        {
+            { "imageBottomLeftCorner", new Vector3(400, 200, 0) }, { "imageTopRightCorner", new Vector3(912, 712, 0) },
+        };
+
+        // Prefab templates holding a component beside their Button (a texture corner: a 20 px square the pointer can click).
+        private static readonly Dictionary<string, Type> TemplateParts = new Dictionary<string, Type>
+        {
+            { "corner", typeof(TextureCorner) },
         };
 
         // The openables a window's own switcher switches between (by the openables' types, found under the window).
@@ -46,7 +98,9 @@ namespace BuildingEditorPlayer
         {
             GameObject canvas = new GameObject("Canvas");
             canvas.SetActive(false);
+            canvas.AddComponent<RectTransform>();
             canvas.AddComponent<Canvas>();
+            canvas.AddComponent<LegacyPointer>();
             ScpOpenableSwitcher switcher = Add<ScpOpenableSwitcher>(canvas.transform, "ScpOpenableSwitcher");
             List<ScpOpenable> windows = new List<ScpOpenable>();
             foreach (Type windowType in WindowTypes)
@@ -84,7 +138,16 @@ namespace BuildingEditorPlayer
             {
                 gameObject.AddComponent<Image>();
             }
+            if (type == typeof(VectorDisplayer))
+            {
+                Add<TMP_InputField>(gameObject.transform, name + "_X");
+                Add<TMP_InputField>(gameObject.transform, name + "_Y");
+            }
             Component component = gameObject.AddComponent(type);
+            if (component is TMP_Dropdown dropdown && Options.TryGetValue(name, out Type options))
+            {
+                dropdown.AddOptions(new List<string>(Enum.GetNames(options)));
+            }
             Wire(component);
             return component;
         }
@@ -105,7 +168,12 @@ namespace BuildingEditorPlayer
                 {
                     continue;
                 }
-                Transform parent = Nested.TryGetValue(field.Name, out string outer) && made.TryGetValue(outer, out Transform nest) ? nest : content;
+                Transform parent = content;
+                if (Nested.TryGetValue(field.Name, out string outer))
+                {
+                    // a row the scene held around the field (no field of its own): a plain object
+                    parent = made.TryGetValue(outer, out Transform nest) ? nest : outer.EndsWith("Row") ? (made[outer] = Plain(outer, content)) : content;
+                }
                 object value = Create(field, parent);
                 if (value == null)
                 {
@@ -115,6 +183,10 @@ namespace BuildingEditorPlayer
                 if (value is Component part)
                 {
                     made[field.Name] = part.transform;
+                    if (SceneCalls.TryGetValue(component.GetType().Name + "." + field.Name, out string method))
+                    {
+                        LegacyListener.Add(part.gameObject, component, method);
+                    }
                 }
                 else if (value is GameObject gameObject)
                 {
@@ -129,10 +201,24 @@ namespace BuildingEditorPlayer
                                 Add(content, partType.Name, partType);
                             }
                         }
+                        if (SceneButtons.TryGetValue(component.GetType(), out string[] methods))
+                        {
+                            foreach (string method in methods)
+                            {
+                                LegacyListener.Add(Add<Button>(content, method + "Btn").gameObject, component, method);
+                            }
+                        }
                     }
                 }
             }
             ToolParams.Fill(component);
+        }
+
+        private static Transform Plain(string name, Transform parent)
+        {
+            GameObject gameObject = new GameObject(name);
+            gameObject.transform.SetParent(parent, false);
+            return gameObject.transform;
         }
 
         private static bool IsUnset(object value)
@@ -155,9 +241,24 @@ namespace BuildingEditorPlayer
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
-                GameObject gameObject = new GameObject(field.Name);
-                gameObject.transform.SetParent(parent, false);
-                return gameObject.transform;
+                Transform transform = Plain(field.Name, parent);
+                if (FirstChild.TryGetValue(field.Name, out Type itemType))
+                {
+                    Add(transform, itemType.Name, itemType).gameObject.SetActive(false);
+                }
+                if (Beside.TryGetValue(field.Name, out Type besideType))
+                {
+                    transform.gameObject.AddComponent(besideType);
+                }
+                if (Placed.TryGetValue(field.Name, out Vector3 position))
+                {
+                    transform.position = position;
+                }
+                return transform;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return Activator.CreateInstance(type); // Unity's serializer never leaves a list null
             }
             if (type == typeof(ScpOpenableSwitcher) && Switched.TryGetValue(field.Name, out Type[] switched))
             {
@@ -188,8 +289,23 @@ namespace BuildingEditorPlayer
                 GameObject text = new GameObject("Text");
                 text.transform.SetParent(template.transform, false);
                 text.AddComponent<TextMeshProUGUI>();
+                Type partType = type != typeof(GameObject) ? type : TemplateParts.TryGetValue(name, out Type named) ? named : null;
+                if (partType != null)
+                {
+                    if (partType == typeof(TextureCorner))
+                    {
+                        template.AddComponent<RectTransform>();
+                        template.AddComponent<LegacyRect>().size = new Vector2(20, 20);
+                    }
+                    Component part = template.AddComponent(partType);
+                    Wire(part);
+                    if (SceneCalls.TryGetValue(partType.Name + ".", out string method))
+                    {
+                        LegacyListener.Add(template, part, method);
+                    }
+                }
             }
-            return type == typeof(GameObject) ? template : template.GetComponent(type) ?? template.AddComponent(type);
+            return type == typeof(GameObject) ? template : template.GetComponent(type);
         }
     }
 }

@@ -1,0 +1,53 @@
+using System.Linq;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BuildingEditor.Tests
+{
+    // The first commit's uGUI column-preset editor and texture importer, opened from the legacy canvas's switcher.
+    public class LegacyColumnTextureTests
+    {
+        private static string Save(TestEditor editor, string name)
+        {
+            return File.ReadAllText(Path.Combine(editor.Folder, "Assets", "Resources", "Save", name + ".json"));
+        }
+
+        private static string[] Elements(string screen)
+        {
+            return Regex.Matches(screen, "ScpColumnElementInstance \"[^\"]*\" id -?\\d+ at (\\([^)]*\\)) mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value + m.Groups[2].Value).ToArray();
+        }
+
+        [Fact]
+        public void LegacyColumnPresetEditorMakesAPresetTheLibraryAndTheColumnToolUse()
+        {
+            TestEditor editor = new TestEditor();
+            // a new preset: rotation step 45, a Box (end) and a Default (hybrid) element, a third added and removed; the
+            // minimum width typed above the maximum is kept as typed (the code does not compare them)
+            editor.Run("frame 3\nclick Open_ScpSimpleColumnPresetEditor\nframe\nclick createNewElementBtn\nframe\ntype nameInputField Striped\nframe\n" +
+                "choose widthModeDropdown MIN_MAX\nframe\ntype minDimensionVectorDisplayer_X 2\nframe\n" +
+                "choose rotationModeDropdown SEQUENTIAL\nframe\ntype rotationStepInputField 45\nframe\n" +
+                "click addColumnElementBtn\nframe\nclick elementBtn(Clone) 2\nframe\nclick addColumnElementBtn\nframe\nclick elementBtn(Clone) 1\nframe\n" +
+                "click addColumnElementBtn\nframe\nclick elementBtn(Clone) 1\nframe\nclick removeButton 3\nframe\n" +
+                "choose elementTypeDropdown END\nframe\ntype probabilityInputField 5\nframe\ntype minLengthInputField 0.2\nframe\n" +
+                "type maxLengthInputField 0.4\nframe\ntype marginInputField 0.9\nframe\nclick saveBtn\nframe\n" +
+                "choose ImporterSwitcher_Dropdown COLUMN_PRESET_EDITOR\nframe\nclick ColumnPreset_Button 3\nframe\nclick RetakeScreenshot_Button\nframe\n" +
+                "click SaveColumnPresetLib_Button\nframe");
+            Assert.Matches("\"elementName\":\"Striped\",\"elementID\":5,.*\"rotationMode\":2,\"rotationStep\":45.0,.*\"dimensionsMode\":2,\"minDimensions\":\\{\"x\":2.0,\"y\":0.5\\}," +
+                "\"maxDimensions\":\\{\"x\":1.5,\"y\":1.5\\},\"columnElements\":\\[\\{\"elementName\":\"Box\",\"elementType\":2,\"designID\":3,\"isCompositeDesign\":false," +
+                "\"proba\":5.0,\"minLength\":0.2,\"maxLength\":0.4,.*\"marginFactor\":0.9,.*\\{\"elementName\":\"Default\",\"elementType\":0,[^\\]]*\\]\\}\\]",
+                Save(editor, "SimpleColumnPresetLib").Replace(" ", "").Replace("\n", ""));
+
+            // after a restart the main library lists it (13th card); its card starts the column tool with it
+            editor = new TestEditor(editor.Folder);
+            string screen = editor.Run("frame 3\nclick Button_Container_Library_Card 13\nframe\npoint 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\nscreen");
+            Assert.Contains("Label Card_Label \"Striped\"", screen);
+            string[] elements = Elements(screen);
+            Assert.StartsWith("(6, 0, -2)", elements[0]); // an end piece at each end, one between
+            Assert.True(elements.Length >= 3);
+            Assert.Contains("\"columnPresetID\":5", File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json")));
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            Assert.Equal(elements, Elements(restarted.Run("frame 3\nscreen")));
+        }
+    }
+}
