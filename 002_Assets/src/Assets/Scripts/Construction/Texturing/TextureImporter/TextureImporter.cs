@@ -145,7 +145,7 @@ public class TextureImporter : ScpOpenable
 
     public void RefreshMegaTexturesMaterialsList()
     {
-        megaTextureMaterials = new List<Material>();
+        megaTextureMaterials = new List<Material>(Resources.LoadAll<Material>("MegaTextures/Materials"));
         
         if (textureImporterDisplayer)
         {
