@@ -100,6 +100,12 @@ namespace UnityEngine
             cache.Clear();
         }
 
+        // The asset that AssetDatabase.CreateAsset wrote to the file: the instance a later load returns, as in the Editor.
+        internal static void HostAdd(Object asset, string file)
+        {
+            cache["asset|" + file] = (asset, File.GetLastWriteTimeUtc(file));
+        }
+
         //-------------- FILES --------------
 
         private static string[] ExtensionsFor(Type type)

@@ -1,5 +1,5 @@
 // Stand-in for the UnityEditor namespace (Unity editor, not available outside it): imported under UNITY_EDITOR; Refresh does
-// nothing, CreateAsset writes a material file (path relative to the project folder) that Resources.Load reads back.
+// nothing, CreateAsset writes a material file (path relative to the project folder) and makes the instance the one Resources.Load returns for it.
 using System.IO;
 using UnityEngine;
 
@@ -12,6 +12,7 @@ namespace UnityEditor
             string filePath = Path.Combine(EngineHost.ProjectFolder, path);
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             Material.HostSave(asset, filePath);
+            Resources.HostAdd(asset, filePath);
         }
 
         public static void Refresh()
