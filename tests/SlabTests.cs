@@ -50,5 +50,15 @@ namespace BuildingEditor.Tests
             editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "3 0 2", "0 0 0") + "\nclick .Icon_Floor_Tool\nframe\n" + Clicks("5 0 0", "5 0 2", "8 0 0", "5 0 0"));
             Assert.Equal(new[] { "3.0,2.0 3.0,0.0 0.0,0.0", "5.0,0.0 5.0,2.0 8.0,0.0" }, SavedBorders(editor));
         }
+
+        [Fact]
+        public void ARefusedTwoPointSlabAndAStairWithBothFloorClicksOnOneSpotLeaveNoPreview()
+        {
+            using TestEditor editor = new TestEditor();
+            string scene = editor.Run(FloorTool + Clicks("0 0 0", "3 0 0", "0 0 0") + "\nclick .Icon_Stair\nframe\nclick .Icon_Stair_Tool\nframe\npress CTRL\n" +
+                Clicks("6 0 2") + "\nrelease CTRL\n" + Clicks("6 0 2", "6 2.5 2", "6 2.5 3") + "\nscreen").Split("== Scene")[1];
+            Assert.DoesNotContain("Floor Object", scene);
+            Assert.DoesNotContain("Stair", scene);
+        }
     }
 }

@@ -493,10 +493,9 @@ public class ScpStairTool : ScpTool
 
     public override bool EndCreatingEntity()
     {
-        base.EndCreatingEntity();
-
         if (firstSegmentPreview == null || secondSegmentPreview == null)
         {
+            base.EndCreatingEntity();
             return false;
         }
 
@@ -517,6 +516,7 @@ public class ScpStairTool : ScpTool
             return true;
         }
 
+        base.EndCreatingEntity();
         CompleteStairCreation();
 
         DeleteStairPreview();

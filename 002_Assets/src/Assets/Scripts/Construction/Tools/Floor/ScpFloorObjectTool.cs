@@ -475,16 +475,13 @@ public class ScpFloorObjectTool : ScpTool
 
     public override bool EndCreatingEntity()
     {
+        if (floorObjectPoints.Count < 3 && CancelEntityCreation())
+            return false;
+
         base.EndCreatingEntity();
 
         if (floorObjectPreview == null)
             return false;
-
-        if (floorObjectPoints.Count < 3)
-        {
-            CancelEntityCreation();
-            return false;
-        }
 
         if (!GeometryHelper.IsWPPolygonClockwise(floorObjectPoints, Vector3.up))
         {
