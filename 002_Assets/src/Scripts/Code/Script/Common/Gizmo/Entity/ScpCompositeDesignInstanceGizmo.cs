@@ -136,10 +136,10 @@ public class ScpCompositeDesignInstanceGizmo : ScpGizmo
             sizeBoxGizmo.Delete();
 
         foreach(ScpCompositeSegment subSegment in compositeDesignInstance.GetSubSegments())
-            subSegment.GetGizmo().Delete();
+            subSegment.GetGizmo()?.Delete();
 
         foreach (ScpDesignSpawner subSpawner in compositeDesignInstance.GetSubDesignSpawners())
-            subSpawner.GetGizmo().Delete();
+            subSpawner.GetGizmo()?.Delete();
 
         base.Delete();
     }
