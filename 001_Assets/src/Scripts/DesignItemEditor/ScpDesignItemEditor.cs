@@ -200,7 +200,6 @@ public class ScpDesignItemEditor : ScpUIDisplayer
         string toImportPath = "Designs/ToImport/" + designItem.GetDesignPrefabPath();
         string importedPath = "Designs/Imported/" + designItem.GetDesignPrefabPath();
         File.Move("Assets/Resources/" + toImportPath + ".prefab", "Assets/Resources/" + importedPath + ".prefab");
-        File.Move("Assets/Resources/" + toImportPath + ".prefab.meta", "Assets/Resources/" + importedPath + ".prefab.meta");
         designItem.UpdateRelativeBoundsCenterFromPrefabMesh();
         designItem.UpdateBoundsSizeFromPrefabMesh();
         RefreshUI();
