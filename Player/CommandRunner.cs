@@ -92,6 +92,10 @@ namespace BuildingEditorPlayer
                 case "type":
                     UIHost.Type(FindElement(args[0], 1), TextAfter(line, 2));
                     break;
+                case "choose" when args.Length > 2 && int.TryParse(args[args.Length - 1], out int nth):
+                    string value = TextAfter(line, 2);
+                    UIHost.Choose(FindElement(args[0], nth), value.Substring(0, value.LastIndexOf(' ')).TrimEnd());
+                    break;
                 case "choose":
                     UIHost.Choose(FindElement(args[0], 1), TextAfter(line, 2));
                     break;

@@ -140,6 +140,8 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"sideSurfaceFillingParamID\":8", File.ReadAllText(level));
             editor.Run("click Button_UndoRedo 1\nframe 2");
             Assert.DoesNotContain("\"sideSurfaceFillingParamID\":8", File.ReadAllText(level));
+            editor.Run("click Selection_Button 3\nframe\nchoose Dropdown Surface 2\nframe"); // the forward filling's dropdown, named as the side one's
+            Assert.Contains("\"forwardSurfaceFillingParamID\":8", File.ReadAllText(level));
 
             // a free column's int (generation seed; bad input reverts) and enum (length mode) fields
             screen = editor.Run("tap ESCAPE\nframe\nclick .Icon_Column\nframe\nclick .Icon_Beam\nframe\npoint 6 0 -2\nframe\ntap LEFT_CLICK\npoint 6 0 0\nframe\ntap LEFT_CLICK\nframe 3\ntap ESCAPE\nframe 2\n" +
