@@ -109,14 +109,20 @@ namespace BuildingEditorPlayer
                     }
                     break;
                 case "choose":
-                    object chosen = Find(args[0], 1);
+                    string choice = TextAfter(line, 2);
+                    int nth = 1;
+                    if (args.Length > 2 && int.TryParse(args[args.Length - 1], out nth))
+                    {
+                        choice = choice.Substring(0, choice.LastIndexOf(' ')).TrimEnd();
+                    }
+                    object chosen = Find(args[0], Math.Max(nth, 1));
                     if (chosen is GameObject dropdown)
                     {
-                        LegacyUI.Choose(dropdown, TextAfter(line, 2));
+                        LegacyUI.Choose(dropdown, choice);
                     }
                     else
                     {
-                        UIHost.Choose((VisualElement)chosen, TextAfter(line, 2));
+                        UIHost.Choose((VisualElement)chosen, choice);
                     }
                     break;
                 case "file":

@@ -41,7 +41,6 @@ namespace BuildingEditor.Tests
             TestEditor editor = new TestEditor();
             string toImport = Path.Combine(editor.Folder, "Assets", "Resources", "Designs", "ToImport");
             File.Copy(Path.Combine(toImport, "..", "Imported", "Box.prefab"), Path.Combine(toImport, "Chair.prefab"));
-            File.WriteAllText(Path.Combine(toImport, "Chair.prefab.meta"), "");
             // imported (with its preview) in the design-item editor, then given a category and a description in the old window
             editor.Run("frame 3\nclick addBtn\ntype categoryNameInputField Furniture\nclick saveBtn\n" +
                 "choose ImporterSwitcher_Dropdown DESIGN_ITEM_EDITOR\nframe\nclick ImportAllDesignItems_Button\nframe\nclick DesignItem_Button 3\nframe\n" +
