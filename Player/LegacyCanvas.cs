@@ -100,9 +100,11 @@ namespace BuildingEditorPlayer
             foreach (Type windowType in WindowTypes)
             {
                 ScpOpenable window = (ScpOpenable)Add(canvas.transform, windowType.Name, windowType);
-                if (windowType == typeof(ScpCompositeDesignEditor_old))
+                if (windowType != typeof(ScpDesignCategoryImporter) && windowType != typeof(ScpDesignImporter))
                 {
-                    // opened from the switcher once a level is open: opening it makes its tools, which read the current level
+                    // opened from the switcher, once the level is open and the window's parts are awake: opening the composite
+                    // editor makes tools that read the current level, the texture importer asks its displayer's explorer,
+                    // the column-preset editor resets the entity manager
                     EditorScene.SetField(window, "shouldOpenOnStart", false);
                 }
                 windows.Add(window);

@@ -153,7 +153,9 @@ namespace BuildingEditorPlayer
             {
                 Image image = gameObject.GetComponent<Image>();
                 string disabled = button.interactable ? "" : " (disabled)";
-                return $"Button {name} {Hex(image != null ? image.color : Color.white)}{disabled}";
+                Vector3 at = gameObject.transform.position;
+                string place = gameObject.GetComponent<LegacyRect>() != null ? $" at ({at.x:0.#}, {at.y:0.#})" : "";
+                return $"Button {name} {Hex(image != null ? image.color : Color.white)}{place}{disabled}";
             }
             return name;
         }

@@ -49,5 +49,29 @@ namespace BuildingEditor.Tests
             using TestEditor restarted = new TestEditor(editor.Folder);
             Assert.Equal(elements, Elements(restarted.Run("frame 3\nscreen")));
         }
+
+        [Fact]
+        public void LegacyTextureImporterCutsATriangleAndAPolygonItemWithTheirCorners()
+        {
+            TestEditor editor = new TestEditor();
+            EditorPanelTests.WriteTextureTriplet(editor, "Brick");
+            // a triangle whose first corner is dragged to the grid point (0.2, 0.2) of the image (400..912 x 200..712)
+            editor.Run("frame 3\nchoose ImporterSwitcher_Dropdown FULL_TEXTURE_IMPORTER\nframe\nclick ImportTextures_Button\nframe\n" +
+                "click Open_TextureImporter\nframe\nclick megaTextureElement(Clone) 1\nframe\nclick CreateTextureItemBtn\nframe\n" +
+                "choose textureShapeDropdown ETriangle\nframe\npointer 400 200\nframe\ntap LEFT_CLICK\ntap LEFT_CLICK\npointer 502.4 302.4\nframe\ntap LEFT_CLICK");
+            // a corner dropped outside the image (snapping off) is refused: the item keeps it where it was
+            editor.Run("pointer 912 200\nframe\ntap LEFT_CLICK\nclick textureCornerSnappingToggle\ntap LEFT_CLICK\npointer 1000 150\nframe\ntap LEFT_CLICK");
+            editor.Run("click CreateTextureItemBtn\nframe\nchoose textureShapeDropdown EPolygon\nframe\nclick OnSaveBtnClickedBtn\nframe");
+            string lib = Save(editor, "TextureLib");
+            Assert.Contains("\"name\":\"Brick_Standard 1\",\"id\":2,\"materialName\":\"Brick_Standard\",\"faceType\":1,\"geometryDataID\":-1," +
+                "\"textureCorners\":[{\"x\":0.19999999,\"y\":0.19999999},{\"x\":1.0,\"y\":0.0},{\"x\":0.0,\"y\":1.0}]", lib);
+            Assert.Contains("\"name\":\"Brick_Standard 2\",\"id\":3,\"materialName\":\"Brick_Standard\",\"faceType\":2,\"geometryDataID\":-1," +
+                "\"textureCorners\":[{\"x\":0.0,\"y\":0.0},{\"x\":1.0,\"y\":0.0},{\"x\":1.0,\"y\":1.0},{\"x\":0.0,\"y\":1.0},{\"x\":0.5,\"y\":0.5}]", lib);
+
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            string screen = restarted.Run("frame 3\nclick Open_TextureImporter\nframe\nclick megaTextureElement(Clone) 1\nframe\nscreen");
+            Assert.Contains("Text Text \"Brick_Standard 1\"", screen);
+            Assert.Contains("Text Text \"Brick_Standard 2\"", screen);
+        }
     }
 }
