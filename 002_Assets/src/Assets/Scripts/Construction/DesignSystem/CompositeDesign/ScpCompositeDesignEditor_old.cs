@@ -468,7 +468,10 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
         // the tools of the params registered above are made here (GetToolOfType makes them only in test mode)
         foreach (EToolName toolName in new[] { EToolName.COMPOSITE_DESIGN, EToolName.COMPOSITE_SEGMENT, EToolName.DESIGN_ITEM_SPAWNER, EToolName.COMPOSITE_DESIGN_SPAWNER, EToolName.LINKED_COLUMN, EToolName.CHAINED_COLUMN, EToolName.SURFACE })
         {
-            if (!toolManager.HasToolOfType(toolName)) toolManager.CreateTool(toolName);
+            if (!toolManager.HasToolOfType(toolName))
+            {
+                toolManager.CreateTool(toolName);
+            }
         }
 
         SetupTool(toolManager.GetToolOfType(EToolName.COMPOSITE_SEGMENT));
@@ -482,7 +485,10 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
 
     private void SetupTool(ScpTool tool)
     {
-        if (tool == null) return; // SIMPLE_COLUMN has no tool description
+        if (tool == null) // SIMPLE_COLUMN has no tool description
+        {
+            return;
+        }
         if (tool is ScpCompositeSegmentTool)
         {
             SetupSegmentTool(tool as ScpCompositeSegmentTool);
