@@ -132,8 +132,7 @@ namespace BuildingEditorPlayer
         // A child object holding the component (an Image beside a Button or Toggle, as their code colours it), wired in turn.
         private static Component Add(Transform parent, string name, Type type)
         {
-            GameObject gameObject = new GameObject(name);
-            gameObject.transform.SetParent(parent, false);
+            GameObject gameObject = Plain(name, parent).gameObject;
             if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type) && !typeof(TMP_InputField).IsAssignableFrom(type) && !typeof(TMP_Dropdown).IsAssignableFrom(type))
             {
                 gameObject.AddComponent<Image>();
@@ -211,7 +210,7 @@ namespace BuildingEditorPlayer
                     }
                 }
             }
-            ToolParams.Fill(component);
+            ToolParams.Fill(component); // the serialized lists and params, never null once Unity has loaded them
         }
 
         private static Transform Plain(string name, Transform parent)
@@ -235,9 +234,7 @@ namespace BuildingEditorPlayer
             }
             if (type == typeof(GameObject))
             {
-                GameObject gameObject = new GameObject(field.Name);
-                gameObject.transform.SetParent(parent, false);
-                return gameObject;
+                return Plain(field.Name, parent).gameObject;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
@@ -256,10 +253,6 @@ namespace BuildingEditorPlayer
                 }
                 return transform;
             }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return Activator.CreateInstance(type); // Unity's serializer never leaves a list null
-            }
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 return Add(parent, field.Name, type);
@@ -275,9 +268,7 @@ namespace BuildingEditorPlayer
             {
                 template.AddComponent<Image>();
                 template.AddComponent<Button>();
-                GameObject text = new GameObject("Text");
-                text.transform.SetParent(template.transform, false);
-                text.AddComponent<TextMeshProUGUI>();
+                Plain("Text", template.transform).gameObject.AddComponent<TextMeshProUGUI>();
                 Type partType = type != typeof(GameObject) ? type : TemplateParts.TryGetValue(name, out Type named) ? named : null;
                 if (partType != null)
                 {

@@ -8,11 +8,6 @@ namespace BuildingEditor.Tests
     // The first commit's uGUI column-preset editor and texture importer, opened from the legacy canvas's switcher.
     public class LegacyColumnTextureTests
     {
-        private static string Save(TestEditor editor, string name)
-        {
-            return File.ReadAllText(Path.Combine(editor.Folder, "Assets", "Resources", "Save", name + ".json"));
-        }
-
         private static string[] Elements(string screen)
         {
             return Regex.Matches(screen, "ScpColumnElementInstance \"[^\"]*\" id -?\\d+ at (\\([^)]*\\)) mesh \\(([^)]*)\\)").Select(m => m.Groups[1].Value + m.Groups[2].Value).ToArray();
@@ -36,7 +31,7 @@ namespace BuildingEditor.Tests
             Assert.Matches("\"elementName\":\"Striped\",\"elementID\":5,.*\"rotationMode\":2,\"rotationStep\":45.0,.*\"dimensionsMode\":2,\"minDimensions\":\\{\"x\":2.0,\"y\":0.5\\}," +
                 "\"maxDimensions\":\\{\"x\":1.5,\"y\":1.5\\},\"columnElements\":\\[\\{\"elementName\":\"Box\",\"elementType\":2,\"designID\":3,\"isCompositeDesign\":false," +
                 "\"proba\":5.0,\"minLength\":0.2,\"maxLength\":0.4,.*\"marginFactor\":0.9,.*\\{\"elementName\":\"Default\",\"elementType\":0,[^\\]]*\\]\\}\\]",
-                Save(editor, "SimpleColumnPresetLib").Replace(" ", "").Replace("\n", ""));
+                EditorPanelTests.SaveFile(editor, "SimpleColumnPresetLib").Replace(" ", "").Replace("\n", ""));
 
             // after a restart the main library lists it (13th card); its card starts the column tool with it
             editor = new TestEditor(editor.Folder);
@@ -62,7 +57,7 @@ namespace BuildingEditor.Tests
             // a corner dropped outside the image (snapping off) is refused: the item keeps it where it was
             editor.Run("pointer 912 200\nframe\ntap LEFT_CLICK\nclick textureCornerSnappingToggle\ntap LEFT_CLICK\npointer 1000 150\nframe\ntap LEFT_CLICK");
             editor.Run("click CreateTextureItemBtn\nframe\nchoose textureShapeDropdown EPolygon\nframe\nclick OnSaveBtnClickedBtn\nframe");
-            string lib = Save(editor, "TextureLib");
+            string lib = EditorPanelTests.SaveFile(editor, "TextureLib");
             Assert.Contains("\"name\":\"Brick_Standard 1\",\"id\":2,\"materialName\":\"Brick_Standard\",\"faceType\":1,\"geometryDataID\":-1," +
                 "\"textureCorners\":[{\"x\":0.19999999,\"y\":0.19999999},{\"x\":1.0,\"y\":0.0},{\"x\":0.0,\"y\":1.0}]", lib);
             Assert.Contains("\"name\":\"Brick_Standard 2\",\"id\":3,\"materialName\":\"Brick_Standard\",\"faceType\":2,\"geometryDataID\":-1," +

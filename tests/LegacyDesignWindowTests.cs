@@ -8,11 +8,6 @@ namespace BuildingEditor.Tests
     // The first commit's uGUI windows for design categories, design items and composite designs, on the start's canvas.
     public class LegacyDesignWindowTests
     {
-        private static string SaveFile(TestEditor editor, string name)
-        {
-            return File.ReadAllText(Path.Combine(editor.Folder, "Assets", "Resources", "Save", name + ".json"));
-        }
-
         private static string[] ListedCategories(string screen)
         {
             return Regex.Matches(screen, "Button categoryListBtn\\(Clone\\) (#\\w+)\\s+Text Text \"([^\"]*)\"").Select(m => m.Groups[2].Value + " " + m.Groups[1].Value).ToArray();
@@ -28,8 +23,8 @@ namespace BuildingEditor.Tests
             Assert.Equal(new[] { "Floors #000000", "Doors and windows #000000", "Objects #00FF00", "Furniture #FF8000", " #FFFFFF" }, ListedCategories(screen));
             Assert.Equal(new[] { "Furniture #FF8000" }, ListedCategories(editor.Run("type searchBar Furn\nframe\nscreen")));
             editor.Run("type searchBar\nclick deleteBtn\nclick saveBtn");
-            Assert.Contains("\"designCategoryID\":11,\"designCategoryName\":\"Furniture\",\"designCategoryColor\":{\"r\":1.0,\"g\":0.5019608,\"b\":0.0", SaveFile(editor, "DesignCategoryLib"));
-            Assert.DoesNotContain("\"designCategoryID\":12", SaveFile(editor, "DesignCategoryLib"));
+            Assert.Contains("\"designCategoryID\":11,\"designCategoryName\":\"Furniture\",\"designCategoryColor\":{\"r\":1.0,\"g\":0.5019608,\"b\":0.0", EditorPanelTests.SaveFile(editor, "DesignCategoryLib"));
+            Assert.DoesNotContain("\"designCategoryID\":12", EditorPanelTests.SaveFile(editor, "DesignCategoryLib"));
 
             using TestEditor restarted = new TestEditor(editor.Folder);
             Assert.Contains("Furniture #FF8000", ListedCategories(restarted.Run("frame 3\nscreen")));
@@ -47,12 +42,12 @@ namespace BuildingEditor.Tests
                 "click RetakeScreenshot_Button\nclick SaveDesignItemLib_Button\nframe\nchoose ImporterSwitcher_Dropdown DESIGN_ITEM_EDITOR\nframe\n" +
                 "click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\ntype designDescriptionInput A plain chair\n" +
                 "type designCategorySelector/searchInput Furn\nclick categoryList(Clone)\nclick saveBtn");
-            Assert.Contains("\"elementName\":\"Chair\",\"elementID\":4,\"designItemDescription\":\"A plain chair\",\"designItemCategoryIDs\":[11]", SaveFile(editor, "DesignItemLib"));
+            Assert.Contains("\"elementName\":\"Chair\",\"elementID\":4,\"designItemDescription\":\"A plain chair\",\"designItemCategoryIDs\":[11]", EditorPanelTests.SaveFile(editor, "DesignItemLib"));
 
             using TestEditor restarted = new TestEditor(editor.Folder);
             Assert.Contains("Card_Label \"Chair\"", restarted.Run("frame 3\nclick Button_Container_Library_Card 2\nframe\nclick Button_Container_Library_Card 1\nframe\nscreen"));
             restarted.Run("click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\nclick designDeleteBtn\nclick saveBtn");
-            Assert.DoesNotContain("Chair", SaveFile(restarted, "DesignItemLib"));
+            Assert.DoesNotContain("Chair", EditorPanelTests.SaveFile(restarted, "DesignItemLib"));
         }
 
         [Fact]
@@ -62,7 +57,7 @@ namespace BuildingEditor.Tests
             editor.Run("frame 3\nclick Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\ntype designNameInput Plank door\n" +
                 "type designDescriptionInput Boards on a frame\ntype designCategorySelector/searchInput Doors\nclick categoryList(Clone)\n" +
                 "click doorScreenShotBtn\nframe 4\nclick saveBtn\nframe");
-            Assert.Contains("\"compositeDesignID\":0,\"compositeDesignName\":\"Plank door\",\"compositeDesignDescription\":\"Boards on a frame\",\"designCategoryIDs\":[9]", SaveFile(editor, "CompositeDesignLib"));
+            Assert.Contains("\"compositeDesignID\":0,\"compositeDesignName\":\"Plank door\",\"compositeDesignDescription\":\"Boards on a frame\",\"designCategoryIDs\":[9]", EditorPanelTests.SaveFile(editor, "CompositeDesignLib"));
 
             // after a restart: at the root among the doors, its card starts the door tool with it
             using TestEditor restarted = new TestEditor(editor.Folder);
@@ -72,7 +67,7 @@ namespace BuildingEditor.Tests
             Assert.Contains("\"insideCompositeDesignID\":0", File.ReadAllText(Path.Combine(restarted.LevelsFolder, "NewLevel0.json")));
 
             restarted.Run("click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\nclick designDeleteBtn\nclick saveBtn\nframe");
-            Assert.DoesNotContain("Plank door", SaveFile(restarted, "CompositeDesignLib"));
+            Assert.DoesNotContain("Plank door", EditorPanelTests.SaveFile(restarted, "CompositeDesignLib"));
         }
     }
 }
