@@ -98,24 +98,20 @@ namespace BuildingEditorPlayer
                     UIHost.Drag(FindElement(args[0], int.Parse(args[1])), FindElement(args[2], args.Length > 3 ? int.Parse(args[3]) : 1));
                     break;
                 case "type":
-                    object typed = Find(args[0], 1);
+                    string text = TextAndNumber(line, args, out int typedNth);
+                    object typed = Find(args[0], typedNth);
                     if (typed is GameObject input)
                     {
-                        LegacyUI.Type(input, TextAfter(line, 2));
+                        LegacyUI.Type(input, text);
                     }
                     else
                     {
-                        UIHost.Type((VisualElement)typed, TextAfter(line, 2));
+                        UIHost.Type((VisualElement)typed, text);
                     }
                     break;
                 case "choose":
-                    string choice = TextAfter(line, 2);
-                    int nth = 1;
-                    if (args.Length > 2 && int.TryParse(args[args.Length - 1], out nth))
-                    {
-                        choice = choice.Substring(0, choice.LastIndexOf(' ')).TrimEnd();
-                    }
-                    object chosen = Find(args[0], Math.Max(nth, 1));
+                    string choice = TextAndNumber(line, args, out int nth);
+                    object chosen = Find(args[0], nth);
                     if (chosen is GameObject dropdown)
                     {
                         LegacyUI.Choose(dropdown, choice);
@@ -163,6 +159,18 @@ namespace BuildingEditorPlayer
                 rest = space < 0 ? "" : rest.Substring(space + 1);
             }
             return rest.Trim();
+        }
+
+        // The text after NAME, and N when it ends it after at least one word of text (1 otherwise).
+        private static string TextAndNumber(string line, string[] args, out int nth)
+        {
+            string text = TextAfter(line, 2);
+            if (args.Length > 2 && int.TryParse(args[args.Length - 1], out nth))
+            {
+                return text.Substring(0, text.LastIndexOf(' ')).TrimEnd();
+            }
+            nth = 1;
+            return text;
         }
 
         private static void MovePointer(Vector3 position)

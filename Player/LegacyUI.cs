@@ -56,11 +56,24 @@ namespace BuildingEditorPlayer
             }
             if (selectable is Button button)
             {
-                button.onClick.Invoke();
+                Send(button.onClick.Invoke);
             }
             else if (selectable is Toggle toggle)
             {
-                toggle.isOn = !toggle.isOn;
+                Send(() => toggle.isOn = !toggle.isOn);
+            }
+        }
+
+        // A handler's exception is logged and the next event goes on, as Unity's event system does.
+        private static void Send(Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
             }
         }
 
@@ -71,14 +84,15 @@ namespace BuildingEditorPlayer
             FlexibleColorPicker picker = target.GetComponent<FlexibleColorPicker>();
             if (field != null)
             {
-                field.text = text;
-                field.onEndEdit.Invoke(field.text);
+                Send(() => field.text = text);
+                Send(() => field.onEndEdit.Invoke(field.text));
             }
             else if (picker != null)
             {
                 string hex = text.TrimStart('#');
                 float Channel(int i) => int.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber) / 255f;
-                picker.color = new Color(Channel(0), Channel(1), Channel(2), hex.Length >= 8 ? Channel(3) : 1f);
+                Color color = new Color(Channel(0), Channel(1), Channel(2), hex.Length >= 8 ? Channel(3) : 1f);
+                Send(() => picker.color = color);
             }
             else
             {
@@ -94,7 +108,7 @@ namespace BuildingEditorPlayer
             {
                 throw new ArgumentException($"no option '{value}' in '{target.name}'");
             }
-            dropdown.value = index;
+            Send(() => dropdown.value = index);
         }
 
         public static void Print(TextWriter output)

@@ -14,10 +14,18 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
-        public void DesignCategoriesAreCreatedSearchedRenamedRecolouredDeletedAndSaved()
+        public void BesideTheOpenLevelDesignCategoriesAreCreatedSearchedRenamedRecolouredDeletedAndSaved()
         {
             TestEditor editor = new TestEditor();
-            editor.Run("frame 3\nclick Open_ScpDesignCategoryImporter\nclick addBtn\ntype categoryNameInputField Furniture\nclick categoryColorBtn\ntype categoryColorPicker #FF8000");
+            // the open level stays editable while the windows are switched: closing a window that was never open tears nothing down
+            // (the tools run, the entities stay registered), so an undone delete joins the wall to its neighbours again
+            editor.Run(WallTests.Room + "\ntap CANCEL\nframe\nclick Open_ScpDesignImporter\nframe\nclick Open_TextureImporter\nframe\n" +
+                "click Open_ScpDesignCategoryImporter\nframe\nclick .Icon_Wall\nframe\npoint 2 1 -0.15\nframe\ntap LEFT_CLICK\nframe\ntap DELETE\nframe 3\ntap UNDO\nframe 3");
+            Assert.Equal(new[] { "0.3, 2.5, 3.3", "0.3, 2.5, 3.3", "4.3, 2.5, 0.3", "4.3, 2.5, 0.3" }, WallTests.Meshes(editor.Screen(), "ScpWall").OrderBy(m => m));
+            // the column-preset editor opened and left: a wall is still drawn
+            Assert.Equal(5, WallTests.Meshes(editor.Run("click Open_ScpSimpleColumnPresetEditor\nframe\nclick Open_ScpDesignCategoryImporter\nframe\ntap ESCAPE\nframe\n" +
+                "click .Icon_Wall_Tool\nframe\npoint 0 0 6\nframe\ntap LEFT_CLICK\npoint 4 0 6\nframe\ntap LEFT_CLICK\nframe\ntap CANCEL\nframe\nscreen"), "ScpWall").Length);
+            editor.Run("click addBtn\ntype categoryNameInputField Furniture\nclick categoryColorBtn\ntype categoryColorPicker #FF8000");
             // an empty name is taken as it is (the list shows a blank button)
             string screen = editor.Run("click addBtn\ntype categoryNameInputField\nframe\nscreen");
             Assert.Equal(new[] { "Floors #000000", "Doors and windows #000000", "Objects #00FF00", "Furniture #FF8000", " #FFFFFF" }, ListedCategories(screen));
@@ -42,7 +50,9 @@ namespace BuildingEditor.Tests
                 "click RetakeScreenshot_Button\nclick SaveDesignItemLib_Button\nframe\nchoose ImporterSwitcher_Dropdown DESIGN_ITEM_EDITOR\nframe\n" +
                 "click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 3\nframe\ntype designDescriptionInput A plain chair\n" +
                 "type designCategorySelector/searchInput Furn\nclick categoryList(Clone)\nclick saveBtn");
-            Assert.Contains("\"elementName\":\"Chair\",\"elementID\":4,\"designItemDescription\":\"A plain chair\",\"designItemCategoryIDs\":[11]", EditorPanelTests.SaveFile(editor, "DesignItemLib"));
+            // its bounds kept: the importer's load of a prefab no longer waiting in Designs/ToImport finds none, as in Unity
+            Assert.Contains("\"elementName\":\"Chair\",\"elementID\":4,\"designItemDescription\":\"A plain chair\",\"designItemCategoryIDs\":[11],\"designItemStyle\":0," +
+                "\"designItemPrefabPath\":\"Chair\",\"relativeBoundsCenter\":{\"x\":0.0,\"y\":0.5,\"z\":0.0},\"boundsSize\":{\"x\":1.0,\"y\":1.0,\"z\":1.0}", EditorPanelTests.SaveFile(editor, "DesignItemLib"));
 
             using TestEditor restarted = new TestEditor(editor.Folder);
             Assert.Contains("Card_Label \"Chair\"", restarted.Run("frame 3\nclick Button_Container_Library_Card 2\nframe\nclick Button_Container_Library_Card 1\nframe\nscreen"));
@@ -54,19 +64,20 @@ namespace BuildingEditor.Tests
         public void ACompositeDesignGetsTheDoorCategoryADescriptionAndAPreviewCutsADoorAfterARestartAndIsDeleted()
         {
             TestEditor editor = new TestEditor();
-            editor.Run("frame 3\nclick Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\ntype designNameInput Plank door\n" +
+            // a new design (after Empty, Door and Window: id 3)
+            editor.Run("frame 3\nclick Open_ScpCompositeDesignEditor_old\nframe\nclick createNewCompositeDesignBtn\nframe\ntype designNameInput Plank door\n" +
                 "type designDescriptionInput Boards on a frame\ntype designCategorySelector/searchInput Doors\nclick categoryList(Clone)\n" +
                 "click doorScreenShotBtn\nframe 4\nclick saveBtn\nframe");
-            Assert.Contains("\"compositeDesignID\":0,\"compositeDesignName\":\"Plank door\",\"compositeDesignDescription\":\"Boards on a frame\",\"designCategoryIDs\":[9]", EditorPanelTests.SaveFile(editor, "CompositeDesignLib"));
+            Assert.Contains("\"compositeDesignID\":3,\"compositeDesignName\":\"Plank door\",\"compositeDesignDescription\":\"Boards on a frame\",\"designCategoryIDs\":[9]", EditorPanelTests.SaveFile(editor, "CompositeDesignLib"));
 
             // after a restart: at the root among the doors, its card starts the door tool with it
             using TestEditor restarted = new TestEditor(editor.Folder);
             string cards = string.Join(" ", Regex.Matches(restarted.Run("frame 3\nscreen"), "Card_Label \"([^\"]*)\"").Select(m => m.Groups[1].Value));
-            Assert.Contains("Wall Plank door Door Window", cards);
-            restarted.Run(WallTests.Room + "\ntap CANCEL\nframe\nclick Button_Container_Library_Card 5\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3");
-            Assert.Contains("\"insideCompositeDesignID\":0", File.ReadAllText(Path.Combine(restarted.LevelsFolder, "NewLevel0.json")));
+            Assert.Contains("Wall Door Window Plank door", cards);
+            restarted.Run(WallTests.Room + "\ntap CANCEL\nframe\nclick Button_Container_Library_Card 7\nframe\npoint 1 0 0.4\nframe\ntap LEFT_CLICK\npoint 2 0 0.4\nframe\ntap LEFT_CLICK\nframe 3");
+            Assert.Contains("\"frameCompositeDesignID\":3", File.ReadAllText(Path.Combine(restarted.LevelsFolder, "NewLevel0.json")));
 
-            restarted.Run("click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 1\nclick designDeleteBtn\nclick saveBtn\nframe");
+            restarted.Run("click Open_ScpCompositeDesignEditor_old\nframe\nclick compositeDesignBtn(Clone) 4\nclick designDeleteBtn\nclick saveBtn\nframe");
             Assert.DoesNotContain("Plank door", EditorPanelTests.SaveFile(restarted, "CompositeDesignLib"));
         }
     }

@@ -46,17 +46,6 @@ namespace UnityEngine
                     }
                 }
             }
-            if (systemTypeInstance == typeof(GameObject))
-            {
-                foreach (string extension in allExtensions)
-                {
-                    if (Resolve(path + extension) != null)
-                    {
-                        return null;
-                    }
-                }
-                return Placeholder(path);
-            }
             return null;
         }
 
@@ -186,10 +175,11 @@ namespace UnityEngine
             return texture;
         }
 
-        // A prefab stands as a blank GameObject asset: outside the scene, the same one for the same path. Of a prefab file shipped
-        // in Resources (Unity YAML) the layer is read ("m_Layer: 6"); one with a "BoxCollider:" (a handle's visual) gets a unit box
-        // collider, any other (a design item's art) stands as a unit box standing on the origin, with a mesh, a material and a collider.
-        private static GameObject Placeholder(string assetPath, string shippedPrefab = null)
+        // A prefab file shipped in Resources stands as a blank GameObject asset: outside the scene, the same one for the same path.
+        // Of its Unity YAML the layer is read ("m_Layer: 6"); one with a "BoxCollider:" (a handle's visual) gets a unit box collider,
+        // one listing only its "GameObject:" stays blank, any other (a design item's art) stands as a unit box standing on the origin,
+        // with a mesh, a material and a collider. A prefab with no file loads as null, as in Unity.
+        private static GameObject Placeholder(string assetPath, string shippedPrefab)
         {
             string key = "prefab|" + assetPath;
             if (cache.TryGetValue(key, out (Object asset, DateTime stamp) cached) && cached.asset != null)
@@ -198,13 +188,13 @@ namespace UnityEngine
             }
             int slash = assetPath.LastIndexOf('/');
             GameObject go = new GameObject(slash < 0 ? assetPath : assetPath.Substring(slash + 1), true);
-            Match layer = Regex.Match(shippedPrefab ?? "", "m_Layer: (\\d+)");
+            Match layer = Regex.Match(shippedPrefab, "m_Layer: (\\d+)");
             go.layer = layer.Success ? int.Parse(layer.Groups[1].Value) : 0;
-            if (shippedPrefab != null && shippedPrefab.Contains("BoxCollider:"))
+            if (shippedPrefab.Contains("BoxCollider:"))
             {
                 go.AddComponent<BoxCollider>();
             }
-            else if (shippedPrefab != null)
+            else if (!shippedPrefab.Contains("GameObject:"))
             {
                 GameObject box = new GameObject("Box", true);
                 box.layer = go.layer;

@@ -98,7 +98,7 @@ public class ScpCompositeDesignLibDisplayer : ScpOpenable
     public void CreateNewCompositeDesign()
     {
         ScpCompositeDesignKeyInfos newCompositeDesign = ScpCompositeDesignKeyInfos.Create(null, -1, ScpLibManager.GetCompositeDesignLib().GetMaxID() + 1, "New Composite Design", "", new System.Collections.Generic.List<int>(), -1,
-            null, null, null, null, null, null, null, null);
+            ScpSizeBoxKeyInfos.Create(-1, -1, Vector3.one, Vector3.zero), null, null, null, null, null, null, null);
         ScpLibManager.GetCompositeDesignLib().AddCompositeDesign(newCompositeDesign);
         Log.Debug("created new composite design with id " + newCompositeDesign.GetCompositeDesignID());
         onCompositeDesignCreated?.Invoke(newCompositeDesign.GetCompositeDesignID());

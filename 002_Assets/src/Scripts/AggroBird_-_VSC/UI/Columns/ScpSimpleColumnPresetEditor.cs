@@ -42,7 +42,8 @@ public class ScpSimpleColumnPresetEditor : ScpOpenable
   }
   public override void Close()
   {
-    Clear3D();
+    if (GetIsOpen())
+      Clear3D();
 
     base.Close();
   }

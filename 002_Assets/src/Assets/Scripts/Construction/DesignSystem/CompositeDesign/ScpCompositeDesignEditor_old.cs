@@ -137,7 +137,8 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
 
     public override void Close()
     {
-        Stop();
+        if (GetIsOpen())
+            Stop();
         base.Close();
     }
 

@@ -299,7 +299,7 @@ public class TextureImporter : ScpOpenable
 
     public bool IsValidTextureCorner(int cornerIndex, Vector2 newRelativePos)
     {
-        if (cornerIndex < 0 || cornerIndex >= 4)
+        if (cornerIndex < 0 || cornerIndex >= currentLantavoTextureItem.GetTextureCorners().Length)
         {
             return false;
         }
@@ -339,6 +339,7 @@ public class TextureImporter : ScpOpenable
         }
 
         selectedTexureCorner = -1;
+        textureImporterDisplayer.SetCurrentTextureCornerIndex(-1);
 
         UpdateDisplay();
     }
