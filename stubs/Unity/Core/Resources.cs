@@ -194,7 +194,7 @@ namespace UnityEngine
             {
                 go.AddComponent<BoxCollider>();
             }
-            else if (!shippedPrefab.Contains("GameObject:"))
+            else if (!shippedPrefab.Contains("GameObject:") || Regex.Matches(shippedPrefab, "--- !u!").Count > 1)
             {
                 GameObject box = new GameObject("Box", true);
                 box.layer = go.layer;
