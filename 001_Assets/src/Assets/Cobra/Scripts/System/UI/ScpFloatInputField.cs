@@ -58,6 +58,11 @@ public class ScpFloatInputField : ScpInputField
 
     protected override void OnInputSubmitted(string newValue)
     {
+        if (!string.IsNullOrEmpty(suffix) && newValue != null && newValue.EndsWith(suffix))
+        {
+            newValue = newValue.Substring(0, newValue.Length - suffix.Length);
+        }
+
         if(float.TryParse(newValue, out float newValueConverted))
         {
             if (floatValidation == null || floatValidation(newValueConverted))
