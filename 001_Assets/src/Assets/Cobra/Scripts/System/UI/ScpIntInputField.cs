@@ -56,6 +56,11 @@ public class ScpIntInputField : ScpInputField
 
     protected override void OnInputSubmitted(string value)
     {
+        if (!string.IsNullOrEmpty(suffix) && value != null && value.EndsWith(suffix))
+        {
+            value = value.Substring(0, value.Length - suffix.Length);
+        }
+
         if(int.TryParse(value, out int newValue))
         {
             if (validateIntValue == null || validateIntValue(newValue))
