@@ -142,6 +142,7 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 		GetComponent<ScpCompositeDesignEditorToolManager>().CreateTools();
 		SetupTools();
 		
+		DeleteCompositeDesignInstance();
 		CreateExampleWalls();
 
 		selectedCompositeDesign = compositeDesignKeyInfos;
