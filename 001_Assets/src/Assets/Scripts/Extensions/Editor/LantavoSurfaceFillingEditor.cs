@@ -1059,10 +1059,6 @@ public class ScpSurfaceFillingEditor : ScpUIDisplayer
     private void OpenTextureItemAssetPreviews()
     {
         assetPreviewsVisualElement.style.display = DisplayStyle.Flex;
-        if (textureItemPreviewUIElements.Count > 0)
-        {
-            return;
-        }
         ClearAssetPreviews();
         
         List<ScpTextureItem> possibleTextureItems = ScpLibManager.GetTextureLib().GetTextureItems();
