@@ -240,7 +240,7 @@ public class ScpDesignItemEditor : ScpUIDisplayer
     {
         Vector3 designItemSize = designItem.GetBoundsSize();
         float scaleToOne = 1;
-        if (designItemSize.x > designItemSize.y && designItemSize.x > designItemSize.z)
+        if (designItemSize.x >= designItemSize.y && designItemSize.x >= designItemSize.z)
         {
             scaleToOne = 1f / designItemSize.x;
         }
