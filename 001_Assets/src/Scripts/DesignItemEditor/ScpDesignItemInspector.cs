@@ -119,6 +119,10 @@ public class ScpDesignItemInspector : ScpUIElement
         {
             previewImage.style.backgroundImage = new StyleBackground(sprite);
         }
+        else
+        {
+            previewImage.style.backgroundImage = StyleKeyword.Null;
+        }
         
         idLabel.text = "ID: "+selectedDesignItem.GetElementID();
         
