@@ -16,7 +16,7 @@ public class ScpLinkedColumn : ScpEntityLink2
 {
     protected ScpSimpleColumn _columnA = null, _columnB = null;   // The simple columns that are represented by this entity
     private ScpLinkedColumnState columnAState, columnBState;
-    protected int generationSeed;
+    protected int generationSeed = -1;
 
     /// <summary>
     /// Gets the columns that are represented by this entity

@@ -123,6 +123,8 @@ public class ScpLinkedColumnKeyInfos : ScpEntityKeyInfos
         portsToLink.Add(columnA.GetEntityLinksPort("simple_column_port"));
         portsToLink.Add(columnB.GetEntityLinksPort("simple_column_port"));
 
-        return ScpLinkedColumn.TryCreating(portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], this.entityID, true);
+        ScpLinkedColumn linkedColumn = ScpLinkedColumn.TryCreating(portsToLink, EEntityLinkType.LINKED_COLUMN, new string[0], this.entityID, true);
+        linkedColumn.ChangeGenerationSeed(this.generationSeed);
+        return linkedColumn;
     }
 }
