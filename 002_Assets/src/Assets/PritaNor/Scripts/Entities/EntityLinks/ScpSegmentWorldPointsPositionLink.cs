@@ -235,7 +235,7 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 		if (linkedSegment == null) return Vector3.zero;
 		float desiredWorldPointDistance = linkedWorldPointsDistances[GetLinkedWorldPoints().IndexOf(linkedWorldPoint)];
 		if (bIsTargetPointA) return linkedSegment.GetPointAWorldPosition() + linkedSegment.GetWorldDirection() * desiredWorldPointDistance;
-		return linkedSegment.GetPointBWorldPosition() + linkedSegment.GetWorldDirection() * desiredWorldPointDistance;
+		return linkedSegment.GetPointBWorldPosition() - linkedSegment.GetWorldDirection() * desiredWorldPointDistance;
 	}
 
 	public float ComputeLinkedWorldPointDistanceAlongSegment(ScpWorldPoint linkedWorldPoint)
