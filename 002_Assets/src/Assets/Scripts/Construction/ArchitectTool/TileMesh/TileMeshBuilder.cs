@@ -155,7 +155,7 @@ public class TileMeshBuilder : MonoBehaviour
             }
             else
             {
-                return SplitAndPrepareMeshes(vertices, triangles, uvs, meshName);
+                return SplitAndPrepareMeshes(vertices, triangles, uvs, uv8, meshName);
             }
         }
 
@@ -164,23 +164,25 @@ public class TileMeshBuilder : MonoBehaviour
         return new Mesh[] {mesh};
     }
 
-    private Mesh[] SplitAndPrepareMeshes(Vector3[] vertices, int[] triangles, Vector2[] uvs, string meshName)
+    private Mesh[] SplitAndPrepareMeshes(Vector3[] vertices, int[] triangles, Vector2[] uvs, Vector2[] uv8, string meshName)
     {
         List<Mesh> meshes = new List<Mesh>();
         List<Vector3> splitVertices = new List<Vector3>();
         List<Vector2> splitUvs = new List<Vector2>();
+        List<Vector2> splitUv8 = new List<Vector2>();
         List<int> splitTriangles = new List<int>();
         for (int i = 0; i < triangles.Length; i += 3)
         {
             // if the new triangle count is superior to the max vertex count, apply the mesh and reset mesh data
             if (splitVertices.Count + 3 > MaxMeshVertexCount)
             {
-                Mesh mesh = CreateMeshFromData(splitVertices.ToArray(), splitTriangles.ToArray(), splitUvs.ToArray(), null, meshName);
+                Mesh mesh = CreateMeshFromData(splitVertices.ToArray(), splitTriangles.ToArray(), splitUvs.ToArray(), splitUv8.ToArray(), meshName);
 
                 meshes.Add(mesh);
 
                 splitVertices.Clear();
                 splitUvs.Clear();
+                splitUv8.Clear();
                 splitTriangles.Clear();
             }
 
@@ -189,13 +191,14 @@ public class TileMeshBuilder : MonoBehaviour
                 int vertexIndex = triangles[i + j];
                 splitVertices.Add(vertices[vertexIndex]);
                 splitUvs.Add(uvs[vertexIndex]);
+                splitUv8.Add(uv8[vertexIndex]);
                 splitTriangles.Add(splitVertices.Count - 1);
             }
         }
 
         if (splitTriangles.Count > 0)
         {
-            Mesh mesh = CreateMeshFromData(splitVertices.ToArray(), splitTriangles.ToArray(), splitUvs.ToArray(), null, meshName);
+            Mesh mesh = CreateMeshFromData(splitVertices.ToArray(), splitTriangles.ToArray(), splitUvs.ToArray(), splitUv8.ToArray(), meshName);
 
             meshes.Add(mesh);
         }
@@ -346,7 +349,7 @@ public class TileMeshBuilder : MonoBehaviour
         for (int i = subGameObjects.Count; i < meshCount; i++)
         {
             GameObject subMeshObject = new GameObject("Mesh" + i + "_" + Time.frameCount);
-            subMeshObject.transform.SetParent(obj.transform);
+            subMeshObject.transform.SetParent(obj.transform, false);
             subGameObjects.Add(subMeshObject);
         }
 
