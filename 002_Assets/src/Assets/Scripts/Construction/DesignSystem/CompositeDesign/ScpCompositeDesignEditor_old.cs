@@ -537,7 +537,7 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
     {
         segmentTool.CancelEntityCreation();
         designItemSpawnerTool.CancelEntityCreation();
-        simpleColumnTool.CancelEntityCreation();
+        simpleColumnTool?.CancelEntityCreation();
         linkedColumnTool.CancelLinkedColumnCreation();
         chainedColumnTool.CancelLinkedColumnCreation();
         surfaceObjectTool.CancelSurfaceObjectCreation();
