@@ -78,7 +78,7 @@ public class ScpCompositeDesignSpawner : ScpDesignSpawner
     public static ScpCompositeDesignSpawner CreateEmpty(Vector3 anchorPosition, ScpMBEntity parentEntity = null,
         ScpMBEntity worldPointOriginTransformEntity = null)
     {
-        var originAnchor = ScpWorldPoint.CreateEmpty(worldPointOriginTransformEntity, worldPointOriginTransformEntity);
+        var originAnchor = ScpWorldPoint.CreateWorld(anchorPosition, worldPointOriginTransformEntity, worldPointOriginTransformEntity);
         return Create(null, parentEntity, null, originAnchor, null, Vector3.zero, Quaternion.identity, -1);
     }
 
