@@ -540,7 +540,7 @@ public class ScpSimpleColumn : ScpMBEntity
         // Clamp dimensions
         if (maxColumnElementWidth > 0)
         {
-            float cos = Mathf.Cos(elementRotation * Mathf.Deg2Rad);
+            float cos = Mathf.Abs(Mathf.Cos(elementRotation * Mathf.Deg2Rad));
             float desiredWideness = maxColumnElementWidth / cos;
             elementDimensions = elementDimensions.Clamp(0, desiredWideness * 2);
         }
