@@ -44,6 +44,16 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void APointPlacedWithCtrlHeldIsNotLinkedToTheWallEndHoveredBefore()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\n" + UndoTests.DrawWall(0) + "\nframe\nclick .Icon_Floor\nframe\nclick .Icon_Floor_Tool\nframe\npoint 0 0 0\nframe\npress CTRL\nframe\n" +
+                Clicks("1 0 -1") + "\nrelease CTRL\n" + Clicks("3 0 -1", "3 0 -3", "1 0 -3", "1 0 -1"));
+            Assert.Equal(new[] { "2, 0.11, 2" }, WallTests.Meshes(editor.Screen(), "ScpFloorObject"));
+            Assert.DoesNotContain("floor_border_point_0", File.ReadAllText(Path.Combine(editor.LevelsFolder, "NewLevel0.json")));
+        }
+
+        [Fact]
         public void SlabBorderIsSavedClockwiseWhicheverWayItWasDrawn()
         {
             using TestEditor editor = new TestEditor();

@@ -303,6 +303,10 @@ public class ScpFloorObjectTool : ScpTool
             floorPointPreviewSnappingSettings.ApplySnapping(currentFloorObjectPoint, ref forcedPosition, out resolvedTarget);
             floorObjectPreviewSnappingTarget = resolvedTarget as ScpPositionLinkPort;
         }
+        else
+        {
+            floorObjectPreviewSnappingTarget = null;
+        }
 
         if (originalTarget != floorObjectPreviewSnappingTarget)
         {
@@ -829,7 +833,7 @@ public class ScpFloorObjectTool : ScpTool
                 if (targetEnt == null || targetEnt == currentWP) continue;
 
                 ScpWall connectedWall = targetEnt.GetParentOfType<ScpWall>();
-                if (connectedWall != null && connectedWall == previousWall && !connectedWallCandidates.Contains(connectedWall))
+                if (connectedWall != null && connectedWall != previousWall && !connectedWallCandidates.Contains(connectedWall))
                 {
                     connectedWallCandidates.Add(connectedWall);
                 }
