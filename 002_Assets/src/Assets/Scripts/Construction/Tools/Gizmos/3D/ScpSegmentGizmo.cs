@@ -222,16 +222,17 @@ public class Scp3DSegmentGizmo : ScpGizmo
 
     private ScpWorldPointGizmo InitializePointGizmo(ScpWorldPoint point, EGizmoMode gizmoMode, bool isPointA)
     {
-	    if(handlePositionConstraints == null || handlePositionConstraints.Count == 0)
+	    List<ScpPositionConstraint> pointConstraints = handlePositionConstraints;
+	    if(pointConstraints == null || pointConstraints.Count == 0)
 	    {
-		    handlePositionConstraints = new List<ScpPositionConstraint> { new ScpPlaneConstraint(new Plane(Vector3.up, point.GetWorldPosition())) };
+		    pointConstraints = new List<ScpPositionConstraint> { new ScpPlaneConstraint(new Plane(Vector3.up, point.GetWorldPosition())) };
 	    }
 	    
 		ScpWorldPointVisualParams pointVisualParams = isPointA ? pointAVisualParams?.Clone() : pointBVisualParams?.Clone();
 	    if (pointVisualParams == null) return null;
 	    
 	    return point.InitializeGizmo(GetToolOwner(), pointVisualParams, gizmoMode,
-		    handlePositionConstraints, _handleSnappingSettings, segment.HasControlOverPoints(), transform);
+		    pointConstraints, _handleSnappingSettings, segment.HasControlOverPoints(), transform);
     }
 
     #endregion
