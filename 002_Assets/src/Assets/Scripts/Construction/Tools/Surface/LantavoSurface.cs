@@ -537,15 +537,15 @@ public class ScpSurface
     public void MakeBorderPointsAntiClockwise(int faceDirection)
     {
         float sum = 0;
-        for (int i = 1; i < borderPoints.Count; i++)
+        for (int i = 1; i <= borderPoints.Count; i++)
         {
             Vector3 worldPos1 = borderPoints[i - 1].GetWorldPosition();
-            Vector3 worldPos2 = borderPoints[i].GetWorldPosition();
+            Vector3 worldPos2 = borderPoints[i % borderPoints.Count].GetWorldPosition();
 
-            Vector2 local2DPos1 = worldPos1.ConvertIn2DBase(surfaceParentEntity.transform.position,
-                surfaceHorizontalLocalDirection, surfaceVerticalLocalDirection);
-            Vector2 local2DPos2 = worldPos2.ConvertIn2DBase(surfaceParentEntity.transform.position,
-                surfaceHorizontalLocalDirection, surfaceVerticalLocalDirection);
+            Vector2 local2DPos1 = worldPos1.ConvertIn2DBase(GetParentWorldPosition(),
+                GetSurfaceHorizontalWorldDirection(), GetSurfaceVerticalWorldDirection());
+            Vector2 local2DPos2 = worldPos2.ConvertIn2DBase(GetParentWorldPosition(),
+                GetSurfaceHorizontalWorldDirection(), GetSurfaceVerticalWorldDirection());
 
             float value = (local2DPos1.x - local2DPos2.x) * (local2DPos1.y + local2DPos2.y);
             sum += value;
