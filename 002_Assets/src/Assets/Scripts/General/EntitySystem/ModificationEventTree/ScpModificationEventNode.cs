@@ -51,7 +51,12 @@ public class ScpModificationEventNode
     
     public bool IsEntityInParents(IScpEntity entity) //Check if the entity is in the parents of this node
     {
-        if(parentNodes == null)
+        return IsEntityInParents(entity, new HashSet<ScpModificationEventNode>());
+    }
+
+    private bool IsEntityInParents(IScpEntity entity, HashSet<ScpModificationEventNode> visited)
+    {
+        if(parentNodes == null || !visited.Add(this))
             return false;
         
         if (parentNodes.Contains(entity.GetModificationEventTree()))
@@ -59,7 +64,7 @@ public class ScpModificationEventNode
         
         foreach (var node in parentNodes) //Check if the entity is in the parents of this node's parents
         {
-            if (node.IsEntityInParents(entity))
+            if (node.IsEntityInParents(entity, visited))
                 return true;
         }
 
@@ -68,11 +73,18 @@ public class ScpModificationEventNode
 
     public bool IsEntityInChildren(IScpEntity entity) //Check if the entity is in the children of this node
     {
+        return IsEntityInChildren(entity, new HashSet<ScpModificationEventNode>());
+    }
+
+    private bool IsEntityInChildren(IScpEntity entity, HashSet<ScpModificationEventNode> visited)
+    {
         if(associatedEntity == entity) //If this node is the entity, return true.
             return true;
+        if (!visited.Add(this))
+            return false;
         foreach (var node in children) //Check if the entity is in the children of this node
         {
-            if (node.IsEntityInChildren(entity))
+            if (node.IsEntityInChildren(entity, visited))
                 return true;
         }
 
@@ -147,6 +159,8 @@ public class ScpModificationEventNode
         
         //Assign the new node's parameters
         existingNode.SetProperties(nodeID, associatedEntity, parentNodes, children ?? new List<ScpModificationEventNode>() , shouldApplyToEntity, priority);
+        foreach (var parent in existingNode.GetParentNodes())
+            parent.AddChild(existingNode);
         //Initialize the node
         existingNode.Initialize();
         return existingNode;
