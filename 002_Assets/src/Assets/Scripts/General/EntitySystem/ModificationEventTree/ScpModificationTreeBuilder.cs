@@ -28,6 +28,7 @@ public static class ScpModificationTreeBuilder
     {
         //We are starting to build the modification tree, we reset the ID
         ResetID();
+        StartTimer();
         
         var entityToNodeMap = new Dictionary<IScpEntity, List<ScpModificationEventNode>>();
         var entityStack = new List<IScpEntity>();
@@ -38,7 +39,7 @@ public static class ScpModificationTreeBuilder
         try
         {
             //Build the full tree from the root node
-            BuildFullTreeFromRootNode(false, rootNode, ref entityToNodeMap, ref entityStack, shouldApplyToEntity);
+            BuildFullTreeFromRootNode(shouldApplyToEntity, rootNode, ref entityToNodeMap, ref entityStack);
             //Clean the tree from duplicates (if we have multiple nodes with the same entity in the tree)
             RemoveTreeDuplicates(rootNode, entityToNodeMap, entityStack);
             return rootNode;
@@ -47,6 +48,10 @@ public static class ScpModificationTreeBuilder
         {
             DebugPrintTree(rootNode);
             ScpLog.Error("Error while building the modification tree from entity: " + sourceEntity.GetEntityName() + "\n" + e.Message, LogCategories.LINKING);
+        }
+        finally
+        {
+            ResetTimer();
         }
 
         return null;
@@ -116,7 +121,12 @@ public static class ScpModificationTreeBuilder
         }
 
         if (hasCleanedDependencies) //If we have cleaned the dependencies, then we need to get the new dependent entities as we might have deleted some dependencies
-            dependantEntities = currentEntity.GetModificationDependantEntities();
+            dependantEntities = currentEntity.GetModificationDependantEntities()
+                .Where(e => e != null &&
+                            e != currentEntity &&
+                            !currentNode.IsEntityInParents(e) &&
+                            currentEntity.ShouldSendModificationToChild(e))
+                .ToList();
         
         return dependantEntities;
     }
@@ -210,11 +220,11 @@ public static class ScpModificationTreeBuilder
     
     //Management of the building of the tree
 
-    private static float startBuildingTime;
+    private static float startBuildingTime = -1;
     private const float MAX_BUILDING_TIME = 1.0f; //The maximum time the building the tree is allowed to take
     private static void StartTimer()
     {
-        startBuildingTime = Time.time;
+        startBuildingTime = Time.realtimeSinceStartup;
     }
     
     private static void CheckTime()
@@ -224,7 +234,7 @@ public static class ScpModificationTreeBuilder
         //If we are in test mode, we don't want to check the time because the test mode is used to test the tree building process
         if (ScpStateManager.IsInTestMode())
             return;
-        var time = Time.time - startBuildingTime;
+        var time = Time.realtimeSinceStartup - startBuildingTime;
         if (time > MAX_BUILDING_TIME)
         {
             throw new System.Exception("Modification tree building took too long: " + time + " seconds. Resetting the timer.");
