@@ -62,9 +62,8 @@ public static class ScpPolygonClipper {
     List<MyVector2> cuttingSurface2DPointsNormalized = norm.Normalize(cuttingSurface2DPoints);
 
     //Test for degeneracies
-    if (HasDegeneracies(targetSurface2DPointsNormalized, cuttingSurface2DPointsNormalized)) {
+    while (HasDegeneracies(targetSurface2DPointsNormalized, cuttingSurface2DPointsNormalized)) {
       Log.Debug("The polygons have degeneracies");
-      return null;
     }
 
     //process the polygons using normalized float coordinates
