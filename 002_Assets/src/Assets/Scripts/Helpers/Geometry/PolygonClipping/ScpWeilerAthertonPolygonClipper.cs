@@ -33,7 +33,7 @@ public class ScpIntersectionPoint {
     }
     this.intersectionSurfacePoint.intersectionPoint = this;
     if (cuttingSurfacePoint != null) {
-      this.intersectionSurfacePoint.intersectionPoint = this;
+      cuttingSurfacePoint.intersectionPoint = this;
     }
   }
 
