@@ -246,7 +246,7 @@ public class ScpManualGeometryCreationHelper : MonoBehaviour
         foreach (Vector2 vertexUV in geometryData.GetVerticesUVs())
         {
             Vector2 pixelCoords = new Vector2(vertexUV.x * textureWidth, vertexUV.y * textureHeight);
-            Vector2Int pixelCoordsInt = new Vector2Int((int)pixelCoords.x, (int)pixelCoords.y);
+            Vector2Int pixelCoordsInt = new Vector2Int(Mathf.Min(Mathf.RoundToInt(pixelCoords.x), originalTexture.width - 1), Mathf.Min(Mathf.RoundToInt(pixelCoords.y), originalTexture.height - 1));
             Color color = originalTexture.GetPixel(pixelCoordsInt.x, pixelCoordsInt.y);
             SavePoint(pixelCoordsInt, color);
         }
@@ -258,7 +258,7 @@ public class ScpManualGeometryCreationHelper : MonoBehaviour
             {
                 Vector2 vertexUV = geometryData.GetVerticesUVs()[geometryData.GetTriangles()[i + j]];
                 Vector2 pixelCoords = new Vector2(vertexUV.x * textureWidth, vertexUV.y * textureHeight);
-                Vector2Int pixelCoordsInt = new Vector2Int((int)pixelCoords.x, (int)pixelCoords.y);
+                Vector2Int pixelCoordsInt = new Vector2Int(Mathf.Min(Mathf.RoundToInt(pixelCoords.x), originalTexture.width - 1), Mathf.Min(Mathf.RoundToInt(pixelCoords.y), originalTexture.height - 1));
                 polygonPixelCoords.Add(pixelCoordsInt);
             }
             // Create a polygon from the triangle's pixel coordinates
@@ -468,6 +468,16 @@ public class ScpManualGeometryCreationHelper : MonoBehaviour
             return;
         }
 
+        if (ScpLibManager.GetLibOfType<ScpTextureGeometryDataLib>().FindGeometryDataFromTextureItemID(textureItemID, 2) == null)
+        {
+            return;
+        }
+
+        ResetCurrentTextureToOriginal();
+        ResetSavedPoints();
+        ResetLastAimedPixel();
+        ResetSavedPolygons();
+
         TryLoadGeometryData(textureItemID);
     }
 
@@ -577,6 +587,8 @@ public class ScpManualGeometryCreationHelper : MonoBehaviour
             // Reset the pixel to the saved point color
             currentTexture.SetPixel(pixelCoord.x, pixelCoord.y, Color.red);
         }
+        if (currentPolygon.pixelCoords.Count == 0)
+            currentPolygon = null;
 
         // Apply the changes to the texture
         currentTexture.Apply();
