@@ -128,7 +128,7 @@ public static class RayCastingHelper
     public static Vector3 GetMouseWorldPositionAlongAxis(Vector3 axis, Vector3 origin)
     {
         Vector3 camPos = Camera.main.transform.position;
-        camPos -= axis * Vector3.Dot(camPos, axis);
+        camPos -= axis * Vector3.Dot(camPos - origin, axis);
         Vector3 camToOrigin = (origin - camPos).normalized;
         return GetMouseWorldPositionOnPlane(new Plane(camToOrigin, origin));
     }
