@@ -802,7 +802,10 @@ public static class ScpGeometryDataBuilder
             {
                 pixelData.pixelHeight = 0;
             }
-            pixelData.pixelHeight = heightSliceDistance * (heightSliceIndex +1);
+            else
+            {
+                pixelData.pixelHeight = heightSliceDistance * (heightSliceIndex +1);
+            }
         }
 
         return pixelDatas;
@@ -1397,7 +1400,11 @@ public static class ScpGeometryDataBuilder
             List<ScpPixelZone> zonesToGroup = GetConsecutiveZones(zonesToMerge[0], new List<ScpPixelZone>(mergedPixelZones));
             zonesToMerge.RemoveAt(0);
             
-            var mergedPixelZone = MergeZones(zonesToGroup.GetRange(0,2), subTexturePixelCount);
+            var mergedPixelZone = MergeZones(zonesToGroup.GetRange(0, Mathf.Min(2, zonesToGroup.Count)), subTexturePixelCount);
+            if (zonesToGroup.Count > 1)
+            {
+                mergedPixelZones.Remove(zonesToGroup[1]);
+            }
             
             mergedPixelZones.Add(mergedPixelZone);
         }
