@@ -14,6 +14,7 @@ public class ScpUSDExporter
     const string MESHES_FOLDER = "meshes";
 
     Dictionary<Mesh, IMeshExportable> meshes = new();
+    Dictionary<Mesh, string> meshNames = new();
 
     Dictionary<string, int> objectNamesDuplicatesCount = new();
 
@@ -326,7 +327,7 @@ public class ScpUSDExporter
     void AddTransformValues(IExportable exportable, IExportable parentExportable)
     {
         Vector3 rotation = GetLocalRotation(exportable, parentExportable);
-        Variable("float3", "xformOp:rotateZYX", () => Append($"({rotation.x}, {rotation.y}, {rotation.z})"));
+        Variable("float3", "xformOp:rotateZXY", () => Append($"({rotation.x}, {rotation.y}, {rotation.z})"));
 
         Vector3 scale = GetLocalScale(exportable, parentExportable);
         Variable("float3", "xformOp:scale", () => Append($"({scale.x}, {scale.y}, {scale.z})"));
@@ -334,7 +335,7 @@ public class ScpUSDExporter
         Vector3 translation = GetLocalPosition(exportable, parentExportable);
         Variable("double3", "xformOp:translate", () => Append($"({translation.x}, {translation.y}, {translation.z})"));
 
-        Variable("uniform token[]", "xformOpOrder", () => Brackets(() => { String("xformOp:translate"); Append(", "); String("xformOp:rotateZYX"); Append(", "); String("xformOp:scale"); }, false));
+        Variable("uniform token[]", "xformOpOrder", () => Brackets(() => { String("xformOp:translate"); Append(", "); String("xformOp:rotateZXY"); Append(", "); String("xformOp:scale"); }, false));
     }
 
     Vector3 GetLocalPosition(IExportable exportable, IExportable parentExportable)
@@ -453,7 +454,22 @@ public class ScpUSDExporter
 
     string GetMeshName(Mesh mesh)
     {
-        return ValidateName(mesh.name, "Mesh");
+        if (meshNames.TryGetValue(mesh, out string existingName))
+        {
+            return existingName;
+        }
+
+        string baseName = ValidateName(mesh.name, "Mesh");
+        string meshName = baseName;
+        int duplicateIndex = 0;
+        while (meshNames.ContainsValue(meshName))
+        {
+            duplicateIndex++;
+            meshName = baseName + "_" + duplicateIndex;
+        }
+
+        meshNames[mesh] = meshName;
+        return meshName;
     }
 
     string GetMeshPath(Mesh mesh)
@@ -531,16 +547,22 @@ public class ScpUSDExporter
         int[] faceVertexIndices = mesh.triangles;
         Variable("int[]", "faceVertexIndices", () => IntArray(faceVertexIndices));
 
-        Vector3[] normals = CreateFaceVaryingNormals(mesh);
-        Variable("normal3f[]", "normals", () => { Vector3Array(normals); Parentheses(() => { NewLine(); Equality(() => Append("interpolation"), () => String("faceVarying")); }, true); });
+        if (mesh.normals.Length > 0)
+        {
+            Vector3[] normals = CreateFaceVaryingNormals(mesh);
+            Variable("normal3f[]", "normals", () => { Vector3Array(normals); Parentheses(() => { NewLine(); Equality(() => Append("interpolation"), () => String("faceVarying")); }, true); });
+        }
 
         Vector3[] points = GetRelativeMeshVertices(meshExportable);
         Variable("point3f[]", "points", () => Vector3Array(points));
 
         // UV coordinates
-        Vector2[] faceVaryingUVs = CreateFaceVaryingUVs(mesh);
+        if (mesh.uv.Length > 0)
+        {
+            Vector2[] faceVaryingUVs = CreateFaceVaryingUVs(mesh);
 
-        Variable("float2[]", "primvars:st", () => { Vector2Array(faceVaryingUVs); Parentheses(() => { NewLine(); Equality(() => Append("interpolation"), () => String("faceVarying")); }, true); });
+            Variable("float2[]", "primvars:st", () => { Vector2Array(faceVaryingUVs); Parentheses(() => { NewLine(); Equality(() => Append("interpolation"), () => String("faceVarying")); }, true); });
+        }
     }
 
     Vector3[] GetRelativeMeshVertices(IMeshExportable meshExportable)
@@ -610,6 +632,7 @@ public class ScpUSDExporter
     void ResetMeshes()
     {
         meshes = new();
+        meshNames = new();
         materialsToProcessInCurrentMesh.Clear();
     }
 
@@ -643,7 +666,14 @@ public class ScpUSDExporter
             return materialNameInFile;
         }
 
-        string materialName = ValidateName(material.name, "new_material");
+        string baseMaterialName = ValidateName(material.name, "new_material");
+        string materialName = baseMaterialName;
+        int duplicateIndex = 0;
+        while (materialNames.ContainsValue(materialName))
+        {
+            duplicateIndex++;
+            materialName = baseMaterialName + "_" + duplicateIndex;
+        }
 
         materialNames[material] = materialName;
         return materialName;
@@ -893,7 +923,7 @@ public class ScpUSDExporter
             return;
         }
 
-        if (HasTextureBeenProcessed(texture))
+        if (HasTextureBeenProcessed(texture) && texturePaths[texture] == GetRelativeTexturePathWithoutExtension(material, textureSaveSuffix) + ".png")
         {
             ScpLog.Debug("Texture already processed: " + material.name + ", texture suffix: " + textureSuffixInMaterial + ", texture save suffix: " + textureSaveSuffix);
             return;
