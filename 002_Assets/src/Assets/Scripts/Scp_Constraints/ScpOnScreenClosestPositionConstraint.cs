@@ -41,6 +41,7 @@ public class ScpOnScreenClosestPositionConstraint : ScpPositionConstraint
         Vector2 screenPosition = new Vector2(existingMeasurePointScreenSpace.x, existingMeasurePointScreenSpace.y);
         // List of point real position, and its point 2D screen position
         List<(Vector3, Vector2)> allPossibleClosestPoints = GetAllPossibleClosestPoints(screenPosition);
+        if (allPossibleClosestPoints.Count == 0) return position;
         return GetClosestPossiblePosition(screenPosition, allPossibleClosestPoints);
     }
 
