@@ -32,9 +32,9 @@ public class Vector3Displayer : MonoBehaviour
 
     public void OnChangeDisplay()
     {
-        currentValue.x = float.Parse(xInputField.text);
-        currentValue.y = float.Parse(yInputField.text);
-        currentValue.z = float.Parse(zInputField.text);
+        if (float.TryParse(xInputField.text, out float x)) currentValue.x = x;
+        if (float.TryParse(yInputField.text, out float y)) currentValue.y = y;
+        if (float.TryParse(zInputField.text, out float z)) currentValue.z = z;
         Log.Debug(this.gameObject.name + ": OnChangeDisplay: " + currentValue.ToString());
         onValueChanged?.Invoke();
     }
