@@ -14,6 +14,15 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void AWordLeftInOneSizeFieldDoesNotLoseTheNumberTypedInTheOther()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick Open_ScpSimpleColumnPresetEditor\nframe\nclick createNewElementBtn\nframe\nchoose widthModeDropdown MIN_MAX\nframe\n" +
+                "type minDimensionVectorDisplayer_X wide\nframe\ntype minDimensionVectorDisplayer_Y 3\nframe\nclick saveBtn\nframe");
+            Assert.Contains("\"minDimensions\":{\"x\":0.5,\"y\":3.0}", EditorPanelTests.SaveFile(editor, "SimpleColumnPresetLib").Replace(" ", "").Replace("\n", ""));
+        }
+
+        [Fact]
         public void LegacyColumnPresetEditorMakesAPresetTheLibraryAndTheColumnToolUse()
         {
             TestEditor editor = new TestEditor();

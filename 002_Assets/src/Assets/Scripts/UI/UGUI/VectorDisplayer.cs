@@ -63,7 +63,8 @@ public class VectorDisplayer : MonoBehaviour
     {
         for (int j = 0; j < inputFields.Count; j++)
         {
-            currentValues[j] = float.Parse(inputFields[j].text);
+            if (float.TryParse(inputFields[j].text, out float parsed))
+                currentValues[j] = parsed;
         }
         onValueChanged?.Invoke();
     }
