@@ -244,7 +244,12 @@ public class ScpPropsInstance : ScpMBEntity, IMeshExportable
     
     public Vector3 GetRightWorldDirection()
     {
-        return transform.TransformDirection(GetRightLocalDirection());
+        if (transform.parent == null)
+        {
+            return GetRightLocalDirection();
+        }
+
+        return transform.parent.TransformDirection(GetRightLocalDirection());
     }
 
     public Vector3 GetRelativeRotation()
@@ -514,6 +519,11 @@ public class ScpPropsInstance : ScpMBEntity, IMeshExportable
 
     public void ApplyLocalSizeToMesh()
     {
+        if (GetDesignItemInstance() == null)
+        {
+            return;
+        }
+
         var defaultSize = GetDesignDefaultSize();
         var scale = _localSize.AlmostEqual(Vector3.zero) || defaultSize.AlmostEqual(Vector3.zero)
             ? Vector3.one
