@@ -27,10 +27,10 @@ public class ScpCompositeDesignLibraryAsset : ScpLibraryAsset
         var surfaceOpeningTool = ScpToolManager.GetRef()?.GetToolOfType(EToolName.OPENING) as ScpSurfaceOpeningTool;
 
         surfaceOpeningTool?.SetFrameOpeningID(compositeDesign.GetCompositeDesignID());
-        if (compositeDesign.GetPreviewSprite(ECompositeDesignPreviewType.WINDOW) != null)
-            surfaceOpeningTool?.StartCreatingWindow();
-        else
+        if (GetAssetType() == ELibraryAssetType.DOOR_COMPOSITE_DESIGN)
             surfaceOpeningTool?.StartCreatingDoor();
+        else
+            surfaceOpeningTool?.StartCreatingWindow();
     }
 
     public ScpCompositeDesignLibraryAsset(ScpLibraryFolder parentFolder, 
