@@ -403,7 +403,7 @@ public class ScpSurfaceObject : TileMesh
         {
             if (!surface.GetWorldSurfaceNormal().normalized.AlmostEqual(plane.normal.normalized))
             {
-                plane = new Plane(plane.normal * -1.0f, plane.distance);
+                plane = new Plane(plane.normal * -1.0f, -plane.distance);
             }
         }
         return ScpSurface.Create(new List<ScpWorldPoint>(borderPoints), this, plane, textureRotation);
