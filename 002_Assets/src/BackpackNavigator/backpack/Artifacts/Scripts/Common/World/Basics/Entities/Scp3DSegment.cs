@@ -43,6 +43,7 @@ public class Scp3DSegment : ScpEntity
 
         if (shouldDeleteOldPoint)
         {
+            UnbindListeners();
             pointA.Delete();
         }
         else
@@ -78,6 +79,7 @@ public class Scp3DSegment : ScpEntity
 
         if (shouldDeleteOldPoint)
         {
+            UnbindListeners();
             pointB.Delete();
         }
         else
