@@ -8,7 +8,7 @@ namespace BuildingEditor.Tests
     public class GeneratorTests
     {
         [Fact]
-        public void SeededRequestGivesTheRoomsOneStairPerFloorAndDoorsBetweenRooms()
+        public void SeededRequestGivesTheRoomsOneStairPerFloorBelowTheTopAndDoorsBetweenRooms()
         {
             UnityEngine.Random.InitState(7);
             ScpAutoBuildingInfos building = ScpAutoBuildingGenerator.GenerateAutoBuildingInfos(4, 1, (2, 3), 2, 3f, "Wood");
@@ -19,7 +19,10 @@ namespace BuildingEditor.Tests
             {
                 Assert.InRange(floor.roomCount, 3, 5);
                 Assert.Equal(floor.roomCount, floor.floors.Count);
-                Assert.Equal(1f, Vector2.Distance(Assert.Single(floor.stairs).positionFrom, floor.stairs[0].positionTo), 3);
+                if (floor == building.floors.Last())
+                    Assert.Empty(floor.stairs);
+                else
+                    Assert.Equal(1f, Vector2.Distance(Assert.Single(floor.stairs).positionFrom, floor.stairs[0].positionTo), 3);
 
                 // Each door stands in the middle of a wall on the border of two rooms, and every room has one
                 foreach (ScpAutoDoorInfos door in floor.doors)

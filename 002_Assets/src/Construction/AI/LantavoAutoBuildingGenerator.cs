@@ -32,7 +32,7 @@ public static class ScpAutoBuildingGenerator
 
         // Compute floor 0
         int roomCount = 0;
-        List<ScpAutoRoom> rooms = CreateRoomsFromNodes(roomNodesGrid, roomSizesRange, null, out ScpAutoStairRoom stairRoom);
+        List<ScpAutoRoom> rooms = CreateRoomsFromNodes(roomNodesGrid, roomSizesRange, null, floorCount > 1, out ScpAutoStairRoom stairRoom);
         roomCount += rooms.Count;
         if(stairRoom != null) stairRooms.Add(stairRoom);
         List<ScpAutoRoomDoorLink> doorLinks = CreateDoorLinks(rooms);
@@ -47,7 +47,7 @@ public static class ScpAutoBuildingGenerator
             float height = i * floorHeight;
             ScpAutoRoomNodeGrid nodesGrid = roomNodesGrid.Clone();
             ScpAutoStairRoom prevStairRoom = stairRoom;
-            List<ScpAutoRoom> floorRooms = CreateRoomsFromNodes(nodesGrid, roomSizesRange, prevStairRoom, out stairRoom);
+            List<ScpAutoRoom> floorRooms = CreateRoomsFromNodes(nodesGrid, roomSizesRange, prevStairRoom, i < floorCount - 1, out stairRoom);
             if(stairRoom != null) stairRooms.Add(stairRoom);
             roomCount += floorRooms.Count;
             List<ScpAutoRoomDoorLink> floorDoorLinks = CreateDoorLinks(floorRooms);
@@ -155,6 +155,11 @@ public static class ScpAutoBuildingGenerator
     }
     public static List<ScpAutoRoom> CreateRoomsFromNodes(ScpAutoRoomNodeGrid nodeGrid, (int, int) roomSizesRange, ScpAutoStairRoom belowStairRoom, out ScpAutoStairRoom stairRoom)
     {
+        return CreateRoomsFromNodes(nodeGrid, roomSizesRange, belowStairRoom, true, out stairRoom);
+    }
+
+    private static List<ScpAutoRoom> CreateRoomsFromNodes(ScpAutoRoomNodeGrid nodeGrid, (int, int) roomSizesRange, ScpAutoStairRoom belowStairRoom, bool createStairRoom, out ScpAutoStairRoom stairRoom)
+    {
         List<ScpAutoRoom> rooms = new();
 
         // Create stair arrival room if needed
@@ -162,7 +167,7 @@ public static class ScpAutoBuildingGenerator
         if (stairArrivalRoom != null) rooms.Add(stairArrivalRoom);
 
         // Create stair room
-        stairRoom = CreateStairRoom(nodeGrid);
+        stairRoom = createStairRoom ? CreateStairRoom(nodeGrid) : null;
         if (stairRoom != null) rooms.Add(stairRoom);
 
         foreach (ScpAutoRoomNode node in nodeGrid.GetNodes())
