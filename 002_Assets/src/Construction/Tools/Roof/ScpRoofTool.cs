@@ -239,6 +239,8 @@ public class ScpRoofTool : ScpTool
         }
         _roofTopPointPreview?.Delete();
         _roofTopFirstPoint?.Delete();
+        _roofTopSegmentPreview?.Delete();
+        _roofTopSegmentPreview = null;
 
         CompleteRoofCreation();
 
