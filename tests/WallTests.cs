@@ -56,6 +56,20 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void TwoWallsEndingOnAWallFromOneSideStopAtItsFace()
+        {
+            using TestEditor editor = new TestEditor();
+            string screen = editor.Run("frame 3\n" + UndoTests.DrawWall(0) + "\nframe\n" + Wall("1 0 2", "2 0 0") + Wall("3 0 2", "2 0 0") + "frame 3\nscreen");
+            // as deep as the same walls drawn from the other side (at z -2)
+            Assert.Equal(new[] { "4, 2.5, 0.3", "1.13, 2.5, 1.92", "1.13, 2.5, 1.92" }, Meshes(screen, "ScpWall"));
+        }
+
+        private static string Wall(string from, string to)
+        {
+            return $"click .Icon_Wall_Tool\nframe\npoint {from}\nframe\ntap LEFT_CLICK\npoint {to}\nframe\ntap LEFT_CLICK\nframe\ntap CANCEL\nframe\n";
+        }
+
+        [Fact]
         public void EachWallOfTheRoomIsOneUndoStepTheLastWithItsSlab()
         {
             using TestEditor editor = new TestEditor();

@@ -1982,7 +1982,7 @@ public class ScpWall : ScpMultiSurfaceMesh
 		ScpWorldPoint scpWorldPoint = ((pointInConnexion == wallBaseSegment.GetPointA()) ? wallBaseSegment.GetPointB() : wallBaseSegment.GetPointA());
 		bool isPositive = Vector3.Dot(scpWorldPoint.GetWorldPosition() - pointInConnexion.GetWorldPosition(), wallWorldNormal) > 0f;
 		float wallThickness = masterWall.GetWallThickness(isPositive);
-		return pointInConnexion.GetWorldPosition() - wallWorldNormal * wallThickness;
+		return pointInConnexion.GetWorldPosition() + (isPositive ? wallWorldNormal : (-wallWorldNormal)) * wallThickness;
 	}
 
 	private ScpSurface GenerateSurfaceFromEdge(List<ScpWorldPoint> edge, Vector3 newWidthWorldDirection, float surfaceWidth)
