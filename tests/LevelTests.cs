@@ -60,6 +60,20 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void ARenameOntoAnotherLevelIsRefusedAndANewLevelAfterADeleteGetsAFreeName()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run("frame 3\n" + UndoTests.DrawWall(0) + "\nframe\nclick OpenFileManager_Button\nclick CreateProject_Button\nframe 2\ntype ProjectName_InputParent NewLevel0\nframe 2");
+            Assert.NotEmpty(UndoTests.SavedWallIDs(editor));
+            Assert.True(LevelFileExists(editor, "NewLevel1"));
+
+            SelectProject("NewLevel0");
+            editor.Run("click DeleteProject_Button\nclick DeleteValidation_Button\nframe\nclick CreateProject_Button\nframe 2");
+            Assert.Equal("NewLevel2", OpenLevelName(editor));
+            Assert.True(LevelFileExists(editor, "NewLevel1"));
+        }
+
+        [Fact]
         public void LevelListIsOrderedBySaveDateKeepsAClashingNameAndDropsCharactersAFileNameCannotHold()
         {
             using TestEditor editor = new TestEditor();

@@ -81,7 +81,12 @@ public static class ScpSaveManager
 
     public static string GetDefaultLevelName()
     {
-        return "NewLevel" + GetProjects().Count.ToString();
+        int index = GetProjects().Count;
+        while (GetProjectByName("NewLevel" + index.ToString()) != null)
+        {
+            index++;
+        }
+        return "NewLevel" + index.ToString();
     }
 
     public static string ValidateLevelName(string levelName)
@@ -117,6 +122,12 @@ public static class ScpSaveManager
         if (levelInfos == null)
         {
             ScpLog.Warning("Cannot rename level '" + oldName + "' to '" + newName + "': Level not found.", LogCategories.SAVE);
+            return null;
+        }
+
+        if (GetProjectByName(newName) != null)
+        {
+            ScpLog.Warning("Cannot rename level '" + oldName + "' to '" + newName + "': A level with this name already exists.", LogCategories.SAVE);
             return null;
         }
 
