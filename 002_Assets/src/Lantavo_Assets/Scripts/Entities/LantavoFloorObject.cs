@@ -175,6 +175,8 @@ public class ScpFloorObject : ScpMultiSurfaceMesh
             ClearMesh();
         }
         
+        CreateEntityLinkPorts(ScpLevelManager.GetCurrentBuildingFloor());
+        
         onBorderPointRemoved?.Invoke(borderPointIndex);
     }
     
