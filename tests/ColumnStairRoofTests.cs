@@ -159,6 +159,15 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void AColumnPlacedWithCtrlHeldIsNotLinkedToTheColumnHoveredBefore()
+        {
+            using TestEditor editor = new TestEditor();
+            editor.Run(Column + "click .Icon_Beam\nframe\npoint 6 0 -1\nframe\npress CTRL\nframe\npoint 9 0 -2\nframe\ntap LEFT_CLICK\n" +
+                "point 9 0 0\nframe\ntap LEFT_CLICK\nrelease CTRL\nframe 3");
+            Assert.Contains("\"entityLink2KeyInfos\":[]", Level(editor));
+        }
+
+        [Fact]
         public void DroppingRoofStairAndColumnPresetAssetsOnThemChangesTheirPreset()
         {
             // the library's root assets: Surface, Wall, Door, Window, Stair, Steep stair, Roof, RoofPreview, Column, Thick column

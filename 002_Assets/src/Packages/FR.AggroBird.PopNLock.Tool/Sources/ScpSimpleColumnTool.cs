@@ -296,6 +296,10 @@ public class ScpSimpleColumnTool : ScpTool
             GetSimpleColumnPreviewSnappingSettings().ApplySnapping(null, ref nextPos, out finalSnappingTarget);
             simpleColumnPreviewSnappingPort = finalSnappingTarget as ScpEntityLinkPort;
         }
+        else
+        {
+            simpleColumnPreviewSnappingPort = null;
+        }
 
         // Update segment
         if (!hasCreatedFirstPoint)
