@@ -105,11 +105,13 @@ public class ScpWallColumn : ScpSimpleColumn
     public override void BindListeners()
     {
         base.BindListeners();
+        BindWallListeners();
     }
 
     public override void UnbindListeners()
     {
         base.UnbindListeners();
+        UnbindWallListeners();
     }
 
     protected override void UpdateColumnConstraints()
