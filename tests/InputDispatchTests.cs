@@ -35,6 +35,16 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void AKeyReleasedWhileATextFieldHasTheFocusEndsItsHold()
+        {
+            using TestEditor editor = new TestEditor();
+            // the prop preview turns while R is held
+            string screen = editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\n" +
+                "press R\nframe 15\nclick TextField\nrelease R\nframe 15\nscreen");
+            Assert.Matches("ScpPropsInstance \"PropsPreview\" id -1 at [^\\n]* mesh \\(1.41, 1, 1.41\\)", screen);
+        }
+
+        [Fact]
         public void OverAButtonOrScrollViewOnlyOptedInReceiversGetInput()
         {
             using TestEditor editor = new TestEditor();

@@ -168,6 +168,12 @@ public class InputManager : MonoBehaviour
 
     private void InputCallback(InputAction.CallbackContext context)
     {
+        if (context.phase == InputActionPhase.Canceled &&
+            System.Enum.TryParse(context.action.name, out EInputAction releasedAction))
+        {
+            SetInputActionHoldState(releasedAction, false);
+        }
+        
         ScpUIManager uiManager = ScpUIManager.GetRef();
         if (uiManager != null && uiManager.IsUIInputFocused())
         {
