@@ -297,7 +297,7 @@ public class ScpFloorObjectGizmo : ScpGizmo
             bottomBorderSegments.Add(bottomSegment);
             previousTopBorderPointBottom = bottomBorderPoint;
 
-            Scp3DSegment verticalSegment = CreateBorderSegment(previousTopBorderPointBottom, previousTopBorderPointTop, floorObjectVisualParams.borderVisualParams, true);
+            Scp3DSegment verticalSegment = CreateBorderSegment(bottomSegment.GetPointA(), topSegment.GetPointA(), floorObjectVisualParams.borderVisualParams, true);
             verticalBorderSegments.Add(verticalSegment);
         }
     }
@@ -349,13 +349,13 @@ public class ScpFloorObjectGizmo : ScpGizmo
 
         if (worldPointGizmo && worldPointGizmo.GetHandle())
         {
-            worldPointGizmo.GetHandle().onEndGrabbing += floorObject.InstantModify;
+            worldPointGizmo.GetHandle().onEndGrabbing += () => OnEndDraggingBorderPointHandle(newBorderPoint);
         }
     }
 
     private void SplitBorderSegmentOn(int pointIndex, ScpWorldPoint newPoint)
     {
-        int segmentIndex = ((pointIndex - 1) % borderSegments.Count);
+        int segmentIndex = ((pointIndex - 1 + borderSegments.Count) % borderSegments.Count);
         Scp3DSegment segmentToUpdate = borderSegments[segmentIndex];
         Scp3DSegment topSegmentToUpdate = topBorderSegments[segmentIndex];
         Scp3DSegment bottomSegmentToUpdate = bottomBorderSegments[segmentIndex];
