@@ -168,6 +168,10 @@ public class ScpChainedColumn : ScpLinkedColumn
         if (newEntityName == "")
             newEntityName = this.GetDefaultEntityName();
 
+        SetProperties(new List<ScpEntityLinkPort> { columnA.GetEntityLinksPort(ScpSimpleColumn.COLUMN_PORT), columnB.GetEntityLinksPort(ScpSimpleColumn.COLUMN_PORT) }, EEntityLinkType.LINKED_COLUMN, new string[0], newEntityName);
+        if (pointStates != null)
+            SetLinkedPointStates(pointStates);
+        this.generationSeed = generationSeed;
         this.subColumnsPreset = subColumnsPreset;
         this.spreadingMode = spreadingMode;
         this.spacingMode = spacingMode;
@@ -263,7 +267,7 @@ public class ScpChainedColumn : ScpLinkedColumn
         }
         else if (this.spacingMode == EChainedColumnSpacingMode.SPACE_BETWEEN)
         {
-            subColumnSpacing = totalLength / (subColumnCount - 1);
+            subColumnSpacing = totalLength / Mathf.Max(subColumnCount - 1, 1);
         }
 
         return subColumnSpacing;
