@@ -422,7 +422,7 @@ public static class Texturer
         {
             for (int y = 0; y < originalHeightMap.height; y++)
             {
-                float value = (originalHeightMap.GetPixel(x, y).r - minValue) / (maxValue - minValue);
+                float value = maxValue > minValue ? (originalHeightMap.GetPixel(x, y).r - minValue) / (maxValue - minValue) : 0f;
                 contrastedHeightMap.SetPixel(x, y, new Color(value, value, value));
             }
         }
