@@ -366,7 +366,7 @@ public class ScpStairTool : ScpTool
             return;
 
         // Update main segment end point
-        stairPreview.GetMainSegment().GetPointB().SetWorldPosition((hasCreatedSecondStairPoint ? previewSegmentsPoints[2] : firstSegmentPreview.GetPointB()).GetWorldPosition());
+        stairPreview.GetMainSegment().GetPointB().SetWorldPosition((hasCreatedSecondStairPoint && stairCreationMode == EStairCreationMode.TWO_STEP ? previewSegmentsPoints[2] : firstSegmentPreview.GetPointB()).GetWorldPosition());
 
         // Update alignment mode
         EStairSegmentAlignmentMode alignmentMode = ComputeStairPreviewAlignmentMode();
