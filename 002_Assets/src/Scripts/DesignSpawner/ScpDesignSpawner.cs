@@ -148,7 +148,7 @@ public partial class ScpDesignSpawner : ScpMBEntity
             // We need to convert to a main segment
             Vector3 spawnerWorldPoint = GetSpawnPointWorldCenter() + GetWorldOriginRelativeCoords();
 
-            Vector3 actualSize = transform.TransformVector(desiredLocalSize);
+            Vector3 actualSize = transform.parent != null ? transform.parent.TransformVector(desiredLocalSize) : desiredLocalSize;
 
             Vector3 pointAWorldPos = spawnerWorldPoint - actualSize / 2;
             Vector3 pointBWorldPos = spawnerWorldPoint + actualSize / 2;
