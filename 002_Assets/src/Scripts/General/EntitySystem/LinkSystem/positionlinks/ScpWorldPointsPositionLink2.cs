@@ -166,6 +166,7 @@ public class ScpWorldPointsPositionLink2 : ScpEntityLink2
 			return false;
 		}
 		linkedWorldPointsOffsets.RemoveAt(index);
+		_linkedWorldPointPriorities.RemoveAt(index);
 		if (GetLinkedWorldPoints().Count <= 1)
 		{
 			Delete();
