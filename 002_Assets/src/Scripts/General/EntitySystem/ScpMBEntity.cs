@@ -570,8 +570,8 @@ public class ScpMBEntity : ScpInputReceiverMB, IScpEntity
 
     public virtual void OnDestroy()
     {
-        hasBeenDestroyed = true;
         Delete();
+        hasBeenDestroyed = true;
     }
     #endregion
 
