@@ -655,7 +655,7 @@ public static class ScpSurfaceCuttingHelper1
     {
         SphereArea baseSurfaceContainingSphereArea = baseSurface.GetSphereArea(ESphereAreaContainingMode.CONTAINS_SHAPE);
 
-        SCH_SurfaceCuttingState resultState = SCH_SurfaceCuttingState.CUTTING;
+        SCH_SurfaceCuttingState resultState = SCH_SurfaceCuttingState.VISIBLE;
         foreach (ScpSurface cuttingSurface in truncatingSurface)
         {
             SphereArea cuttingSurfaceContainingSphereArea = cuttingSurface.GetSphereArea(ESphereAreaContainingMode.CONTAINS_SHAPE);
