@@ -153,6 +153,8 @@ public static class ScpWeilerAthertonPolygonClipper
         ScpProfiler.EndCurrentMeasurement();
 
         ScpProfiler.StartMeasurement("MergeCloseIntersections");
+        targetPolygon = new List<ScpPoint2D>(targetPolygon);
+        clippingPolygon = new List<ScpPoint2D>(clippingPolygon);
         MergeCloseIntersectionPointsToPolygon(allIntersections, targetPolygon);
         MergeCloseIntersectionPointsToPolygon(allIntersections, clippingPolygon);
         ScpProfiler.EndCurrentMeasurement();
