@@ -52,7 +52,7 @@ public class ScpTextureItemsLibrary : ScpAssetLibrary {
 			}
 			
 			Texture2D materialTex = material.GetMaterial().mainTexture as Texture2D;
-			Sprite materialSprite = Sprite.Create(materialTex, 
+			Sprite materialSprite = materialTex == null ? null : Sprite.Create(materialTex, 
 				new Rect(0, 0, materialTex.width, materialTex.height), new Vector2(0.5f, 0.5f));
 
 			materialFolder = new ScpLibraryFolder(parentFolder, () => materialSprite, materialName);
