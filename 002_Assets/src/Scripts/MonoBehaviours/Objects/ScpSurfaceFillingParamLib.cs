@@ -14,9 +14,7 @@ public class ScpSurfaceFillingParamLib : ScpLib
 
 	public override bool CanAddElement(ScpLibElement element)
 	{
-		Type addedType = element.GetType();
-
-		return addedType == typeof(ScpSurfaceFillingParam);
+		return element is ScpSurfaceFillingParam;
 	}
 
 	public override List<ScpLibElement> GetLibElements()
@@ -27,11 +25,37 @@ public class ScpSurfaceFillingParamLib : ScpLib
 	public override void SetLibElements(List<ScpLibElement> elements)
 	{
 		surfaceFillingParams.Clear();
+		standardBrickFillingParams.Clear();
+		dryStoneFillingParams.Clear();
+		unifiedSurfaceFillingParams.Clear();
+		rowBrickFillingParams.Clear();
+		rawSurfaceFillingParams.Clear();
 		foreach (ScpLibElement item in elements)
 		{
-			if (item.GetType() == typeof(ScpSurfaceFillingParam))
+			if (item is ScpSurfaceFillingParam fillingParam)
 			{
-				surfaceFillingParams.Add((ScpSurfaceFillingParam)item);
+				surfaceFillingParams.Add(fillingParam);
+
+				if (fillingParam.GetType() == typeof(StandardBrickFillingParam))
+				{
+					standardBrickFillingParams.Add((StandardBrickFillingParam)fillingParam);
+				}
+				else if (fillingParam.GetType() == typeof(DryStoneFillingParam))
+				{
+					dryStoneFillingParams.Add((DryStoneFillingParam)fillingParam);
+				}
+				else if (fillingParam.GetType() == typeof(ScpUnifiedSurfaceFillingParam))
+				{
+					unifiedSurfaceFillingParams.Add((ScpUnifiedSurfaceFillingParam)fillingParam);
+				}
+				else if (fillingParam.GetType() == typeof(ScpRowBrickFillingParam))
+				{
+					rowBrickFillingParams.Add((ScpRowBrickFillingParam)fillingParam);
+				}
+				else if (fillingParam.GetType() == typeof(ScpRawSurfaceFillingParam))
+				{
+					rawSurfaceFillingParams.Add((ScpRawSurfaceFillingParam)fillingParam);
+				}
 			}
 		}
 	}
@@ -48,9 +72,7 @@ public class ScpSurfaceFillingParamLib : ScpLib
 
 	public override void RemoveLibElement(ScpLibElement libElementItem)
 	{
-		Type addedType = libElementItem.GetType();
-
-		if (addedType == typeof(ScpSurfaceFillingParam))
+		if (libElementItem is ScpSurfaceFillingParam)
 		{
 			RemoveSurfaceFillingParam((ScpSurfaceFillingParam)libElementItem);
 		}
