@@ -11,6 +11,7 @@ public class ScpProfilerMeasurement
     private float _startTime;
     private float _endTime;
     private float _duration;
+    private int _averageCount;
     private int _line;
     private string _caller;
 
@@ -133,12 +134,8 @@ public class ScpProfilerMeasurement
         
         if (_mode == EMeasurementMode.AVERAGE)
         {
-            if (_duration == 0)
-            {
-                _duration = duration;
-                return;
-            }
-            _duration = (_duration + duration) / 2;
+            _averageCount++;
+            _duration += (duration - _duration) / _averageCount;
             return;
         }
 
