@@ -30,11 +30,20 @@ public class ScpSpatialPartition
         if (_objectEntries.TryGetValue(entity, out ScpSpatialPartitionEntry entry))
         {
             // Already exists and cell didn't change
-            if (entry.GetMinCell() == cell)
+            if (entry.GetMinCell() == cell && entry.GetMaxCell() == cell)
             {
                 return;
             }
-            RemoveFromGrid(entry.GetMinCell(), entry);
+            for (int z = entry.GetMinCell().z; z <= entry.GetMaxCell().z; z++)
+            {
+                for (int y = entry.GetMinCell().y; y <= entry.GetMaxCell().y; y++)
+                {
+                    for (int x = entry.GetMinCell().x; x <= entry.GetMaxCell().x; x++)
+                    {
+                        RemoveFromGrid(new Vector3Int(x, y, z), entry);
+                    }
+                }
+            }
         }
         else
         {
