@@ -119,6 +119,10 @@ public class ScpColumnPresetInspector : ScpUIElement
         {
             previewImage.style.backgroundImage = new StyleBackground(sprite);
         }
+        else
+        {
+            previewImage.style.backgroundImage = StyleKeyword.Null;
+        }
         
         idLabel.text = "ID: "+selectedColumnPreset.GetElementID();
         

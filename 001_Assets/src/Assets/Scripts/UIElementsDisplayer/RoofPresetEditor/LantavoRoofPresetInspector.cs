@@ -170,6 +170,10 @@ public class ScpRoofPresetInspector : ScpUIElement
         {
             previewImage.style.backgroundImage = new StyleBackground(selectedRoofSprite);
         }
+        else
+        {
+            previewImage.style.backgroundImage = StyleKeyword.Null;
+        }
         idLabel.text = "ID: " + selectedRoofPreset.GetElementID();
         nameInputField.RefreshUI();
     }
@@ -203,6 +207,10 @@ public class ScpRoofPresetInspector : ScpUIElement
         if (previewSprite != null)
         {
             imageToRefresh.style.backgroundImage = new StyleBackground(previewSprite);
+        }
+        else
+        {
+            imageToRefresh.style.backgroundImage = StyleKeyword.Null;
         }
     }
 

@@ -117,6 +117,8 @@ public class ScpCompositeDesignInspector : ScpUIElement {
 		
 		if (previewSprite != null) {
 			previewImage.style.backgroundImage = new StyleBackground(previewSprite);
+		} else {
+			previewImage.style.backgroundImage = StyleKeyword.Null;
 		}
 		
 		idLabel.text = "ID: " + selectedCompositeDesign.GetCompositeDesignID();

@@ -185,6 +185,10 @@ public class ScpStairPresetInspector : ScpUIElement
         {
             this.previewImage.style.backgroundImage = new StyleBackground(previewSprite);
         }
+        else
+        {
+            this.previewImage.style.backgroundImage = StyleKeyword.Null;
+        }
 
         this.idLabel.text = "ID: " + this.selectedStairPreset.GetElementID().ToString();
 
@@ -226,6 +230,10 @@ public class ScpStairPresetInspector : ScpUIElement
         if (previewSprite != null)
         {
             imageToRefresh.style.backgroundImage = new StyleBackground(previewSprite);
+        }
+        else
+        {
+            imageToRefresh.style.backgroundImage = StyleKeyword.Null;
         }
     }
 
