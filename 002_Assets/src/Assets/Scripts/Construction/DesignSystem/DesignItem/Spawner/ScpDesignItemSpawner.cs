@@ -44,9 +44,9 @@ public class ScpDesignItemSpawner : ScpDesignSpawner
     public static ScpDesignItemSpawner CreateEmpty(Vector3 anchorPosition, ScpMBEntity parentEntity = null,
         ScpMBEntity worldPointOriginTransformEntity = null)
     {
-        var originAnchor = ScpWorldPoint.CreateEmpty(worldPointOriginTransformEntity, worldPointOriginTransformEntity);
+        var originAnchor = ScpWorldPoint.CreateWorld(anchorPosition, worldPointOriginTransformEntity, worldPointOriginTransformEntity);
         return Create(null, parentEntity, null, originAnchor,
-            null, anchorPosition, Quaternion.identity, -1);
+            null, Vector3.zero, Quaternion.identity, -1);
     }
 
     public static ScpDesignItemSpawner CreateEmpty(Vector3 mainSegmentPoinAPosition, Vector3 mainSegmentPointBPosition,
