@@ -61,6 +61,18 @@ namespace BuildingEditor.Tests
         }
 
         [Fact]
+        public void ALevelHoldingAPropOfADeletedDesignItemStillOpensWithItsHierarchy()
+        {
+            TestEditor editor = new TestEditor();
+            editor.Run("frame 3\nclick .Icon_Object\nframe\nclick .Icon_Move\nframe\npoint 6 0 -2\nframe 2\ntap LEFT_CLICK\nframe 3\ntap CANCEL\nframe\n" +
+                "click Open_ScpDesignImporter\nframe\nclick elementBtn(Clone) 2\nframe\nclick designDeleteBtn\nclick saveBtn\nframe");
+            Assert.DoesNotContain("\"elementName\":\"Box\"", EditorPanelTests.SaveFile(editor, "DesignItemLib"));
+
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            Assert.Matches("Button Selection_Button \"PropsInstance\\d+\"", restarted.Run("frame 3\nscreen"));
+        }
+
+        [Fact]
         public void ACompositeDesignGetsTheDoorCategoryADescriptionAndAPreviewCutsADoorAfterARestartAndIsDeleted()
         {
             TestEditor editor = new TestEditor();

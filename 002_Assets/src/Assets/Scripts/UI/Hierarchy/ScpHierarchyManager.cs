@@ -272,7 +272,7 @@ public class ScpHierarchyManager : MonoBehaviour
 
             foreach (ScpPropsInstance propsInstance in floor.GetPropsInstances())
             {
-                List<int> designCategoryIDs = propsInstance.GetDesignItem().GetDesignCategoryIDs();
+                List<int> designCategoryIDs = propsInstance.GetDesignItem()?.GetDesignCategoryIDs() ?? new List<int>();
                 ScpDesignCategoryLib designCategoryLib = ScpLibManager.GetDesignCategoryLib();
                 string designCategoryName = designCategoryIDs.Count > 0 ? designCategoryLib.GetDesignCategoryByID(designCategoryIDs[0]).GetDesignCategoryName() : "none";
 
