@@ -295,7 +295,7 @@ public class TextureImporterDisplayer : ScpOpenable
         Texture2D texture = (Texture2D)selectedMegaTextureMaterial.mainTexture;
 
         // Create a sprite from the texture
-        textureImageComp.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+        textureImageComp.sprite = texture == null ? null : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
     }
 
     public void DisplayCurrentTextureItemInfos()
