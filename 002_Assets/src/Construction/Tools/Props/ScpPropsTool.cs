@@ -80,7 +80,7 @@ public class ScpPropsTool : ScpTool
         base.InitializeTool();
 
         SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(true));
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 7, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(false));
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL_MULTI_SELECTION, () => TrySelectMBEntityUnderMouse<ScpPropsInstance>(false));
         SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnPropsCreationActionInput);
         SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation, true);
         SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, UnselectAllEntitiesOfType<ScpPropsInstance>, true);

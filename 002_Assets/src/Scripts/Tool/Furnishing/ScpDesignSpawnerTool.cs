@@ -46,12 +46,12 @@ public partial class ScpDesignSpawnerTool : ScpTool
     {
         base.InitializeTool();
 
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 6, () => TrySelectMBEntityUnderMouse<ScpDesignSpawner>(true));
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 7, () => TrySelectMBEntityUnderMouse<ScpDesignSpawner>(false));
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 5, OnSpawnerCreationActionInput, true);
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, 5, CancelEntityCreation, true);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, UnselectAllEntitiesOfType<ScpDesignSpawner>, true);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, TryDeleteSelectedEntities<ScpDesignSpawner>, true);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => TrySelectMBEntityUnderMouse<ScpDesignSpawner>(true));
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL_MULTI_SELECTION, () => TrySelectMBEntityUnderMouse<ScpDesignSpawner>(false));
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnSpawnerCreationActionInput, true);
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation, true);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, UnselectAllEntitiesOfType<ScpDesignSpawner>, true);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, TryDeleteSelectedEntities<ScpDesignSpawner>, true);
         
         ScpGizmosManager.GetRef()?.SetupManager();
     }

@@ -92,13 +92,13 @@ public class ScpStairTool : ScpTool
     {
         base.BindInputs();
 
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 6, () => TrySelectMBEntityUnderMouse<ScpStair>(true), false, true, false);
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 7, () => TrySelectMBEntityUnderMouse<ScpStair>(false), false, true, false);
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 5, OnStairCreationActionInput, false, true, false);
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, 5, CancelEntityCreation, true, true, false);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, () => UnselectAllEntitiesOfType<ScpStair>(), true, true, false);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, () => TryDeleteSelectedEntities<ScpStair>(), true, true, false);
-        SubscribeToInput(EInputAction.UNDO, EInputPressStep.PRESS_START, 1, RevertCreationStep, true, true, false);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => TrySelectMBEntityUnderMouse<ScpStair>(true), false, true, false);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL_MULTI_SELECTION, () => TrySelectMBEntityUnderMouse<ScpStair>(false), false, true, false);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnStairCreationActionInput, false, true, false);
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation, true, true, false);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, () => UnselectAllEntitiesOfType<ScpStair>(), true, true, false);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, () => TryDeleteSelectedEntities<ScpStair>(), true, true, false);
+        SubscribeToInput(EInputAction.UNDO, EInputPressStep.PRESS_START, EInputContext.ANY, RevertCreationStep, true, true, false);
     }
 
     private bool OnStairCreationActionInput()

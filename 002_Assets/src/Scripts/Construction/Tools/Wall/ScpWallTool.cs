@@ -106,13 +106,13 @@ public class ScpWallTool : ScpTool
     public override void BindInputs()
     {
         base.BindInputs();
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 6, () => { return TrySelectMBEntityUnderMouse<ScpWall>(true); }, false, true);
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 7, () => { return TrySelectMBEntityUnderMouse<ScpWall>(false); }, false, true);
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 5, OnWallCreationActionInput, false, true);
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, 5, CancelEntityCreation, true, true);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, UnselectAllEntitiesOfType<ScpWall>, true, true);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, TryDeleteSelectedEntities<ScpWall>, true, true);
-        SubscribeToInput(EInputAction.UNDO, EInputPressStep.PRESS_START, 1, RevertCreationStep, true, true);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL, () => { return TrySelectMBEntityUnderMouse<ScpWall>(true); }, false, true);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.TOOL_MULTI_SELECTION, () => { return TrySelectMBEntityUnderMouse<ScpWall>(false); }, false, true);
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION, OnWallCreationActionInput, false, true);
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION, CancelEntityCreation, true, true);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, UnselectAllEntitiesOfType<ScpWall>, true, true);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, TryDeleteSelectedEntities<ScpWall>, true, true);
+        SubscribeToInput(EInputAction.UNDO, EInputPressStep.PRESS_START, EInputContext.ANY, RevertCreationStep, true, true);
     }
 
     public override void StopTool()
