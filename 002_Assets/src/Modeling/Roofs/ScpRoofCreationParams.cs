@@ -1,4 +1,4 @@
-using HabradorGeometry.WallOpening;
+using Habrador_Computational_Geometry;
 using System.Collections.Generic;
 using UnityEngine;
 

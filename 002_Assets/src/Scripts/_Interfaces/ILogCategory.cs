@@ -1,4 +1,4 @@
-using Cobra.Logging;
+using ByteCobra.Logging;
 
 public interface ILogCategory 
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ByteCobra.Logging;
 using ByteCobra.Miscellaneous;
-using HabradorGeometry;
+using Habrador_Computational_Geometry;
 using UnityEngine;
 
 public class ScpWall : ScpMultiSurfaceMesh

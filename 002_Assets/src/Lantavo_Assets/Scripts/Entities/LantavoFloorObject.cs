@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AggroBird.StraightSkeleton;
-using Cobra.Logging;
+using ByteCobra.Logging;
 using UnityEngine;
-using Log = Cobra.Logging.Log;
+using Log = ByteCobra.Logging.Log;
 
 public class ScpFloorObject : ScpMultiSurfaceMesh
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Concurrent;
-using HabradorGeometry;
+using Habrador_Computational_Geometry;
 using Michsky.UI.ModernUIPack;
 using Patterns;
 

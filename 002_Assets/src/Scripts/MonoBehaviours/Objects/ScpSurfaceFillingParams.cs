@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using HabradorGeometry;
+using Habrador_Computational_Geometry;
 using Patterns;
 
 #region "Helper Classes"

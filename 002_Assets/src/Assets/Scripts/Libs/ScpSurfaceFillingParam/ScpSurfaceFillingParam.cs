@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlTypes;
-using Habrador_Geometry;
+using Habrador_Computational_Geometry;
 using UnityEngine;
 
 [System.Serializable]

@@ -1,4 +1,3 @@
-using Cobra.Serialization;
 using UnityEngine;
 using System.Collections.Generic;
 using Valnenex.Experience.Utils;

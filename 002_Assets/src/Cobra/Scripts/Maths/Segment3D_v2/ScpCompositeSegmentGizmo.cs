@@ -1,4 +1,3 @@
-using Cobra.Maths;
 using HUX.Handles;
 using UnityEngine;
 using System.Collections.Generic;

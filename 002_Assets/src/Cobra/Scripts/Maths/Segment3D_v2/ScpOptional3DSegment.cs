@@ -1,4 +1,4 @@
-using Habrador_Geometry;
+using Habrador_Computational_Geometry;
 using UnityEngine;
 
 public class ScpOptional3DSegment

@@ -1,4 +1,3 @@
-using Cobra.Serialization;
 using UnityEngine;
 
 public class ScpPosition

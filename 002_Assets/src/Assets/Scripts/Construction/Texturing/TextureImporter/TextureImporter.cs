@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using HabradorGeometry.Algorithms.Polygons;
+using Habrador_Computational_Geometry;
 
 using ByteCobra.Logging;
 using System;

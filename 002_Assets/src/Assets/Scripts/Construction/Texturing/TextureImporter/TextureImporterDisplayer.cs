@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using TMPro;
 
 
-using HabradorGeometry.Algorithms.Polygons;
+using Habrador_Computational_Geometry;
 
 using static UnityEngine.UI.Button;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Cobra.Runtime;
-using HG.Geometry;
+using Habrador_Computational_Geometry;
 using UnityEngine;
 
 public class ScpPropsInstance : ScpMBEntity, IMeshExportable

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using HG.Geometry;
+using Habrador_Computational_Geometry;
 using UnityEngine;
 
 [System.Serializable]
