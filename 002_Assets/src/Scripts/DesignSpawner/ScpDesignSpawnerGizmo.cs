@@ -167,7 +167,7 @@ public class ScpDesignSpawnerGizmo : ScpGizmo
         Vector3 currentLocalSize = designSpawner.GetDesiredLocalSize();
         Vector3 originRelativeCoords = designSpawner.GetOriginRelativeCoords();
         sizeBox = ScpSizeBox.Create(sizeBox,
-            (ScpMBEntity)this,
+            this,
             sizeBoxWorldCenter,
             currentLocalSize,
             originRelativeCoords);

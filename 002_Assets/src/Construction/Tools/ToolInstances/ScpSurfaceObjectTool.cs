@@ -59,11 +59,10 @@ public class ScpSurfaceObjectTool : ScpTool
 
         ScpPortListSnappingSettings listSettings;
 
-        int mode = (int)ESnappingPriorityMode.CLOSEST;
         List<ScpSnappingSettings> snaps = new();
         snaps.Add(objectSnappingSettings);
         snaps.Add(surfaceSnapSettings);
-        listSettings = new ScpPortListSnappingSettings((ESnappingPriorityMode)mode, snaps);
+        listSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, snaps);
 
         return listSettings;
     }
@@ -121,30 +120,27 @@ public class ScpSurfaceObjectTool : ScpTool
 
         ScpPortListSnappingSettings pointsSnappingSettings;
 
-        int mode = (int)ESnappingPriorityMode.FIRST;
         List<ScpSnappingSettings> pointsSnaps = new();
         pointsSnaps.Add(compositePointSnappingSettings);
         pointsSnaps.Add(simpleColumnPointsSnappingSettings);
         pointsSnaps.Add(borderPointsSnappingSettings);
-        pointsSnappingSettings = new ScpPortListSnappingSettings((ESnappingPriorityMode)mode, pointsSnaps);
+        pointsSnappingSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.FIRST, pointsSnaps);
 
         ScpPortListSnappingSettings segmentsSnappingSettings;
 
-        mode = (int)ESnappingPriorityMode.FIRST;
         List<ScpSnappingSettings> segmentsSnaps = new();
         segmentsSnaps.Add(compositeSegmentSnappingSettings);
         segmentsSnaps.Add(simpleColumnSegmentSnappingSettings);
-        segmentsSnappingSettings = new ScpPortListSnappingSettings((ESnappingPriorityMode)mode, segmentsSnaps);
+        segmentsSnappingSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.FIRST, segmentsSnaps);
 
         ScpPortListSnappingSettings listSettings;
 
-        mode = (int)ESnappingPriorityMode.CLOSEST;
         List<ScpSnappingSettings> snaps = new();
         snaps.Add(sizeHandleCornerSnappingSettings);
         snaps.Add(sizeHandleSideSnappingSettings);
         snaps.Add(pointsSnappingSettings);
         snaps.Add(segmentsSnappingSettings);
-        listSettings = new ScpPortListSnappingSettings((ESnappingPriorityMode)mode, snaps);
+        listSettings = new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, snaps);
 
         return listSettings;
     }

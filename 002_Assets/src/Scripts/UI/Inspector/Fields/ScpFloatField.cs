@@ -53,7 +53,7 @@ public class ScpFloatField : ScpInspectorField<float>
 
     public override string GetValueString()
     {
-        float value = (float)getValue();
+        float value = getValue();
 
         if (floatRange != null)
         {

@@ -24,7 +24,7 @@ public class ScpLibElementDropdownField<TElem, TLib> : ScpDropdownField where TE
 
     public override string GetCurrentOptionValue()
     {
-        ScpLibElement currentFloor = (ScpLibElement)getValueLibElement();
+        ScpLibElement currentFloor = getValueLibElement();
         if (currentFloor == null)
         {
             return null;

@@ -67,8 +67,6 @@ public class ScpStairKeyInfos : ScpEntityKeyInfos
         ScpStair existingStair = FindExistingEntity<ScpStair>(existingEntity as ScpStair);
         ScpStairFactoryParams stairFactoryParams = new ScpStairFactoryParams(this, existingStair);
         ScpStairFactory stairFactory = new ScpStairFactory(stairFactoryParams);
-        ScpStair stair = (ScpStair)stairFactory.CreateEntity();
-
-        return stair;
+        return stairFactory.CreateEntity();
     }
 }

@@ -81,15 +81,13 @@ public class ScpSurfaceOpeningKeyInfos : ScpEntityKeyInfos
         {
             ScpWindowFactoryParams windowFactoryParams = new ScpWindowFactoryParams(this, existingSurfaceOpening as ScpWindow);
             ScpWindowFactory windowFactory = new ScpWindowFactory(windowFactoryParams);
-            ScpWindow window = (ScpWindow)windowFactory.CreateEntity();
-            return window;
+            return windowFactory.CreateEntity();
         }
         else
         {
             ScpDoorFactoryParams doorFactoryParams = new ScpDoorFactoryParams(this, existingSurfaceOpening as ScpDoor);
             ScpDoorFactory doorFactory = new ScpDoorFactory(doorFactoryParams);
-            ScpDoor door = (ScpDoor)doorFactory.CreateEntity();
-            return door;
+            return doorFactory.CreateEntity();
         }
     }
 }

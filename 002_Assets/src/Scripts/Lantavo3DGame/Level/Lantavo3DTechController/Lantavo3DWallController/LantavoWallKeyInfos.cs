@@ -88,8 +88,6 @@ public class ScpWallKeyInfos : ScpMultiSurfaceMeshKeyInfos
 
         ScpWallFactoryParams wallFactoryParams = new ScpWallFactoryParams(this, existingWall);
         ScpWallFactory wallFactory = new ScpWallFactory(wallFactoryParams);
-        ScpWall wall = (ScpWall)wallFactory.CreateEntity();
-
-        return wall;
+        return wallFactory.CreateEntity();
     }
 }

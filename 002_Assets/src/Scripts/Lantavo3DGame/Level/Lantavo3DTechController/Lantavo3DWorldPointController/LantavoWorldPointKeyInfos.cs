@@ -69,8 +69,6 @@ public class ScpWorldPointKeyInfos : ScpEntityKeyInfos
 
         ScpWorldPointFactoryParams worldPointFactoryParams = new ScpWorldPointFactoryParams(this, existingWorldPoint);
         ScpWorldPointFactory worldPointFactory = new ScpWorldPointFactory(worldPointFactoryParams);
-        ScpWorldPoint worldPoint = (ScpWorldPoint)worldPointFactory.CreateEntity();
-
-        return worldPoint;
+        return worldPointFactory.CreateEntity();
     }
 }
