@@ -12,9 +12,7 @@ public class OutlineHelper : MonoBehaviour
 	 */
 	public static OutlineHelper GetRef()
 	{
-		OutlineHelper outlineHelperRef = ScpSingletonManager.FindMBSingletonRef<OutlineHelper>(true);
-
-		return outlineHelperRef;
+		return ScpSingletonManager.FindMBSingletonRef<OutlineHelper>(true);
 	}
 	/*
 	 * Instance

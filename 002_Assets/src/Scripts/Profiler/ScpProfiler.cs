@@ -11,9 +11,7 @@ public class ScpProfiler : MonoBehaviour
      */
     public static ScpProfiler GetRef()
     {
-        ScpProfiler profilerRef = ScpSingletonManager.FindMBSingletonRef<ScpProfiler>(true);
-
-        return profilerRef;
+        return ScpSingletonManager.FindMBSingletonRef<ScpProfiler>(true);
     }
 
     /*

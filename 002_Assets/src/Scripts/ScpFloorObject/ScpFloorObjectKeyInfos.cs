@@ -121,8 +121,7 @@ public class ScpFloorObjectKeyInfos : ScpMultiSurfaceMeshKeyInfos
 
 	public static ScpFloorObjectKeyInfos Create(int entityID, int parentEntityID, ScpWorldPointKeyInfos[] borderPointsKeyInfos, int topSurfaceFillingParamID, int bottomSurfaceFillingParamID, int sideSurfaceFillingParamID, float positiveThickness, float negativeThickness, int generationSeed)
 	{
-		var floorObject = new ScpFloorObjectKeyInfos(entityID, parentEntityID, borderPointsKeyInfos, topSurfaceFillingParamID, bottomSurfaceFillingParamID, sideSurfaceFillingParamID, positiveThickness, negativeThickness, generationSeed);
-		return floorObject;
+		return new ScpFloorObjectKeyInfos(entityID, parentEntityID, borderPointsKeyInfos, topSurfaceFillingParamID, bottomSurfaceFillingParamID, sideSurfaceFillingParamID, positiveThickness, negativeThickness, generationSeed);
 	}
 
 	// Create Entity Method -------------

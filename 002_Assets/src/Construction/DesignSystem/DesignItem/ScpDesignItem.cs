@@ -151,8 +151,7 @@ public class ScpDesignItem : ScpLibElement
     public static ScpDesignItem Create(int elementID, string designItemName, string designItemDescription, string designItemPrefabPath, List<int> designItemCategoryIDs, 
         EScpDesignStyle designItemStyle, Vector3 relativeBoundsCenter, Vector3 boundsSize)
     {
-        ScpDesignItem designItem = new ScpDesignItem(elementID, designItemName, designItemDescription, designItemPrefabPath, designItemCategoryIDs, designItemStyle, relativeBoundsCenter, boundsSize);
-        return designItem;
+        return new ScpDesignItem(elementID, designItemName, designItemDescription, designItemPrefabPath, designItemCategoryIDs, designItemStyle, relativeBoundsCenter, boundsSize);
     }
 
 

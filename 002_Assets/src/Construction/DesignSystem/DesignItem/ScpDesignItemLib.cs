@@ -57,7 +57,6 @@ public class ScpDesignItemLib : ScpLib
 
     protected override ScpLib GetSavedLib()
     {
-        ScpDesignItemLib designItemLib = ScpJsonSaver.LoadSavedJsonObjectFromResources<ScpDesignItemLib>(GetLibPath());
-        return designItemLib;
+        return ScpJsonSaver.LoadSavedJsonObjectFromResources<ScpDesignItemLib>(GetLibPath());
     }
 }

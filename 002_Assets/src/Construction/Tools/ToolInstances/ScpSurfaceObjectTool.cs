@@ -24,9 +24,7 @@ public class ScpSurfaceObjectTool : ScpTool
 
     private List<ScpPositionConstraint> GetSurfaceObjectPreviewPositionConstraints(ScpSurfaceObject surfaceObject)
     {
-        List<ScpPositionConstraint> outConstraints = GetSurfaceObjectPositionConstraints(surfaceObject);
-
-        return outConstraints;
+        return GetSurfaceObjectPositionConstraints(surfaceObject);
     }
 
     protected List<ScpPositionConstraint> GetSurfaceObjectPositionConstraints(ScpSurfaceObject surfaceObject)

@@ -518,10 +518,8 @@ public class ScpWall : ScpMultiSurfaceMesh
 
 	public void SetWallGlobalThickness(float newWallGlobalThickness, bool withMoveEvent = false, bool withNotify = true)
 	{
-		float num = newWallGlobalThickness / 2f;
-		float num2 = newWallGlobalThickness / 2f;
-		wallPositiveThickness = num;
-		wallNegativeThickness = num2;
+		wallPositiveThickness = newWallGlobalThickness / 2f;
+		wallNegativeThickness = newWallGlobalThickness / 2f;
 		if (HasBeenInitialized())
 		{
 			EntityEdited();

@@ -102,7 +102,6 @@ public class ScpChainedColumnKeyInfos : ScpLinkedColumnKeyInfos
 
 
         // create chained column
-        ScpChainedColumn renewedChainedColumn = ScpChainedColumn.Create(existingColumn, columnA, columnB, columnsPreset, this.spreadingMode, this.spacingMode, this.spacingValue, this.shouldAdaptSpace, this.generationSeed, this.subColumnInstanceParams, this.GetEntityID(), true, this.columnPointStates);
-        return renewedChainedColumn;
+        return ScpChainedColumn.Create(existingColumn, columnA, columnB, columnsPreset, this.spreadingMode, this.spacingMode, this.spacingValue, this.shouldAdaptSpace, this.generationSeed, this.subColumnInstanceParams, this.GetEntityID(), true, this.columnPointStates);
     }
 }

@@ -26,9 +26,8 @@ public class ScpSizeBoxVisualParams
 
     public ScpSizeBoxVisualParams Clone()
     {
-        ScpSizeBoxVisualParams cloneObject = new ScpSizeBoxVisualParams(originVisualParams.Clone(),
+        return new ScpSizeBoxVisualParams(originVisualParams.Clone(),
             segmentVisualParams.Clone());
-        return cloneObject;
     }
 }
 

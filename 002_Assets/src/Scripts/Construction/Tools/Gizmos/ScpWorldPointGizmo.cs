@@ -28,9 +28,8 @@ public class ScpWorldPointVisualParams
 
     public ScpWorldPointVisualParams Clone()
     {
-        ScpWorldPointVisualParams cloneObject = new ScpWorldPointVisualParams(pointVisualScale,
+        return new ScpWorldPointVisualParams(pointVisualScale,
             pointVisualColor, pointEmissiveColor, isVisible);
-        return cloneObject;
     }
 }
 

@@ -57,8 +57,7 @@ public class InputManager : MonoBehaviour
 
     public string TranslateInputAction(EInputAction inputAction)
     {
-        string inputName = inputAction.ToString();
-        return inputName;
+        return inputAction.ToString();
     }
 
     public bool ReadInputValue(EInputAction inputAction)
@@ -77,8 +76,7 @@ public class InputManager : MonoBehaviour
     public T ReadInputValue<T>(string inputName) where T : struct
     {
         InputAction inputAction = playerInput.actions[inputName];
-        T inputValue = inputAction.ReadValue<T>();
-        return inputValue;
+        return inputAction.ReadValue<T>();
     }
 
     public List<ScpInputSubscription> GetSubscriptions() { return subscriptions; }

@@ -17,8 +17,7 @@ public class ScpWindow : ScpSurfaceOpening
     public override ScpEntityKeyInfos GetKeyInfos()
     {
 
-        ScpSurfaceOpeningKeyInfos openingKeyInfos = ScpSurfaceOpeningKeyInfos.Create(GetEntityID(), openingHeight, baseHeightOffset, true, openingBaseSegment.GetKeyInfos() as Scp3DSegmentKeyInfos, _parentWall.GetEntityID(), GetFrameCompositeDesignID(), GetInsideCompositeDesignID());
-        return openingKeyInfos;
+        return ScpSurfaceOpeningKeyInfos.Create(GetEntityID(), openingHeight, baseHeightOffset, true, openingBaseSegment.GetKeyInfos() as Scp3DSegmentKeyInfos, _parentWall.GetEntityID(), GetFrameCompositeDesignID(), GetInsideCompositeDesignID());
     }
 
     public override string GetDefaultEntityName()

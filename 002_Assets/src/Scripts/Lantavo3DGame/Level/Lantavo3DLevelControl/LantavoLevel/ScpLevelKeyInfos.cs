@@ -72,8 +72,6 @@ public class ScpLevelKeyInfos : ScpEntityKeyInfos
 
         ScpLevelFactoryParams levelFactoryParams = new ScpLevelFactoryParams(this, existingLevel);
         ScpLevelFactory levelFactory = new ScpLevelFactory(levelFactoryParams);
-        ScpLevel level = levelFactory.CreateEntity();
-
-        return level;
+        return levelFactory.CreateEntity();
     }
 }

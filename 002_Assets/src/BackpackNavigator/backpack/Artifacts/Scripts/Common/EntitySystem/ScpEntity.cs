@@ -799,8 +799,7 @@ public class ScpEntity : IScpEntity
     }
     public virtual List<IScpEntity> GetChildrenEntitiesFromWhichThisDepends()
     {
-        List<IScpEntity> childrenEntitiesList = new List<IScpEntity>();
-        return childrenEntitiesList;
+        return new List<IScpEntity>();
     }
 
     public virtual void OnStartModification(IScpEntity sourceEntity)

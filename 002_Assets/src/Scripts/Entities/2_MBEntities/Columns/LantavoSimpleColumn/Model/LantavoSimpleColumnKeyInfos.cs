@@ -77,9 +77,8 @@ public class ScpSimpleColumnKeyInfos : ScpEntityKeyInfos
         ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos > simpleColumnFactoryParams = 
             new ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos >(this, existingSimpleColumn);
 
-        IScpEntity result = new ScpSimpleColumnFactory<ScpSimpleColumn, ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos >, ScpSimpleColumnKeyInfos >
+        return new ScpSimpleColumnFactory<ScpSimpleColumn, ScpSimpleColumnFactoryParams<ScpSimpleColumn, ScpSimpleColumnKeyInfos >, ScpSimpleColumnKeyInfos >
             (simpleColumnFactoryParams).CreateEntity();
-        return result;
     }
 
     #endregion

@@ -13,8 +13,6 @@ public class ScpMainLibraryUIDisplayer : ScpLibraryUIDisplayer
     }
 
     protected override List<ScpLibraryElement> GetCurrentlyDisplayedLibraryElements() {
-        List<ScpLibraryElement> libraryElements = base.GetCurrentlyDisplayedLibraryElements();
-
-        return libraryElements;
+        return base.GetCurrentlyDisplayedLibraryElements();
     }
 }

@@ -77,8 +77,6 @@ public class Scp3DSegmentKeyInfos : ScpEntityKeyInfos
 
         Scp3DSegmentFactoryParams segmentFactoryParams = new Scp3DSegmentFactoryParams(this, existingSegment);
         Scp3DSegmentFactory segmentFactory = new Scp3DSegmentFactory(segmentFactoryParams);
-        Scp3DSegment segment = segmentFactory.CreateEntity();
-
-        return segment;
+        return segmentFactory.CreateEntity();
     }
 }
