@@ -127,12 +127,10 @@ namespace BuildingEditor.Tests
         [Fact]
         public void RestartReopensTheLastSavedLevel()
         {
-            string folder;
             using (TestEditor first = new TestEditor())
             {
                 first.Run("frame 3\nclick OpenFileManager_Button\nclick CreateProject_Button\nclick CloseFileManager_Button\nframe 2\n" + UndoTests.DrawWall(0));
-                folder = first.Folder;
-                using TestEditor second = new TestEditor(folder);
+                using TestEditor second = new TestEditor(first.Folder);
                 second.Run("frame 3");
                 Assert.Equal("NewLevel1", OpenLevelName(second));
                 Assert.Matches("ScpWall [^\\n]* mesh \\(4", second.Screen());

@@ -59,8 +59,7 @@ namespace UnityEngine
 
         public static float Range(float minInclusive, float maxInclusive)
         {
-            float t = value;
-            return minInclusive + (maxInclusive - minInclusive) * t;
+            return minInclusive + (maxInclusive - minInclusive) * value;
         }
 
         // max is exclusive; when min > max the result lies in (max, min].
