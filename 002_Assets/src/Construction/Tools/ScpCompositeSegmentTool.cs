@@ -76,33 +76,33 @@ public class ScpCompositeSegmentTool : ScpTool
         SubscribeToInput(
             EInputAction.LEFT_CLICK,
             EInputPressStep.PRESS_START,
-            6,
+            EInputContext.TOOL,
             this.TrySelectEntityFromGizmoUnderMouse<Scp3DSegmentGizmo, Scp3DSegment>
         );
         SubscribeToInput(
             EInputAction.LEFT_CLICK,
             EInputPressStep.PRESS_START,
-            5,
+            EInputContext.CREATION,
             OnSegmentCreationActionInput
         );
         SubscribeToInput(
             EInputAction.CANCEL,
             EInputPressStep.PRESS_START,
-            5,
+            EInputContext.CREATION,
             CancelEntityCreation,
             receiveInputOverButton: true
         );
         SubscribeToInput(
             EInputAction.ESCAPE,
             EInputPressStep.PRESS_START,
-            6,
+            EInputContext.TOOL,
             this.UnselectAllEntitiesOfType<Scp3DSegment>,
             receiveInputOverButton: true
         );
         SubscribeToInput(
             EInputAction.DELETE,
             EInputPressStep.PRESS_START,
-            5,
+            EInputContext.CREATION,
             this.TryDeleteSelectedEntities<Scp3DSegment>,
             receiveInputOverButton: true
         );

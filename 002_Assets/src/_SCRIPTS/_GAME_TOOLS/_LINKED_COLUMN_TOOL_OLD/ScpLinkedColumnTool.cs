@@ -11,7 +11,7 @@ public class ScpLinkedColumnTool : ScpTool
 
     private ScpCompositeDesignInstance _currentCompositeDesignInstance = null;
 
-    private int _currentColumnPresetID = 3;
+    private int _currentColumnPresetID = ScpSimpleColumnTool.DEFAULT_COLUMN_PRESET_ID;
 
     protected ScpLinkedColumnToolParams linkedColumnToolParams;
     
@@ -91,12 +91,12 @@ public class ScpLinkedColumnTool : ScpTool
         SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 6,
 			() => this.TrySelectEntityLinkUnderMouse<ScpLinkedColumn,ScpSimpleColumn>(false));
 		
-        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, 5,
+        SubscribeToInput(EInputAction.LEFT_CLICK, EInputPressStep.PRESS_START, EInputContext.CREATION,
 			OnLinkedColumnCreationActionInput);
-        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, 5,
+        SubscribeToInput(EInputAction.CANCEL, EInputPressStep.PRESS_START, EInputContext.CREATION,
 			CancelLinkedColumnCreation, receiveInputOverButton: true);
-        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, 6, this.UnselectAllEntitiesOfType<ScpLinkedColumn>, receiveInputOverButton: true);
-        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, 5, () => this.TryDeleteSelectedEntities<ScpLinkedColumn>(), receiveInputOverButton: true);
+        SubscribeToInput(EInputAction.ESCAPE, EInputPressStep.PRESS_START, EInputContext.TOOL, this.UnselectAllEntitiesOfType<ScpLinkedColumn>, receiveInputOverButton: true);
+        SubscribeToInput(EInputAction.DELETE, EInputPressStep.PRESS_START, EInputContext.CREATION, () => this.TryDeleteSelectedEntities<ScpLinkedColumn>(), receiveInputOverButton: true);
         
         ScpGizmosManager.GetRef()?.SetupManager();
     }
