@@ -578,8 +578,8 @@ public class ScpSurfaceOpeningGizmo : ScpGizmo
 
         Vector3 worldCenter = openingBaseSegment.GetMiddlePos();
 
-        openingMinHeightWP.SetWorldPosition(worldCenter + Vector3.up * (0.1f + absoluteBaseHeight) + normalOffset);
-        openingMaxHeightWP.SetWorldPosition(worldCenter + Vector3.up * Mathf.Min(wallHeight, 3.0f + absoluteBaseHeight) + normalOffset);
+        openingMinHeightWP.SetWorldPosition(worldCenter + Vector3.up * (ScpSurfaceOpening.MIN_OPENING_HEIGHT + absoluteBaseHeight) + normalOffset);
+        openingMaxHeightWP.SetWorldPosition(worldCenter + Vector3.up * Mathf.Min(wallHeight, ScpSurfaceOpening.MAX_OPENING_HEIGHT + absoluteBaseHeight) + normalOffset);
 
         // Width
         Vector3 openingLeftHandlePos = pointA;

@@ -21,8 +21,8 @@ public class ScpFloorObjectFactoryParams : ScpMultiSurfaceMeshFactoryParams<ScpF
 
 	// Propriétés de la factory
 	public List<ScpOptionalWorldPoint> floorPoints { private get; set; } = new List<ScpOptionalWorldPoint>();
-	public float positiveThickness { private get; set; } = 0.01f;
-	public float negativeThickness { private get; set; } = 0.1f;
+	public float positiveThickness { private get; set; } = ScpFloorObject.DEFAULT_FLOOR_POSITIVE_THICKNESS;
+	public float negativeThickness { private get; set; } = ScpFloorObject.DEFAULT_FLOOR_NEGATIVE_THICKNESS;
 	public float topTextureScaleModifier { private get; set; } = 1;
 	public float bottomTextureScaleModifier { private get; set; } = 1;
 	public ScpSurfaceFillingParam topFillingParam { private get; set; }

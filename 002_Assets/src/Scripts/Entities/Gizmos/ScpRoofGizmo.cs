@@ -412,8 +412,8 @@ public class ScpRoofGizmo : ScpGizmo
             // Calculate relative height of this point from the roof base
             float relativeHeight = roof.GetRoofTopPointRelativeHeight(roofTopPoint);
 
-            Vector3 minHandleGoalPos = roofTopPoint.GetWorldPosition() + Vector3.up * (0.1f - relativeHeight);
-            Vector3 maxHandleGoalPos = roofTopPoint.GetWorldPosition() + Vector3.up * (10f - relativeHeight);
+            Vector3 minHandleGoalPos = roofTopPoint.GetWorldPosition() + Vector3.up * (ScpRoof.MIN_ROOF_HEIGHT - relativeHeight);
+            Vector3 maxHandleGoalPos = roofTopPoint.GetWorldPosition() + Vector3.up * (ScpRoof.MAX_ROOF_HEIGHT - relativeHeight);
 
             minWp.SetWorldPosition(minHandleGoalPos);
             maxWp.SetWorldPosition(maxHandleGoalPos);
@@ -596,13 +596,13 @@ public class ScpRoofGizmo : ScpGizmo
 
             for(int iterator = 0; iterator < roof.GetBottomBorderSegments().Count; iterator++)
             {
-                float offset = Mathf.Clamp(roof.GetRoofBottomSegementExceedingOffset(iterator) + deltaOffsetClamped, 0f, 5f);
+                float offset = Mathf.Clamp(roof.GetRoofBottomSegementExceedingOffset(iterator) + deltaOffsetClamped, 0f, ScpRoof.MAX_EXCEEDING_DISTANCE_FROM_WALL);
                 roof.SetExceedingDistanceFromWall(offset, iterator);
             }
         }
         else
         {
-            exceedingDistanceToSet = Mathf.Clamp(exceedingDistanceToSet, 0f, 5f);
+            exceedingDistanceToSet = Mathf.Clamp(exceedingDistanceToSet, 0f, ScpRoof.MAX_EXCEEDING_DISTANCE_FROM_WALL);
             roof.SetExceedingDistanceFromWall(exceedingDistanceToSet, index); 
         }
 

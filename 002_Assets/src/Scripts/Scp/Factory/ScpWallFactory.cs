@@ -47,7 +47,7 @@ public class ScpWallFactoryParams : ScpMultiSurfaceMeshFactoryParams<ScpWall, Sc
     public float negativeThickness { private get; set; } = 0.15f;
 
     public virtual float GetHeight() => height;
-    public float height { private get; set; } = 2.5f;
+    public float height { private get; set; } = ScpWall.DEFAULT_WALL_HEIGHT;
 
     public virtual ScpSurfaceFillingParam GetForwardFillingParam() => forwardFillingParam;
 

@@ -31,7 +31,7 @@ public class ScpWallParams : ScpMultiSurfaceMeshParams
         baseSegment.GetPointB().SetWorldPosition(endWorldPos);
         wallPositiveThickness = 0.15f;
         wallNegativeThickness = 0.15f;
-        wallHeight = 2.5f;
+        wallHeight = ScpWall.DEFAULT_WALL_HEIGHT;
         forwardSurfaceFillingParam = null;
         backwardSurfaceFillingParam = null;
         sideSurfaceFillingParam = null;
@@ -41,7 +41,7 @@ public class ScpWallParams : ScpMultiSurfaceMeshParams
         baseSegment = Scp3DSegment.CreateEmpty(null, worldPointsOriginEntity);
         wallPositiveThickness = 0.15f;
         wallNegativeThickness = 0.15f;
-        wallHeight = 2.5f;
+        wallHeight = ScpWall.DEFAULT_WALL_HEIGHT;
         forwardSurfaceFillingParam = null;
         backwardSurfaceFillingParam = null;
         sideSurfaceFillingParam = null;

@@ -820,17 +820,17 @@ public class ScpWallGizmo : ScpGizmo
 
     private void UpdateWallHeightMinPoint()
     {
-        wallMinHeightPoint?.SetWorldPosition(wallBaseSegment.GetMiddlePos() + Vector3.up * 0.1f);
+        wallMinHeightPoint?.SetWorldPosition(wallBaseSegment.GetMiddlePos() + Vector3.up * ScpWall.MIN_WALL_HEIGHT);
     }
 
     private void UpdateThicknessHandlesMinMax()
     {
         Vector3 crossToward = Vector3.Cross(wallBaseSegment.GetWorldDirection(), Vector3.up);
 
-        wallMinThicknessPoint1.SetWorldPosition(wallMiddlePoint.GetWorldPosition() + crossToward * 0.1f / 2f);
-        wallMaxThicknessPoint1.SetWorldPosition(wallMiddlePoint.GetWorldPosition() + crossToward * 5f / 2f);
-        wallMinThicknessPoint2.SetWorldPosition(wallMiddlePoint.GetWorldPosition() - crossToward * 0.1f / 2f);
-        wallMaxThicknessPoint2.SetWorldPosition(wallMiddlePoint.GetWorldPosition() - crossToward * 5f / 2f);
+        wallMinThicknessPoint1.SetWorldPosition(wallMiddlePoint.GetWorldPosition() + crossToward * ScpWall.MIN_WALL_THICKNESS / 2f);
+        wallMaxThicknessPoint1.SetWorldPosition(wallMiddlePoint.GetWorldPosition() + crossToward * ScpWall.MAX_WALL_THICKNESS / 2f);
+        wallMinThicknessPoint2.SetWorldPosition(wallMiddlePoint.GetWorldPosition() - crossToward * ScpWall.MIN_WALL_THICKNESS / 2f);
+        wallMaxThicknessPoint2.SetWorldPosition(wallMiddlePoint.GetWorldPosition() - crossToward * ScpWall.MAX_WALL_THICKNESS / 2f);
     }
 
     private void UpdateMainSegments()

@@ -265,7 +265,7 @@ public class ScpWallTool : ScpTool
         ScpSurfaceFillingParam wallSideSurfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(newSideSurfaceFillingParamID);
         float wallPositiveThickness = 0.15f;
         float wallNegativeThickness = 0.15f;
-        float wallHeight = 2.5f;
+        float wallHeight = ScpWall.DEFAULT_WALL_HEIGHT;
 
         return new ScpWallParams(-1, wallBaseSegment, wallPositiveThickness, wallNegativeThickness, wallHeight,
             wallForwardSurfaceFillingParam, wallBackwardSurfaceFillingParam, wallSideSurfaceFillingParam);

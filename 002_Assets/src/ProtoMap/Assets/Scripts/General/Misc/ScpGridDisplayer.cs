@@ -50,6 +50,6 @@ public class ScpGridDisplayer : MonoBehaviour
         if(grid == null)
             return;
 
-        transform.position = grid.GetOrigin() + Vector3.up * -0.01f;
+        transform.position = grid.GetOrigin() + Vector3.up * ScpLevelManager.GRID_CLIPPING_OFFSET;
     }
 }

@@ -31,8 +31,8 @@ public class ScpWindowFactoryParams : ScpSurfaceOpeningFactoryParams<ScpWindow, 
 {
     public ScpWindowFactoryParams() : base()
     {
-        this.baseHeightOffset = 0.4f;
-        this.openingHeight = 1.5f;
+        this.baseHeightOffset = ScpSurfaceOpening.DEFAULT_WINDOW_BASE_HEIGHT_OFFSET;
+        this.openingHeight = ScpSurfaceOpening.DEFAULT_WINDOW_HEIGHT;
     }
     public ScpWindowFactoryParams(ScpSurfaceOpeningKeyInfos keyInfos, ScpWindow existingWindow) : base(keyInfos, existingWindow)
     {

@@ -95,7 +95,7 @@ public class ScpWindowGizmo : ScpSurfaceOpeningGizmo
 
         Vector3 openingBottomSegmentBaseWorldPos = openingBaseSegment.GetMiddleWorldPos();
         openingBottomHandleMinWP.SetWorldPosition(openingBottomSegmentBaseWorldPos + handleNormalOffset);
-        openingBottomHandleMaxWP.SetWorldPosition(openingHeightHandleWPGizmo.GetWorldPoint().GetWorldPosition() - Vector3.up * 0.1f + handleNormalOffset);
+        openingBottomHandleMaxWP.SetWorldPosition(openingHeightHandleWPGizmo.GetWorldPoint().GetWorldPosition() - Vector3.up * ScpSurfaceOpening.MIN_OPENING_HEIGHT + handleNormalOffset);
 
         Vector3 leftHandleBaseWorldPos = openingPointAWP + Vector3.up * (baseHeightOffset + (openingHeight / 2));
         openingLeftHandleGizmo.GetWorldPoint().SetWorldPosition(leftHandleBaseWorldPos + handleNormalOffset);

@@ -364,13 +364,13 @@ public class ScpSurfaceOpeningTool : ScpTool
     {
         Scp3DSegment segment = openingPreview.GetOpeningBaseSegment();
 
-        float defaultOpeningHeight = openingPreview is ScpWindow ? 1.5f : 1.9f;
+        float defaultOpeningHeight = openingPreview is ScpWindow ? ScpSurfaceOpening.DEFAULT_WINDOW_HEIGHT : ScpSurfaceOpening.DEFAULT_DOOR_HEIGHT;
 
-        float defaultBaseHeightOffset = openingPreview is ScpWindow ? 0.4f : 0f;
+        float defaultBaseHeightOffset = openingPreview is ScpWindow ? ScpSurfaceOpening.DEFAULT_WINDOW_BASE_HEIGHT_OFFSET : ScpSurfaceOpening.DEFAULT_DOOR_BASE_HEIGHT_OFFSET;
 
         float wallHeight = targetOpeningWall.GetWallHeight();
 
-        defaultOpeningHeight = Mathf.Clamp(defaultOpeningHeight, 0.1f, wallHeight);
+        defaultOpeningHeight = Mathf.Clamp(defaultOpeningHeight, ScpSurfaceOpening.MIN_OPENING_HEIGHT, wallHeight);
         defaultBaseHeightOffset = Mathf.Clamp(defaultBaseHeightOffset, 0f, wallHeight - defaultOpeningHeight);
 
         ScpSurfaceOpening openingCreated = null;
