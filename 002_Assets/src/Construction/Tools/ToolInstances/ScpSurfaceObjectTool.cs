@@ -180,13 +180,13 @@ public class ScpSurfaceObjectTool : ScpTool
     {
         float joinSurfaceDistanceThreshold = 0.05f;
 
-        ScpWorldPoint spcParams = surfaceObjectPreview.GetBorderPoints().Count > 0 ? surfaceObjectPreview.GetBorderPoints()[0] : null;
+        ScpWorldPoint firstBorderPoint = surfaceObjectPreview.GetBorderPoints().Count > 0 ? surfaceObjectPreview.GetBorderPoints()[0] : null;
 
         //check if the creation is finished
-        float distance = spcParams != null ? Vector3.Distance(currentSurfaceObjectPoint.GetWorldPosition(), spcParams.GetWorldPosition())
+        float distance = firstBorderPoint != null ? Vector3.Distance(currentSurfaceObjectPoint.GetWorldPosition(), firstBorderPoint.GetWorldPosition())
                                    : 0f;
 
-        if (spcParams != null && (distance < joinSurfaceDistanceThreshold))
+        if (firstBorderPoint != null && (distance < joinSurfaceDistanceThreshold))
         {
             currentSurfaceObjectPoint?.Delete();
             EndCreatingEntity();

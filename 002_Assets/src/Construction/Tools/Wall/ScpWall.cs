@@ -544,10 +544,10 @@ public class ScpWall : ScpMultiSurfaceMesh
 	{
 		if (HasBeenInitialized())
 		{
-			ScpWorldPoint scpWorldPoint = (shouldMovePointA ? wallBaseSegment.GetPointA() : wallBaseSegment.GetPointB());
-			ScpWorldPoint scpWorldPoint2 = (shouldMovePointA ? wallBaseSegment.GetPointB() : wallBaseSegment.GetPointA());
-			Vector3 vector = (shouldMovePointA ? (-wallBaseSegment.GetWorldDirection()) : wallBaseSegment.GetWorldDirection());
-			Vector3 vector2 = scpWorldPoint2.GetWorldPosition() + vector * newLength;
+			ScpWorldPoint movedPoint = (shouldMovePointA ? wallBaseSegment.GetPointA() : wallBaseSegment.GetPointB());
+			ScpWorldPoint fixedPoint = (shouldMovePointA ? wallBaseSegment.GetPointB() : wallBaseSegment.GetPointA());
+			Vector3 direction = (shouldMovePointA ? (-wallBaseSegment.GetWorldDirection()) : wallBaseSegment.GetWorldDirection());
+			Vector3 newPosition = fixedPoint.GetWorldPosition() + direction * newLength;
 			EntityEdited();
 			if (withNotify)
 			{
@@ -555,11 +555,11 @@ public class ScpWall : ScpMultiSurfaceMesh
 			}
 			if (withMoveEvent)
 			{
-				scpWorldPoint.SetWorldPositionWithMoveEvent(vector2);
+				movedPoint.SetWorldPositionWithMoveEvent(newPosition);
 			}
 			else
 			{
-				scpWorldPoint.SetWorldPosition(vector2);
+				movedPoint.SetWorldPosition(newPosition);
 			}
 		}
 	}
@@ -886,20 +886,20 @@ public class ScpWall : ScpMultiSurfaceMesh
 
 	public bool IsPointInsideWall(Vector3 point)
 	{
-		Vector3 vector = wallBaseSegment.GetPointAWorldPosition();
-		Vector3 vector2 = wallBaseSegment.GetPointAWorldPosition() + Vector3.up * wallHeight;
-		if (!(point.y < vector.y) && !(point.y > vector2.y))
+		Vector3 wallBottom = wallBaseSegment.GetPointAWorldPosition();
+		Vector3 wallTop = wallBaseSegment.GetPointAWorldPosition() + Vector3.up * wallHeight;
+		if (!(point.y < wallBottom.y) && !(point.y > wallTop.y))
 		{
 			Vector3 pointAWorldPosition = wallBaseSegment.GetPointAWorldPosition();
 			float length = wallBaseSegment.GetLength();
-			float num = Vector3.Dot(point - pointAWorldPosition, wallBaseSegment.GetWorldDirection());
-			if (num < 0f || num > length)
+			float distanceAlongWall = Vector3.Dot(point - pointAWorldPosition, wallBaseSegment.GetWorldDirection());
+			if (distanceAlongWall < 0f || distanceAlongWall > length)
 			{
 				return false;
 			}
 			Vector3 wallWorldNormal = GetWallWorldNormal();
-			float num2 = Vector3.Dot(point - pointAWorldPosition, wallWorldNormal);
-			if (num2 < 0f - wallNegativeThickness || num2 > wallPositiveThickness)
+			float distanceAcrossWall = Vector3.Dot(point - pointAWorldPosition, wallWorldNormal);
+			if (distanceAcrossWall < 0f - wallNegativeThickness || distanceAcrossWall > wallPositiveThickness)
 			{
 				return false;
 			}
@@ -1414,16 +1414,16 @@ public class ScpWall : ScpMultiSurfaceMesh
 
 	private float GetAngleBetweenWalls(Vector3 wallDirection, Vector3 otherWallDirection, int angleDirection)
 	{
-		float num = Vector3.SignedAngle(wallDirection, otherWallDirection, Vector3.up);
-		if (num < 0f)
+		float angle = Vector3.SignedAngle(wallDirection, otherWallDirection, Vector3.up);
+		if (angle < 0f)
 		{
-			num += 360f;
+			angle += 360f;
 		}
 		if (angleDirection < 0)
 		{
-			num = 360f - num;
+			angle = 360f - angle;
 		}
-		return num;
+		return angle;
 	}
 
 	private Vector3 GetBottomSurfaceMiddlePos(ScpWorldPoint pointInConnexion, bool isPointA)
@@ -1440,10 +1440,10 @@ public class ScpWall : ScpMultiSurfaceMesh
 					vector *= -1f;
 				}
 				Vector3 normalized = Vector3.Cross(scpWall.GetWallBaseSegment().GetWorldDirection(), Vector3.up).normalized;
-				int num = ((Vector3.Dot(vector, normalized) > 0f) ? 1 : (-1));
-				Vector3 vector2 = num * normalized;
-				Vector3 normalized2 = vector2.normalized * scpWall.GetWallThickness(num > 0);
-				return pointInConnexion.GetWorldPosition() + normalized2;
+				int side = ((Vector3.Dot(vector, normalized) > 0f) ? 1 : (-1));
+				Vector3 sideNormal = side * normalized;
+				Vector3 thicknessOffset = sideNormal.normalized * scpWall.GetWallThickness(side > 0);
+				return pointInConnexion.GetWorldPosition() + thicknessOffset;
 			}
 		}
 		if (!isPointA)
@@ -1528,13 +1528,13 @@ public class ScpWall : ScpMultiSurfaceMesh
 		}
 		ScpWorldPoint otherWP = wallBaseSegment.GetOtherWP(pointInConnexion);
 		ScpWorldPoint otherWP2 = otherWall.GetWallBaseSegment().GetOtherWP(otherPointInConnexion);
-		Vector2 p = new Vector2(segmentInLink.GetPointAWorldPosition().x, segmentInLink.GetPointAWorldPosition().z);
-		Vector2 l = new Vector2(segmentInLink.GetPointBWorldPosition().x, segmentInLink.GetPointBWorldPosition().z);
+		Vector2 segmentStart = new Vector2(segmentInLink.GetPointAWorldPosition().x, segmentInLink.GetPointAWorldPosition().z);
+		Vector2 segmentEnd = new Vector2(segmentInLink.GetPointBWorldPosition().x, segmentInLink.GetPointBWorldPosition().z);
 		Vector2 p2 = new Vector2(otherWP.GetWorldPosition().x, otherWP.GetWorldPosition().z);
 		Vector2 p3 = new Vector2(otherWP2.GetWorldPosition().x, otherWP2.GetWorldPosition().z);
-		bool num = GeometryHelper.Is2DPointLeftOfLine(p, l, p2);
-		bool flag = GeometryHelper.Is2DPointLeftOfLine(p, l, p3);
-		return num == flag;
+		bool isThisWallLeft = GeometryHelper.Is2DPointLeftOfLine(segmentStart, segmentEnd, p2);
+		bool isOtherWallLeft = GeometryHelper.Is2DPointLeftOfLine(segmentStart, segmentEnd, p3);
+		return isThisWallLeft == isOtherWallLeft;
 	}
 
 	public List<Vector3> GetBottomSurfaceBorderPointsWorldPositions()
@@ -1804,12 +1804,12 @@ public class ScpWall : ScpMultiSurfaceMesh
 		ScpProfiler.EndCurrentMeasurement();
 		Vector3 worldDirection = wallBaseSegment.GetWorldDirection();
 		Vector3 worldDirection2 = otherWall.GetWallBaseSegment().GetWorldDirection();
-		bool num = Vector3.Cross(worldDirection, worldDirection2).AlmostEqual(Vector3.zero);
-		bool flag = GetWallThickness(isPositive: true).IsGreaterThan(otherWall.GetWallThickness(isPositive: true));
-		bool flag2 = GetWallThickness(isPositive: false).IsGreaterThan(otherWall.GetWallThickness(isPositive: false));
-		if (num)
+		bool areWallsParallel = Vector3.Cross(worldDirection, worldDirection2).AlmostEqual(Vector3.zero);
+		bool isThickerOnPositiveSide = GetWallThickness(isPositive: true).IsGreaterThan(otherWall.GetWallThickness(isPositive: true));
+		bool isThickerOnNegativeSide = GetWallThickness(isPositive: false).IsGreaterThan(otherWall.GetWallThickness(isPositive: false));
+		if (areWallsParallel)
 		{
-			if (!flag && !flag2)
+			if (!isThickerOnPositiveSide && !isThickerOnNegativeSide)
 			{
 				return false;
 			}
@@ -1830,10 +1830,10 @@ public class ScpWall : ScpMultiSurfaceMesh
 		float num3 = Vector3.Distance(wallBaseSegment.GetPointB().GetWorldPosition(), eqIpOnWallSurface);
 		float num4 = Vector3.Distance(otherWall.GetWallBaseSegment().GetPointA().GetWorldPosition(), eqIpOnWallSurface);
 		float num5 = Vector3.Distance(otherWall.GetWallBaseSegment().GetPointB().GetWorldPosition(), eqIpOnWallSurface);
-		float num6 = 1f;
-		float num7 = wallBaseSegment.GetLength() + num6;
-		float num8 = otherWall.GetWallBaseSegment().GetLength() + num6;
-		if ((num2 > num7 || num3 > num7) && (num4 > num8 || num5 > num8))
+		float margin = 1f;
+		float maxDistanceOnWall = wallBaseSegment.GetLength() + margin;
+		float maxDistanceOnOtherWall = otherWall.GetWallBaseSegment().GetLength() + margin;
+		if ((num2 > maxDistanceOnWall || num3 > maxDistanceOnWall) && (num4 > maxDistanceOnOtherWall || num5 > maxDistanceOnOtherWall))
 		{
 			if (isPointA)
 			{

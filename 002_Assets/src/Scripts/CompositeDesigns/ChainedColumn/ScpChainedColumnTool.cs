@@ -103,12 +103,12 @@ public class ScpChainedColumnTool : ScpLinkedColumnTool
 
     public override void InitializeGizmoOfEntity(IScpEntity entity, EGizmoMode gizmoMode)
     {
-        ScpChainedColumn linkedColumn = entity as ScpChainedColumn;
-        if (linkedColumn == null)
+        ScpChainedColumn chainedColumn = entity as ScpChainedColumn;
+        if (chainedColumn == null)
             return;
 
         // should be the same as in RegisterEntity
-        linkedColumn.InitializeGizmo(this, linkedColumn.GetColumnA().transform.parent, (this.linkedColumnToolParams as ScpChainedColumnToolParams).chainedColumnVisualParams, gizmoMode);
+        chainedColumn.InitializeGizmo(this, chainedColumn.GetColumnA().transform.parent, (this.linkedColumnToolParams as ScpChainedColumnToolParams).chainedColumnVisualParams, gizmoMode);
     }
 
     #endregion

@@ -261,20 +261,20 @@ public class ScpRoofGizmo : ScpGizmo
                 roofTopPointsHandles.Add(roofTopPointCopy);
 
                 // Instantiate roof top point gizmo
-                ScpWorldPointGizmo wallTopPointGizmo = roofTopPointCopy.InitializeGizmo(GetToolOwner(), this.visualParams.roofTopSegmentsVisualParams.pointAVisualParams, EGizmoMode.ACTIVE, new List<ScpPositionConstraint>(), null, true, base.transform, "roof_top_point_" + wpIndex.ToString());
+                ScpWorldPointGizmo roofTopPointGizmo = roofTopPointCopy.InitializeGizmo(GetToolOwner(), this.visualParams.roofTopSegmentsVisualParams.pointAVisualParams, EGizmoMode.ACTIVE, new List<ScpPositionConstraint>(), null, true, base.transform, "roof_top_point_" + wpIndex.ToString());
 
                 // Instantiate handle for this new roof top point gizmo (initiate closure args for wpIndex)
-                roofTopPointsGizmos.Add(wallTopPointGizmo);
+                roofTopPointsGizmos.Add(roofTopPointGizmo);
 
                 int handleIndex = wpIndex;
                 Scp3DSegment parentSegment = segments[0];
-                wallTopPointGizmo.SetHandlePositionConstraints(GetTopSegmentHandlePositionConstraints(parentSegment));
-                wallTopPointGizmo.SetHandleSnappingSettings(null); // No snapping during gizmo handle dragging
-                wallTopPointGizmo.GetHandle().onStartGrabbing += this.OnTopPointHandleStartGrabbing;
-                wallTopPointGizmo.GetHandle().onUpdateGrabbing += () => OnRoofTopPointHandleUpdateGrabbing(handleIndex, roofTopPointCopy);
-                wallTopPointGizmo.GetHandle().onEndGrabbing += () => this.roof.UpdateRoof();
+                roofTopPointGizmo.SetHandlePositionConstraints(GetTopSegmentHandlePositionConstraints(parentSegment));
+                roofTopPointGizmo.SetHandleSnappingSettings(null); // No snapping during gizmo handle dragging
+                roofTopPointGizmo.GetHandle().onStartGrabbing += this.OnTopPointHandleStartGrabbing;
+                roofTopPointGizmo.GetHandle().onUpdateGrabbing += () => OnRoofTopPointHandleUpdateGrabbing(handleIndex, roofTopPointCopy);
+                roofTopPointGizmo.GetHandle().onEndGrabbing += () => this.roof.UpdateRoof();
 
-                wallTopPointGizmo.GetGizmoVisualObject();
+                roofTopPointGizmo.GetGizmoVisualObject();
             }
         }
     }

@@ -162,13 +162,13 @@ public class ScpLinkedColumnTool : ScpTool
             ESnappingPriorityMode.CLOSEST, buildingFloor, "sizebox_segments_group", 0.5f,
             getPortsDelegate);
         
-        ScpPortSnappingSettings compositeSegmentponsitePointGroupSnappingSettings = 
+        ScpPortSnappingSettings compositeSegmentPointGroupSnappingSettings = 
             new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_point_group", 0.5f, getPortsDelegate);
         
         ScpPortSnappingSettings simpleColumnSegmentPointGroupSnappingSettings = 
             new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "simple_column_segment_points_group", 0.5f, getPortsDelegate);
         
-        ScpPortSnappingSettings compositeSegmentponsitePointSnappingSettings = 
+        ScpPortSnappingSettings compositeSegmentPortSnappingSettings = 
             new ScpPortSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "composite_segment_port", 0.5f, getPortsDelegate);
         
         ScpPortSnappingSettings simpleColumnSegmentPointSnappingSettings = 
@@ -181,14 +181,14 @@ public class ScpLinkedColumnTool : ScpTool
         ScpPortListSnappingSettings pointPortListSnappingSetting = new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, new List<ScpSnappingSettings>()
         {
             sizeBoxAnchorPointGroupSnappingSettings,
-            compositeSegmentponsitePointGroupSnappingSettings,
+            compositeSegmentPointGroupSnappingSettings,
             simpleColumnSegmentPointGroupSnappingSettings,
             surfaceBorderGroupSnappingSettings
         });
         ScpPortListSnappingSettings segmentPointListSnappingSetting = new ScpPortListSnappingSettings(ESnappingPriorityMode.CLOSEST, new List<ScpSnappingSettings>()
         {
             sizeBoxSegmentsSnappingSettings,
-            compositeSegmentponsitePointSnappingSettings,
+            compositeSegmentPortSnappingSettings,
             simpleColumnSegmentPointSnappingSettings
         });
         

@@ -24,27 +24,27 @@ public class ScpLibElementDropdownField<TElem, TLib> : ScpDropdownField where TE
 
     public override string GetCurrentOptionValue()
     {
-        ScpLibElement currentFloor = getValueLibElement();
-        if (currentFloor == null)
+        ScpLibElement currentElement = getValueLibElement();
+        if (currentElement == null)
         {
             return null;
         }
-        return currentFloor.GetElementName();
+        return currentElement.GetElementName();
     }
 
     public override void SetCurrentOptionValue(string optionValue)
     {
-        TElem floor = default(TElem);
+        TElem selectedElement = default(TElem);
         foreach (ScpLibElement elem in ScpLibManager.GetLibOfType<TLib>().GetLibElements())
         {
             TElem elemOfType = (TElem)elem;
             if(elemOfType.GetElementName() == optionValue)
             {
-                floor = elemOfType;
+                selectedElement = elemOfType;
                 break;
             }
         }
-        onValueChangedLibElement(floor);
+        onValueChangedLibElement(selectedElement);
     }
 
     public ScpLibElementDropdownField(GetValueLibElement getValueLibElement, OnValueChangedLibElement onValueChangedLibElement, List<ScpInspectorComponent> childrenComponents) : base(childrenComponents)
