@@ -59,7 +59,7 @@ namespace NSpline
     }
 }
 
-// Imported by ScpSurfaceFillingParams.cs and ScpMultiSurfaceMesh.cs but nothing of it is used.
+// Imported by SurfaceFillingBrick.cs and ScpMultiSurfaceMeshFactory.cs but nothing of it is used.
 namespace Patterns
 {
     internal static class ImportedOnly
