@@ -9,7 +9,7 @@ namespace BuildingEditor.Tests
 {
     public class OpeningTests
     {
-        // Whether a ray from outside the room at (x, y) along the wall's normal meets a wall's faces (not an opening).
+        // Whether a ray from origin along direction (from outside the room) meets a wall's faces (not an opening).
         private static bool WallFaceAt(Vector3 origin, Vector3 direction)
         {
             return Physics.RaycastAll(origin, direction, 1f).Any(hit => hit.collider.GetComponentInParent<ScpSurfaceOpening>() == null && hit.collider.GetComponentInParent<ScpWall>() != null);

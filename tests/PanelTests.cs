@@ -290,7 +290,7 @@ namespace BuildingEditor.Tests
         [Fact]
         public void EditWindowKeepsWhetherTheMouseIsOverTheScene()
         {
-            // The flag is only kept (RayCastingHelper.IsMouseOverUI does not read it yet): read where it is kept.
+            // The flag is only kept (RayCastingHelper.IsMouseOverUI does not read it): read where it is kept.
             using TestEditor editor = new TestEditor();
             System.Reflection.FieldInfo overUI = typeof(RayCastingHelper).GetField("isMouseOverUI", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             editor.Run("frame 3\nclick EditWindow_HoverTrigger");

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Assertions (Unity engine, not available outside the editor): imported by the project; a failed assertion is logged.
+// Stand-in for UnityEngine.Assertions (Unity engine, not available outside the editor): imported by Scp_RoofFactory.cs; nothing of it is used.
 namespace UnityEngine.Assertions
 {
     public static class Assert
