@@ -21,7 +21,7 @@ public class ScpInputField : ScpUIElement
     {
         base.FindUIReferences();
 
-        textField = (TextField)FindVisualElement<TextField>(TEXT_FIELD_NAME);
+        textField = FindVisualElement<TextField>(TEXT_FIELD_NAME);
     }
 
     protected override void BindInteractions()

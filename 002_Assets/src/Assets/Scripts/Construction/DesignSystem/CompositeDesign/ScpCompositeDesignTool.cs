@@ -147,7 +147,7 @@ public class ScpCompositeDesignTool : ScpTool
     /// </summary>
     public ScpCompositeDesignInstance CreateEmptyCompositeDesignInstance(ScpMBEntity parentEntity, bool shouldSelectCreateInstance = true)
     {
-        ScpCompositeDesignInstance compositeDesignInstance = ScpCompositeDesignInstance.Create(null, (ScpCompositeDesignKeyInfos)null, parentEntity, null, -1, false);
+        ScpCompositeDesignInstance compositeDesignInstance = ScpCompositeDesignInstance.Create(null, null, parentEntity, null, -1, false);
         RegisterCompositeDesignInstance(compositeDesignInstance);
 
         if (shouldSelectCreateInstance)

@@ -123,7 +123,7 @@ public class ScpFloorObjectTool : ScpTool
     {
         List<ScpPositionConstraint> constraints = new List<ScpPositionConstraint>();
 
-        constraints.Add((ScpPositionConstraint)new ScpPlaneConstraint("Global"));
+        constraints.Add(new ScpPlaneConstraint("Global"));
 
         return constraints;
     }

@@ -43,7 +43,7 @@ public class ScpStairPreset : ScpLibElement
 
   public Texture2D GetPreviewTexture()
   {
-    if ((Object) this.cachedPreviewTexture == (Object) null)
+    if (this.cachedPreviewTexture == null)
       this.LoadPreviewTexture();
     return this.cachedPreviewTexture;
   }
@@ -55,6 +55,6 @@ public class ScpStairPreset : ScpLibElement
   public Sprite GetPreviewSprite()
   {
     Texture2D previewTexture = this.GetPreviewTexture();
-    return (Object) previewTexture == (Object) null ? (Sprite) null : Sprite.Create(previewTexture, new Rect(0.0f, 0.0f, (float) previewTexture.width, (float) previewTexture.height), new Vector2(0.5f, 0.5f));
+    return previewTexture == null ? null : Sprite.Create(previewTexture, new Rect(0.0f, 0.0f, (float) previewTexture.width, (float) previewTexture.height), new Vector2(0.5f, 0.5f));
   }
 }

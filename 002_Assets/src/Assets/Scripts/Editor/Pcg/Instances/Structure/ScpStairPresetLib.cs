@@ -12,9 +12,9 @@ public class ScpStairPresetLib : ScpLib
 
   public override bool CanAddElement(ScpLibElement element) => element is ScpStairPreset;
 
-  public override List<ScpLibElement> GetLibElements() => this.stairPresets.ConvertAll<ScpLibElement>((Converter<ScpStairPreset, ScpLibElement>) (x => (ScpLibElement) x));
+  public override List<ScpLibElement> GetLibElements() => this.stairPresets.ConvertAll<ScpLibElement>(x => x);
 
-  public override void SetLibElements(List<ScpLibElement> elements) => this.stairPresets = elements.ConvertAll<ScpStairPreset>((Converter<ScpLibElement, ScpStairPreset>) (x => (ScpStairPreset) x));
+  public override void SetLibElements(List<ScpLibElement> elements) => this.stairPresets = elements.ConvertAll<ScpStairPreset>(x => (ScpStairPreset) x);
 
   public override void AddLibElement(ScpLibElement libElementItem)
   {

@@ -23,24 +23,24 @@ public class ScpStairGizmo : ScpGizmo
 
   public ScpStair GetStair() => this.stair;
 
-  public override IScpEntity GetAssociatedEntity() => (IScpEntity) this.GetStair();
+  public override IScpEntity GetAssociatedEntity() => this.GetStair();
 
   public override List<ScpGizmoHandle> GetAllGizmosHandles()
   {
     List<ScpGizmoHandle> allGizmosHandles = new List<ScpGizmoHandle>();
-    allGizmosHandles.AddRange((IEnumerable<ScpGizmoHandle>) this.mainSegmentGizmo.GetAllGizmosHandles());
-    allGizmosHandles.AddRange((IEnumerable<ScpGizmoHandle>) this.leftWidthHandleGizmo.GetAllGizmosHandles());
-    allGizmosHandles.AddRange((IEnumerable<ScpGizmoHandle>) this.rightWidthHandleGizmo.GetAllGizmosHandles());
+    allGizmosHandles.AddRange(this.mainSegmentGizmo.GetAllGizmosHandles());
+    allGizmosHandles.AddRange(this.leftWidthHandleGizmo.GetAllGizmosHandles());
+    allGizmosHandles.AddRange(this.rightWidthHandleGizmo.GetAllGizmosHandles());
     return allGizmosHandles;
   }
 
   public override List<ScpGizmo> GetSubGizmos()
   {
     List<ScpGizmo> subGizmos = new List<ScpGizmo>();
-    if ((Object) this.mainSegmentGizmo != (Object) null)
-      subGizmos.Add((ScpGizmo) this.mainSegmentGizmo);
+    if (this.mainSegmentGizmo != null)
+      subGizmos.Add(this.mainSegmentGizmo);
     if (this.secondarySegmentsGizmos != null)
-      subGizmos.AddRange((IEnumerable<ScpGizmo>) this.secondarySegmentsGizmos);
+      subGizmos.AddRange(this.secondarySegmentsGizmos);
     return subGizmos;
   }
 
@@ -75,9 +75,9 @@ public class ScpStairGizmo : ScpGizmo
     ScpStairVisualParams visualParams,
     EGizmoMode gizmoMode)
   {
-    if ((Object) existingGizmo == (Object) null)
+    if (existingGizmo == null)
       existingGizmo = new GameObject("Stair Gizmo").AddComponent<ScpStairGizmo>();
-    if ((Object) parent != (Object) null)
+    if (parent != null)
       existingGizmo.transform.SetParent(parent);
     existingGizmo.SetProperties(toolOwner, stair, visualParams, gizmoMode);
     existingGizmo.Initialize();
@@ -90,7 +90,7 @@ public class ScpStairGizmo : ScpGizmo
     ScpStairVisualParams newVisualParams,
     EGizmoMode newGizmoMode)
   {
-    this.SetProperties((IScpEntity) newStair, "", toolOwner);
+    this.SetProperties(newStair, "", toolOwner);
     this.stair = newStair;
     this.visualParams = newVisualParams;
     this.gizmoMode = newGizmoMode;
@@ -112,22 +112,22 @@ public class ScpStairGizmo : ScpGizmo
   {
     base.BindListeners();
     this.stair.onStairWidthChanged += new System.Action(this.UpdateGizmos);
-    ((ScpGizmoHandle) this.leftWidthHandleGizmo.GetHandle()).onStartGrabbing += new System.Action(this.OnWidthHandleStartMoving);
-    ((ScpGizmoHandle) this.rightWidthHandleGizmo.GetHandle()).onStartGrabbing += new System.Action(this.OnWidthHandleStartMoving);
-    ((ScpGizmoHandle) this.leftWidthHandleGizmo.GetHandle()).onUpdateGrabbing += new System.Action(this.OnWidthHandleUpdateMoving);
-    ((ScpGizmoHandle) this.rightWidthHandleGizmo.GetHandle()).onUpdateGrabbing += new System.Action(this.OnWidthHandleUpdateMoving);
-    ((ScpGizmoHandle) this.leftWidthHandleGizmo.GetHandle()).onEndGrabbing += new System.Action(this.OnWidthHandleEndMove);
-    ((ScpGizmoHandle) this.rightWidthHandleGizmo.GetHandle()).onEndGrabbing += new System.Action(this.OnWidthHandleEndMove);
+    this.leftWidthHandleGizmo.GetHandle().onStartGrabbing += new System.Action(this.OnWidthHandleStartMoving);
+    this.rightWidthHandleGizmo.GetHandle().onStartGrabbing += new System.Action(this.OnWidthHandleStartMoving);
+    this.leftWidthHandleGizmo.GetHandle().onUpdateGrabbing += new System.Action(this.OnWidthHandleUpdateMoving);
+    this.rightWidthHandleGizmo.GetHandle().onUpdateGrabbing += new System.Action(this.OnWidthHandleUpdateMoving);
+    this.leftWidthHandleGizmo.GetHandle().onEndGrabbing += new System.Action(this.OnWidthHandleEndMove);
+    this.rightWidthHandleGizmo.GetHandle().onEndGrabbing += new System.Action(this.OnWidthHandleEndMove);
   }
 
   public override void UnbindListeners()
   {
     base.UnbindListeners();
     this.stair.onStairWidthChanged -= new System.Action(this.UpdateGizmos);
-    ((ScpGizmoHandle) this.leftWidthHandleGizmo.GetHandle()).onUpdateGrabbing -= new System.Action(this.OnWidthHandleUpdateMoving);
-    ((ScpGizmoHandle) this.rightWidthHandleGizmo.GetHandle()).onUpdateGrabbing -= new System.Action(this.OnWidthHandleUpdateMoving);
-    ((ScpGizmoHandle) this.leftWidthHandleGizmo.GetHandle()).onEndGrabbing -= new System.Action(this.OnWidthHandleEndMove);
-    ((ScpGizmoHandle) this.rightWidthHandleGizmo.GetHandle()).onEndGrabbing -= new System.Action(this.OnWidthHandleEndMove);
+    this.leftWidthHandleGizmo.GetHandle().onUpdateGrabbing -= new System.Action(this.OnWidthHandleUpdateMoving);
+    this.rightWidthHandleGizmo.GetHandle().onUpdateGrabbing -= new System.Action(this.OnWidthHandleUpdateMoving);
+    this.leftWidthHandleGizmo.GetHandle().onEndGrabbing -= new System.Action(this.OnWidthHandleEndMove);
+    this.rightWidthHandleGizmo.GetHandle().onEndGrabbing -= new System.Action(this.OnWidthHandleEndMove);
   }
 
   public override void UpdateGizmos()
@@ -156,8 +156,8 @@ public class ScpStairGizmo : ScpGizmo
     this.mainSegmentGizmo.GetPointBGizmo().SetHandleSnappingSettings(ScpStairGizmo.GetStairSecondPointSnappingSettings(this.stair));
     ScpWorldPointGizmo pointAGizmo = this.mainSegmentGizmo.GetPointAGizmo();
     ScpWorldPointGizmo pointBGizmo = this.mainSegmentGizmo.GetPointBGizmo();
-    ((ScpGizmoHandle) pointAGizmo.GetHandle()).onEndGrabbing += (System.Action) (() => this.OnMainSegmentHandleEndDragging(pointAGizmo.GetWorldPoint()));
-    ((ScpGizmoHandle) pointBGizmo.GetHandle()).onEndGrabbing += (System.Action) (() => this.OnMainSegmentHandleEndDragging(pointBGizmo.GetWorldPoint()));
+    pointAGizmo.GetHandle().onEndGrabbing += () => this.OnMainSegmentHandleEndDragging(pointAGizmo.GetWorldPoint());
+    pointBGizmo.GetHandle().onEndGrabbing += () => this.OnMainSegmentHandleEndDragging(pointBGizmo.GetWorldPoint());
   }
 
   private void InitializeSecondaryWorldPoints()
@@ -185,7 +185,7 @@ public class ScpStairGizmo : ScpGizmo
     for (int index = 0; index < 9; ++index)
     {
       (int startIndex, int endIndex) = valueTupleArray[index];
-      this.secondarySegments[index] = Scp3DSegment.Create(null, this.secondaryWorldPoints[startIndex], this.secondaryWorldPoints[endIndex], (IScpEntity) this, false, -1, false);
+      this.secondarySegments[index] = Scp3DSegment.Create(null, this.secondaryWorldPoints[startIndex], this.secondaryWorldPoints[endIndex], this, false, -1, false);
     }
   }
 
@@ -220,15 +220,15 @@ public class ScpStairGizmo : ScpGizmo
 
   private void InitializeWidthHandles()
   {
-    this.leftWidthHandleWP = ScpWorldPoint.CreateWorld((ScpWorldPoint) null, Vector3.zero, (ScpMBEntity) this, (IScpEntity) this, -1, false);
-    this.rightWidthHandleWP = ScpWorldPoint.CreateWorld((ScpWorldPoint) null, Vector3.zero, (ScpMBEntity) this, (IScpEntity) this, -1, false);
+    this.leftWidthHandleWP = ScpWorldPoint.CreateWorld(null, Vector3.zero, this, this, -1, false);
+    this.rightWidthHandleWP = ScpWorldPoint.CreateWorld(null, Vector3.zero, this, this, -1, false);
   }
 
   private void InitializeWidthHandleBounds()
   {
-    this.stairWidthCenterWP = ScpWorldPoint.CreateWorld((ScpWorldPoint) null, Vector3.zero, (ScpMBEntity) this, (IScpEntity) this, -1, false);
-    this.leftWidthMaxPoint = ScpWorldPoint.CreateWorld((ScpWorldPoint) null, Vector3.zero, (ScpMBEntity) this, (IScpEntity) this, -1, false);
-    this.rightWidthMaxPoint = ScpWorldPoint.CreateWorld((ScpWorldPoint) null, Vector3.zero, (ScpMBEntity) this, (IScpEntity) this, -1, false);
+    this.stairWidthCenterWP = ScpWorldPoint.CreateWorld(null, Vector3.zero, this, this, -1, false);
+    this.leftWidthMaxPoint = ScpWorldPoint.CreateWorld(null, Vector3.zero, this, this, -1, false);
+    this.rightWidthMaxPoint = ScpWorldPoint.CreateWorld(null, Vector3.zero, this, this, -1, false);
   }
 
   private void InitializeWidthHandleGizmos()
@@ -240,8 +240,8 @@ public class ScpStairGizmo : ScpGizmo
   private ScpWorldPointGizmo InitializeWidthHandleGizmo(ScpWorldPoint wp)
   {
     List<ScpPositionConstraint> positionConstraints = new List<ScpPositionConstraint>();
-    positionConstraints.Add((ScpPositionConstraint) new ScpSegmentConstraint(this.stairWidthCenterWP, wp == this.leftWidthHandleWP ? this.leftWidthMaxPoint : this.rightWidthMaxPoint));
-    return wp.InitializeGizmo(this.GetToolOwner(), this.visualParams.widthHandleActiveVisualParams, EGizmoMode.ACTIVE, positionConstraints, (ScpSnappingSettings) null, true, this.transform, "");
+    positionConstraints.Add(new ScpSegmentConstraint(this.stairWidthCenterWP, wp == this.leftWidthHandleWP ? this.leftWidthMaxPoint : this.rightWidthMaxPoint));
+    return wp.InitializeGizmo(this.GetToolOwner(), this.visualParams.widthHandleActiveVisualParams, EGizmoMode.ACTIVE, positionConstraints, null, true, this.transform, "");
   }
 
   private void UpdateWidthHandlesBounds()
@@ -313,7 +313,7 @@ public class ScpStairGizmo : ScpGizmo
   {
     List<ScpPositionConstraint> positionConstraints = new List<ScpPositionConstraint>();
     ScpPlaneConstraint scpPlaneConstraint = new ScpPlaneConstraint(isFirstPoint ? "Global" : "GlobalAbove");
-    positionConstraints.Add((ScpPositionConstraint) scpPlaneConstraint);
+    positionConstraints.Add(scpPlaneConstraint);
     return positionConstraints;
   }
 
@@ -354,29 +354,29 @@ public class ScpStairGizmo : ScpGizmo
     ScpBuildingFloor underlyingBuildingFloor,
     string globalGridName = "Global")
   {
-    ScpPortSnappingSettings floorFloorPortSnapping = (ScpPortSnappingSettings) new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "wall_sub_segment_outer_point_ports_group", 0.5f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpPortGroupSnappingSettings underlyingFloorPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, underlyingBuildingFloor, "wall_sub_segment_outer_point_ports_group", 0.5f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpPortSnappingSettings pointsPortSnapping = (ScpPortSnappingSettings) new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "wall_sub_outer_segment_ports_group", 0.4f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpPortGroupSnappingSettings underlyingPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, underlyingBuildingFloor, "wall_sub_outer_segment_ports_group", 0.4f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpPortGroupSnappingSettings floorObjectsPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_points_group", 0.5f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpPortGroupSnappingSettings floorObjectsSegmentsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_segments_group", 0.4f, (ScpPortSnappingSettings.GetEntityLinkPortsDelegate) null);
-    ScpSnapHandlerSnappingSettings globalsSnapping = new ScpSnapHandlerSnappingSettings((ScpSnapHandler) new ScpGridSnapHandler(globalGridName), 0.5f);
+    ScpPortSnappingSettings floorFloorPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "wall_sub_segment_outer_point_ports_group", 0.5f, null);
+    ScpPortGroupSnappingSettings underlyingFloorPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, underlyingBuildingFloor, "wall_sub_segment_outer_point_ports_group", 0.5f, null);
+    ScpPortSnappingSettings pointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "wall_sub_outer_segment_ports_group", 0.4f, null);
+    ScpPortGroupSnappingSettings underlyingPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, underlyingBuildingFloor, "wall_sub_outer_segment_ports_group", 0.4f, null);
+    ScpPortGroupSnappingSettings floorObjectsPointsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_points_group", 0.5f, null);
+    ScpPortGroupSnappingSettings floorObjectsSegmentsPortSnapping = new ScpPortGroupSnappingSettings(ESnappingPriorityMode.CLOSEST, buildingFloor, "floor_border_segments_group", 0.4f, null);
+    ScpSnapHandlerSnappingSettings globalsSnapping = new ScpSnapHandlerSnappingSettings(new ScpGridSnapHandler(globalGridName), 0.5f);
     ESnappingPriorityMode prioritizationMode = default(ESnappingPriorityMode);
     List<ScpSnappingSettings> snappingSettingsList = new List<ScpSnappingSettings>();
-    snappingSettingsList.Add((ScpSnappingSettings) floorFloorPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) floorObjectsPointsPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) underlyingFloorPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) pointsPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) floorObjectsSegmentsPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) underlyingPointsPortSnapping);
-    snappingSettingsList.Add((ScpSnappingSettings) globalsSnapping);
+    snappingSettingsList.Add(floorFloorPortSnapping);
+    snappingSettingsList.Add(floorObjectsPointsPortSnapping);
+    snappingSettingsList.Add(underlyingFloorPortSnapping);
+    snappingSettingsList.Add(pointsPortSnapping);
+    snappingSettingsList.Add(floorObjectsSegmentsPortSnapping);
+    snappingSettingsList.Add(underlyingPointsPortSnapping);
+    snappingSettingsList.Add(globalsSnapping);
     return new ScpPortListSnappingSettings(prioritizationMode, snappingSettingsList);
   }
 
   private void OnMainSegmentHandleEndDragging(ScpWorldPoint point)
   {
     if (point.GetGizmo<ScpWorldPointGizmo>().GetHandle()?.GetLastSnappingTarget() is ScpPositionLinkPort snappedPort)
-      ScpPortLinkerManager.TryLinkingPorts(new ScpEntityLinkPort[] { snappedPort, this.stair.GetEntityLinksPort((IScpEntity) point) });
+      ScpPortLinkerManager.TryLinkingPorts(new ScpEntityLinkPort[] { snappedPort, this.stair.GetEntityLinksPort(point) });
   }
 
   protected override EGizmoMode GetSubGizmoMode(ScpGizmo subGizmo) => this.gizmoMode;

@@ -30,7 +30,7 @@ public class ScpStairFactoryParams : ScpMBEntityFactoryParams<ScpStair, ScpStair
     : base(keyInfos, existingStair)
   {
     this.allowToolOwnerOverride = true;
-    Scp3DSegment segment = (UnityEngine.Object) existingStair != (UnityEngine.Object) null ? existingStair.GetMainSegment() : (Scp3DSegment) null;
+    Scp3DSegment segment = existingStair != null ? existingStair.GetMainSegment() : null;
     this.mainSegment = new ScpOptional3DSegment(keyInfos.GetMainSegmentKeyInfos(), segment);
     this.width = keyInfos.GetWidth();
     this.overridenStepHeight = keyInfos.GetStepHeight();
