@@ -143,8 +143,7 @@ public class ScpRoofPresetEditor : ScpUIDisplayer
 			penteValues.Add(0);
 		}
 
-		ScpRoofCreationParams roofParams = new ScpRoofCreationParams(-1, surfaceSegs, topSegs, roofPreset, penteValues);
-		return roofParams;
+		return new ScpRoofCreationParams(-1, surfaceSegs, topSegs, roofPreset, penteValues);
 	}
 
 	private List<Scp3DSegment> CreateRoofBottomSegments()

@@ -24,8 +24,7 @@ public class ScpObjectPool<T> where T : class, new()
     {
         if (_pool.Count > 0)
         {
-            T pooledObject = _pool.Pop();
-            return pooledObject;
+            return _pool.Pop();
         }
         
         return new T();

@@ -633,8 +633,7 @@ public static class ScpRoofBuilder
         Vector3 vectorAngle = surfacePlane.GetMostDescendingVectorFromPlane();
 
         //Rotate the vector
-        float angle = Vector3.SignedAngle(to, vectorAngle, surfacePlane.normal);
-        return angle;
+        return Vector3.SignedAngle(to, vectorAngle, surfacePlane.normal);
     }
 
     #endregion

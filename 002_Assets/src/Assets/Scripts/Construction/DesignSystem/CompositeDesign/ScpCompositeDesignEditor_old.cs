@@ -400,9 +400,7 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
         ScpWorldPoint wp2 = ScpWorldPoint.CreateWorld(new Vector3(xRight, 0, 0) + wallOffset);
         Scp3DSegment wallSegment = Scp3DSegment.Create(null, wp1, wp2);
 
-        ScpDoor window = ScpSurfaceOpening.Create<ScpDoor>(null, null, doorWall, wallSegment, height, y, compositeDesignKeyInfos);
-
-        return window;
+        return ScpSurfaceOpening.Create<ScpDoor>(null, null, doorWall, wallSegment, height, y, compositeDesignKeyInfos);
     }
 
     private ScpWindow CreateWindowOnWall(ScpCompositeDesignKeyInfos compositeDesignKeyInfos)
@@ -419,9 +417,7 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
         ScpWorldPoint wp2 = ScpWorldPoint.CreateWorld(new Vector3(xRight, 0, 0) + wallOffset);
         Scp3DSegment wallSegment = Scp3DSegment.Create(null, wp1, wp2);
 
-        ScpWindow window = ScpSurfaceOpening.Create<ScpWindow>(null, null, windowWall, wallSegment, height, y, compositeDesignKeyInfos);
-
-        return window;
+        return ScpSurfaceOpening.Create<ScpWindow>(null, null, windowWall, wallSegment, height, y, compositeDesignKeyInfos);
     }
 
     public void RegisterToolParams()

@@ -582,9 +582,7 @@ public class TextureImporterDisplayer : ScpOpenable
         // Calculate a direction to the other spectrum corner
         Vector2 dirToEndPoint = (Vector2)imageTopRightCorner.transform.position - startPoint;
 
-        Vector2 relPos = (uiPos - startPoint) / dirToEndPoint;
-
-        return relPos;
+        return (uiPos - startPoint) / dirToEndPoint;
     }
 
     public Vector2[] GetCornersPosForAllTextureItems()

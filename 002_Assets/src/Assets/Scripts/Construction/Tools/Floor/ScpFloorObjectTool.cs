@@ -135,9 +135,7 @@ public class ScpFloorObjectTool : ScpTool
 
     private List<ScpPositionConstraint> GetFloorObjectPreviewPositionConstraints(ScpFloorObject floorObject)
     {
-        List<ScpPositionConstraint> constraints = GetFloorObjectPositionConstraints(floorObject);
-
-        return constraints;
+        return GetFloorObjectPositionConstraints(floorObject);
     }
 
     public ScpSnappingSettings GetFloorBorderPointsSnappingSettings(ScpFloorObject floorObject)

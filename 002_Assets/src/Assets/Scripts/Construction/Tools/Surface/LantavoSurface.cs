@@ -146,8 +146,7 @@ public class ScpSurface
         if (borderPoints.Count < 3)
             return Vector3.zero;
 
-        Vector3 origin = borderPoints[0].GetWorldPosition();
-        return origin;
+        return borderPoints[0].GetWorldPosition();
     }
 
     public Vector3 GetClosestPointOnSurface(Vector3 worldPoint)
@@ -893,12 +892,10 @@ public class ScpSurface
         //Get the quotient of the variable to get the coefficient to use in the other direction
         float horizPointCoeff = minHorizontalValue + percentages.x * (maxHorizontalValue - minHorizontalValue);
         float vertPointCoeff = minVerticalValue + percentages.y * (maxVerticalValue - minVerticalValue);
-        Vector3 newWorldPos =
+        return
             worldOrigine +
             horizPointCoeff * GetSurfaceHorizontalWorldDirection() +
             vertPointCoeff * GetSurfaceVerticalWorldDirection();
-
-        return newWorldPos;
     }
 
     #endregion

@@ -581,8 +581,7 @@ public class ScpPropsInstance : ScpMBEntity, IMeshExportable
 
     public override List<IScpEntity> GetModificationDependantEntities()
     {
-        var entities = base.GetModificationDependantEntities();
-        return entities;
+        return base.GetModificationDependantEntities();
     }
 
     public override void OnUpdateModification(IScpEntity sourceEntity)

@@ -303,8 +303,7 @@ public class ScpStairGizmo : ScpGizmo
 
   private void OnWidthHandleEndMove()
   {
-    ScpStair stair = this.stair;
-    stair.SetStairWidth(stair.GetStairWidth(), false, true);
+    this.stair.SetStairWidth(this.stair.GetStairWidth(), false, true);
     this.GetModificationTreeExecutionManager().EndModification();
   }
 
