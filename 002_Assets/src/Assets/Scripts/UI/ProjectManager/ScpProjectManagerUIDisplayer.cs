@@ -108,7 +108,7 @@ public class ScpProjectManagerUIDisplayer : ScpUIDisplayer
     {
         base.Initialize();
 
-        SubscribeToInput(EInputAction.FILE_MANAGER, EInputPressStep.PRESS_END, 5, OnFileManagerShortcutPressed, /*shouldBeUsedImmediately*/true, /*shouldConsumeInput*/true);
+        SubscribeToInput(EInputAction.FILE_MANAGER, EInputPressStep.PRESS_END, 5, OnFileManagerShortcutPressed, /*receiveInputOverButton*/true, /*receiveInputOverScrollView*/true);
     }
 
     /// <inheritdoc/>
