@@ -33,10 +33,10 @@ public class ScpUndoRedoDisplayer : ScpUIDisplayer
     protected override void BindInteractions()
     {
         SubscribeToInput(
-            EInputAction.UNDO, EInputPressStep.PRESS_START, 2
+            EInputAction.UNDO, EInputPressStep.PRESS_START, EInputInteractionType.KEY_BEFORE_POINTED_OBJECT_BEFORE_SINGLE_SELECTION_BUILDER
             , Undo, true, true, false);
         SubscribeToInput(
-            EInputAction.REDO, EInputPressStep.PRESS_START, 2
+            EInputAction.REDO, EInputPressStep.PRESS_START, EInputInteractionType.KEY_BEFORE_POINTED_OBJECT_BEFORE_SINGLE_SELECTION_BUILDER
             , Redo, true, true, false);
     }
 

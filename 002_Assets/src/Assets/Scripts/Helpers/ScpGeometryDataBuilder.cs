@@ -1012,8 +1012,8 @@ public static class ScpGeometryDataBuilder
             {
                 var height = zoneBorder.verticesHeights[i];
                 var point = vertices[pointOffset + i];
-                if (point.x.AlmostEqual(0, 0.0001f) || point.x.AlmostEqual(1, 0.0001f) ||
-                    point.y.AlmostEqual(0, 0.0001f) || point.y.AlmostEqual(1, 0.0001f))
+                if (point.x.AlmostEqual(0, UnityExtensions.DEFAULT_EPSILON) || point.x.AlmostEqual(1, UnityExtensions.DEFAULT_EPSILON) ||
+                    point.y.AlmostEqual(0, UnityExtensions.DEFAULT_EPSILON) || point.y.AlmostEqual(1, UnityExtensions.DEFAULT_EPSILON))
                 {
                     height = 0f;
                 }

@@ -141,11 +141,11 @@ public class ScpRoofTempEditor : MonoBehaviour
             ScpWorldPoint wp2 = null;
             foreach (var worldPoint in worldPoints)
             {
-                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p1, 0.0001f))
+                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p1, UnityExtensions.DEFAULT_EPSILON))
                 {
                     wp1 = worldPoint;
                 }
-                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p2, 0.0001f))
+                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p2, UnityExtensions.DEFAULT_EPSILON))
                 {
                     wp2 = worldPoint;
                 }
@@ -167,11 +167,11 @@ public class ScpRoofTempEditor : MonoBehaviour
             bool p2Found = false;
             foreach (var worldPoint in worldPoints)
             {
-                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p1, 0.0001f))
+                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p1, UnityExtensions.DEFAULT_EPSILON))
                 {
                     p1Found = true;
                 }
-                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p2, 0.0001f))
+                if (UnityExtensions.AlmostEqual(worldPoint.GetWorldPosition(), p2, UnityExtensions.DEFAULT_EPSILON))
                 {
                     p2Found = true;
                 }

@@ -252,7 +252,7 @@ public class ScpFullTextureImporter : ScpUIDisplayer
     {
         Texture2D heightMap = LoadTexture(textureFileNameWithoutExtension, HEIGHT_TEXTURE_SUFFIX, textureCategory);
         float minHeightValue = GetTextureMinHeightValue(heightMap);
-        if(minHeightValue.AlmostEqual(0.0f, 0.0001f)) return;
+        if(minHeightValue.AlmostEqual(0.0f, UnityExtensions.DEFAULT_EPSILON)) return;
         float recalibrationOffset = -minHeightValue;
         Texture2D finalHeightMap = OffsetAllPixels(heightMap, recalibrationOffset);
         System.IO.File.WriteAllBytes(GetImportedTexturePath(textureFileNameWithoutExtension, HEIGHT_TEXTURE_SUFFIX, ".png", textureCategory), finalHeightMap.EncodeToPNG());

@@ -72,7 +72,7 @@ public class TileMesh : ScpMBEntity
 
     public void SetTextureScaleModifier(float newTextureScaleModifier)
     {
-        if (UnityExtensions.AlmostEqual(newTextureScaleModifier, textureScaleModifier, 0.0001f))
+        if (UnityExtensions.AlmostEqual(newTextureScaleModifier, textureScaleModifier, UnityExtensions.DEFAULT_EPSILON))
         {
             return;
         }

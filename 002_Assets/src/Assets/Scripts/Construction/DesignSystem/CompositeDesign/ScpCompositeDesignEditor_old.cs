@@ -337,7 +337,7 @@ public class ScpCompositeDesignEditor_old : ScpOpenable
         ScpWorldPoint wp2 = ScpWorldPoint.CreateWorld(new Vector3(wallSize.x, 0, 0) + wallOffset);
         Scp3DSegment wallSegment = Scp3DSegment.Create(null, wp1, wp2);
 
-        ScpSurfaceFillingParam fillingParam = ScpLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParamByID(9);
+        ScpSurfaceFillingParam fillingParam = ScpLibManager.GetSurfaceFillingParamLib().GetSurfaceFillingParamByID(DEFAULT_FILLING_PARAM_ID);
 
         ScpWallParams wallParams = new ScpWallParams(0, wallSegment, wallSize.z / 2, wallSize.z / 2, wallSize.y, fillingParam, fillingParam, fillingParam);
 

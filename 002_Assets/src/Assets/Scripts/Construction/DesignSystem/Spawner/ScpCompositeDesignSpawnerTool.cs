@@ -26,7 +26,7 @@ public class ScpCompositeDesignSpawnerTool : ScpDesignSpawnerTool
 
     public override ScpDesignSpawner CreateEmptySpawnerPreview(Vector3 pos)
     {
-        ScpCompositeDesignKeyInfos compositeDesign = ScpLibManager.GetCompositeDesignLib().GetCompositeDesignByID(0);
+        ScpCompositeDesignKeyInfos compositeDesign = ScpLibManager.GetCompositeDesignLib().GetCompositeDesignByID(ScpCompositeDesignLib.EMPTY_COMPOSITE_DESIGN_ID);
         Vector3 desiredLocalSize = compositeDesign.GetSizeBoxKeyInfos().GetBoxSize();
         Quaternion desiredRotation = Quaternion.identity;
         ScpWorldPoint originAnchor = ScpWorldPoint.CreateWorld(pos, spawnerToolParams.parentEntity, spawnerToolParams.parentEntity, -1, true);
@@ -43,7 +43,7 @@ public class ScpCompositeDesignSpawnerTool : ScpDesignSpawnerTool
 
     public override ScpDesignSpawner CompleteSpawnerCreation(ScpDesignSpawner spawnerPreview)
     {
-        ScpCompositeDesignKeyInfos compositeDesign = ScpLibManager.GetCompositeDesignLib().GetCompositeDesignByID(0);
+        ScpCompositeDesignKeyInfos compositeDesign = ScpLibManager.GetCompositeDesignLib().GetCompositeDesignByID(ScpCompositeDesignLib.EMPTY_COMPOSITE_DESIGN_ID);
         ScpDesignSpawner newDesignSpawner = ScpCompositeDesignSpawner.Create(null,
             GetCompositeDesignInstance().GetSizeBox(), compositeDesign,
             spawnerPreview.GetOriginAnchor()?.Clone(false),

@@ -148,22 +148,22 @@ public class ScpRoom : ScpEntity
 	    Vector3 currentWallPoint = wall2PointA.GetWorldPosition();
 	    Vector3 currentWallPointB = wall2PointB.GetWorldPosition();
 	    
-	    if (lastWallPointPosition.AlmostEqual(currentWallPoint, 0.0001f))
+	    if (lastWallPointPosition.AlmostEqual(currentWallPoint, UnityExtensions.DEFAULT_EPSILON))
 	    {
 		    return (wall1PointA, wall2PointA);
 	    }
 	    
-	    if (lastWallPointPosition.AlmostEqual(currentWallPointB, 0.0001f))
+	    if (lastWallPointPosition.AlmostEqual(currentWallPointB, UnityExtensions.DEFAULT_EPSILON))
 	    {
 		    return (wall1PointA, wall2PointB);
 	    }
 	    
-	    if (lastWallPointBPosition.AlmostEqual(currentWallPoint, 0.0001f))
+	    if (lastWallPointBPosition.AlmostEqual(currentWallPoint, UnityExtensions.DEFAULT_EPSILON))
 	    {
 		    return (wall1PointB, wall2PointA);
 	    }
 	    
-	    if (lastWallPointBPosition.AlmostEqual(currentWallPointB, 0.0001f))
+	    if (lastWallPointBPosition.AlmostEqual(currentWallPointB, UnityExtensions.DEFAULT_EPSILON))
 	    {
 		    return (wall1PointB, wall2PointB);
 	    }

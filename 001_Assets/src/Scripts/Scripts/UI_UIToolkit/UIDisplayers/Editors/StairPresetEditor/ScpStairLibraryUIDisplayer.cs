@@ -123,7 +123,7 @@ public class ScpStairLibraryUIDisplayer : ScpUIElement
             "New Stair Preset", 
             new List<int>(),
             22, 
-            0.18f, 
+            ScpStair.DEFAULT_STEP_HEIGHT, 
             -1f);
 
         stairLib.AddLibElement(newPreset);

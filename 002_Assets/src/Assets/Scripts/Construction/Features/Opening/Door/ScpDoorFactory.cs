@@ -5,7 +5,7 @@ public class ScpDoorFactoryParams : ScpSurfaceOpeningFactoryParams<ScpDoor, ScpS
 {
     public ScpDoorFactoryParams()
     {
-        openingHeight = 1.9f;
+        openingHeight = ScpSurfaceOpening.DEFAULT_DOOR_HEIGHT;
     }
 
     public ScpDoorFactoryParams(ScpSurfaceOpeningKeyInfos keyInfos, ScpDoor existingDoor): base(keyInfos, existingDoor)

@@ -362,8 +362,8 @@ public class ScpCompositeDesignEditor : ScpUIDisplayer {
 
 		ScpSurfaceFillingParamLib surfaceFillingParamLib = ScpLibManager.GetSurfaceFillingParamLib();
 		
-		ScpSurfaceFillingParam wallSurfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(21);
-		ScpSurfaceFillingParam wallEdgeSurfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(21);
+		ScpSurfaceFillingParam wallSurfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(ScpWallTool.DEFAULT_FORWARD_FILLING_PARAM_ID);
+		ScpSurfaceFillingParam wallEdgeSurfaceFillingParam = surfaceFillingParamLib.GetSurfaceFillingParamByID(ScpWallTool.DEFAULT_SIDE_FILLING_PARAM_ID);
 		
 		ScpWallParams wallParams = new ScpWallParams(0, wallSegment, wallSize.z / 2, wallSize.z / 2,
 			wallSize.y, wallSurfaceFillingParam, wallSurfaceFillingParam, wallEdgeSurfaceFillingParam);

@@ -517,7 +517,7 @@ public class ScpTextureImporterDisplayer : ScpUIDisplayer
 			}
 		}
 
-		if (minColorValue.AlmostEqual(0f, 0.0001f))
+		if (minColorValue.AlmostEqual(0f, UnityExtensions.DEFAULT_EPSILON))
 			return;
 
 		for(int x = 0; x < width; x++)
