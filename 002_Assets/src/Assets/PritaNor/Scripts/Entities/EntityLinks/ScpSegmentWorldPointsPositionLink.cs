@@ -65,10 +65,10 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 	{
 		if (!base.CanAddPort(newPort)) return false;
 		if (newPort.getPortEntity() is Scp3DSegment) return GetLinkedSegment() == null;
-		ScpWorldPoint newPointWorldPort = newPort.getPortEntity() as ScpWorldPoint;
-		if (newPointWorldPort != null)
+		ScpWorldPoint newWorldPoint = newPort.getPortEntity() as ScpWorldPoint;
+		if (newWorldPoint != null)
 		{
-			Vector3 worldPointPos = newPointWorldPort.GetWorldPosition();
+			Vector3 worldPointPos = newWorldPoint.GetWorldPosition();
 			Scp3DSegment linkedSegment = GetLinkedSegment();
 			if (linkedSegment == null) return false;
 			return GeometryHelper.Is3DPointOnSegment(worldPointPos, linkedSegment.GetPointAWorldPosition(), linkedSegment.GetPointBWorldPosition(), 0.0001f);
@@ -88,11 +88,11 @@ public class ScpSegmentWorldPointsPositionLink : ScpEntityLink2
 			if (shouldInstantModify) InstantModify();
 			return true;
 		}
-		ScpWorldPoint newWorldPort = port.getPortEntity() as ScpWorldPoint;
-		if (newWorldPort == null) return false;
+		ScpWorldPoint newWorldPoint = port.getPortEntity() as ScpWorldPoint;
+		if (newWorldPoint == null) return false;
 		if (!base.AddPort(port, false)) return false;
 		
-		linkedWorldPointsDistances.Add(ComputeLinkedWorldPointDistanceAlongSegment(newWorldPort));
+		linkedWorldPointsDistances.Add(ComputeLinkedWorldPointDistanceAlongSegment(newWorldPoint));
 		if (shouldInstantModify) InstantModify();
 		
 		return true;

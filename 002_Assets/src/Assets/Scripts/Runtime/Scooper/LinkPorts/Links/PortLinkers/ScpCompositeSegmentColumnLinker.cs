@@ -24,10 +24,10 @@ public class ScpCompositeSegmentColumnLinker : ScpPortLinker {
             if (port == null) { return false; }
 
             ScpSimpleColumn column = port.GetPortHolderEntity() as ScpSimpleColumn;
-            ScpCompositeSegment designSpawner = port.GetPortHolderEntity() as ScpCompositeSegment;
+            ScpCompositeSegment compositeSegment = port.GetPortHolderEntity() as ScpCompositeSegment;
 
             if (column != null) { columnCount++; }
-            if (designSpawner != null) { compositeSegmentCount++; }
+            if (compositeSegment != null) { compositeSegmentCount++; }
         }
 
         return columnCount + compositeSegmentCount == portsToLink.Count && columnCount > 0 && compositeSegmentCount > 0;

@@ -31,9 +31,9 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
     public override void CreateInspectorComponents(VisualElement parentVisualElement)
     {
         IScpEntity scpEntity = targetEntity;
-        ScpCompositeDesignSpawner designItemSpawner = scpEntity as ScpCompositeDesignSpawner;
+        ScpCompositeDesignSpawner compositeDesignSpawner = scpEntity as ScpCompositeDesignSpawner;
 
-        if (designItemSpawner is null || parentVisualElement is null)
+        if (compositeDesignSpawner is null || parentVisualElement is null)
         {
             return;
         }
@@ -55,7 +55,7 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
 
                         new List<ScpInspectorComponent>()
                         {
-                            new ScpIntField(designItemSpawner.SetGenerationSeed, designItemSpawner.GetGenerationSeed, new List<ScpInspectorComponent>() )
+                            new ScpIntField(compositeDesignSpawner.SetGenerationSeed, compositeDesignSpawner.GetGenerationSeed, new List<ScpInspectorComponent>() )
                         }
                     ),
 
@@ -65,7 +65,7 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
 
                         new List<ScpInspectorComponent>()
                         {
-                            new ScpEnumDropdownField<EDesignSpawnerType>(designItemSpawner.GetSpawnerType, designItemSpawner.SetSpawnerType, new List<ScpInspectorComponent>() )
+                            new ScpEnumDropdownField<EDesignSpawnerType>(compositeDesignSpawner.GetSpawnerType, compositeDesignSpawner.SetSpawnerType, new List<ScpInspectorComponent>() )
                         }
                     ),
 
@@ -80,9 +80,9 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                                 (id) =>
                                 {
                                     ScpCompositeDesignKeyInfos compositeDesignKeyInfos = ScpLibManager.GetCompositeDesignLib().GetCompositeDesignByID(id);
-                                    designItemSpawner.SetCompositeDesign(compositeDesignKeyInfos);
+                                    compositeDesignSpawner.SetCompositeDesign(compositeDesignKeyInfos);
                                 },
-                                () => designItemSpawner.GetCompositeDesign().GetCompositeDesignID(),
+                                () => compositeDesignSpawner.GetCompositeDesign().GetCompositeDesignID(),
                                  new List<ScpInspectorComponent>() 
                             )
                         }
@@ -108,11 +108,11 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                Vector3 desiredSize = compositeDesignSpawner.GetDesiredLocalSize();
                                 desiredSize.x = value;
-                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                                compositeDesignSpawner.SetDesiredLocalSize(desiredSize);
                             },
-                            () => designItemSpawner.GetDesiredLocalSize().x,
+                            () => compositeDesignSpawner.GetDesiredLocalSize().x,
                             new List<ScpInspectorComponent>(), "", 2)
                         }
                     ),
@@ -125,11 +125,11 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                Vector3 desiredSize = compositeDesignSpawner.GetDesiredLocalSize();
                                 desiredSize.y = value;
-                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                                compositeDesignSpawner.SetDesiredLocalSize(desiredSize);
                             },
-                            () => designItemSpawner.GetDesiredLocalSize().y,
+                            () => compositeDesignSpawner.GetDesiredLocalSize().y,
                             new List<ScpInspectorComponent>(), "", 2)
                         }
                     ),
@@ -142,11 +142,11 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Vector3 desiredSize = designItemSpawner.GetDesiredLocalSize();
+                                Vector3 desiredSize = compositeDesignSpawner.GetDesiredLocalSize();
                                 desiredSize.z = value;
-                                designItemSpawner.SetDesiredLocalSize(desiredSize);
+                                compositeDesignSpawner.SetDesiredLocalSize(desiredSize);
                             },
-                            () => designItemSpawner.GetDesiredLocalSize().z,
+                            () => compositeDesignSpawner.GetDesiredLocalSize().z,
                             new List<ScpInspectorComponent>(), "", 2)
                         }
                     ),
@@ -159,15 +159,15 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Quaternion desiredRotation = compositeDesignSpawner.GetLocalDesiredRotation();
                                 Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
                                 desiredRotationEulerAngles.x = value;
 
                                 desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
 
-                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                                compositeDesignSpawner.SetDesiredLocalRotation(desiredRotation);
                             },
-                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.x,
+                            () => compositeDesignSpawner.GetLocalDesiredRotation().eulerAngles.x,
                             new List<ScpInspectorComponent>(), "", 2, "°")
                         }
                     ),
@@ -180,15 +180,15 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Quaternion desiredRotation = compositeDesignSpawner.GetLocalDesiredRotation();
                                 Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
                                 desiredRotationEulerAngles.y = value;
 
                                 desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
 
-                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                                compositeDesignSpawner.SetDesiredLocalRotation(desiredRotation);
                             },
-                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.y,
+                            () => compositeDesignSpawner.GetLocalDesiredRotation().eulerAngles.y,
                             new List<ScpInspectorComponent>(), "", 2, "°")
                         }
                     ),
@@ -201,15 +201,15 @@ public class ScpCompositeDesignSpawnerInspectorDescriptor : ScpInspectorDescript
                         {
                             new ScpFloatField((value) =>
                             {
-                                Quaternion desiredRotation = designItemSpawner.GetLocalDesiredRotation();
+                                Quaternion desiredRotation = compositeDesignSpawner.GetLocalDesiredRotation();
                                 Vector3 desiredRotationEulerAngles = desiredRotation.eulerAngles;
                                 desiredRotationEulerAngles.z = value;
 
                                 desiredRotation = Quaternion.Euler(desiredRotationEulerAngles);
 
-                                designItemSpawner.SetDesiredLocalRotation(desiredRotation);
+                                compositeDesignSpawner.SetDesiredLocalRotation(desiredRotation);
                             },
-                            () => designItemSpawner.GetLocalDesiredRotation().eulerAngles.z,
+                            () => compositeDesignSpawner.GetLocalDesiredRotation().eulerAngles.z,
                             new List<ScpInspectorComponent>(), "", 2, "°")
                         }
                     ),

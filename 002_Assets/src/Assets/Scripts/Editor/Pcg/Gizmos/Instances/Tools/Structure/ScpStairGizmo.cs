@@ -46,18 +46,18 @@ public class ScpStairGizmo : ScpGizmo
 
   public override void SetGizmoMode(EGizmoMode newGizmoMode)
   {
-    bool flag = newGizmoMode != this.gizmoMode;
+    bool gizmoModeChanged = newGizmoMode != this.gizmoMode;
     base.SetGizmoMode(newGizmoMode);
-    if (!flag)
+    if (!gizmoModeChanged)
       return;
-    ScpSegmentVisualParams visualParams1 = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.mainSegmentActiveVisualParams : this.visualParams.mainSegmentPassiveVisualParams;
-    ScpSegmentVisualParams visualParams2 = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.secondarySegmentActiveVisualParams : this.visualParams.secondarySegmentPassiveVisualParams;
-    ScpWorldPointVisualParams visualParams3 = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.widthHandleActiveVisualParams : this.visualParams.widthHandlePassiveVisualParams;
-    this.mainSegmentGizmo.SetVisualParams(visualParams1);
+    ScpSegmentVisualParams mainSegmentVisualParams = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.mainSegmentActiveVisualParams : this.visualParams.mainSegmentPassiveVisualParams;
+    ScpSegmentVisualParams secondarySegmentVisualParams = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.secondarySegmentActiveVisualParams : this.visualParams.secondarySegmentPassiveVisualParams;
+    ScpWorldPointVisualParams widthHandleVisualParams = newGizmoMode == EGizmoMode.ACTIVE ? this.visualParams.widthHandleActiveVisualParams : this.visualParams.widthHandlePassiveVisualParams;
+    this.mainSegmentGizmo.SetVisualParams(mainSegmentVisualParams);
     foreach (Scp3DSegmentGizmo segmentsGizmo in this.secondarySegmentsGizmos)
-      segmentsGizmo.SetVisualParams(visualParams2);
-    this.leftWidthHandleGizmo.SetVisualParams(visualParams3);
-    this.rightWidthHandleGizmo.SetVisualParams(visualParams3);
+      segmentsGizmo.SetVisualParams(secondarySegmentVisualParams);
+    this.leftWidthHandleGizmo.SetVisualParams(widthHandleVisualParams);
+    this.rightWidthHandleGizmo.SetVisualParams(widthHandleVisualParams);
   }
 
   public ScpModificationTreeExecutionManager GetModificationTreeExecutionManager()
@@ -169,7 +169,7 @@ public class ScpStairGizmo : ScpGizmo
 
   private void InitializeSecondarySegments()
   {
-    (int, int)[] valueTupleArray = new (int, int)[9]
+    (int, int)[] secondarySegmentPointIndexPairs = new (int, int)[9]
     {
       (0, 1),
       (2, 3),
@@ -184,7 +184,7 @@ public class ScpStairGizmo : ScpGizmo
     this.secondarySegments = new Scp3DSegment[9];
     for (int index = 0; index < 9; ++index)
     {
-      (int startIndex, int endIndex) = valueTupleArray[index];
+      (int startIndex, int endIndex) = secondarySegmentPointIndexPairs[index];
       this.secondarySegments[index] = Scp3DSegment.Create(null, this.secondaryWorldPoints[startIndex], this.secondaryWorldPoints[endIndex], this, false, -1, false);
     }
   }
@@ -202,17 +202,17 @@ public class ScpStairGizmo : ScpGizmo
   {
     Vector3 worldPosition1 = this.stair.GetMainSegment().GetPointA().GetWorldPosition();
     Vector3 worldPosition2 = this.stair.GetMainSegment().GetPointB().GetWorldPosition();
-    Vector3 vector3_1 = this.stair.GetSideOffset(true);
-    Vector3 vector3_2 = this.stair.GetSideOffset(false);
+    Vector3 leftSideOffset = this.stair.GetSideOffset(true);
+    Vector3 rightSideOffset = this.stair.GetSideOffset(false);
     float stairHeight = this.stair.GetStairHeight();
     Vector3[] vector3Array = new Vector3[6]
     {
-      worldPosition1 + vector3_1,
-      worldPosition1 + vector3_2,
-      worldPosition2 + vector3_1,
-      worldPosition2 + vector3_2,
-      worldPosition2 + vector3_1 + Vector3.down * stairHeight,
-      worldPosition2 + vector3_2 + Vector3.down * stairHeight
+      worldPosition1 + leftSideOffset,
+      worldPosition1 + rightSideOffset,
+      worldPosition2 + leftSideOffset,
+      worldPosition2 + rightSideOffset,
+      worldPosition2 + leftSideOffset + Vector3.down * stairHeight,
+      worldPosition2 + rightSideOffset + Vector3.down * stairHeight
     };
     for (int index = 0; index < 6; ++index)
       this.secondaryWorldPoints[index].SetWorldPosition(vector3Array[index]);
@@ -260,11 +260,11 @@ public class ScpStairGizmo : ScpGizmo
 
   private void UpdateWidthMaxPoint(ScpWorldPoint boundWP, EStairSegmentAlignmentMode widthDir)
   {
-    Vector3 normalized = this.stair.GetSideOffset(widthDir == EStairSegmentAlignmentMode.LEFT).normalized;
-    float d = 10f;
+    Vector3 sideDirection = this.stair.GetSideOffset(widthDir == EStairSegmentAlignmentMode.LEFT).normalized;
+    float distance = 10f;
     if (widthDir == this.stair.GetAlignmentMode())
-      d *= 2f;
-    Vector3 position = this.stairWidthCenterWP.GetWorldPosition() + normalized * d;
+      distance *= 2f;
+    Vector3 position = this.stairWidthCenterWP.GetWorldPosition() + sideDirection * distance;
     boundWP.SetWorldPosition(position);
   }
 
@@ -280,11 +280,11 @@ public class ScpStairGizmo : ScpGizmo
 
   private void UpdateWidthHandlePosition(ScpWorldPoint widthHandleWP, EStairSegmentAlignmentMode widthDirection)
   {
-    Vector3 normalized = this.stair.GetSideOffset(widthDirection == EStairSegmentAlignmentMode.LEFT).normalized;
-    float d = this.stair.GetStairWidth();
+    Vector3 sideDirection = this.stair.GetSideOffset(widthDirection == EStairSegmentAlignmentMode.LEFT).normalized;
+    float distance = this.stair.GetStairWidth();
     if (this.stair.GetAlignmentMode() == EStairSegmentAlignmentMode.CENTER)
-      d /= 2f;
-    Vector3 position = this.stairWidthCenterWP.GetWorldPosition() + normalized * d;
+      distance /= 2f;
+    Vector3 position = this.stairWidthCenterWP.GetWorldPosition() + sideDirection * distance;
     widthHandleWP.SetWorldPosition(position);
   }
 
@@ -319,9 +319,9 @@ public class ScpStairGizmo : ScpGizmo
   public static List<Scp3DSegment> GetWallAndFloorSegmentSnappingTargets(
     ScpBuildingFloor buildingFloor)
   {
-    List<Scp3DSegment> andFloorSegmentSnappingTargets = new List<Scp3DSegment>();
+    List<Scp3DSegment> wallAndFloorSegmentSnappingTargets = new List<Scp3DSegment>();
     foreach (ScpWall wall in buildingFloor.GetWalls())
-      andFloorSegmentSnappingTargets.Add(wall.GetWallBaseSegment());
+      wallAndFloorSegmentSnappingTargets.Add(wall.GetWallBaseSegment());
     foreach (ScpFloorObject floorObject in buildingFloor.GetFloorObjects())
     {
       List<ScpWorldPoint> borderPoints = floorObject.GetBorderPoints();
@@ -330,10 +330,10 @@ public class ScpStairGizmo : ScpGizmo
         ScpWorldPoint pointA = borderPoints[index];
         ScpWorldPoint pointB = borderPoints[(index + 1) % borderPoints.Count];
         Scp3DSegment scp3DSegment = Scp3DSegment.Create(null, pointA, pointB, null, false, -1, false);
-        andFloorSegmentSnappingTargets.Add(scp3DSegment);
+        wallAndFloorSegmentSnappingTargets.Add(scp3DSegment);
       }
     }
-    return andFloorSegmentSnappingTargets;
+    return wallAndFloorSegmentSnappingTargets;
   }
 
   public static ScpSnappingSettings GetStairFirstPointSnappingSettings(ScpStair stairToSnap)

@@ -56,7 +56,7 @@ public class ScpEntityLink2KeyInfos : ScpEntityKeyInfos
         var castedExistingEntity = existingEntity as ScpEntityLink2;
         this.FindExistingEntity(castedExistingEntity);
 
-        List<ScpEntityLinkPort> holderEntities = new List<ScpEntityLinkPort>();
+        List<ScpEntityLinkPort> ports = new List<ScpEntityLinkPort>();
 
         foreach (var portKeyInfo in _portKeyInfos)
         {
@@ -66,16 +66,16 @@ public class ScpEntityLink2KeyInfos : ScpEntityKeyInfos
                 Debug.LogWarning("ScpEntityLink2KeyInfos:CreateEntityInstance: " + portKeyInfo.GetDescription() + " not found");
                 return null;
             }
-            var component = holderEntity.GetEntityLinksPort(portKeyInfo.GetPortName());
-            if (component == null)
+            var port = holderEntity.GetEntityLinksPort(portKeyInfo.GetPortName());
+            if (port == null)
             {
                 Debug.LogWarning("ScpEntityLink2KeyInfos:CreateEntityInstance: " + portKeyInfo.GetDescription() + " not found");
                 return null;
             }
-            holderEntities.Add(component);
+            ports.Add(port);
         }
 
-        return ScpPortLinkerManager.TryLinkingPorts(holderEntities, _linkCreationArgs, entityID);
+        return ScpPortLinkerManager.TryLinkingPorts(ports, _linkCreationArgs, entityID);
     }
 
 
