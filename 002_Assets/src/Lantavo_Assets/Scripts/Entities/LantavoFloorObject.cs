@@ -4,7 +4,6 @@ using System.Linq;
 using AggroBird.StraightSkeleton;
 using ByteCobra.Logging;
 using UnityEngine;
-using Log = ByteCobra.Logging.Log;
 
 public class ScpFloorObject : ScpMultiSurfaceMesh
 {
