@@ -84,10 +84,16 @@ namespace BuildingEditor.Tests
             stair.SetOverridenStepHeight(0.3f);
             editor.Run("frame");
             Assert.Equal(9 * 2 + 4, stair.GetSurfaceObjects().Count);
+            // a thickness typed in its inspector is undone back to the one before, and the level keeps it (checked after a restart below)
+            editor.Run("tap ESCAPE\nframe\npoint 2 1.25 1\nframe\ntap LEFT_CLICK\nframe 2\ntype TextField 0.10 5\nframe 3\ntype TextField 0.20 5\nframe 3\ntap UNDO\nframe 3");
+            Assert.Equal(0.1f, Object.FindObjectOfType<ScpStair>().GetStairThickness(), 3);
 
             // CTRL held on the first click: two clicks on the floor, then the top above the second; the preview rises to it (it stayed flat)
             Assert.Matches("ScpStair \"Stair-1\" id -1 at [^ ]+ [^ ]+ [^ ]+ mesh \\(3, 2.5, ", editor.Run("tap ESCAPE\nframe\nclick .Icon_Stair_Tool\nframe\npress CTRL\n" +
                 "point 6 0 2\nframe\ntap LEFT_CLICK\nrelease CTRL\npoint 9 0 2\nframe\ntap LEFT_CLICK\npoint 9 2.5 2\nframe 3\nscreen"));
+            using TestEditor restarted = new TestEditor(editor.Folder);
+            restarted.Run("frame 3");
+            Assert.Equal(0.1f, Object.FindObjectOfType<ScpStair>().GetStairThickness(), 3);
         }
 
         [Fact]

@@ -1393,6 +1393,7 @@ public class ScpStair : ScpMultiSurfaceMesh
             generationSeed,
             GetStairPresetID(),
             overridenStepHeight,
+            overrideStairThickness,
             width,
             alignmentMode);
     }

@@ -15,6 +15,8 @@ public class ScpStairKeyInfos : ScpEntityKeyInfos
     [SerializeField]
     protected float stepHeight = 0.2f;
     [SerializeField]
+    protected float stairThickness = -1f;
+    [SerializeField]
     protected EStairSegmentAlignmentMode alignmentMode;
 
     //-------------- GETTERS/SETTERS --------------
@@ -23,6 +25,7 @@ public class ScpStairKeyInfos : ScpEntityKeyInfos
     public int GetGenerationSeed() { return generationSeed; }
     public int GetStairPresetID() { return stairPresetID; }
     public float GetStepHeight() { return stepHeight; }
+    public float GetStairThickness() { return stairThickness; }
     public EStairSegmentAlignmentMode GetAlignmentMode() {  return alignmentMode; }
 
     //-------------- ENTITY INTERFACE METHODS --------------
@@ -32,20 +35,21 @@ public class ScpStairKeyInfos : ScpEntityKeyInfos
     }
 
     //-------------- STATIC METHODS --------------
-    public static ScpStairKeyInfos Create(int entityID, int parentEntityID, Scp3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed, int stairPresetID, float stepHeight, float width, EStairSegmentAlignmentMode alignmentMode)
+    public static ScpStairKeyInfos Create(int entityID, int parentEntityID, Scp3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed, int stairPresetID, float stepHeight, float stairThickness, float width, EStairSegmentAlignmentMode alignmentMode)
     {
-        return new ScpStairKeyInfos(entityID, parentEntityID, mainSegmentKeyInfos, generationSeed, stairPresetID, stepHeight, width, alignmentMode);
+        return new ScpStairKeyInfos(entityID, parentEntityID, mainSegmentKeyInfos, generationSeed, stairPresetID, stepHeight, stairThickness, width, alignmentMode);
     }
 
     //-------------- FUNCTIONS --------------
     public ScpStairKeyInfos(int entityID, int parentEntityID, 
         Scp3DSegmentKeyInfos mainSegmentKeyInfos, int generationSeed,
-        int stairPresetID, float stepHeight, float width, EStairSegmentAlignmentMode alignmentMode) : base(entityID, parentEntityID, false)
+        int stairPresetID, float stepHeight, float stairThickness, float width, EStairSegmentAlignmentMode alignmentMode) : base(entityID, parentEntityID, false)
     {
         this.mainSegmentKeyInfos = mainSegmentKeyInfos;
         this.generationSeed = generationSeed;
         this.stairPresetID = stairPresetID;
         this.stepHeight = stepHeight;
+        this.stairThickness = stairThickness;
         this.width = width;
         this.alignmentMode = alignmentMode;
     }

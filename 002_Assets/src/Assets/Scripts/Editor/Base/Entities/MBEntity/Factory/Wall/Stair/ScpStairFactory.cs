@@ -21,6 +21,7 @@ public class ScpStairFactory : ScpMBEntityFactory<ScpStair, ScpStairFactoryParam
     this.createdEntity.SetAlignmentMode(this.factoryParams.GetAlignmentMode(), true);
     this.createdEntity.SetStairWidth(this.factoryParams.GetWidth(), true, true);
     this.createdEntity.SetOverridenStepHeight(this.factoryParams.GetOverridenStepHeight(), true);
+    this.createdEntity.SetOverrideStairThickness(this.factoryParams.GetOverrideStairThickness(), true);
     this.createdEntity.SetGenerationSeed(this.factoryParams.GetGenerationSeed());
     this.createdEntity.SetStairPreset(this.factoryParams.GetStairPreset(), true);
   }

@@ -13,6 +13,8 @@ public class ScpStairFactoryParams : ScpMBEntityFactoryParams<ScpStair, ScpStair
 
   public float overridenStepHeight { private get; set; } = -1f;
 
+  public float overrideStairThickness { private get; set; } = -1f;
+
   public ScpStairPreset stairPreset { private get; set; }
 
   public int generationSeed { private get; set; } = -1;
@@ -34,6 +36,7 @@ public class ScpStairFactoryParams : ScpMBEntityFactoryParams<ScpStair, ScpStair
     this.mainSegment = new ScpOptional3DSegment(keyInfos.GetMainSegmentKeyInfos(), segment);
     this.width = keyInfos.GetWidth();
     this.overridenStepHeight = keyInfos.GetStepHeight();
+    this.overrideStairThickness = keyInfos.GetStairThickness();
     this.generationSeed = keyInfos.GetGenerationSeed();
     this.alignmentMode = keyInfos.GetAlignmentMode();
     this.stairPreset = ScpLibManager.GetLibOfType<ScpStairPresetLib>().GetLibElementByID(keyInfos.GetStairPresetID()) as ScpStairPreset;
@@ -44,6 +47,8 @@ public class ScpStairFactoryParams : ScpMBEntityFactoryParams<ScpStair, ScpStair
   public float GetWidth() => this.width;
 
   public float GetOverridenStepHeight() => this.overridenStepHeight;
+
+  public float GetOverrideStairThickness() => this.overrideStairThickness;
 
   public int GetGenerationSeed() => this.generationSeed;
 
