@@ -459,7 +459,7 @@ public class ScpChainedColumn : ScpLinkedColumn
 
     public override ScpEntityKeyInfos GetKeyInfos()
     {
-        return ScpChainedColumnKeyInfos.Create(this.GetEntityID(), this._columnA.GetEntityID(), this._columnB.GetEntityID(), this.GetLinkedPointStates(), subColumnsPreset.GetElementID(), spreadingMode, spacingMode, spacingValue, shouldAdaptSpace, generationSeed, subColumnInstanceParams);
+        return ScpChainedColumnKeyInfos.Create(this.GetEntityID(), this._columnA.GetEntityID(), this._columnB.GetEntityID(), this.GetLinkedPointStates(), subColumnsPreset?.GetElementID() ?? -1, spreadingMode, spacingMode, spacingValue, shouldAdaptSpace, generationSeed, subColumnInstanceParams);
     }
 
 
