@@ -108,7 +108,7 @@ public class ScpFullTextureImporter : ScpUIDisplayer
     private List<string> GetTexturesToImport()
     {
         // Get all files in the import folder
-        string[] files = System.IO.Directory.GetFiles(RESOURCES_PATH + TEXTURES_TO_IMPORT_PATH, "*.png", System.IO.SearchOption.AllDirectories);
+        string[] files = System.IO.Directory.GetFiles(RESOURCES_PATH + TEXTURES_TO_IMPORT_PATH, "*.png", System.IO.SearchOption.TopDirectoryOnly);
 
         // Get all texture names by ignoring the suffix
         List<string> texturesToImport = new List<string>();
