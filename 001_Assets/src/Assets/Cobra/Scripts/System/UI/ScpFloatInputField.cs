@@ -71,6 +71,10 @@ public class ScpFloatInputField : ScpInputField
             }
         }
 
-        RefreshUI();
+        // while typing (value changed), a partial number such as "1." or "-" stays as typed
+        if (inputSubmissionType == EInputSubmissionType.OnEndEdit)
+        {
+            RefreshUI();
+        }
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine.UIElements;
 
 public class ScpInputField : ScpUIElement
 {
-    private EInputSubmissionType inputSubmissionType;
+    protected EInputSubmissionType inputSubmissionType;
 
     protected TextField textField;
     private const string TEXT_FIELD_NAME = "TextField";

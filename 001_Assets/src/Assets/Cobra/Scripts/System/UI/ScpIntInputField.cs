@@ -69,6 +69,10 @@ public class ScpIntInputField : ScpInputField
             }
         }
 
-        RefreshUI();
+        // while typing (value changed), a partial number such as "-" stays as typed
+        if (inputSubmissionType == EInputSubmissionType.OnEndEdit)
+        {
+            RefreshUI();
+        }
     }
 }
